@@ -1,0 +1,5 @@
+namespace com.adjust.sdk {
+	public enum AdjustEnvironment {
+		Sandbox, Production
+	}
+}

@@ -1,0 +1,9 @@
+using RalteNex;
+using UnityEngine;
+
+namespace BravelandOnline
+{
+    public class UnknownErrorPopup : Popup
+    {
+    }
+}

@@ -1,0 +1,35 @@
+using UnityEngine;
+
+public class CreatureActionDescriptionLightningBolt : CreatureActionDescription {
+
+	public ActionLightningBolt action;
+	public string radius;
+
+	public string[] damage;
+
+	public override string ProcessDescription(string description, CreatureMetadata creature, CreatureStack stack) {
+		if (action == null) return description;
+
+		int stackCount = stack ? stack.count : 1;
+		int damageCount = System.Math.Min(damage.Length, action.damage.Length);
+		for (int i = 0; i < damageCount; i++) {
+			if (!string.IsNullOrEmpty(damage[i])) {
+				if (action.damage[i].minValue == action.damage[i].maxValue) {
+					description = description.Replace(
+						damage[i], (action.damage[i].minValue* stackCount).ToString());
+				} else {
+					description = description.Replace(
+						damage[i], 
+						string.Format("{0}-{1}", action.damage[i].minValue * stackCount, action.damage[i].maxValue * stackCount));
+				}
+			}
+		}
+		if (!string.IsNullOrEmpty(radius)) {
+			description = description.Replace(
+				radius, 
+				action.radius.ToString());
+		}
+		return description;
+	}
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace BravelandOnline.Core {
+    // Player behaviour
+    public class PlayerBehaviour : Player.Behaviour {
+        public PlayerBehaviour() {
+        }
+    }
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace BravelandOnline
+{
+    public class DuelArenaObstacles : MonoBehaviour
+    {
+
+    }
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+using RalteNex;
+
+namespace BravelandOnline
+{
+    public class IapManagerBehaviour : IapManager.Behaviour
+    {
+
+    }
+}

@@ -1,0 +1,12 @@
+using UnityEngine;
+
+public class UGuiEventSystem : GlobalSingletonBehaviour<UGuiEventSystem>
+{
+    protected override void DoAwake()
+    {
+        base.DoAwake();
+        var gameObject = this.gameObject;
+        gameObject.AddComponent<UnityEngine.EventSystems.EventSystem>();
+        gameObject.AddComponent<UnityEngine.EventSystems.StandaloneInputModule>().forceModuleActive = true;
+    }
+}

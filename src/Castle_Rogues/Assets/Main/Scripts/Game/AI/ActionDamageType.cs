@@ -1,0 +1,7 @@
+public enum ActionDamageType
+{
+    None = -1,
+    Physical,
+    Magical,
+    Raw,
+}

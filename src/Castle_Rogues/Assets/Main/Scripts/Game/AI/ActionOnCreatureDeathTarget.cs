@@ -1,0 +1,12 @@
+public enum ActionOnCreatureDeathTarget
+{
+    /// <summary>
+    /// The dead stack itself
+    /// </summary>
+    Self,
+
+    /// <summary>
+    /// The killer of the stack
+    /// </summary>
+    Killer
+}

@@ -1,0 +1,6 @@
+public enum ActionRangedProximity
+{
+    Allowed,
+    Melee,
+    Disallowed
+}

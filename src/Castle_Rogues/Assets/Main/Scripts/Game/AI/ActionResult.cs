@@ -1,0 +1,6 @@
+public enum ActionResult
+{
+	Apply,
+	Miss,
+	Evasion
+}

@@ -1,0 +1,4 @@
+public struct ActionState
+{
+	public ActionResult result;
+}

@@ -1,0 +1,10 @@
+using System;
+
+/// <summary>
+/// Some name holder
+/// </summary>
+[Serializable]
+public struct CreatureName
+{
+    public string name;
+}

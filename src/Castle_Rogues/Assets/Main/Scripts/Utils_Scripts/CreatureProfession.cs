@@ -1,0 +1,14 @@
+#region Using Directives
+
+
+using UnityEngine;
+
+#endregion
+
+public enum CreatureProfession
+{
+    Archer,
+    Defender,
+    Mage,
+    Warrior
+}

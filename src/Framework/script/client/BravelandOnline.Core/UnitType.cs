@@ -1,0 +1,8 @@
+namespace BravelandOnline.Core
+{
+	public enum UnitType
+	{
+		Exclusive = 0,
+		New = 1,
+	}
+}

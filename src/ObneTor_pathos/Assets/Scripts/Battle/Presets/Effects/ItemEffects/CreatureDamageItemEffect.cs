@@ -1,0 +1,22 @@
+using FixMath.NET;
+
+public class CreatureDamageItemEffect : ItemEffect {
+
+    // Fields ------------------------------------------------------------------
+    public PlayerSide side;
+
+    [CreatureType]
+    public string creatureType;
+    public int value;
+
+    // ItemEffect --------------------------------------------------------------
+    public override bool CanAffect(CreatureStack stack) {
+        return stack.player.side == side && stack.creature.metadata.className == creatureType;
+    }
+
+    // CreatureStackEffect -----------------------------------------------------
+    public override void Affect(CreatureStack target, CreatureAttributes attributes) {
+
+        attributes.damageFactor += (Fix64)value / 100;
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+using PPTech;
+
+namespace BravelandOnline {
+	public class DeveloperServerButton : MonoBehaviour {
+		public string serverId;
+
+		public void OnTap() {
+			if(GameConfig.SetServer(serverId)) {
+				AlertPopup.Create(Localization.GetMessage("DeveloperServerButton.ReloadApp"));
+			}
+		}
+	}
+}

@@ -1,0 +1,7 @@
+public enum CreatureStackEffectIndication
+{
+	None,
+	Positive,
+	Negative,
+	Both,
+}

@@ -1,0 +1,6 @@
+public enum CreatureStackHealing
+{
+	HitPointsOnly,
+	Resurrect,
+	SpawnMore,
+}

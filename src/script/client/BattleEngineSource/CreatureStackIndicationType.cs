@@ -1,0 +1,6 @@
+public enum CreatureStackIndicationType
+{
+	None,
+	Count,
+	Boss,
+}

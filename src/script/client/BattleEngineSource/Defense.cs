@@ -1,0 +1,6 @@
+public enum Defense
+{
+	All = 0,
+	Physical,
+	Magical,
+}

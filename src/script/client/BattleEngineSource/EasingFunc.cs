@@ -1,0 +1,1 @@
+public delegate float EasingFunc( float start, float end, float value );

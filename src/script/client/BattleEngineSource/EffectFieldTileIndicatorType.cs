@@ -1,0 +1,8 @@
+public enum EffectFieldTileIndicatorType
+{
+	None,
+	Damage,
+	Defense,
+	Speed,
+	Initiative,
+}

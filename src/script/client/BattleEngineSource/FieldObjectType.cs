@@ -1,0 +1,6 @@
+public enum FieldObjectType
+{
+	Unknown,
+	Placeable,
+	Creature,
+}

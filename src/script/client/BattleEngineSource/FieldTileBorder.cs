@@ -1,0 +1,5 @@
+public enum FieldTileBorder
+{
+	None = 0,
+	Hover,
+}

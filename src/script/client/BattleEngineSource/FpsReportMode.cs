@@ -1,0 +1,6 @@
+public enum FpsReportMode
+{
+	Short,
+	Detail,
+	FpsOnly,
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public struct HealingInput
+{
+	public CreatureStackHealing mode;
+	public int value;
+}

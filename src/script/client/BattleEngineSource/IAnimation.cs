@@ -1,0 +1,15 @@
+using UnityEngine;
+
+public interface IAnimation
+{
+	bool isFinished { get; }
+	string currentEvent { get; }
+
+	void SetAnimationSequence( AnimationSequence animationSequence );
+	void SetOwner( CreatureStack stack );
+	void SetTarget( FieldTile tile );
+	void ReleaseAnimationSequence( AnimationSequence animationSequence );
+
+	void Play();
+	void Stop();
+}

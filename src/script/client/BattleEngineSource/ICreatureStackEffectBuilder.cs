@@ -1,0 +1,7 @@
+public interface ICreatureStackEffectBuilder 
+{
+	CreatureStackEffect CreateEffect();
+	CreatureStackEffectCookie CreateEffectCookie();
+
+	bool CanAffect( CreatureStack stack );
+}

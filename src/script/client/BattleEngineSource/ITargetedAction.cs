@@ -1,0 +1,4 @@
+public interface ITargetedAction
+{
+	ActionTargetingBase GetTargeting();
+}

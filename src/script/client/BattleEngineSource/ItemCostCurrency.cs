@@ -1,0 +1,5 @@
+public enum ItemCostCurrency
+{
+	Gold,
+	Diamonds,
+}

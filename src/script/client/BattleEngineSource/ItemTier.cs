@@ -1,0 +1,13 @@
+public enum ItemTier
+{
+	None,
+	Wood,
+	Stone,
+	Copper,
+	Bronze,
+	Silver,
+	Gold,
+	Platinum,
+	Titan,
+	Adamant,
+}

@@ -1,0 +1,6 @@
+public struct MessageData 
+{
+	public bool self;
+	public long messageId;
+	public int messageType;
+}

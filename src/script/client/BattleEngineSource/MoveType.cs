@@ -1,0 +1,6 @@
+public enum MoveType
+{
+	Walk,
+	Fly,
+	Teleport,
+}

@@ -1,0 +1,7 @@
+public enum PlayerLocation
+{
+	Left,
+	Right,
+	Center,
+	LeftBottom,
+}

@@ -1,0 +1,7 @@
+public enum PlayerSide
+{
+	Player,
+	Enemy,
+	Neutral,
+	Ally,
+}

@@ -1,0 +1,6 @@
+public enum PromptPopupResult
+{
+	Unknown,
+	Yes,
+	No,
+}

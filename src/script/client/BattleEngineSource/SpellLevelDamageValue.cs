@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public struct SpellLevelDamageValue
+{
+	public int baseValue;
+	public int perLevelValue;
+}

@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public struct SpellLevelDefensePercent
+{
+	public int physicalDefense;
+	public int magicalDefense;
+}

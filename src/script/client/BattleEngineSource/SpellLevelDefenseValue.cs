@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public struct SpellLevelDefenseValue
+{
+	public int physicalDefense;
+	public int magicalDefense;
+}

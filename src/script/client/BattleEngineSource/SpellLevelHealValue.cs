@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public struct SpellLevelHealValue
+{
+	public int baseValue;
+	public int perLevelValue;
+}

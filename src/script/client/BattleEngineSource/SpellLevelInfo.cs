@@ -1,0 +1,8 @@
+using System;
+
+[Serializable]
+public struct SpellLevelInfo
+{
+	public int minLevel;
+	public int cost;
+}

@@ -1,0 +1,5 @@
+public enum TasksCostCurrency
+{
+	Gold,
+	Diamonds,
+}

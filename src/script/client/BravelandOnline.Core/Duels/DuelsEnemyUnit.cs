@@ -1,0 +1,8 @@
+namespace BravelandOnline.Core
+{
+	public struct DuelsEnemyUnit
+	{
+		public string type;
+		public int count;
+	}
+}

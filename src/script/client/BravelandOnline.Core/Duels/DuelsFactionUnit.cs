@@ -1,0 +1,8 @@
+namespace BravelandOnline.Core 
+{
+	public struct DuelsFactionUnit
+	{
+		public string faction;
+		public int amount;
+	}
+}

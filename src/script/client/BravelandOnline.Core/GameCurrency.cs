@@ -1,0 +1,8 @@
+namespace BravelandOnline.Core
+{
+	public enum GameCurrency
+	{
+		Gold,
+		Diamonds,
+	}
+}

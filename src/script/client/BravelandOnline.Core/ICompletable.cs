@@ -1,0 +1,8 @@
+namespace BravelandOnline.Core
+{
+	public interface ICompletable
+	{
+		bool IsCompleted { get; }
+		bool IsSuccess { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace BravelandOnline.Core
+{
+	public interface IItemProvider
+	{
+		IPlayerItemData GetEquippedItem(PlayerItemSlot slot);
+	}
+}

@@ -1,0 +1,8 @@
+namespace BravelandOnline.Core
+{
+	public interface ISaveManagerResult
+	{
+		bool IsCompleted { get; }
+		bool IsSuccessful { get; }
+	}
+}

@@ -1,0 +1,7 @@
+namespace BravelandOnline.Core
+{
+	public interface ISaveManagerSaveResult : ISaveManagerResult
+	{
+		SaveManagerSaveResultStatus Status { get; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace BravelandOnline.Core
+{
+	public enum OfferShowMode 
+	{
+		None,
+		Once,
+		Daily,
+		City,
+	}
+}

@@ -1,0 +1,11 @@
+namespace BravelandOnline.Core
+{
+	public enum OfferStatus
+	{
+		None,
+		Active,
+		Ended,
+		Rejected,
+		Accepted,
+	}
+}

@@ -1,0 +1,11 @@
+namespace BravelandOnline.Core
+{
+	public enum ParcelOrderStatus
+	{
+		Unknown,
+		Pending,
+		Consumed,
+		Saved,
+		NotSaved,
+	}
+}

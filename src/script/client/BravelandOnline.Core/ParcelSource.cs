@@ -1,0 +1,8 @@
+namespace BravelandOnline.Core
+{
+	public enum ParcelSource
+	{
+		Unknown,
+		Purchase,
+	}
+}

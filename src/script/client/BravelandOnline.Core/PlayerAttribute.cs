@@ -1,0 +1,11 @@
+namespace BravelandOnline.Core
+{
+	public enum PlayerAttribute
+	{
+		LeadershipArchers,
+		LeadershipDefenders,
+		LeadershipMages,
+		LeadershipWarriors,
+		LeadershipBase,
+	}
+}

@@ -1,0 +1,9 @@
+namespace BravelandOnline.Core
+{
+	public struct PlayerItemEnchantData
+	{
+		public string name;
+		public long clientTimestamp;
+		public float timeLeft;
+	}
+}

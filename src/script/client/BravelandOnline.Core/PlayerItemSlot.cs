@@ -1,0 +1,12 @@
+namespace BravelandOnline.Core
+{
+	public enum PlayerItemSlot
+	{
+		Weapon,
+		Armor,
+		Belt,
+		Boots,
+		Amulet,
+		Ring,
+	}
+}

@@ -1,0 +1,11 @@
+namespace BravelandOnline.Core
+{
+	public enum PlayerLoginResult
+	{
+		OK,
+		UnknownError,
+		ReadError,
+		Offline,
+		UpdateRequired,
+	}
+}

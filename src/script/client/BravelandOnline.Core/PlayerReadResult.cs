@@ -1,0 +1,11 @@
+namespace BravelandOnline.Core
+{
+	public enum PlayerReadResult
+	{
+		OK,
+		UnknownError,
+		NoOperation,
+		Empty,
+		VersionTooBig,
+	}
+}

@@ -1,0 +1,10 @@
+namespace BravelandOnline.Core
+{
+	public enum RemoteRequestStatus
+	{
+		OK,
+		Working,
+		Error,
+		Disposed,
+	}
+}

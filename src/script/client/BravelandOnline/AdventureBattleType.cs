@@ -1,0 +1,13 @@
+namespace BravelandOnline
+{
+	public enum AdventureBattleType
+	{
+		None,
+		Story,
+		Dungeon,
+		RandomDungeon,
+		FactionDungeon,
+		RestrictedSquad,
+		Survival,
+	}
+}

@@ -1,0 +1,8 @@
+namespace BravelandOnline
+{
+	public struct AutoBattleConfiguration
+	{
+		public int cost;
+		public float chance;
+	}
+}

@@ -1,0 +1,9 @@
+namespace BravelandOnline
+{
+	public enum BattleEventSkipBattles
+	{
+		None,
+		Notify,
+		Full,
+	}
+}

@@ -1,0 +1,8 @@
+namespace BravelandOnline
+{
+	public struct BattleSlotConfiguration
+	{
+		public CreatureMetadata creature;
+		public int count;
+	}
+}

@@ -1,0 +1,4 @@
+namespace BravelandOnline
+{
+	public delegate bool BattleStartPanelSlotDelegate( int index, out BattleSlotConfiguration slot );
+}

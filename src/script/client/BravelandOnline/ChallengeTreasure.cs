@@ -1,0 +1,9 @@
+namespace BravelandOnline
+{
+	public struct ChallengeTreasure
+	{
+		public string bundle;
+		public string portrait;
+		public ChallengeTreasureDataEnemy[] enemies;
+	}
+}

@@ -1,0 +1,10 @@
+namespace BravelandOnline
+{
+	public enum ChestResultType
+	{
+		Creatures,
+		Spells,
+		Resources,
+		Random,
+	}
+}

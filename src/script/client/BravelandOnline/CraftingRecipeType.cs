@@ -1,0 +1,14 @@
+namespace BravelandOnline
+{
+	public enum CraftingRecipeType
+	{
+		Unknown,
+		Weapon,
+		Armor,
+		Belt,
+		Boots,
+		ItemResource,
+		Amulet,
+		Ring,
+	};
+}

@@ -1,0 +1,9 @@
+namespace BravelandOnline
+{
+	public enum CraftingResourceType
+	{
+		Unknown,
+		ItemResource,
+		Item,
+	}
+}

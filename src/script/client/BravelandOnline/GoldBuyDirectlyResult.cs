@@ -1,0 +1,9 @@
+namespace BravelandOnline
+{
+	public enum GoldBuyDirectlyResult
+	{
+		Unknown,
+		Yes,
+		No,
+	}
+}

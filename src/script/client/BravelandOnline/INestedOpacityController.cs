@@ -1,0 +1,7 @@
+namespace BravelandOnline
+{
+	public interface INestedOpacityController
+	{
+		bool DoesControlSiblings();
+	}
+}

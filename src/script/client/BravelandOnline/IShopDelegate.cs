@@ -1,0 +1,7 @@
+namespace BravelandOnline
+{
+	public interface IShopDelegate
+	{
+		void Refresh();
+	}
+}

@@ -1,0 +1,7 @@
+namespace BravelandOnline
+{
+	public interface ISpellComponent
+	{
+		void Configure(int level, BattlePlayerBase player);
+	}
+}

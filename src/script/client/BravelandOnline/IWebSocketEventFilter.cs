@@ -1,0 +1,7 @@
+namespace BravelandOnline
+{
+	public interface IWebSocketEventFilter
+	{
+		bool Filter( ref WebSocketEvent e, WebSocketConnection connection );
+	}
+}

@@ -1,0 +1,11 @@
+namespace BravelandOnline
+{
+	public enum IapPurchasePhase
+	{
+		Started,
+		ArmingOffer,
+		Purchasing,
+		Authorizing,
+		Finished,
+	}
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace BravelandOnline
+{
+	[Serializable]
+	public struct ItemCost
+	{
+		public Item item;
+		public int amount;
+	}
+}

@@ -1,0 +1,8 @@
+namespace BravelandOnline
+{
+	public struct ItemResourcesConfigurationItem
+	{
+		public int itemResourceIndex;
+		public int weight;
+	}
+}

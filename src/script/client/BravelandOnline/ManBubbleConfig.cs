@@ -1,0 +1,8 @@
+namespace BravelandOnline
+{
+	public struct ManBubbleConfig
+	{
+		public string message;
+		public bool isFixed;
+	}
+}

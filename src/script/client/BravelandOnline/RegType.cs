@@ -1,0 +1,8 @@
+namespace BravelandOnline
+{
+	public enum RegType
+	{
+		NewGame,
+		Register
+	}
+}

@@ -1,0 +1,10 @@
+namespace BravelandOnline
+{
+	public enum RegisterProviderOperationResult
+	{
+		None,
+		Success,
+		Error,
+		UserNotFound,
+	}
+}

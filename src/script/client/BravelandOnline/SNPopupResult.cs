@@ -1,0 +1,10 @@
+namespace BravelandOnline
+{
+	public enum SNPopupResult
+	{
+		Unknown,
+		Vk,
+		Email,
+		Fb,
+	}
+}

@@ -1,0 +1,9 @@
+namespace BravelandOnline
+{
+	public enum ScriptTriggerType
+	{
+		Start,
+		Configure,
+		Activate,
+	}
+}

@@ -1,0 +1,10 @@
+using System.Collections;
+
+namespace BravelandOnline
+{
+	public struct ShopPopupItemSlotAnimation
+	{
+		public int priority;
+		public IEnumerator animation;
+	}
+}

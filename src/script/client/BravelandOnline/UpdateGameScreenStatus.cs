@@ -1,0 +1,10 @@
+namespace BravelandOnline
+{
+	public enum UpdateGameScreenStatus
+	{
+		UpdateAvailable,
+		ServerMaintenance,
+		ServerOffline,
+		ExceededOffline,
+	}
+}

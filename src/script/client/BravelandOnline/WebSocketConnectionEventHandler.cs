@@ -1,0 +1,4 @@
+namespace BravelandOnline
+{
+	public delegate bool WebSocketConnectionEventHandler( ref WebSocketEvent e );
+}

@@ -1,0 +1,11 @@
+namespace BravelandOnline
+{
+	public enum WebSocketEventType
+	{
+		Open,
+		Close,
+		Message,
+		Pong,
+		Error,
+	}
+}
