@@ -58,7 +58,7 @@ public class ActionBuffRandom : ActionBuffMass
 
 	protected virtual bool AppliesTo(CreatureStack c)
 	{
-		if (targetType == TargetType.None)
+		if (targetType == ActionTargetType.None)
 		{
 			return false;
 		}

@@ -84,7 +84,7 @@ public class ActionBuffRandomTargetsAndEffects : ActionBuffRandom
 
 	protected override bool AppliesTo(CreatureStack c)
 	{
-		if (targetType == TargetType.None)
+		if (targetType == ActionTargetType.None)
 		{
 			return false;
 		}

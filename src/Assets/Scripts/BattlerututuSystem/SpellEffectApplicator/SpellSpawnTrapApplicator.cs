@@ -14,7 +14,7 @@ public class SpellSpawnTrapApplicator : SpellApplicatorBase, IAnimation {
             level = Mathf.Clamp(level, 0, levels.Length - 1);
             int dmg = levels[level].baseValue + levels[level].perLevelValue * player.level;
             _damage.minValue = _damage.maxValue = dmg;
-            if (player.side == BattleSide.Player) {
+            if (player.side == PlayerSide.Player) {
                 _damage.flags |= ActionDamageFlags.DamageFromPlayerSpell;
             }
         }

@@ -13,7 +13,7 @@ public class SpellBurnEffectConfigurator : SpellEffectConfigurator {
             level = Mathf.Clamp(level, 0, damage.levels.Length - 1);
             int dmg = damage.levels[level].baseValue + damage.levels[level].perLevelValue * player.level;
             burnEffect.damage.minValue = burnEffect.damage.maxValue = dmg;
-            if (player.side == BattleSide.Player) {
+            if (player.side == PlayerSide.Player) {
                 burnEffect.damage.flags |= ActionDamageFlags.DamageFromPlayerSpell;
             }
         }

@@ -272,7 +272,7 @@ namespace BravelandOnline
 					iconObject.SetActive(true);
 					iconObject.transform.localPosition = Tables.faceLocation[result.skinClassName];
 					var icon = iconObject.AddComponent<PPSprite>();
-					icon.scale = new Vector2(location == BattleFieldLocation.Left ||
+					icon.scale = new Vector2(location == PlayerLocation.Left ||
 					                         BattleScene.current.isRaidbossBattle
 						? 1
 						: -1, 1);

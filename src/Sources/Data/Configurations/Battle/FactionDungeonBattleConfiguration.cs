@@ -75,7 +75,7 @@ namespace BravelandOnline
         {
             BattlePlayerBase result = base.CreateBattlePlayer(location, host);
 
-            if (result && result.side == BattleSide.Left)
+            if (result && result.side == PlayerSide.Player)
             {
                 BattlePlayer player = result as BattlePlayer;
                 if (player)

@@ -840,7 +840,7 @@ public class WaitingForPlayerActionState : BattleStateBase {
             min = CreatureStack.ProcessDamageValueEffects((int)(long)FixMath.NET.Fix64.Floor(data.minValue), stack, owner, _currentDecision.action, false, data.type);
             max = CreatureStack.ProcessDamageValueEffects((int)(long)FixMath.NET.Fix64.Floor(data.maxValue), stack, owner, _currentDecision.action, false, data.type);
         }
-        return stack.indication.damageIndicator.SetDamage(min, max, (data.flags & DamageFlags.FirstStrike) > 0);
+        return stack.indication.damageIndicator.SetDamage(min, max, (data.flags & ActionDamageFlags.ProfessionBonusFlag) > 0);
     }
 
     bool SetHealHint(FieldTile tile) {

@@ -71,7 +71,7 @@ namespace BravelandOnline
 		{
 			// do not call previous method
 
-			if (stack.startPlayer.side == BattleSide.Left || stack.isSummoned)
+			if (stack.startPlayer.side == PlayerSide.Player || stack.isSummoned)
 				return;
 
 			dead.Add (stack);

@@ -32,7 +32,7 @@ public class WoodenFeature : CreatureFeature {
         public override void AffectTakenDamage(CreatureStack source, ActionBase action,
             ref DamageInput damage) {
 
-            if ((damage.flags & DamageFlags.Fire) == 0) {
+            if ((damage.flags & ActionDamageFlags.Burning) == 0) {
                 return;
             }
             damage.damageFactor *= Fix64.One + Utilities.ToFix64(_feature.woodenFactor);

@@ -4761,7 +4761,7 @@ public class AILogicState : BattleStateBase
 		}
 		else
 		{
-			if(!_mover.isWaiting && scene.currentActor.type == BattleActorType.Creature)
+			if(!_mover.isWaiting && scene.currentActor.type == BattleSceneActorType.Creature)
 			{
 				int all_cou = 0;
 				int fast_cou = 0;

@@ -1,0 +1,20 @@
+// One application of a CreatureStackEffect: it counts its turns and tells when it is over.
+public abstract class CreatureStackEffectCookie
+{
+    public CreatureStackEffect effect;
+    public CreatureStackEffectIndication indication;
+
+    public abstract string id { get; }
+
+    public abstract void OnNewTurn();
+
+    public abstract bool IsOver();
+
+    public virtual void OnAdded()
+    {
+    }
+
+    public virtual void OnRemoved()
+    {
+    }
+}
