@@ -1,0 +1,139 @@
+// Engine stand-in (Unity is a host that can't be had here): builds prefabs and ScriptableObjects from the
+// JSON data files under the Resources folder; Resources.cs describes the format.
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Text.Json;
+
+namespace UnityEngine
+{
+	internal static class DataFile
+	{
+		const BindingFlags Fields = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+
+		static JsonElement Read(string file)
+		{
+			using (var doc = JsonDocument.Parse(File.ReadAllText(file), new JsonDocumentOptions { CommentHandling = JsonCommentHandling.Skip, AllowTrailingCommas = true }))
+				return doc.RootElement.Clone();
+		}
+
+		internal static GameObject Prefab(string file, string name)
+		{
+			var json = Read(file);
+			var refs = new List<Action<GameObject>>();
+			var root = Build(json, name, refs);
+			foreach (var r in refs) r(root);
+			return root;
+		}
+
+		internal static Object Asset(string file, string name)
+		{
+			var json = Read(file);
+			var type = Type(json.GetProperty("type").GetString());
+			var asset = typeof(ScriptableObject).IsAssignableFrom(type) ? ScriptableObject.CreateInstance(type) : (Object)Activator.CreateInstance(type, true);
+			asset.name = name;
+			JsonElement fields;
+			if (json.TryGetProperty("fields", out fields)) SetFields(asset, fields, null);
+			return asset;
+		}
+
+		static Type Type(string name)
+		{
+			var t = Blank.Resolve(name);
+			if (t == null) throw new InvalidDataException("No class named " + name);
+			return t;
+		}
+
+		static GameObject Build(JsonElement json, string defaultName, List<Action<GameObject>> refs)
+		{
+			JsonElement v;
+			var go = new GameObject(json.TryGetProperty("name", out v) ? v.GetString() : defaultName, false);
+			if (json.TryGetProperty("active", out v)) go.m_ActiveSelf = v.GetBoolean();
+			if (json.TryGetProperty("layer", out v)) go.layer = v.GetInt32();
+			if (json.TryGetProperty("tag", out v)) go.tag = v.GetString();
+			if (json.TryGetProperty("position", out v)) go.transform.localPosition = (Vector3)Value(v, typeof(Vector3), null);
+			if (json.TryGetProperty("rotation", out v)) go.transform.localRotation = Quaternion.Euler((Vector3)Value(v, typeof(Vector3), null));
+			if (json.TryGetProperty("scale", out v)) go.transform.localScale = (Vector3)Value(v, typeof(Vector3), null);
+			if (json.TryGetProperty("children", out v))
+				foreach (var c in v.EnumerateArray())
+					Build(c, "GameObject", refs).transform.SetParent(go.transform, false);
+			if (json.TryGetProperty("components", out v))
+				foreach (var c in v.EnumerateArray())
+				{
+					var type = Type(c.GetProperty("type").GetString());
+					var comp = go.GetComponent(type) ?? go.AddComponent(type);
+					JsonElement e;
+					if (c.TryGetProperty("enabled", out e) && comp is Behaviour) ((Behaviour)comp).enabled = e.GetBoolean();
+					if (c.TryGetProperty("fields", out e)) SetFields(comp, e, refs);
+				}
+			return go;
+		}
+
+		static void SetFields(object target, JsonElement fields, List<Action<GameObject>> refs)
+		{
+			foreach (var p in fields.EnumerateObject())
+			{
+				FieldInfo f = null;
+				for (var t = target.GetType(); t != null && f == null; t = t.BaseType)
+					f = t.GetField(p.Name, Fields | BindingFlags.DeclaredOnly);
+				if (f == null) throw new InvalidDataException("No field " + p.Name + " in " + target.GetType().Name);
+				JsonElement r;
+				if (p.Value.ValueKind == JsonValueKind.Object && p.Value.TryGetProperty("ref", out r) && refs != null)
+				{
+					var path = r.GetString();
+					var field = f;
+					refs.Add(root => field.SetValue(target, Find(root, path, field.FieldType)));
+					continue;
+				}
+				f.SetValue(target, Value(p.Value, f.FieldType, refs));
+			}
+		}
+
+		static object Find(GameObject root, string path, Type type)
+		{
+			var t = path == "" ? root.transform : root.transform.Find(path);
+			if (t == null) throw new InvalidDataException("No child " + path + " in prefab " + root.name);
+			return type == typeof(GameObject) ? (object)t.gameObject : t.GetComponent(type);
+		}
+
+		static float F(JsonElement a, int i) { return a.GetArrayLength() > i ? a[i].GetSingle() : 0f; }
+
+		static object Value(JsonElement v, Type type, List<Action<GameObject>> refs)
+		{
+			if (v.ValueKind == JsonValueKind.Null) return null;
+			if (type == typeof(string)) return v.GetString();
+			if (type == typeof(bool)) return v.GetBoolean();
+			if (type.IsEnum) return v.ValueKind == JsonValueKind.String ? Enum.Parse(type, v.GetString()) : Enum.ToObject(type, v.GetInt64());
+			if (type.IsPrimitive) return Convert.ChangeType(v.GetDouble(), type, CultureInfo.InvariantCulture);
+			if (type == typeof(Vector2)) return new Vector2(F(v, 0), F(v, 1));
+			if (type == typeof(Vector3)) return new Vector3(F(v, 0), F(v, 1), F(v, 2));
+			if (type == typeof(Vector4)) return new Vector4(F(v, 0), F(v, 1), F(v, 2), F(v, 3));
+			if (type == typeof(Quaternion)) return new Quaternion(F(v, 0), F(v, 1), F(v, 2), F(v, 3));
+			if (type == typeof(Rect)) return new Rect(F(v, 0), F(v, 1), F(v, 2), F(v, 3));
+			if (type == typeof(Color)) return new Color(F(v, 0), F(v, 1), F(v, 2), v.GetArrayLength() > 3 ? F(v, 3) : 1f);
+			if (type == typeof(Color32)) return (Color32)new Color(F(v, 0) / 255f, F(v, 1) / 255f, F(v, 2) / 255f, v.GetArrayLength() > 3 ? F(v, 3) / 255f : 1f);
+			if (typeof(Object).IsAssignableFrom(type)) return Resources.Load(v.GetProperty("asset").GetString(), type);
+			if (type.IsArray)
+			{
+				var items = v.EnumerateArray().Select(e => Value(e, type.GetElementType(), refs)).ToArray();
+				var a = Array.CreateInstance(type.GetElementType(), items.Length);
+				for (int i = 0; i < items.Length; i++) a.SetValue(items[i], i);
+				return a;
+			}
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
+			{
+				var list = (IList)Activator.CreateInstance(type);
+				foreach (var e in v.EnumerateArray()) list.Add(Value(e, type.GetGenericArguments()[0], refs));
+				return list;
+			}
+			var obj = Activator.CreateInstance(type, true);
+			Serializer.ApplyDefaults(obj);
+			SetFields(obj, v, refs);
+			return obj;
+		}
+	}
+}
