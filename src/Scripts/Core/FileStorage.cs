@@ -199,7 +199,7 @@ namespace BravelandOnline.Core
 
             public ReadResult(JsonReader reader)
             {
-                this.Data = (object) reader;
+                this.Data = reader;
                 this.IsCompleted = true;
                 this.IsSuccess = reader != null;
             }

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using BravelandOnline.Core;
 using RalteNex;
+using LitJson;
 
 namespace BravelandOnline {
 public abstract class CraftingResource

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using BravelandOnline;
 using BravelandOnline.Core;
+using LitJson;
 
 public class ComplexBundleSpell : ComplexBundleType
 {

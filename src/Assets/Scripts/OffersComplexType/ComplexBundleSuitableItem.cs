@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using BravelandOnline;
 using BravelandOnline.Core;
 using UnityEngine;
+using LitJson;
 
 public class ComplexBundleSuitableItem : ComplexBundleType
 {

@@ -5,6 +5,7 @@ using BravelandOnline;
 using BravelandOnline.Core;
 using RalteNex;
 using Object = UnityEngine.Object;
+using LitJson;
 
 public class BossSelectionPopup : Popup {
     private const int EASY_MIN_LEVEL = 5;

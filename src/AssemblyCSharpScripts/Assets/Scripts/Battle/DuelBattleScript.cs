@@ -3,6 +3,7 @@ using BravelandOnline.Core;
 using BravelandOnline.Core.Protocol;
 using RalteNex;
 using UnityEngine;
+using LitJson;
 
 namespace BravelandOnline
 {
