@@ -245,7 +245,7 @@ public class ActionButton : PPSpriteButton
 			{
 				Time.timeScale = GlobalSingleton<Player>.current.cache.vars.remoteSpeedModeFactor;
 			}
-			PlatformConfiguration.current.SetFps(PlatformConfigurationFps.Units60);
+			PlatformConfiguration.current.SetFps(PlatformConfigurationFps.FPS_60);
 			yield return null;
 			accent.Play();
 			while (accent.IsAlive())
@@ -256,7 +256,7 @@ public class ActionButton : PPSpriteButton
 			if (!SingletonBehaviour<BattleScene>.current.ui.speedButton.isSelected)
 			{
 				Time.timeScale = 1.0f;
-				PlatformConfiguration.current.SetFps(PlatformConfigurationFps.Automatic);
+				PlatformConfiguration.current.SetFps(PlatformConfigurationFps.DEFAULT);
 			}
 		}
 	}

@@ -43,8 +43,8 @@ public class Activatable : Placeable
 		helpButton = helpGo.GetComponent<PPButtonBase>();
 		helpButton.Tap = (b) =>
 			{
-				var description = PPTech.Localization.GetMessage("Placeables." + helpId + ".Title");
-				var details = PPTech.Localization.GetMessage("Placeables." + helpId + ".Description");
+				var description = RalteNex.Localization.GetMessage("Placeables." + helpId + ".Title");
+				var details = RalteNex.Localization.GetMessage("Placeables." + helpId + ".Description");
 
 				var info = (InfoPopup)Popup.Spawn(popupPrototype);
 				info.title = description;

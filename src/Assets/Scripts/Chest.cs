@@ -2,7 +2,7 @@ using FixMath.NET;
 using LitJson;
 using System.Collections;
 using UnityEngine;
-using Utility = PPTech.Utilities;
+using Utility = RalteNex.Utilities;
 
 public class Chest : Activatable
 {

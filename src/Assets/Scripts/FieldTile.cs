@@ -165,7 +165,7 @@ public class FieldTile : MonoBehaviour
         }
     }
 
-    public PPTech.IntVector2 index
+    public RalteNex.IntVector2 index
     {
         get { return new IntVector2(tileX, tileY); }
     }

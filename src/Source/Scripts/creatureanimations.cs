@@ -2,7 +2,6 @@ using System.Collections;
 using UnityEngine;
 
 using RalteNex;
-using Easing;
 using System;
 
 public class EnumeratorAnimation : PooledObject<EnumeratorAnimation, IEnumerator>, IAnimation, IEnumerator

@@ -1,6 +1,6 @@
 using System.Collections;
 using PPTech;
-using Localization = PPTech.Localization;
+using Localization = RalteNex.Localization;
 
 public class ComicsScreenFinal : ComicsScreen
 {

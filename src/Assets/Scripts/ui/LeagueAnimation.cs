@@ -37,8 +37,8 @@ namespace BravelandOnline
             _background.backgroundSize = new Vector2(width, _background.backgroundSize.y);
 
             var league2 = Mathf.Clamp(league, 0, Tables.Leagues.Length - 1);
-            _title.text = string.Format(PPTech.Localization.GetMessage("Duels2Popup.League"), Tables.Leagues[league2].GetLocalizedTitle());
-            _description.text = string.Format(PPTech.Localization.GetMessage("LeagueAnimation.Arena"), league2 + 1);
+            _title.text = string.Format(RalteNex.Localization.GetMessage("Duels2Popup.League"), Tables.Leagues[league2].GetLocalizedTitle());
+            _description.text = string.Format(RalteNex.Localization.GetMessage("LeagueAnimation.Arena"), league2 + 1);
         }
     }
 }

@@ -45,7 +45,7 @@ public class ActionTargetedBarbarian : TargetedCreatureAction
 
         if (this.damage.maxValue > 0)
         {
-            PPTech.IntVector2 idx = target.index;
+            RalteNex.IntVector2 idx = target.index;
             for (int i = 0; i < this.count; i++)
             {
                 idx += Utilities.Directions[this._direction];

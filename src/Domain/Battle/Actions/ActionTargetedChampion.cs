@@ -14,14 +14,14 @@ public class ActionTargetedChampion : ActionTargetedBarbarian
 
     public override DamageInput GetDamageInput(FieldTile target)
     {
-        this.distance = BattleScene.current.GetDistance(this.owner.tile.index, new PPTech.IntVector2(target.tileX, target.tileY));
+        this.distance = BattleScene.current.GetDistance(this.owner.tile.index, new RalteNex.IntVector2(target.tileX, target.tileY));
 
         return this.damage.CreateDamageInput(FixMath.NET.Fix64.One + ((FixMath.NET.Fix64)this.distance - FixMath.NET.Fix64.One) * Utilities.ToFix64(this.increasedDamage));
     }
 
     protected override void ProcessTarget(ref FieldTile target)
     {
-        this.distance = BattleScene.current.GetDistance(this.owner.tile.index, new PPTech.IntVector2(target.tileX, target.tileY));
+        this.distance = BattleScene.current.GetDistance(this.owner.tile.index, new RalteNex.IntVector2(target.tileX, target.tileY));
 
         this._shouldStop = this.TryGetStoppableTile(ref target);
 
@@ -44,7 +44,7 @@ public class ActionTargetedChampion : ActionTargetedBarbarian
 
     bool TryGetStoppableTile(ref FieldTile target)
     {
-        var dist = BattleScene.current.GetDistance(this.owner.tile.index, new PPTech.IntVector2(target.tileX, target.tileY));
+        var dist = BattleScene.current.GetDistance(this.owner.tile.index, new RalteNex.IntVector2(target.tileX, target.tileY));
 
         var dir = this.GetDirection(target);
 
@@ -85,7 +85,7 @@ public class ActionTargetedChampion : ActionTargetedBarbarian
 
         if (!this._shouldStop && this.damage.maxValue > 0)
         {
-            PPTech.IntVector2 idx = target.index;
+            RalteNex.IntVector2 idx = target.index;
 
             for (int i = 0; i < this.count; i++)
             {

@@ -40,7 +40,7 @@ public abstract class ActionTargetedSpawnBase : TargetedCreatureAction, IAnimati
             FieldTile[,] tiles = BattleScene.current.field.tiles;
             while (map.queue.Count > 0)
             {
-                PPTech.IntVector2 i = map.queue.Dequeue();
+                RalteNex.IntVector2 i = map.queue.Dequeue();
                 FieldTile tile2 = tiles[i.x, i.y];
                 foreach (FieldTile tile3 in tile2)
                     if (!map.map[tile3.tileX, tile3.tileY].marked &&

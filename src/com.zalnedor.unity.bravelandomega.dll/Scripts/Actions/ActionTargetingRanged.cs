@@ -82,7 +82,7 @@ public class ActionTargetingRanged : ActionTargetingBase
 
 		if (_inProximity && proximity == ActionRangedProximity.Melee)
 		{
-			var dir = new PPTech.IntVector2(target.tileX - owner.tile.tileX, target.tileY - owner.tile.tileY);
+			var dir = new RalteNex.IntVector2(target.tileX - owner.tile.tileX, target.tileY - owner.tile.tileY);
 			bool proximityTarget = false;
 			for (int i = 0; i < 6; ++i)
 				if (dir == Utilities.Directions[i])
@@ -171,7 +171,7 @@ public class ActionTargetingRanged : ActionTargetingBase
 
 		info.map[field.tileX, field.tileY].marked = true;
 		info.map[field.tileX, field.tileY].value = 0;
-		info.queue.Enqueue(new PPTech.IntVector2(field.tileX, field.tileY));
+		info.queue.Enqueue(new RalteNex.IntVector2(field.tileX, field.tileY));
 		while (info.queue.Count > 0)
 		{
 			var index = info.queue.Dequeue();
@@ -217,7 +217,7 @@ public class ActionTargetingRanged : ActionTargetingBase
 		{
 			info.map[tile.tileX, tile.tileY].value = -2;
 			if (rangeMin > 1 || range >= 1)
-				info.queue.Enqueue(new PPTech.IntVector2(tile.tileX, tile.tileY));
+				info.queue.Enqueue(new RalteNex.IntVector2(tile.tileX, tile.tileY));
 
 			while (info.queue.Count > 0)
 			{
@@ -247,7 +247,7 @@ public class ActionTargetingRanged : ActionTargetingBase
 				if (source.isDead || source.player == owner.player)
 					continue;
 
-				var pos = new PPTech.IntVector2(source.tile.tileX, source.tile.tileY);
+				var pos = new RalteNex.IntVector2(source.tile.tileX, source.tile.tileY);
 				for (int i = 0; i < 6; ++i)
 				{
 					var npos = pos + Utilities.Directions[i];
@@ -276,7 +276,7 @@ public class ActionTargetingRanged : ActionTargetingBase
 
 			info.map[field.tileX, field.tileY].marked = true;
 			info.map[field.tileX, field.tileY].value = 0;
-			info.queue.Enqueue(new PPTech.IntVector2(field.tileX, field.tileY));
+			info.queue.Enqueue(new RalteNex.IntVector2(field.tileX, field.tileY));
 
 			while (result == -1 && info.queue.Count > 0)
 			{

@@ -69,8 +69,8 @@ public class FreezeEffect : CreatureStackEffectBuilder {
                 iconBundle = builder.iconBundle,
                 iconSprite = builder.iconSprite,
                 iconScale = builder.iconScale,
-                title = PPTech.Localization.GetMessage("Effects." + builder.className.IfEmpty(FreezeEffect.Id) + ".Title"),
-                text = PPTech.Localization.GetMessage("Effects." + builder.className.IfEmpty(FreezeEffect.Id) + ".Description")
+                title = RalteNex.Localization.GetMessage("Effects." + builder.className.IfEmpty(FreezeEffect.Id) + ".Title"),
+                text = RalteNex.Localization.GetMessage("Effects." + builder.className.IfEmpty(FreezeEffect.Id) + ".Description")
             };
         }
 

@@ -68,7 +68,7 @@ namespace BravelandOnline.Core
 
 		public override string GetAdjective ()
 		{
-			return PPTech.Localization.GetMessage("ChestPrison.Prison");
+			return RalteNex.Localization.GetMessage("ChestPrison.Prison");
 		}
 
 		public List<ChestResult> Consume()

@@ -104,7 +104,7 @@ namespace BravelandOnline.Core
 
         public static string GetTitle(KeyValuePair<string, int> type)
         {
-            return string.Format(PPTech.Localization.GetMessage("ChestRandom.Title"), type.Value);
+            return string.Format(RalteNex.Localization.GetMessage("ChestRandom.Title"), type.Value);
         }
 
         public override string id
@@ -114,7 +114,7 @@ namespace BravelandOnline.Core
 
 		public override string GetAdjective ()
 		{
-			return PPTech.Localization.GetMessage("ChestRandom.Random");
+			return RalteNex.Localization.GetMessage("ChestRandom.Random");
 		}
 
         public List<ChestResult> ConsumeUnconditionallyOld(int countSlots, JObject extraLog)
@@ -210,7 +210,7 @@ namespace BravelandOnline.Core
         public IEnumerator GenerateRemoteChestResult(int countSlots, GameCost cost, ValueRef<bool> flag, int offerId )
         {
             if (flag != null) { flag.Value = false; }
-            LoadingPopup loader = LoadingPopup.Create(PPTech.Localization.GetMessage("Common.Loading"), 0.0f, 1.0f);
+            LoadingPopup loader = LoadingPopup.Create(RalteNex.Localization.GetMessage("Common.Loading"), 0.0f, 1.0f);
 
             ChestType type;
             switch (countSlots)
@@ -233,11 +233,11 @@ namespace BravelandOnline.Core
                 {
                     if (r.error.CheckOffline())
                     {
-                        AlertPopup.Create(PPTech.Localization.GetMessage("UnitRefill.NoConnection"));
+                        AlertPopup.Create(RalteNex.Localization.GetMessage("UnitRefill.NoConnection"));
                     }
                     else
                     {
-                        AlertPopup.Create(PPTech.Localization.GetMessage("HeroItemsEnchantPopupButton.OperationError"));
+                        AlertPopup.Create(RalteNex.Localization.GetMessage("HeroItemsEnchantPopupButton.OperationError"));
                     }
                    
                     loader.Close();

@@ -72,7 +72,7 @@ namespace BravelandOnline.Core
 		
 		public override void ConfigureBottomText(PPTextMesh text)
 		{
-			text.text = string.Format(PPTech.Localization.GetMessage("ChestResult.Exp"), CommonUI.current.goldColor.ToHex());
+			text.text = string.Format(RalteNex.Localization.GetMessage("ChestResult.Exp"), CommonUI.current.goldColor.ToHex());
 		}
 	}
 	
@@ -119,7 +119,7 @@ namespace BravelandOnline.Core
 		
 		public override void ConfigureBottomText(PPTextMesh text)
 		{
-			text.text = string.Format(PPTech.Localization.GetMessage("ChestResult.Gold"), CommonUI.current.goldColor.ToHex());
+			text.text = string.Format(RalteNex.Localization.GetMessage("ChestResult.Gold"), CommonUI.current.goldColor.ToHex());
 		}
 	}
 	
@@ -172,7 +172,7 @@ namespace BravelandOnline.Core
 		
 		public override void ConfigureBottomText(PPTextMesh text)
 		{
-			text.text = string.Format(PPTech.Localization.GetMessage("ChestResult.Diamonds"), CommonUI.current.diamondsColor.ToHex());
+			text.text = string.Format(RalteNex.Localization.GetMessage("ChestResult.Diamonds"), CommonUI.current.diamondsColor.ToHex());
 		}
 	}
 }

@@ -1,0 +1,71 @@
+using System;
+using UnityEngine;
+
+namespace RalteNex
+{
+	/// <summary>
+	/// Extension methods of the framework: colors, rotations, reference counting.
+	/// </summary>
+	public static partial class Extensions
+	{
+		/// <summary>"RRGGBB", as rich text's &lt;color=#...&gt; takes it.</summary>
+		public static string ToHex(this Color color)
+		{
+			return string.Format("{0:X2}{1:X2}{2:X2}", ToByte(color.r), ToByte(color.g), ToByte(color.b));
+		}
+
+		static int ToByte(float channel)
+		{
+			return Mathf.Clamp(Mathf.RoundToInt(channel * 255f), 0, 255);
+		}
+
+		/// <summary>The rotation about the view axis that turns the right axis along the vector's x and y.</summary>
+		public static Quaternion RotationRightV2(this Vector3 direction)
+		{
+			return Quaternion.AngleAxis((float)(Math.Atan2(direction.y, direction.x) * 180.0 / Math.PI), Vector3.forward);
+		}
+
+		/// <summary>The shortest rotation that turns the right axis along the vector (about the view axis when
+		/// the vector points left).</summary>
+		public static Quaternion RotationRight(this Vector3 direction)
+		{
+			double length = Math.Sqrt(direction.x * direction.x + direction.y * direction.y + direction.z * direction.z);
+			if (length == 0)
+			{
+				return Quaternion.identity;
+			}
+			// axis = right x direction
+			double ay = -direction.z / length, az = direction.y / length;
+			double sin = Math.Sqrt(ay * ay + az * az);
+			double angle = Math.Atan2(sin, direction.x / length) * 180.0 / Math.PI;
+			var axis = sin > 1e-9 ? new Vector3(0f, (float)(ay / sin), (float)(az / sin)) : Vector3.forward;
+			return Quaternion.AngleAxis((float)angle, axis);
+		}
+
+		/// <summary>negative, zero or positive after the value's sign.</summary>
+		public static T Sign<T>(this int value, T negative, T zero, T positive)
+		{
+			return value < 0 ? negative : value > 0 ? positive : zero;
+		}
+
+		/// <summary>Releases the object if it is reference counted.</summary>
+		public static void Release(this object obj)
+		{
+			var counted = obj as IRefCountObject;
+			if (counted != null)
+			{
+				counted.Release();
+			}
+		}
+
+		/// <summary>Releases the object at the end of the frame: whoever wants to keep it retains it meanwhile.</summary>
+		public static T AutoRelease<T>(this T obj) where T : class, IRefCountObject
+		{
+			if (obj != null)
+			{
+				AutoReleasePool.current.Add(obj);
+			}
+			return obj;
+		}
+	}
+}
