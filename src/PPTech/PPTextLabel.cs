@@ -1,0 +1,4 @@
+// A text label of the battle and offer indicators.
+public class PPTextLabel : PPTextMesh
+{
+}

@@ -1,0 +1,75 @@
+using System.Text.RegularExpressions;
+using UnityEngine;
+
+// A text label over the engine's TextMesh: its text, and its colour with the nested opacity
+// applied to the alpha the mesh shows.
+public class PPTextMesh : PPOpaqueBehaviour
+{
+	// Advance of an average character, in units of the font size.
+	const float CharacterAdvance = 0.5f;
+	const int DefaultFontSize = 13;
+
+	TextMesh _textMesh;
+	Color? _color;
+	Vector3? _baseScale;
+
+	public TextMesh textMesh
+	{
+		get
+		{
+			if (!_textMesh)
+				_textMesh = GetComponent<TextMesh>();
+			if (!_textMesh)
+				_textMesh = gameObject.AddComponent<TextMesh>();
+			return _textMesh;
+		}
+	}
+
+	public string text { get { return textMesh.text; } set { textMesh.text = value; } }
+
+	public Color color
+	{
+		get { return (_color ?? (_color = textMesh.color)).Value; }
+		set { _color = value; Apply(); }
+	}
+
+	// The width the text takes at the label's own scale: its longest line, rich-text tags left out.
+	public float width
+	{
+		get
+		{
+			int longest = 0;
+			foreach (var line in Regex.Replace(text ?? string.Empty, "<[^>]*>", string.Empty).Split('\n'))
+				longest = Mathf.Max(longest, line.Length);
+			int size = textMesh.fontSize > 0 ? textMesh.fontSize : DefaultFontSize;
+			return longest * size * CharacterAdvance * textMesh.characterSize;
+		}
+	}
+
+	void Start()
+	{
+		Apply();
+	}
+
+	// Narrows the label (its x scale) so that the text is no wider than maxWidth.
+	public void ScaleTextWidth(float maxWidth)
+	{
+		var scale = (_baseScale ?? (_baseScale = transform.localScale)).Value;
+		float w = width * Mathf.Abs(scale.x);
+		if (w > maxWidth && w > 0f)
+			scale.x *= maxWidth / w;
+		transform.localScale = scale;
+	}
+
+	protected override void OnOpacityChanged()
+	{
+		Apply();
+	}
+
+	void Apply()
+	{
+		var c = color;
+		c.a *= effectiveOpacity;
+		textMesh.color = c;
+	}
+}
