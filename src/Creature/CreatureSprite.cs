@@ -41,7 +41,7 @@ public class CreatureSprite : Creature
         sprite.Fps(fps);
     }
 
-    public override PP.IAnimation GetAnimation()
+    public override IAnimation GetAnimation()
     {
         return RaldeVik.SpriteAnimation.Acquire(sprite).AutoRelease();
     }

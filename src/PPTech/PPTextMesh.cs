@@ -5,7 +5,7 @@ using UnityEngine;
 // applied to the alpha the mesh shows.
 public class PPTextMesh : PPOpaqueBehaviour
 {
-	// Advance of an average character, in units of the font size.
+	// Advance of an average character, in units of the line height (a tenth of the font size).
 	const float CharacterAdvance = 0.5f;
 	const int DefaultFontSize = 13;
 
@@ -42,7 +42,7 @@ public class PPTextMesh : PPOpaqueBehaviour
 			foreach (var line in Regex.Replace(text ?? string.Empty, "<[^>]*>", string.Empty).Split('\n'))
 				longest = Mathf.Max(longest, line.Length);
 			int size = textMesh.fontSize > 0 ? textMesh.fontSize : DefaultFontSize;
-			return longest * size * CharacterAdvance * textMesh.characterSize;
+			return longest * size / 10f * CharacterAdvance * textMesh.characterSize;
 		}
 	}
 

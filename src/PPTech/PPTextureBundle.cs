@@ -1,3 +1,4 @@
+using RalteNex;
 using UnityEngine;
 
 namespace PPTech

@@ -1,3 +1,4 @@
+using RalteNex;
 using System.Collections.Generic;
 using PPTech;
 using UnityEngine;

@@ -273,7 +273,7 @@ public class HeroPopup : Popup {
             if (_tooltip) {
                 var touches = touchLayer.Touches;
                 for (var i = 0; i < touches.Count; ++i) {
-                    if (touches[i].State == PPTouchState.Began) {
+                    if (touches[i].State == PPTouchState.Begin) {
                         _tooltip.Close();
                         _tooltip = null;
                         break;

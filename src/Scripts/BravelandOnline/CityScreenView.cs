@@ -46,12 +46,12 @@ namespace BravelandOnline
 			PPInputManager.current.RefreshTouches();
 			if (_currentTouch != null)
 			{
-				if (_currentTouch.State == PPTouchState.Released || _currentTouch.State == PPTouchState.Canceled)
+				if (_currentTouch.State == PPTouchState.End || _currentTouch.State == PPTouchState.Cancel)
 				{
 					_currentTouch.Release();
 					_currentTouch = null;
 				}
-				else if (_currentTouch.State == PPTouchState.Moved)
+				else if (_currentTouch.State == PPTouchState.Move)
 				{
 					if (!_currentTouch.IsExclusive)
 					{
@@ -75,7 +75,7 @@ namespace BravelandOnline
 			{
 				foreach (var touch in _touchLayer.Touches)
 				{
-					if (touch.State == PPTouchState.Pressed)
+					if (touch.State == PPTouchState.Begin)
 					{
 						_currentTouch = touch.Retain();
 						_previousScreenPos = touch.ScreenPosition;

@@ -1,5 +1,4 @@
 using BravelandOnline.Core;
-using PPGame;
 using PPTech;
 using UnityEngine;
 

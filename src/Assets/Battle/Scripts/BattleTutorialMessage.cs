@@ -99,7 +99,7 @@ public class BattleTutorialMessage : MonoBehaviour
 					var layer = list[i];
 					for (var j = layer.Touches.Count - 1; j >= 0; j--) {
 						var touch = layer.Touches[j];
-						if (touch.State == PPTouchState.Began) {
+						if (touch.State == PPTouchState.Begin) {
 							touch.Cancel();
 							_timeLeft = 0;
 							done = false;

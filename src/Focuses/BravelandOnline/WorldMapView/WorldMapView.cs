@@ -109,11 +109,11 @@ namespace BravelandOnline
 			GlobalSingleton<PPInputManager>.current.RefreshTouches();
 			
 			if (_currentTouch != null) {
-				if(!_map.mapViewEnabled || _currentTouch.State == PPTouchState.Dead || _currentTouch.State == PPTouchState.Fail) {
+				if(!_map.mapViewEnabled || _currentTouch.State == PPTouchState.End || _currentTouch.State == PPTouchState.Cancel) {
 					_currentTouch.Release();
 					_currentTouch = null;
 				}
-				else if(_currentTouch.State == PPTouchState.Active) {
+				else if(_currentTouch.State == PPTouchState.Move) {
 					if(!_currentTouch.IsExclusive && (_currentTouch.ScreenPosition - _currentTouch.ScreenOrigin).sqrMagnitude >= 1024f) {
 						_currentTouch.UpgradeToExclusive();
 					}
@@ -126,7 +126,7 @@ namespace BravelandOnline
 			
 			if (_map.mapViewEnabled && _currentTouch == null) {
 				foreach (PPTouchInfo info in _touchLayer.Touches) {
-					if (info.State == PPTouchState.Ready) {
+					if (info.State == PPTouchState.Begin) {
 						_currentTouch = info.Retain();
 						_move = false;
 						_previousScreenPos = info.ScreenPosition;

@@ -2,7 +2,6 @@ namespace BravelandOnline
 {
     using System.Collections.Generic;
     using LitJson;
-    using PPCore;
     using PPTech;
     using UnityEngine;
 

@@ -2,7 +2,6 @@ namespace BravelandOnline
 {
     using System.Collections;
     using LitJson;
-    using PPCore;
     using PPTech;
     using UnityEngine;
 

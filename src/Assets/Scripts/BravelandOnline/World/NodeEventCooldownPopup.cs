@@ -4,7 +4,6 @@ namespace BravelandOnline
     using System.Collections;
     using BravelandOnline.Core;
     using LitJson;
-    using PPCore;
     using PPTech;
     using UnityEngine;
 

@@ -3,7 +3,6 @@ namespace BravelandOnline
     using System.Collections;
     using System.Collections.Generic;
     using LitJson;
-    using PPCore;
     using PPTech;
 
     /// <summary>

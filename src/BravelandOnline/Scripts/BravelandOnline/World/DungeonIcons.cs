@@ -1,7 +1,6 @@
 namespace BravelandOnline
 {
     using System.Collections;
-    using PPCore;
     using PPTech;
     using UnityEngine;
 

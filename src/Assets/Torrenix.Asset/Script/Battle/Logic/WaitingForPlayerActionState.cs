@@ -258,7 +258,7 @@ public class WaitingForPlayerActionState : BattleStateBase {
                 }
             }
         }
-        if (_infoTouch == null && touch != null && touch.State == PPTouchState.Start) {
+        if (_infoTouch == null && touch != null && touch.State == PPTouchState.Begin) {
             List<CreatureStack> stacks = scene.aliveCreatures;
             for (int i = stacks.Count - 1; i >= 0; i--) {
                 CreatureStack stack = stacks[i];
@@ -477,7 +477,7 @@ public class WaitingForPlayerActionState : BattleStateBase {
             ReadOnlyCollection<PPTouchInfo> tt = scene.touchLayer.Touches;
             for (int i = tt.Count - 1; i >= 0; i--) {
                 PPTouchInfo touch = tt[i];
-                if (touch.State != PPTouchState.Start)
+                if (touch.State != PPTouchState.Begin)
                     continue;
                 FieldTile tile = scene.field.GetTileAtPosition(touch.Position);
                 touchedTile = tile;
