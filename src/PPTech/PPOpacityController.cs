@@ -8,6 +8,21 @@ public class PPOpacityController : PPOpaqueBehaviour
 	protected bool _started;
 	protected List<IPPOpacityControllable> _controllables = new List<IPPOpacityControllable>();
 
+	// What is registered here; setting it replaces all of them.
+	public IPPOpacityControllable[] controllables
+	{
+		get { return _controllables.ToArray(); }
+		set
+		{
+			_controllables.Clear();
+			foreach (var controllable in value)
+			{
+				if (controllable != null)
+					Register(controllable);
+			}
+		}
+	}
+
 	public virtual void Start()
 	{
 		_started = true;

@@ -1,4 +1,5 @@
 using System.Text.RegularExpressions;
+using RalteNex;
 using UnityEngine;
 
 // A text label over the engine's TextMesh: its text, and its colour with the nested opacity
@@ -49,6 +50,13 @@ public class PPTextMesh : PPOpaqueBehaviour
 	void Start()
 	{
 		Apply();
+	}
+
+	// Shows the localized string of the key, wrapped at `wrap` characters when above zero.
+	public void SetLocalizedText(string key, int wrap = 0, bool rich = true)
+	{
+		var message = Localization.GetMessage(key);
+		text = wrap <= 0 ? message : rich ? message.WrapRich(wrap) : message.Wrap(wrap);
 	}
 
 	// Narrows the label (its x scale) so that the text is no wider than maxWidth.
