@@ -1,0 +1,376 @@
+// Game server stand-in: players by session token, their saves, reserved exchange operations, names,
+// e-mail accounts, payments and offers.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+
+namespace GameServer
+{
+    class Account
+    {
+        public int Id;
+        public string Session, Name, Email, Password;
+        public int Registration, Rating, Prestige, ClanId, Role, Donated;
+        public DateTime RegisteredUtc, NewGameUtc, LastSeenUtc, LastSaveUtc, RaidbossAvailableUtc, AskAvailableUtc;
+        public JsonObject Save;
+        public JsonObject Extra = new JsonObject();
+        public readonly List<JsonObject> Reserved = new List<JsonObject>();
+        public readonly JsonArray Parcels = new JsonArray();
+        public readonly JsonArray Defenses = new JsonArray();
+        public readonly HashSet<int> ArmedOffers = new HashSet<int>();
+    }
+
+    public partial class Server
+    {
+        // Registration types as the game's RegisterType numbers them.
+        const int Guest = 1, EmailRegistration = 2;
+
+        const int ResourceSend = 1, ResourceReceive = 2, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
+
+        readonly Dictionary<string, Account> _sessions = new Dictionary<string, Account>();
+        readonly List<Account> _accounts = new List<Account>();
+        readonly Random _random = new Random();
+        int _orders;
+
+        void AddAccountHandlers()
+        {
+            Open("config", r => Config("client").AsObject());
+            Open("login", r => Login(r.Account = FindBySession(r.Get("session")) ?? NewAccount()));
+            Open("continue", r =>
+            {
+                var account = FindBySession(r.Get("session"));
+                if (account == null)
+                    throw new Failure("not_authenticated");
+                r.Account = account;
+                return Login(account);
+            });
+            Open("email.login", r =>
+            {
+                var account = _accounts.FirstOrDefault(a => a.Email != null && a.Email.Equals(r.Get("email"), StringComparison.OrdinalIgnoreCase));
+                if (account == null)
+                    throw new Failure("invalid_credentials");
+                if (account.Password != r.Get("password"))
+                    throw new Failure("invalid_password");
+                _sessions.Remove(account.Session);
+                account.Session = NewToken();
+                _sessions[account.Session] = account;
+                r.Account = account;
+                return Login(account);
+            });
+            Open("email.check", r =>
+            {
+                CheckRegistration(r.Get("name"), r.Get("email"), r.Get("password"), null);
+                return null;
+            });
+            Open("email.reset", r =>
+            {
+                if (!_accounts.Any(a => a.Email != null && a.Email.Equals(r.Get("email"), StringComparison.OrdinalIgnoreCase)))
+                    throw new Failure("invalid_credentials");
+                return null;
+            });
+            _handlers["email.register"] = r =>
+            {
+                if (r.Account.Registration == EmailRegistration)
+                    throw new Failure("already_registered");
+                CheckRegistration(r.Get("name"), r.Get("email"), r.Get("password"), r.Account);
+                r.Account.Name = r.Get("name").Trim();
+                r.Account.Email = r.Get("email").Trim();
+                r.Account.Password = r.Get("password");
+                r.Account.Registration = EmailRegistration;
+                r.Account.RegisteredUtc = DateTime.UtcNow;
+                return new JsonObject { ["success"] = true };
+            };
+            _handlers["nickname"] = r =>
+            {
+                CheckName(r.Get("name"), r.Account, "name_exists");
+                r.Account.Name = r.Get("name").Trim();
+                return null;
+            };
+            _handlers["save"] = Store;
+            _handlers["exchange.reserve"] = Reserve;
+            _handlers["profile"] = r => Profile(Find(r.Int("id")));
+            _handlers["status"] = r => null;
+            _handlers["ping"] = r => null;
+            _handlers["item.enchantment"] = r =>
+            {
+                var result = new JsonObject();
+                foreach (var pair in _config["enchantment"].AsObject())
+                {
+                    var price = pair.Value;
+                    result[pair.Key] = new JsonObject
+                    {
+                        ["cost"] = new JsonObject { ["currency"] = pair.Key, ["value"] = (int)price["base"] + (int)price["step"] * r.Int("level") },
+                        ["chance"] = Math.Max(0.1, (double)price["chance"] - 0.1 * r.Int("level")),
+                        ["pricePerMinute"] = price["pricePerMinute"].DeepClone(),
+                        ["currentCooldown"] = 0,
+                    };
+                }
+                return result;
+            };
+            _handlers["offer.describe"] = r => Offer(r.Int("id"));
+            _handlers["offer.refresh"] = r => Offer(r.Int("id"));
+            _handlers["offer.arm"] = r =>
+            {
+                var id = r.Int("id");
+                Offer(id);
+                if (r.Bool("disarm"))
+                    r.Account.ArmedOffers.Remove(id);
+                else if (!r.Account.ArmedOffers.Add(id))
+                    throw new Failure("already_accepted");
+                return new JsonObject { ["success"] = true };
+            };
+            _handlers["offer.items"] = r =>
+            {
+                var items = new JsonArray();
+                foreach (var id in r.Get("ids").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                    items.Add(Offer(int.Parse(id)));
+                return new JsonObject { ["items"] = items };
+            };
+        }
+
+        void Open(string action, Handler handler)
+        {
+            _handlers[action] = handler;
+            _open.Add(action);
+        }
+
+        Account FindBySession(string session)
+        {
+            Account account;
+            return session != null && _sessions.TryGetValue(session, out account) ? account : null;
+        }
+
+        Account Find(int id)
+        {
+            var account = _accounts.FirstOrDefault(a => a.Id == id);
+            if (account == null)
+                throw new Failure("not_found");
+            return account;
+        }
+
+        string NewToken()
+        {
+            var bytes = new byte[16];
+            _random.NextBytes(bytes);
+            return string.Concat(bytes.Select(b => b.ToString("x2")));
+        }
+
+        Account NewAccount()
+        {
+            var account = new Account
+            {
+                Id = _accounts.Count + 1,
+                Session = NewToken(),
+                Registration = Guest,
+                Rating = ConfigInt("startRating"),
+                NewGameUtc = DateTime.UtcNow,
+                RaidbossAvailableUtc = DateTime.UtcNow,
+                AskAvailableUtc = DateTime.UtcNow,
+            };
+            _accounts.Add(account);
+            _sessions[account.Session] = account;
+            return account;
+        }
+
+        JsonObject Login(Account account)
+        {
+            return new JsonObject
+            {
+                ["session"] = account.Session,
+                ["userId"] = account.Id,
+                ["save"] = account.Save == null ? null : account.Save.DeepClone(),
+                ["lastTimeSaveUtc"] = account.Save == null ? null : Time(account.LastSaveUtc),
+            };
+        }
+
+        JsonObject Status(Account account)
+        {
+            var clan = account.ClanId == 0 ? null : _clans[account.ClanId];
+            var status = new JsonObject
+            {
+                ["userId"] = account.Id.ToString(),
+                ["registration"] = account.Registration,
+                ["name"] = account.Name,
+                ["isRegistered"] = account.Registration == EmailRegistration,
+                ["rating"] = account.Rating,
+                ["newGameTime"] = Time(account.NewGameUtc),
+                ["clans"] = clan == null
+                    ? new JsonObject { ["id"] = 0, ["name"] = "", ["role"] = 0, ["permissions"] = 0 }
+                    : new JsonObject
+                    {
+                        ["id"] = clan.Id,
+                        ["name"] = clan.Name,
+                        ["locale"] = clan.Language,
+                        ["role"] = account.Role,
+                        ["permissions"] = Permissions(account.Role),
+                        ["stars"] = StarsOf(clan),
+                        ["rating"] = RatingOf(clan),
+                        ["maxSize"] = ConfigInt("clanMaxSize"),
+                        ["maxIdMessages"] = clan.Messages.Count == 0 ? 0 : clan.Messages[clan.Messages.Count - 1].Id,
+                    },
+                ["parcels"] = account.Parcels.DeepClone(),
+            };
+            if (account.RegisteredUtc != DateTime.MinValue)
+                status["registrationTime"] = Time(account.RegisteredUtc);
+            return status;
+        }
+
+        void CheckName(string name, Account self, string takenCode)
+        {
+            name = (name ?? "").Trim();
+            if (name.Length < ConfigInt("minNameLength") || !Regex.IsMatch(name, @"^[ \w]*$"))
+                throw new Failure("invalid_name", new JsonObject { ["minNameLength"] = ConfigInt("minNameLength") });
+            if (_accounts.Any(a => a != self && name.Equals(a.Name, StringComparison.OrdinalIgnoreCase)))
+                throw new Failure(takenCode);
+        }
+
+        void CheckRegistration(string name, string email, string password, Account self)
+        {
+            CheckName(name, self, "name_occupied");
+            email = (email ?? "").Trim();
+            if (email.Length == 0)
+                throw new Failure("email_required");
+            if (!Regex.IsMatch(email, @"^[^@\s]+@[^@\s]+\.[^@\s]+$"))
+                throw new Failure("invalid_email");
+            if (_accounts.Any(a => a != self && email.Equals(a.Email, StringComparison.OrdinalIgnoreCase)))
+                throw new Failure("email_in_use");
+            if ((password ?? "").Length < ConfigInt("minPasswordLength"))
+                throw new Failure("invalid_password", new JsonObject { ["minPasswordLength"] = ConfigInt("minPasswordLength") });
+        }
+
+        static bool SameOperation(JsonNode a, JsonNode b)
+        {
+            foreach (var key in new[] { "type", "timestamp", "serverId" })
+                if (!JsonNode.DeepEquals(a[key], b[key]))
+                    return false;
+            return true;
+        }
+
+        JsonObject Store(Request r)
+        {
+            var save = r.Json("save") as JsonObject;
+            if (save == null)
+                throw new Failure("invalid_input");
+            var account = r.Account;
+            var operations = (save["exchangeOperations"] as JsonArray ?? new JsonArray()).ToList();
+            var failed = new JsonArray();
+            foreach (var operation in operations.Where(o => !account.Reserved.Any(m => SameOperation(m, o))))
+            {
+                var failure = operation.DeepClone().AsObject();
+                failure["code"] = "not_reserved";
+                failed.Add(failure);
+            }
+            if (failed.Count > 0)
+                throw new Failure("exchange_failed", new JsonObject { ["failedOperations"] = failed });
+            var completed = new JsonArray();
+            foreach (var operation in operations)
+            {
+                var reserved = account.Reserved.First(o => SameOperation(o, operation));
+                account.Reserved.Remove(reserved);
+                completed.Add(reserved);
+            }
+            account.Save = save;
+            account.LastSaveUtc = DateTime.UtcNow;
+            var extra = r.Json("extra") as JsonObject;
+            if (extra != null)
+                account.Extra = extra;
+            var consumed = r.Json("consumedParcels") as JsonArray;
+            foreach (var id in consumed ?? new JsonArray())
+            {
+                var key = id is JsonObject ? id["id"] : id;
+                var parcel = account.Parcels.FirstOrDefault(p => JsonNode.DeepEquals(p["id"], key));
+                if (parcel != null)
+                    account.Parcels.Remove(parcel);
+            }
+            return new JsonObject { ["exchangeOperations"] = completed };
+        }
+
+        JsonObject Reserve(Request r)
+        {
+            var operation = r.Json("operation") as JsonObject;
+            if (operation == null || operation["type"] == null)
+                throw new Failure("invalid_input");
+            var account = r.Account;
+            var type = (int)operation["type"];
+            if (type == RaidbossCooldown)
+                account.RaidbossAvailableUtc = DateTime.UtcNow;
+            else if (type == ResourceSend || type == CreatureSend)
+                Donate(account, operation, type == ResourceSend ? "resourceAmount" : "amount");
+            else if (type == ResourceReceive || type == CreatureReceive)
+                Collect(account, operation, type == ResourceReceive ? "resourceAmount" : "amount");
+            if (account.Reserved.Any(o => SameOperation(o, operation)))
+                throw new Failure("already_reserved");
+            account.Reserved.Add(operation);
+            return new JsonObject { ["exchangeOperation"] = operation.DeepClone() };
+        }
+
+        JsonObject Profile(Account account)
+        {
+            var profile = account.Extra.DeepClone().AsObject();
+            profile["id"] = account.Id;
+            profile["name"] = account.Name;
+            profile["rating"] = account.Rating;
+            profile["clanName"] = account.ClanId == 0 ? null : _clans[account.ClanId].Name;
+            if (profile["level"] == null && account.Save != null)
+                profile["level"] = account.Save["level"] == null ? null : account.Save["level"].DeepClone();
+            return profile;
+        }
+
+        JsonObject Offer(int id)
+        {
+            var offer = _config["offers"][id.ToString()];
+            if (offer == null)
+                throw new Failure("not_available");
+            return offer.DeepClone().AsObject();
+        }
+
+        JsonObject Pay(Dictionary<string, string> form)
+        {
+            string value;
+            form.TryGetValue("action", out value);
+            var products = _config["products"].AsArray();
+            if (value == "prepare")
+            {
+                string session;
+                form.TryGetValue("session", out session);
+                var account = FindBySession(session);
+                if (account == null)
+                    return new JsonObject { ["error_code"] = "not_authenticated" };
+                var reply = new JsonObject
+                {
+                    ["error_code"] = "0",
+                    ["cache"] = 3600,
+                    ["billing"] = true,
+                    ["uid"] = account.Id.ToString(),
+                    ["items_count"] = products.Count,
+                };
+                for (var i = 0; i < products.Count; ++i)
+                    reply["item_" + i] = string.Join("|", (string)products[i]["id"], (string)products[i]["store"], (int)products[i]["diamonds"], (int)products[i]["bonus"]);
+                return reply;
+            }
+            if (value == "purchase")
+            {
+                string uid, product, purchase;
+                form.TryGetValue("uid", out uid);
+                form.TryGetValue("product", out product);
+                form.TryGetValue("purchase", out purchase);
+                int id;
+                var account = int.TryParse(uid, out id) ? _accounts.FirstOrDefault(a => a.Id == id) : null;
+                var bought = products.FirstOrDefault(p => (string)p["store"] == product);
+                if (account == null || bought == null || string.IsNullOrEmpty(purchase))
+                    return new JsonObject { ["success"] = false, ["finished"] = false, ["problem"] = 1 };
+                var order = "order-" + ++_orders;
+                account.Parcels.Add(new JsonObject
+                {
+                    ["id"] = _orders,
+                    ["orderId"] = order,
+                    ["items"] = new JsonArray(new JsonObject { ["type"] = 1, ["amount"] = (int)bought["diamonds"] + (int)bought["bonus"] }),
+                });
+                return new JsonObject { ["success"] = true, ["finished"] = true, ["order_id"] = order, ["problem"] = 0 };
+            }
+            return null;
+        }
+    }
+}

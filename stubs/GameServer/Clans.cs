@@ -1,0 +1,340 @@
+// Game server stand-in: clans with their members, roles and chat, resource and creature requests, the clan ladder.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
+
+namespace GameServer
+{
+    class Message
+    {
+        public long Id;
+        public int Type, Author;
+        public DateTime TimeUtc;
+        public JsonObject Data;
+    }
+
+    class Clan
+    {
+        public int Id, Entry, MinRating;
+        public string Name, Info, Language;
+        public readonly List<int> Members = new List<int>();
+        public readonly List<Message> Messages = new List<Message>();
+    }
+
+    public partial class Server
+    {
+        const int Candidate = 0, Leader = 1, Member = 2, Elder = 3, ViceLeader = 4;
+        const int TextMessage = 0, ResourceMessage = 2, DuelMessage = 3, RaidbossMessage = 4, CreatureMessage = 5;
+
+        // The ClanPermissions bit that lets a member promote, demote or kick one of each role.
+        static readonly Dictionary<int, int> PromoteBit = new Dictionary<int, int> { { Candidate, 1 << 2 }, { Member, 1 << 3 }, { Elder, 1 << 4 }, { ViceLeader, 1 << 5 } };
+        static readonly Dictionary<int, int> DemoteBit = new Dictionary<int, int> { { ViceLeader, 1 << 6 }, { Elder, 1 << 7 } };
+        static readonly Dictionary<int, int> KickBit = new Dictionary<int, int> { { Candidate, 1 << 8 }, { Member, 1 << 9 }, { Elder, 1 << 10 }, { ViceLeader, 1 << 11 } };
+        static readonly Dictionary<int, int> Promoted = new Dictionary<int, int> { { Candidate, Member }, { Member, Elder }, { Elder, ViceLeader }, { ViceLeader, Leader } };
+        static readonly Dictionary<int, int> Demoted = new Dictionary<int, int> { { ViceLeader, Elder }, { Elder, Member } };
+
+        readonly Dictionary<int, Clan> _clans = new Dictionary<int, Clan>();
+        long _messages;
+
+        IEnumerable<Account> MembersOf(Clan clan)
+        {
+            return clan.Members.Select(id => _accounts.First(a => a.Id == id));
+        }
+
+        int RatingOf(Clan clan)
+        {
+            return MembersOf(clan).Sum(a => a.Rating);
+        }
+
+        int StarsOf(Clan clan)
+        {
+            return MembersOf(clan).Sum(a => StarsOf(a));
+        }
+
+        int Permissions(int role)
+        {
+            return (int)_config["permissions"][role];
+        }
+
+        void AddClanHandlers()
+        {
+            _handlers["clan.list"] = r =>
+            {
+                var filter = r.Get("filter");
+                var clans = new JsonArray();
+                foreach (var clan in _clans.Values.Where(c => string.IsNullOrEmpty(filter) || c.Name.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0).Take(r.Int("count", 20)))
+                    clans.Add(new JsonObject { ["id"] = clan.Id, ["name"] = clan.Name, ["stars"] = StarsOf(clan), ["size"] = clan.Members.Count, ["minRating"] = clan.MinRating, ["type"] = clan.Entry });
+                return new JsonObject { ["clans"] = clans };
+            };
+            _handlers["clan.create"] = r =>
+            {
+                var name = (r.Get("name") ?? "").Trim();
+                if (r.Account.Registration != EmailRegistration)
+                    throw new Failure("not_registered");
+                if (r.Account.ClanId != 0)
+                    throw new Failure("already_in_clan");
+                if (name.Length < ConfigInt("minClanNameLength") || name.Length > ConfigInt("maxClanNameLength") || !Regex.IsMatch(name, @"^[ \w]*$"))
+                    throw new Failure("invalid_name");
+                if (_clans.Values.Any(c => c.Name.Equals(name, StringComparison.OrdinalIgnoreCase)))
+                    throw new Failure("name_exists");
+                var created = new Clan { Id = _clans.Count + 1, Name = name, Info = "", Language = r.Get("l") ?? "" };
+                _clans[created.Id] = created;
+                Enter(r.Account, created, Leader);
+                return new JsonObject { ["id"] = created.Id };
+            };
+            _handlers["clan.get"] = r =>
+            {
+                var clan = r.Int("id") == 0 ? OwnClan(r.Account) : FindClan(r.Int("id"));
+                var member = r.Account.ClanId == clan.Id;
+                var participants = new JsonArray();
+                foreach (var account in MembersOf(clan))
+                    participants.Add(new JsonObject
+                    {
+                        ["id"] = account.Id,
+                        ["name"] = account.Name,
+                        ["rating"] = account.Rating,
+                        ["stars"] = StarsOf(account),
+                        ["role"] = account.Role,
+                        ["isOnline"] = DateTime.UtcNow - account.LastSeenUtc < TimeSpan.FromMinutes(5),
+                        ["timeLapse"] = (int)(DateTime.UtcNow - account.LastSeenUtc).TotalSeconds,
+                    });
+                return new JsonObject
+                {
+                    ["id"] = clan.Id,
+                    ["name"] = clan.Name,
+                    ["info"] = clan.Info,
+                    ["minRating"] = clan.MinRating,
+                    ["entry"] = clan.Entry,
+                    ["rating"] = RatingOf(clan),
+                    ["stars"] = StarsOf(clan),
+                    ["language"] = clan.Language,
+                    ["permissions"] = member ? Permissions(r.Account.Role) : 0,
+                    ["countUnreadMessages"] = member ? clan.Messages.Count(m => m.Id > r.Long("lastMessageId")) : 0,
+                    ["participants"] = participants,
+                };
+            };
+            _handlers["clan.edit"] = r =>
+            {
+                var clan = FindClan(r.Int("id"));
+                if (r.Account.ClanId != clan.Id || (Permissions(r.Account.Role) & 2) == 0)
+                    throw new Failure("not_allowed");
+                if (r.Get("info") != null)
+                    clan.Info = r.Get("info");
+                if (r.Get("entry") != null)
+                    clan.Entry = r.Int("entry");
+                if (r.Get("minRating") != null)
+                    clan.MinRating = r.Int("minRating");
+                if (r.Get("language") != null)
+                    clan.Language = r.Get("language");
+                return null;
+            };
+            _handlers["clan.join"] = r =>
+            {
+                var clan = FindClan(r.Int("id"));
+                if (r.Account.ClanId != 0)
+                    throw new Failure("already_in_clan");
+                if (r.Account.Registration != EmailRegistration)
+                    throw new Failure("not_registered");
+                if (r.Account.Rating < clan.MinRating)
+                    throw new Failure("rating");
+                if (clan.Members.Count >= ConfigInt("clanMaxSize"))
+                    throw new Failure("max_players");
+                Enter(r.Account, clan, clan.Entry == 0 ? Member : Candidate);
+                return new JsonObject { ["timeCurrent"] = Time(DateTime.UtcNow), ["isFirstClan"] = true };
+            };
+            _handlers["clan.member"] = r =>
+            {
+                var clan = OwnClan(r.Account);
+                var target = _accounts.FirstOrDefault(a => a.Id == r.Int("id") && a.ClanId == clan.Id);
+                if (target == null)
+                    throw new Failure("not_found");
+                var action = r.Get("action");
+                var permissions = Permissions(r.Account.Role);
+                int bit;
+                if (action == "kick")
+                {
+                    if (target == r.Account && target.Role == Leader && clan.Members.Count > 1)
+                        throw new Failure("bad_state");
+                    if (target != r.Account && (!KickBit.TryGetValue(target.Role, out bit) || (permissions & bit) == 0))
+                        throw new Failure("not_allowed");
+                    clan.Members.Remove(target.Id);
+                    target.ClanId = 0;
+                    if (clan.Members.Count == 0)
+                        _clans.Remove(clan.Id);
+                }
+                else if (action == "promote" || action == "demote")
+                {
+                    var bits = action == "promote" ? PromoteBit : DemoteBit;
+                    if (target == r.Account || !bits.TryGetValue(target.Role, out bit) || (permissions & bit) == 0)
+                        throw new Failure("not_allowed");
+                    if (action == "promote" && target.Role == ViceLeader)
+                        r.Account.Role = ViceLeader;
+                    target.Role = action == "promote" ? Promoted[target.Role] : Demoted[target.Role];
+                }
+                else
+                    throw new Failure("unknown_action");
+                return null;
+            };
+            _handlers["clan.messages"] = r =>
+            {
+                var clan = OwnClan(r.Account);
+                var ids = new HashSet<long>((r.Json("ids") as JsonArray ?? new JsonArray()).Select(id => (long)id));
+                return Messages(r.Account, clan, clan.Messages.Where(m => m.Id > r.Long("fromId") || ids.Contains(m.Id)));
+            };
+            _handlers["clan.post"] = r =>
+            {
+                var clan = OwnClan(r.Account);
+                var text = r.Get("text");
+                if (string.IsNullOrWhiteSpace(text))
+                    throw new Failure("invalid_input");
+                Post(clan, r.Account, TextMessage, new JsonObject { ["body"] = text, ["role"] = r.Account.Role });
+                return Messages(r.Account, clan, clan.Messages.Where(m => m.Id > r.Long("maxId")));
+            };
+            _handlers["clan.request.items"] = r => new JsonObject { ["items"] = Config("requestItems"), ["donation"] = r.Account.Donated };
+            _handlers["clan.request.creatures"] = r => new JsonObject { ["data"] = Config("requestCreatures"), ["extra"] = new JsonObject() };
+            _handlers["clan.request.resource"] = r =>
+            {
+                var item = _config["requestItems"].AsArray().FirstOrDefault(i => (string)i["resId"] == r.Get("resourceId") || (string)i["id"] == r.Get("resourceId"));
+                if (item == null)
+                    throw new Failure("invalid_input");
+                return Ask(r.Account, ResourceMessage, (string)item["resId"], (int)item["amount"]);
+            };
+            _handlers["clan.request.creature"] = r => Ask(r.Account, CreatureMessage, r.Get("creature"), r.Int("cost"));
+            _handlers["clan.ladder"] = r =>
+            {
+                var ladder = new JsonArray();
+                foreach (var clan in _clans.Values.OrderByDescending(c => RatingOf(c)).Take(ConfigInt("ladderSize")))
+                    ladder.Add(new JsonObject { ["id"] = clan.Id, ["name"] = clan.Name, ["rating"] = RatingOf(clan), ["size"] = clan.Members.Count, ["stars"] = StarsOf(clan), ["locale"] = clan.Language });
+                return new JsonObject { ["isCluster"] = r.Bool("global"), ["maxCount"] = ConfigInt("ladderSize"), ["ladder"] = ladder };
+            };
+            _handlers["raidboss.check"] = r =>
+            {
+                var clan = FindClan(r.Int("clanId"));
+                var request = clan.Messages.LastOrDefault(m => m.Type == RaidbossMessage);
+                var posted = clan.Messages.LastOrDefault(m => m.Type == TextMessage || m.Type == ResourceMessage);
+                return new JsonObject
+                {
+                    ["lastRequest"] = request == null ? null : Time(request.TimeUtc),
+                    ["lastPostedTextMessageId"] = posted == null ? null : posted.Id.ToString(),
+                    ["lastPostedTextMessageType"] = posted == null ? null : posted.Type.ToString(),
+                };
+            };
+        }
+
+        Clan FindClan(int id)
+        {
+            Clan clan;
+            if (!_clans.TryGetValue(id, out clan))
+                throw new Failure("not_found");
+            return clan;
+        }
+
+        Clan OwnClan(Account account)
+        {
+            if (account.ClanId == 0)
+                throw new Failure("not_found");
+            return _clans[account.ClanId];
+        }
+
+        static int StarsOf(Account account)
+        {
+            var stars = account.Extra["stars"];
+            return stars == null ? 0 : (int)stars;
+        }
+
+        void Enter(Account account, Clan clan, int role)
+        {
+            clan.Members.Add(account.Id);
+            account.ClanId = clan.Id;
+            account.Role = role;
+        }
+
+        Message Post(Clan clan, Account author, int type, JsonObject data)
+        {
+            var message = new Message { Id = ++_messages, Type = type, Author = author.Id, TimeUtc = DateTime.UtcNow, Data = data };
+            clan.Messages.Add(message);
+            return message;
+        }
+
+        JsonObject Messages(Account viewer, Clan clan, IEnumerable<Message> messages)
+        {
+            var now = DateTime.UtcNow;
+            var list = new JsonArray();
+            foreach (var message in messages)
+            {
+                var item = message.Data.DeepClone().AsObject();
+                item["id"] = message.Id;
+                item["type"] = message.Type;
+                item["author"] = _accounts.First(a => a.Id == message.Author).Name;
+                item["isSelf"] = message.Author == viewer.Id;
+                item["timestamp"] = Time(message.TimeUtc);
+                list.Add(item);
+            }
+            return new JsonObject
+            {
+                ["now"] = Time(now),
+                ["messages"] = list,
+                ["canAskResources"] = now >= viewer.AskAvailableUtc,
+                ["timeToAskResource"] = Math.Max(0, (int)(viewer.AskAvailableUtc - now).TotalSeconds),
+                ["canStartRaidbossBattle"] = now >= viewer.RaidbossAvailableUtc,
+                ["canConnectRaidbossBattle"] = true,
+                ["onlinePlayers"] = MembersOf(clan).Count(a => now - a.LastSeenUtc < TimeSpan.FromMinutes(5)),
+                ["bossSelectionConfig"] = Config("bossSelection"),
+            };
+        }
+
+        JsonObject Ask(Account account, int type, string id, int amount)
+        {
+            var clan = OwnClan(account);
+            var now = DateTime.UtcNow;
+            if (now < account.AskAvailableUtc)
+                throw new Failure("cooldown");
+            account.AskAvailableUtc = now.AddSeconds(ConfigInt("askCooldownSeconds"));
+            var message = Post(clan, account, type, new JsonObject
+            {
+                ["resourceId"] = id,
+                ["totalAmount"] = amount,
+                ["currentAmount"] = 0,
+                ["expireTime"] = Time(now.AddSeconds(ConfigInt("askLifetimeSeconds"))),
+            });
+            return new JsonObject { ["messageId"] = message.Id };
+        }
+
+        Message FindRequest(Account account, JsonObject operation)
+        {
+            var clan = OwnClan(account);
+            var id = (long)operation["serverId"];
+            var message = clan.Messages.FirstOrDefault(m => m.Id == id && (m.Type == ResourceMessage || m.Type == CreatureMessage));
+            if (message == null)
+                throw new Failure("not_available");
+            return message;
+        }
+
+        void Donate(Account account, JsonObject operation, string amountKey)
+        {
+            var message = FindRequest(account, operation);
+            var current = (int)message.Data["currentAmount"];
+            var total = (int)message.Data["totalAmount"];
+            var amount = (int)operation[amountKey];
+            var expired = DateTime.Parse((string)message.Data["expireTime"]).ToUniversalTime() < DateTime.UtcNow;
+            if (expired || message.Author == account.Id || amount <= 0 || current + amount > total)
+                throw new Failure("not_available");
+            message.Data["currentAmount"] = current + amount;
+            message.Data["maxDonated"] = current + amount == total;
+            account.Donated += amount;
+        }
+
+        void Collect(Account account, JsonObject operation, string amountKey)
+        {
+            var message = FindRequest(account, operation);
+            var collected = message.Data["collected"] == null ? 0 : (int)message.Data["collected"];
+            var amount = (int)message.Data["currentAmount"] - collected;
+            if (message.Author != account.Id || amount <= 0)
+                throw new Failure("not_available");
+            message.Data["collected"] = collected + amount;
+            operation[amountKey] = amount;
+        }
+    }
+}

@@ -1,0 +1,354 @@
+// Game server stand-in: duel matching over the websocket (ranked and friendly duels, the online arena, raid bosses),
+// the duel ladder and the online arena.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.WebSockets;
+using System.Text;
+using System.Text.Json.Nodes;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace GameServer
+{
+    class Ticket
+    {
+        public Account Account;
+        public string Key;
+        public JsonObject Session;
+    }
+
+    class Seat
+    {
+        public WebSocket Socket;
+        public Ticket Ticket;
+        public Seat Peer;
+        public readonly SemaphoreSlim Sending = new SemaphoreSlim(1);
+    }
+
+    public partial class Server
+    {
+        readonly Dictionary<string, Ticket> _tickets = new Dictionary<string, Ticket>();
+        readonly Dictionary<string, Seat> _waiting = new Dictionary<string, Seat>();
+        readonly List<Seat> _seats = new List<Seat>();
+
+        void AddDuelHandlers()
+        {
+            _handlers["duel.match"] = Match;
+            _handlers["duel.end"] = r =>
+            {
+                var enemy = _accounts.FirstOrDefault(a => a.Id == r.Int("enemyId"));
+                if (enemy == null || enemy == r.Account)
+                    throw new Failure("invalid_duel");
+                var win = r.Bool("win");
+                var delta = r.Bool("ignoreRating") ? 0 : win ? ConfigInt("ratingWin") : -Math.Min(ConfigInt("ratingLoss"), r.Account.Rating);
+                r.Account.Rating += delta;
+                if (!r.Bool("isOnline"))
+                {
+                    var enemyDelta = win ? -Math.Min(ConfigInt("ratingLoss"), enemy.Rating) : ConfigInt("ratingWin");
+                    enemy.Rating += enemyDelta;
+                    enemy.Defenses.Add(new JsonObject { ["name"] = r.Account.Name, ["win"] = !win, ["delta"] = enemyDelta });
+                }
+                return new JsonObject { ["delta"] = delta };
+            };
+            _handlers["duel.status"] = r =>
+            {
+                if (r.Account.Registration != EmailRegistration)
+                    throw new Failure("not_in_ladder");
+                var ranked = _accounts.Where(a => a.Registration == EmailRegistration).OrderByDescending(a => a.Rating).ToList();
+                var ladder = new JsonArray();
+                for (var i = 0; i < ranked.Count; ++i)
+                    if (i < ConfigInt("ladderSize") || ranked[i] == r.Account)
+                        ladder.Add(new JsonObject { ["name"] = ranked[i].Name, ["rank"] = i + 1, ["rating"] = ranked[i].Rating, ["isSelf"] = ranked[i] == r.Account });
+                var enemies = new JsonArray();
+                foreach (var enemy in ranked.Where(a => a != r.Account && a.Save != null).OrderBy(a => Math.Abs(a.Rating - r.Account.Rating)).Take(ConfigInt("enemiesCount")))
+                    enemies.Add(Profile(enemy));
+                var defenses = r.Account.Defenses.DeepClone();
+                r.Account.Defenses.Clear();
+                return new JsonObject
+                {
+                    ["showOnline"] = true,
+                    ["goldFactor"] = Config("duelGoldFactor"),
+                    ["arenaAvailable"] = Config("arenaAvailable"),
+                    ["defenses"] = defenses,
+                    ["ladder"] = ladder,
+                    ["enemies"] = enemies,
+                };
+            };
+            _handlers["duel.ladder"] = r => new JsonObject
+            {
+                ["isCluster"] = r.Bool("global"),
+                ["days"] = Config("ladderDays"),
+                ["maxCount"] = ConfigInt("ladderSize"),
+                ["ladder"] = Top(r.Account, "rating", a => a.Rating),
+                ["stars"] = Top(r.Account, "stars", StarsOf),
+                ["army"] = Top(r.Account, "totalArmyStrength", a => a.Extra["totalArmyStrength"] == null ? 0 : (int)a.Extra["totalArmyStrength"]),
+                ["prestige"] = Top(r.Account, "prestige", a => a.Prestige),
+            };
+            _handlers["arena"] = r =>
+            {
+                var days = ConfigInt("arenaDays");
+                var round = (int)(DateTime.UtcNow - DateTime.UnixEpoch).TotalDays / days;
+                var start = DateTime.UnixEpoch.AddDays(round * days);
+                var data = Config("arena").AsObject();
+                data["intervals"] = new JsonArray(new JsonArray(Time(start), Time(start.AddDays(days))));
+                return new JsonObject
+                {
+                    ["utc"] = Time(DateTime.UtcNow),
+                    ["data"] = data,
+                    ["extra"] = new JsonObject { ["Id"] = round.ToString(), ["Prestige"] = r.Account.Prestige.ToString(), ["Factor"] = "1", ["ActiveTo"] = Time(start.AddDays(days)) },
+                };
+            };
+            _handlers["raidboss.available"] = r => new JsonObject
+            {
+                ["canStartRaidbossBattle"] = DateTime.UtcNow >= r.Account.RaidbossAvailableUtc,
+                ["currentTime"] = Time(DateTime.UtcNow),
+                ["availableTime"] = Time(r.Account.RaidbossAvailableUtc),
+            };
+            _handlers["raidboss.battle"] = r =>
+            {
+                var battle = new JsonObject
+                {
+                    ["data"] = new JsonObject { ["army"] = _config["raidbossArmies"][Math.Max(0, r.Int("complexity"))].DeepClone() },
+                    ["goldFactor"] = Config("raidbossGoldFactor"),
+                };
+                if (!r.Bool("connected") && DateTime.UtcNow < r.Account.RaidbossAvailableUtc)
+                {
+                    battle["currentTime"] = Time(DateTime.UtcNow);
+                    battle["availableTime"] = Time(r.Account.RaidbossAvailableUtc);
+                    throw new Failure("cant_create", battle);
+                }
+                return battle;
+            };
+        }
+
+        JsonArray Top(Account self, string field, Func<Account, int> value)
+        {
+            var top = new JsonArray();
+            foreach (var account in _accounts.OrderByDescending(value).Take(ConfigInt("ladderSize")))
+            {
+                var clan = account.ClanId == 0 ? null : _clans[account.ClanId];
+                top.Add(new JsonObject
+                {
+                    ["id"] = account.Id,
+                    ["name"] = account.Name,
+                    [field] = value(account),
+                    ["clanId"] = account.ClanId,
+                    ["clanName"] = clan == null ? null : clan.Name,
+                    ["locale"] = clan == null ? null : clan.Language,
+                    ["isSelf"] = account == self,
+                });
+            }
+            return top;
+        }
+
+        JsonObject Match(Request r)
+        {
+            var account = r.Account;
+            var duelId = r.Long("clanDuelId");
+            var session = new JsonObject
+            {
+                ["army"] = r.Json("army"),
+                ["campaignParams"] = r.Json("campaignParams"),
+                ["complexity"] = r.Int("complexity", -1),
+            };
+            string key;
+            if (r.Bool("friendly") || r.Bool("raidboss"))
+            {
+                var type = r.Bool("raidboss") ? RaidbossMessage : DuelMessage;
+                var clan = OwnClan(account);
+                if (duelId == 0)
+                {
+                    if (type == RaidbossMessage)
+                    {
+                        if (DateTime.UtcNow < account.RaidbossAvailableUtc)
+                            throw new Failure("cant_create");
+                        account.RaidbossAvailableUtc = DateTime.UtcNow.AddSeconds(ConfigInt("raidbossCooldownSeconds"));
+                        session["reward"] = Config("raidbossReward");
+                    }
+                    var data = new JsonObject { ["authorRank"] = account.Rating, ["isOver"] = false, ["battleStart"] = true };
+                    if (type == RaidbossMessage)
+                    {
+                        data["level"] = session["complexity"].ToString();
+                        data["army"] = session["army"] == null ? null : session["army"].DeepClone();
+                        data["campaignParams"] = session["campaignParams"] == null ? null : session["campaignParams"].DeepClone();
+                    }
+                    duelId = Post(clan, account, type, data).Id;
+                }
+                else
+                {
+                    var message = clan.Messages.FirstOrDefault(m => m.Id == duelId && m.Type == type);
+                    if (message == null || (bool)message.Data["isOver"])
+                        throw new Failure("not_found");
+                    message.Data["isOver"] = true;
+                    message.Data["enemy"] = account.Name;
+                    if (type == RaidbossMessage)
+                    {
+                        session["reward"] = Config("raidbossReward");
+                        session["campaignParams"] = message.Data["campaignParams"] == null ? null : message.Data["campaignParams"].DeepClone();
+                    }
+                }
+                key = type + ":" + duelId;
+            }
+            else
+                key = r.Get("eventId") != null ? "arena:" + r.Get("eventId") : "duel";
+            var token = NewToken();
+            _tickets[token] = new Ticket { Account = account, Key = key, Session = session };
+            return new JsonObject
+            {
+                ["registration"] = token,
+                ["endpoint"] = "ws://127.0.0.1:" + Port + "/ws",
+                ["wait"] = 0,
+            };
+        }
+
+        async Task Relay(WebSocket socket)
+        {
+            var seat = new Seat { Socket = socket };
+            lock (_lock)
+                _seats.Add(seat);
+            var buffer = new byte[64 * 1024];
+            try
+            {
+                while (socket.State == WebSocketState.Open)
+                {
+                    var text = new StringBuilder();
+                    WebSocketReceiveResult received;
+                    do
+                    {
+                        received = await socket.ReceiveAsync(new ArraySegment<byte>(buffer), CancellationToken.None);
+                        text.Append(Encoding.UTF8.GetString(buffer, 0, received.Count));
+                    } while (!received.EndOfMessage);
+                    if (received.MessageType == WebSocketMessageType.Close)
+                        break;
+                    var outgoing = new List<KeyValuePair<Seat, JsonObject>>();
+                    lock (_lock)
+                        Receive(seat, JsonNode.Parse(text.ToString()).AsObject(), outgoing);
+                    foreach (var send in outgoing)
+                        await Send(send.Key, send.Value);
+                }
+            }
+            catch (Exception)
+            {
+            }
+            Seat peer;
+            lock (_lock)
+            {
+                Leave(seat);
+                peer = seat.Peer;
+            }
+            await Close(seat, socket.CloseStatus ?? WebSocketCloseStatus.NormalClosure, socket.CloseStatusDescription);
+            if (peer != null)
+                await Close(peer, socket.CloseStatus ?? WebSocketCloseStatus.NormalClosure, socket.CloseStatusDescription);
+        }
+
+        void Receive(Seat seat, JsonObject message, List<KeyValuePair<Seat, JsonObject>> outgoing)
+        {
+            var command = (string)message["c"];
+            Ticket ticket;
+            if (seat.Peer != null)
+            {
+                outgoing.Add(new KeyValuePair<Seat, JsonObject>(seat.Peer, message));
+                if (command == "end")
+                {
+                    var result = message.DeepClone().AsObject();
+                    result["c"] = "result";
+                    result["status"] = Status(seat.Ticket.Account);
+                    outgoing.Add(new KeyValuePair<Seat, JsonObject>(seat, result));
+                }
+            }
+            else if (command == "register" && seat.Ticket == null && _tickets.TryGetValue((string)message["token"] ?? "", out ticket))
+            {
+                _tickets.Remove((string)message["token"]);
+                seat.Ticket = ticket;
+                outgoing.Add(new KeyValuePair<Seat, JsonObject>(seat, new JsonObject { ["c"] = "registered" }));
+                Seat other;
+                if (!_waiting.TryGetValue(ticket.Key, out other) || other.Ticket.Account == ticket.Account)
+                {
+                    _waiting[ticket.Key] = seat;
+                    return;
+                }
+                _waiting.Remove(ticket.Key);
+                seat.Peer = other;
+                other.Peer = seat;
+                var seed = _random.Next();
+                outgoing.Add(new KeyValuePair<Seat, JsonObject>(other, Session(other, seat, 0, seed)));
+                outgoing.Add(new KeyValuePair<Seat, JsonObject>(seat, Session(seat, other, 1, seed)));
+            }
+            else if (command == "cancel" && seat.Ticket != null)
+            {
+                Leave(seat);
+                outgoing.Add(new KeyValuePair<Seat, JsonObject>(seat, new JsonObject { ["c"] = "cancel" }));
+            }
+            else if (command == "timeout")
+                Leave(seat);
+            else if (seat.Ticket == null)
+                outgoing.Add(new KeyValuePair<Seat, JsonObject>(seat, new JsonObject { ["c"] = "error" }));
+        }
+
+        JsonObject Session(Seat seat, Seat other, int index, int seed)
+        {
+            var session = seat.Ticket.Session.DeepClone().AsObject();
+            var enemy = Profile(other.Ticket.Account);
+            if (other.Ticket.Session["army"] != null)
+                enemy["army"] = other.Ticket.Session["army"].DeepClone();
+            session["c"] = "session";
+            session["index"] = index;
+            session["host"] = index == 0;
+            session["seed"] = seed;
+            session["enemy"] = enemy;
+            return session;
+        }
+
+        void Leave(Seat seat)
+        {
+            Seat waiting;
+            if (seat.Ticket != null && _waiting.TryGetValue(seat.Ticket.Key, out waiting) && waiting == seat)
+                _waiting.Remove(seat.Ticket.Key);
+            _seats.Remove(seat);
+        }
+
+        void DropSockets()
+        {
+            foreach (var seat in _seats)
+                seat.Socket.Abort();
+            _seats.Clear();
+            _waiting.Clear();
+        }
+
+        static async Task Send(Seat seat, JsonObject message)
+        {
+            var bytes = Encoding.UTF8.GetBytes(message.ToJsonString());
+            await seat.Sending.WaitAsync();
+            try
+            {
+                if (seat.Socket.State == WebSocketState.Open)
+                    await seat.Socket.SendAsync(new ArraySegment<byte>(bytes), WebSocketMessageType.Text, true, CancellationToken.None);
+            }
+            catch (WebSocketException)
+            {
+            }
+            finally
+            {
+                seat.Sending.Release();
+            }
+        }
+
+        static async Task Close(Seat seat, WebSocketCloseStatus status, string description)
+        {
+            await seat.Sending.WaitAsync();
+            try
+            {
+                if (seat.Socket.State == WebSocketState.Open || seat.Socket.State == WebSocketState.CloseReceived)
+                    await seat.Socket.CloseAsync(status, description, CancellationToken.None);
+            }
+            catch (WebSocketException)
+            {
+            }
+            finally
+            {
+                seat.Sending.Release();
+            }
+        }
+    }
+}
