@@ -35,7 +35,7 @@ public class ActionTargetingBuffDemonessControl : ActionTargetingBuff
 			}
 		}
 
-		if (!cr || cr.creature.metadata.gender == Gender.Male && cr.creature.metadata.level <= maxLevel && leadershipUnit * owner.creature.stack.count >= cr.count * cr.creature.metadata.leadership)
+		if (!cr || cr.creature.metadata.gender == CreatureGender.Male && cr.creature.metadata.level <= maxLevel && leadershipUnit * owner.creature.stack.count >= cr.count * cr.creature.metadata.leadership)
 			return info;
 
 		return ActionTargetCheckInfo.None;
@@ -65,7 +65,7 @@ public class ActionTargetingBuffDemonessControl : ActionTargetingBuff
 			return true;
 		}
 
-		if (targetCrea.creature.metadata.gender != Gender.Male)
+		if (targetCrea.creature.metadata.gender != CreatureGender.Male)
 			return false;
 
 		return false;
@@ -93,7 +93,7 @@ public class ActionTargetingBuffDemonessControl : ActionTargetingBuff
 			return true;
 		}
 
-		if (targetCrea.creature.metadata.gender != Gender.Male)
+		if (targetCrea.creature.metadata.gender != CreatureGender.Male)
 			return false;
 
 		return false;

@@ -973,7 +973,7 @@ namespace BravelandOnline
             var player = Player.current;
 
             var creatures = CreatureMetadata.FindFilterSortUnlocked(
-                c => c.minLevel <= player.level && player.GetFaction(c.faction) != null && c.rareness <= UnitRareness.Legendary,
+                c => c.minLevel <= player.level && player.GetFaction(c.faction) != null && c.rareness <= CreatureRareness.Legend,
                 (a, b) => (int) a.rareness - (int) b.rareness);
             
             for (var i = 0; i < countSlots; ++i)
@@ -989,23 +989,23 @@ namespace BravelandOnline
                     noRare + rare + epic + legendary);
                 int rareness;
                 if (slotRareness < noRare)
-                    rareness = (int) UnitRareness.Common;
+                    rareness = (int) CreatureRareness.Common;
                 else
                 {
                     slotRareness -= noRare;
                     if (slotRareness < rare)
-                        rareness = (int) UnitRareness.Rare;
+                        rareness = (int) CreatureRareness.Rare;
                     else
                     {
                         slotRareness -= rare;
                         if (slotRareness < epic)
-                            rareness = (int) UnitRareness.Epic;
+                            rareness = (int) CreatureRareness.Elite;
                         else
-                            rareness = (int) UnitRareness.Legendary;
+                            rareness = (int) CreatureRareness.Legend;
                     }
                 }
                 
-                for (; rareness >= (int)UnitRareness.Common; --rareness)
+                for (; rareness >= (int)CreatureRareness.Common; --rareness)
                 {
                     var start = creatures.BinarySearchFirst(rareness, (c, v) => (int)c.rareness - v);
                     if (start < 0) continue;

@@ -129,7 +129,7 @@ namespace BravelandOnline {
 									yield break;
 								}
 							}
-							if (loginOperation.Result != PlayerLoginResult.Success) {
+							if (loginOperation.Result != PlayerLoginResult.OK) {
 								var logoutOperation = Player.current.Logout(RemoveMode.None);
 								while (logoutOperation.MoveNext()) {
 									yield return null;

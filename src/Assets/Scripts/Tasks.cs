@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 using BravelandOnline;
 using BravelandOnline.Core;
-using BravelandOnline.Core.Tables;
+using static BravelandOnline.Core.Tables;
 using RalteNex;
 using LitJson;
 

@@ -83,7 +83,7 @@ public class BattleEndPopup : Popup
 
 		var player = Player.current;
 		
-		if (player.currentFaction != null && player.currentFaction.faction != Faction.None)
+		if (player.currentFaction != null && player.currentFaction.faction != CreatureFaction.Unknown)
 		{
 			hero.ChangeBundle(player.currentFaction.GetSpriteBundle("BattleEndPopup"));
 			hero.Play("hero");

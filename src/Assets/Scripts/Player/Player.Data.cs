@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using LitJson;
+using RalteNex;
 using UnityEngine;
 
 namespace BravelandOnline.Core
@@ -518,12 +519,12 @@ namespace BravelandOnline.Core
 		class ParcelOrderChecker : IParcelOrderChecker
 		{
 			public string orderId;
-			int _refs = 1;
 			public ParcelOrderStatus status { get; set; } = ParcelOrderStatus.Pending;
 			public List<ParcelConsumedResult> results { get; set; } = new List<ParcelConsumedResult>();
 			public bool shouldNotify { get; set; }
-			public void Retain() { _refs++; }
-			public void Release() { _refs--; }
+			// It holds nothing that a release would free.
+			public IRefCountObject Retain() { return this; }
+			public void Release() { }
 		}
 	}
 }

@@ -148,6 +148,10 @@ namespace BravelandOnline.Core
 			_chests.Add(scrollPremium = new ScrollPremium());
 			chestRandom = new ChestRandom();
 			activeChests = _chests.AsReadOnly();
+		}
+
+		protected override void DoAwake()
+		{
 			for (int i = 0; i < _plugins.Count; i++)
 				_plugins[i].Initialize(this);
 			Clear();

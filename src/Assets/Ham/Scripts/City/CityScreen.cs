@@ -265,7 +265,7 @@ public class CityScreen : MetagameScreen {
 
     void UpdateClanIndicator(Player player) {
         clanIndicator.opacity = player.level >= 7 
-            && player.cache.clans.role != RoleType.Newbie && player.cache.clans.id > 0 
+            && player.cache.clans.role != ClanRole.Candidate && player.cache.clans.id > 0 
             && player.cache.clans.maxIdMessages > player.cache.clans.lastIdMessages 
             && player.cache.clans.lastIdMessages > 0 ? 1f : 0f;
     }
@@ -344,7 +344,7 @@ public class CityScreen : MetagameScreen {
             return;
         if(Player.current.cache.clans.id == 0)
             Popup.Spawn(clansPopupClansPrototype);
-        else if(Player.current.cache.clans.role == RoleType.Newbie)
+        else if(Player.current.cache.clans.role == ClanRole.Candidate)
             Popup.Spawn(clansPopupClanPrototype);
         else
             Popup.Spawn(clansPopupChatPrototype);
