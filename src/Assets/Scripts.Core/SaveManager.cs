@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using LitJson;
+using RalteNex;
 using PPTech;
 using UnityEngine;
 

@@ -42,7 +42,7 @@ namespace BravelandOnline.Core
 			public int initialCooldown;
 		}
 
-		public class FactionInfo
+		public partial class FactionInfo
 		{
 			public CreatureFaction Id;
 			public int index;
@@ -50,6 +50,7 @@ namespace BravelandOnline.Core
 			public int MinLevel;
 			public string startSpell;
 			public string HeroSprite;
+			public string unlockKey;
 			public FactionSpecialSpellInfo heroAbility;
 			public string[][] spellsName;
 
@@ -64,13 +65,6 @@ namespace BravelandOnline.Core
 					if (Array.IndexOf(spellsName[i], name) >= 0)
 						return true;
 				return false;
-			}
-
-			// The hero's own ability starts on its initial cooldown for every stack of the faction's army.
-			public void InitializeCreature(CreatureStack stack)
-			{
-				if (heroAbility != null && heroAbility.initialCooldown > 0)
-					stack.AddCooldown(heroAbility.id, heroAbility.initialCooldown);
 			}
 		}
 
@@ -170,6 +164,7 @@ namespace BravelandOnline.Core
 				MinLevel = j.Int("minLevel"),
 				startSpell = j.String("startSpell"),
 				HeroSprite = j.String("heroSprite"),
+				unlockKey = j.String("unlockKey"),
 				heroAbility = new FactionSpecialSpellInfo
 				{
 					id = j.Object("heroAbility").String("id"),
@@ -269,7 +264,9 @@ namespace BravelandOnline.Core
 		public static bool IsFactionUnlockedForPlayer(CreatureFaction faction)
 		{
 			var info = Factions[(int)faction];
-			return faction != CreatureFaction.Unknown && GlobalSingleton<Player>.current.level >= info.MinLevel;
+			var player = GlobalSingleton<Player>.current;
+			return faction != CreatureFaction.Unknown && player.level >= info.MinLevel
+				&& (string.IsNullOrEmpty(info.unlockKey) || player.cache.vars.Bool(info.unlockKey));
 		}
 
 		// Factions the player may play, in order of the level that opens them.

@@ -58,7 +58,7 @@ namespace BravelandOnline.Core
 			blessing.ReadJson(null);
 			unitRefill.ReadJson(null);
 			duelSettings.ReadJson(null);
-			pendingDuel.Clear();
+			pendingDuel = null;
 			lastTimeSaveUtc = DateTime.UtcNow;
 		}
 
@@ -168,7 +168,7 @@ namespace BravelandOnline.Core
 			j["blessing"] = Write(blessing.WriteJson);
 			j["unitRefill"] = Write(unitRefill.WriteJson);
 			j["duelSettings"] = Write(duelSettings.WriteJson);
-			j["pendingDuel"] = pendingDuel.enemyId != 0 ? pendingDuel.ToJson() : null;
+			j["pendingDuel"] = pendingDuel != null ? pendingDuel.ToJson() : null;
 			var ops = new JArray(_exchangeOperations.Count);
 			foreach (var op in _exchangeOperations)
 				ops.Add(op.ToJson());
@@ -264,7 +264,10 @@ namespace BravelandOnline.Core
 			unitRefill.ReadJson(j.Object("unitRefill"));
 			duelSettings.ReadJson(j.Object("duelSettings"));
 			if (j.Object("pendingDuel") != null)
+			{
+				pendingDuel = new PlayerPendingDuel();
 				pendingDuel.FromJson(j.Object("pendingDuel"));
+			}
 			foreach (JObject op in j.Array("exchangeOperations"))
 			{
 				var operation = CreateExchangeOperation(op);
@@ -311,7 +314,8 @@ namespace BravelandOnline.Core
 			if (string.IsNullOrEmpty(log))
 				return;
 			var old = (JArray)JValue.FromJson(log);
-			old.AddRange(_log, 0);
+			for (int i = 0; i < _log.Count; i++)
+				old.Add(_log[i]);
 			_log = old;
 		}
 
@@ -328,8 +332,11 @@ namespace BravelandOnline.Core
 
 		public void ConsumedParcelsRecover(JValue data)
 		{
-			if (data != null && data.ValueType == JValueType.Array)
-				_consumedParcels.AddRange((JArray)data, 0);
+			if (data == null || data.ValueType != JValueType.Array)
+				return;
+			var recovered = (JArray)data;
+			for (int i = 0; i < recovered.Count; i++)
+				_consumedParcels.Add(recovered[i]);
 		}
 
 		public bool IsImportantDump() { return _isImportant; }

@@ -60,7 +60,6 @@ namespace BravelandOnline.Core
 		public readonly Event<Player, CraftingRecipeItemAmulet> onItemsCraft = new Event<Player, CraftingRecipeItemAmulet>();
 		public readonly Event<Player> onCraftPopupOpen = new Event<Player>();
 		public readonly Event<Player> onBuyHero = new Event<Player>();
-		public readonly Event<BattleScene> onBattleEnd = new Event<BattleScene>();
 		public readonly Event<string> onCustomMessageSend = new Event<string>();
 
 		public PlayerCache cache { get; private set; }
@@ -69,7 +68,7 @@ namespace BravelandOnline.Core
 		public BLessing blessing { get; private set; }
 		public UnitRefill unitRefill { get; private set; }
 		public PlayerDuelSettings duelSettings { get; private set; }
-		public PlayerPendingDuel pendingDuel { get; private set; }
+		public PlayerPendingDuel pendingDuel { get; set; }
 
 		public ChestFree chestFree { get; private set; }
 		public ChestNormal chestNormal { get; private set; }
@@ -135,7 +134,6 @@ namespace BravelandOnline.Core
 			blessing = new BLessing();
 			unitRefill = new UnitRefill();
 			duelSettings = new PlayerDuelSettings();
-			pendingDuel = new PlayerPendingDuel();
 			_chests.Add(chestFree = new ChestFree());
 			_chests.Add(chestNormal = new ChestNormal());
 			_chests.Add(chestPremiumSmall = new ChestPremiumSmall());

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using LitJson;
+using RalteNex;
 using UnityEngine;
 
 namespace BravelandOnline.Core

@@ -1,5 +1,6 @@
 using System;
 using LitJson;
+using RalteNex;
 using PPTech;
 using UnityEngine;
 using Random = UnityEngine.Random;

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using LitJson;
+using RalteNex;
 using UnityEngine;
 
 namespace BravelandOnline.Core

@@ -139,7 +139,7 @@ namespace BravelandOnline.Core
 			}
 			if (Player.current.AddExchangeOperation(operation))
 			{
-				var save = SaveManager.current.Save(Player.current, false);
+				var save = GlobalSingleton<SaveManager>.current.Save(Player.current, false);
 				while (!save.IsCompleted)
 					yield return null;
 				if (flag != null)

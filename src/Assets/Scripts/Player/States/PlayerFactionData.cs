@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using LitJson;
 using RalteNex;
-using Spine;
 
 namespace BravelandOnline.Core
 {

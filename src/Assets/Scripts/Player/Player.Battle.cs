@@ -1,0 +1,9 @@
+using RalteNex;
+
+namespace BravelandOnline.Core
+{
+	public partial class Player
+	{
+		public readonly Event<BattleScene> onBattleEnd = new Event<BattleScene>();
+	}
+}
