@@ -425,7 +425,7 @@ namespace BravelandOnline
 			var item = (ItemRing)Item.Find("Ring");
 			var itemData = Player.current.AddItem(item, 1);
 
-			var pop = RewardPopup.Create(String.Format(Localization.GetMessage("AdventureWorldMapScript.ChatC1M12MercenaryBossOutro.6"), item.title()), item.iconBundle, item.GetIconSprite());
+			var pop = RewardPopup.Create(String.Format(Localization.GetMessage("AdventureWorldMapScript.ChatC1M12MercenaryBossOutro.6"), item.title(0)), item.iconBundle, item.GetIconSprite(0));
 			pop.OffsetImageToCenter();
 
 			pop.SetHint((RewardPopup p) =>
@@ -1276,7 +1276,7 @@ namespace BravelandOnline
 				{ "diamonds", 0 }
 			};
 
-			Chest.FillLog(log, result);
+			Core.Chest.FillLog(log, result);
 
 			Player.current.LogAction("chest", log);
 

@@ -95,7 +95,7 @@ namespace BravelandOnline
 
                 loader.Close();
 
-                if (r.status == RemoteRequestStatus.Ok)
+                if (r.status == RemoteRequestStatus.Success)
                 {
                     var result = r.result;
                     var data = result["data"].Array("army");
@@ -207,7 +207,7 @@ namespace BravelandOnline
                 while (r.status == RemoteRequestStatus.Working)
                     yield return null;
 
-                if (r.status != RemoteRequestStatus.Ok)
+                if (r.status != RemoteRequestStatus.Success)
                 {
                     if (r.error.CheckOffline())
                         AlertPopup.Create(Localization.GetMessage("UnitRefill.NoConnection"));

@@ -5,7 +5,6 @@ using UnityEngine;
 
 namespace BravelandOnline {
 	public abstract partial class CreatureOfferAnimationPopup: IapSupportPopup {
-		protected abstract CreatureMetadata creature { get; }
 
 		IEnumerator GhostAnimation(Creature c) {
 			var tr = c.transform;

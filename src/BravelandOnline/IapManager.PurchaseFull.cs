@@ -86,7 +86,7 @@ namespace BravelandOnline
 				GooglePlayBillingManager.current.PurchaseError += OnGooglePurchaseError;
 				GooglePlayBillingManager.current.Purchase( productId, payload );					
 
-				while( report == null && result == IapPurchaseResult.None )
+				while( report == null && result == IapPurchaseResult.Unknown )
 					yield return null;
 
 				if( offerId != 0 && report == null && disarm ){

@@ -34,7 +34,7 @@ namespace BravelandOnline
 			}
 
 			public override bool IsCompleted { get { return isCompleted; } }
-			public override IapPurchasePhase Phase { get { return IsCompleted ? IapPurchasePhase.Finished : IapPurchasePhase.Reporting; } }
+			public override IapPurchasePhase Phase { get { return IsCompleted ? IapPurchasePhase.Finished : IapPurchasePhase.Authorizing; } }
 			public override int ProblemCode { get { return problemCode; } }
 			public override IapPurchaseResult Result { get { return result; } }
 			public override List< ParcelConsumedResult > ParcelResults { get { return parcelResults; } }

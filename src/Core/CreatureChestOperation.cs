@@ -228,7 +228,7 @@ namespace BravelandOnline.Core
             );
             
             var firstRareness = (_creature.rareness == CreatureRareness.Legend || _creature.rareness == CreatureRareness.Elite) ? 
-                CreatureRareness.Elite : CreatureRareness.Uncommon;
+                CreatureRareness.Elite : CreatureRareness.Rare;
             var secondRareness = (_creature.rareness == CreatureRareness.Legend || _creature.rareness == CreatureRareness.Elite) ?
                 CreatureRareness.Rare : CreatureRareness.Common;
             

@@ -34,7 +34,7 @@ namespace BravelandOnline.Core
 			}
 			
 			// Request finished without error
-			if (request.status == RemoteRequestStatus.Succes)
+			if (request.status == RemoteRequestStatus.Success)
 			{
 				JObject result = request.result;
 				

@@ -246,7 +246,7 @@ public class CreatureMetadata : MonoBehaviour
         {
             var meta = _palette[i];
 
-            if (meta.isBoss || meta.faction == CreatureFaction.None)
+            if (meta.isBoss || meta.faction == CreatureFaction.Unknown)
                 continue;
 
             if (meta.level != level)
@@ -353,7 +353,7 @@ public class CreatureMetadata : MonoBehaviour
 
     public bool CheckAvailableForPlayer()
     {
-        return faction != CreatureFaction.None && !isBoss && factionOrder >= 0;
+        return faction != CreatureFaction.Unknown && !isBoss && factionOrder >= 0;
     }
 
     public bool CheckUnlockedForPlayer()
@@ -397,7 +397,7 @@ public class CreatureMetadata : MonoBehaviour
         return Mathf.RoundToInt((mulCost * leadership) * (Tables.StoreUnitCoefBase[(int)rareness] + currentCount * Tables.StoreUnitCoefInc[(int)rareness]));
     }
 
-    public int GetCurrentCost(int startAmount, int amount)
+    public int GetCurrentCost(int startAmount = 1, int amount = 1)
     {
         if (!creature)
             return 0;

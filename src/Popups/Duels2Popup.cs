@@ -268,7 +268,7 @@ namespace BravelandOnline
 				{
 					while (r.status == RemoteRequestStatus.Working)
 						yield return null;
-					if (r.status != RemoteRequestStatus.OK)
+					if (r.status != RemoteRequestStatus.Success)
 						successfulEndDuel = false;
 					else
 					{
@@ -327,7 +327,7 @@ namespace BravelandOnline
 				duelsPopupLoading.Close();
 				while (duelsPopupLoading && duelsPopupLoading.isVisible)
 					yield return null;
-				if (r.status != RemoteRequestStatus.OK)
+				if (r.status != RemoteRequestStatus.Success)
 				{
 					Close();
 					if (r.error.code == "not_in_ladder")

@@ -163,7 +163,7 @@ namespace BravelandOnline
                 while (server.status == BravelandOnline.Core.RemoteRequestStatus.Working)
                     yield return null;
 
-                if (server.status != BravelandOnline.Core.RemoteRequestStatus.Completed)
+                if (server.status != BravelandOnline.Core.RemoteRequestStatus.Success)
                 {
                     if (server.error.CheckOffline())
                     {

@@ -130,7 +130,7 @@ public class HeroProfilePopup : HeroPopup {
             yield return base.HeroPopupCoroutine();
             yield break;
         }
-        var loading = LoadingPopup.Create(Localization.GetMessage("HeroProfilePopup.Getting"), 0.5f);
+        var loading = BravelandOnline.LoadingPopup.Create(Localization.GetMessage("HeroProfilePopup.Getting"), 0.5f);
         using (RemoteRequestSecure request = Remote.current.GetProfile(playerId)) {
             while (request.status == RemoteRequestStatus.Working) {
                 yield return null;

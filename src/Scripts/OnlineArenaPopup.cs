@@ -1025,7 +1025,7 @@ namespace BravelandOnline
             var logExtraBase = new JObject(2);
             logExtraBase.Add("id", "arena_chest");
             var logExtra = logExtraBase.AppendExtra(extraLog);
-            Chest.FillLog(logExtra, results);
+            Core.Chest.FillLog(logExtra, results);
             Player.current.LogAction("chest", logExtra);
            
             return results;

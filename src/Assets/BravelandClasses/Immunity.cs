@@ -19,7 +19,7 @@ public class ImmunityFeature : CreatureFeature {
 		
 		public override ActionFilterTargetReason CheckIncomingEffect(CreatureStackEffectBuilder eff) 
 		{
-			var col = Core.Tables.CreatureImmunities;
+			var col = BravelandOnline.Core.Tables.CreatureImmunities;
 			string[] list;
 			if (col.TryGetValue(_feature.immunityList, out list))
 				if (System.Array.IndexOf (list, eff.className) >= 0)

@@ -38,7 +38,7 @@ public class InitiativeFeatureAnimal : CreatureFeature
 		{
 			base.Affect (attributes);
 				
-			List<string> list_animals = Core.Tables.CreatureGroups["animals"];
+			List<string> list_animals = BravelandOnline.Core.Tables.CreatureGroups["animals"];
 			BattleScene battle = BattleScene.current;
 			int friendly_animals_in_battle = 0;
 			foreach(var creature in battle.totalCreatures) 

@@ -26,7 +26,7 @@ public class StonePunisherFeature : CreatureFeature
 			}
 			
 			
-			List<string> list = Core.Tables.CreatureGroups ["stoned"];
+			List<string> list = BravelandOnline.Core.Tables.CreatureGroups ["stoned"];
 			for(int i=0;i<list.Count;i++)
 			{
 				string a = (string)list[i];

@@ -240,7 +240,7 @@ namespace BravelandOnline.Core
                     _status = RemoteRequestStatus.Error;
                     return true;
                 }
-                _status = RemoteRequestStatus.OK;
+                _status = RemoteRequestStatus.Success;
                 _result = data.Object("result");
                 return true;
             }

@@ -443,7 +443,7 @@ namespace BravelandOnline.Core
                                 r.Status = SaveManagerSaveResultStatus.ExceedTimeOffline;
 
                         }
-                        if (rq.status == RemoteRequestStatus.OK)
+                        if (rq.status == RemoteRequestStatus.Success)
                         {
                             GlobalSingleton<Player>.current.LogDumpClear(r.LogCookie);
                             GlobalSingleton<Player>.current.ConsumedParcelsDumpClear(r.ConsumedParcelsCookie);

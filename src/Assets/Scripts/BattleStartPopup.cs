@@ -204,7 +204,7 @@ namespace BravelandOnline
 				yield break;
 			}
 
-			if (Player.current.cache.clans.role == Clan.Role.None)
+			if (Player.current.cache.clans.role == ClanRole.Candidate)
 			{
 				AlertPopup.Create(Localization.GetMessage("BattleStartPopup.WaitJoin"));
 				yield break;

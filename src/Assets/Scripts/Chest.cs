@@ -50,7 +50,7 @@ public class Chest : Activatable
 		{
 			foreach (var reward in rewards)
 			{
-				if (activator.player.side == PlayerSide.Left)
+				if (activator.player.side == PlayerSide.Player)
 				{
 					SingletonBehaviour<BattleScene>.current.AddReward(reward);
 				}

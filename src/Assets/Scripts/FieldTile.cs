@@ -401,7 +401,7 @@ public class FieldTile : MonoBehaviour
     public IEnumerator SetPulse(bool isEnemy, float totalTime)
     {
         var time = 0f;
-        accent = isEnemy ? FieldTileAccent.EnemySpell : FieldTileAccent.FriendlySpell;
+        accent = isEnemy ? FieldTileAccent.Enemy : FieldTileAccent.Ally;
 
         while (time < totalTime)
         {

@@ -135,7 +135,7 @@ public class HeroPopup : Popup {
 		SetHeroName();
 		SetClanName();
 
-        xp.text = isBot ? "???" : string.Format("{0}/{1}", PlayerXPBar.ChangeTextXp(xpPlayer.ToString()), PlayerXPBar.ChangeTextXp(Tables.Levels[levelPlayer].XP.ToString()));
+        xp.text = isBot ? "???" : string.Format("{0}/{1}", BravelandOnline.PlayerXPBar.ChangeTextXp(xpPlayer.ToString()), BravelandOnline.PlayerXPBar.ChangeTextXp(Tables.Levels[levelPlayer].XP.ToString()));
 
         SetHeroIcon();
 

@@ -80,7 +80,7 @@ namespace BravelandOnline {
 					if (saveData != null && isOffline) {
 						// go in game
 					} else if (!initializeOnly || string.IsNullOrEmpty(returnTo)) {
-						UpdateGameScreen.status = request.error.code == "maintenance" ? UpdateGameScreenStatus.Maintenance : UpdateGameScreenStatus.ServerError;
+						UpdateGameScreen.status = request.error.code == "maintenance" ? UpdateGameScreenStatus.ServerMaintenance : UpdateGameScreenStatus.ServerOffline;
 						SceneManager.LoadScene("update_game");
 						yield break;
 					}
@@ -94,7 +94,7 @@ namespace BravelandOnline {
 							for (int i = 0; i < GameConfig.serverApiVersions.Length; ++i) {
 								maximal = Mathf.Max(GameConfig.serverApiVersions[i], maximal);
 							}
-							UpdateGameScreen.status = 17 > maximal ? UpdateGameScreenStatus.ApiGame : UpdateGameScreenStatus.ApiServer;
+							UpdateGameScreen.status = 17 > maximal ? UpdateGameScreenStatus.ServerMaintenance : UpdateGameScreenStatus.UpdateAvailable;
 							SceneManager.LoadScene("update_game");
 							yield break;
 						}
@@ -129,7 +129,7 @@ namespace BravelandOnline {
 									yield break;
 								}
 							}
-							if (loginOperation.Result != PlayerLoginResult.Success) {
+							if (loginOperation.Result != PlayerLoginResult.OK) {
 								var logoutOperation = Player.current.Logout(RemoveMode.None);
 								while (logoutOperation.MoveNext()) {
 									yield return null;

@@ -94,7 +94,7 @@ public abstract class TasksBase : ScriptableObject {
 			data["gold"] = reward;
 		}
 
-		if (player.cache.clans.id != 0 && player.cache.clans.role != ClanRole.member) {
+		if (player.cache.clans.id != 0 && player.cache.clans.role != ClanRole.Candidate) {
 			player.tasks.AddStars(level);
 		}
 

@@ -95,7 +95,7 @@ public class ComplexBundleChestResources : ComplexBundleType
 			{"amount", 1}
 		};
 		if (_chestResult != null)
-			Chest.FillLog(obj, _chestResult);
+			BravelandOnline.Core.Chest.FillLog(obj, _chestResult);
 		return obj;
 	}
 

@@ -7,9 +7,6 @@ namespace BravelandOnline {
 
 public abstract partial class CreatureOfferAnimationPopup : IapSupportPopup
 {
-	protected
-	abstract CreatureMetadata
-		creature   { get; }		
 		
 	IEnumerator AlchemistAnimation(Creature c)
 	{

@@ -392,7 +392,7 @@ public class ClansPopupClan : Popup
         ConfigurePage();
         ConfigureButton();
 
-        if (string.IsNullOrEmpty(infoClan.text) && ((_clan.permissions & ClanPermissions.Settings) != 0))
+        if (string.IsNullOrEmpty(infoClan.text) && ((_clan.permissions & ClanPermissions.EditClan) != 0))
         {
             infoClan.text = _clanInfoText;
             ReconvertInfoFont();
@@ -416,7 +416,7 @@ public class ClansPopupClan : Popup
             Localization.GetMessage("ClansPopupClan.LowerButtonsJoinButtonContentText0") : Localization.GetMessage("ClansPopupClan.AskToJoin");
 
         applyButton.Tap = !_isObserving ? OnTapApplyButton : (System.Action<PPButtonBase>)null;
-        settingsButton[0].IsEnabled = !_isObserving && ((_clan.permissions & ClanPermissions.Settings) != 0);
+        settingsButton[0].IsEnabled = !_isObserving && ((_clan.permissions & ClanPermissions.EditClan) != 0);
         
         settingsButton[0].Tap = delegate (PPButtonBase b)
         {

@@ -176,6 +176,10 @@ public abstract class ActionChestBase : LegacyCreatureAction, IAnimation
 		StartCoroutine("AnimateOpacity");
 	}
 
+	IAnimation IAnimation.Retain() { return this; }
+	IRefCountObject IRefCountObject.Retain() { return this; }
+	void IRefCountObject.Release() { }
+
 	void IAnimation.Stop()
 	{
 	}

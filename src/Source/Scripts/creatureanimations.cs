@@ -73,6 +73,7 @@ public class EnumeratorAnimation : PooledObject<EnumeratorAnimation, IEnumerator
 
 	public void Play() {}
 	void IAnimation.Stop() { _enumerator = null; }
+	IAnimation IAnimation.Retain() { return Retain(); }
 }
 
 public class DestroyObjectAnimation : AnimationBase

@@ -76,7 +76,7 @@ namespace BravelandOnline {
 				var recipeItem = recipe as CraftingRecipeItemBase;
 				if (recipeItem != null && recipeItem.item != null) {
 					var attributes = new List<ItemAttributeIcon>();
-					recipeItem.FillAttributeIcons(attributes);
+					recipeItem.FillAttributeIcons(attributes, null);
 					if (attributes.Count == 1) {
 						leadershipController.opacity = 1;
 						leadershipOneIcon.Play(string.Empty);

@@ -40,7 +40,7 @@ public class CustomMessagePopup : Popup {
 		}
 
 		_locking = true;
-		Core.Player.current.onCustomMessageSend.Fire(msg);
+		BravelandOnline.Core.Player.current.onCustomMessageSend.Fire(msg);
 		Close();
 	}
 

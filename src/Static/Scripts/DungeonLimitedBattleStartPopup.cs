@@ -130,7 +130,7 @@ namespace BravelandOnline
             for (int i = 0; i < unitsAvailable.Count; ++i)
             {
                 CreatureMetadata meta = CreatureMetadata.Find(unitsAvailable[i].name);
-                if (meta == null || meta.profession != profession || meta.faction == CreatureFaction.None)
+                if (meta == null || meta.profession != profession || meta.faction == CreatureFaction.Unknown)
                     continue;       //no need monster or wrong profession
 
                 bool found = true;

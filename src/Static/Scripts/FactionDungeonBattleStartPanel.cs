@@ -10,7 +10,7 @@ namespace BravelandOnline
 
 		public void UpdateFaction(CreatureFaction faction)
 		{
-			if (faction == CreatureFaction.None || _currentFaction == faction)
+			if (faction == CreatureFaction.Unknown || _currentFaction == faction)
 				return;
 
 			_currentFaction = faction;

@@ -117,7 +117,7 @@ namespace BravelandOnline.Core
 			results.Add(new ChestResultDiamonds(Player.current.GetRandomValue(4, Tables.Leagues[playerLeague].DiamondsMin, Tables.Leagues[playerLeague].DiamondsMax + 1), "ChestDuel"));
 
 			List<CreatureMetadata> creatures = CreatureMetadata.FindFilterSortUnlocked(
-				c => c.minLevel <= Player.current.level && Player.current.GetFaction(c.faction) != null && c.rareness <= CreatureRareness.Epic,
+				c => c.minLevel <= Player.current.level && Player.current.GetFaction(c.faction) != null && c.rareness <= CreatureRareness.Elite,
 				(a, b) => (int)a.rareness - (int)b.rareness);
 			
 

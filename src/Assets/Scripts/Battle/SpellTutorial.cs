@@ -101,7 +101,7 @@ namespace BravelandOnline
             }
             public override bool ProcessDecisionPhase(BattleScene scene, BattleTutorialDecisionPhase phase, ref BattlePlayerDecision decision, out bool done)
             {
-                done = scene.currentStack != null && scene.currentStack.player.side == PlayerSide.User && phase == BattleTutorialDecisionPhase.SelectStart;
+                done = scene.currentStack != null && scene.currentStack.player.side == PlayerSide.Player && phase == BattleTutorialDecisionPhase.SelectStart;
                 return false;
             }
         }

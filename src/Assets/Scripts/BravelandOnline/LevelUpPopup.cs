@@ -186,7 +186,7 @@ namespace BravelandOnline
 			JObject log = new JObject(2);
 			log.Add("id", "levelup");
 			log.Add("level", player.level);
-			Chest.FillLog(log, result);
+			Core.Chest.FillLog(log, result);
 			Player.current.LogAction("chest", log);
 			Player.current.Save(false);
 		}
@@ -244,7 +244,7 @@ namespace BravelandOnline
 			JObject log = new JObject(2);
 			log.Add("id", "levelup");
 			log.Add("level", Player.current.level);
-			Chest.FillLog(log, this._chestResult);
+			Core.Chest.FillLog(log, this._chestResult);
 			Player.current.LogAction("chest", log);
 			Player.current.Save(false);
 		}

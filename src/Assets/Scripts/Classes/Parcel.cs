@@ -763,7 +763,7 @@ namespace BravelandOnline.Core
     {
       this.id = json.Int("id");
       this.item = new ParcelItem(json);
-      this.source = json.String("source") == "purchase" ? ParcelSource.Purchase : ParcelSource.Manual;
+      this.source = json.String("source") == "purchase" ? ParcelSource.Purchase : ParcelSource.Unknown;
       this.extra = this.item.extra;
       this.extraItems = null;
       JArray extraItemsJson = json.Array("extraItems");
@@ -883,7 +883,7 @@ namespace BravelandOnline.Core
           break;
       }
       string message = string.Format(str, title);
-      return Wait(message, results, this.id.Contains("scroll") ? ChestResultType.Scroll : ChestResultType.Chest);
+      return Wait(message, results, this.id.Contains("scroll") ? ChestResultType.Spells : ChestResultType.Creatures);
     }
 
     private static System.Collections.IEnumerator Wait(string message, List<ChestResult> results, ChestResultType type)

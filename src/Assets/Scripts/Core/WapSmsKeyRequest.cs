@@ -29,12 +29,12 @@ namespace BravelandOnline
         private WWWForm _form;
         private string[] _urls;
 
-        object IEnumerator.Current 
+        public object Current 
         {
             get  { return _www; }
         }
 
-        bool IEnumerator.MoveNext ()
+        public bool MoveNext ()
         {
             if (IsCompleted)
                 return false;

@@ -607,7 +607,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor {
 
 		int maxAdd = maxHitPoints + value;
 
-		if (mode == CreatureStackHealing.PreserveCount)
+		if (mode == CreatureStackHealing.HitPointsOnly)
 			maxAdd = Mathf.Min(maxAdd, count*attrs.maxHitPoints);
 		else if (mode == CreatureStackHealing.Resurrect)
 			maxAdd = Mathf.Min(maxAdd, startCount * attrs.maxHitPoints);
@@ -682,7 +682,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor {
 
 		int maxAdd = maxHitPoints + input.value;
 
-		if (input.mode == CreatureStackHealing.PreserveCount)
+		if (input.mode == CreatureStackHealing.HitPointsOnly)
 			maxAdd = Mathf.Min(maxAdd, count * attrs.maxHitPoints);
 		else if (input.mode == CreatureStackHealing.Resurrect)
 			maxAdd = Mathf.Min(maxAdd, startCount * attrs.maxHitPoints);

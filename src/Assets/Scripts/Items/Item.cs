@@ -76,11 +76,11 @@ public class Item : MonoBehaviour
     
     // virtual
 
-    public virtual string GetIconSprite(IPlayerItemData data, int level = -1) {
+    public virtual string GetIconSprite(IPlayerItemData data = null, int level = -1) {
         return iconSprite;
     }
 
-    public virtual string GetTitle(IPlayerItemData data, int level = -1)
+    public virtual string GetTitle(IPlayerItemData data = null, int level = -1)
     {
         return Localization.GetMessage("Items." + className + ".Title");
     }
@@ -119,7 +119,7 @@ public class Item : MonoBehaviour
 		return _palette [i];
 	}
 
-	public static List<Item> FindFilterSort (Predicate<Item> filter, Comparison<Item> sort) {
+	public static List<Item> FindFilterSort (Predicate<Item> filter, Comparison<Item> sort = null) {
 		EnsurePalette ();
 		var ret = null as List<Item>;
 		if (filter != null) {

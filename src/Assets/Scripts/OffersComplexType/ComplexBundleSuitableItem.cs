@@ -155,7 +155,7 @@ public class ComplexBundleSuitableItem : ComplexBundleType
             }
             else
             {
-                if (itemRecipe == null || itemRecipe.item == null || itemRecipe.cost.currency == GameCurrency.Score || itemRecipe.isGreat || itemRecipe.cost.value <= 0 || (banned != null && banned.Contains(itemRecipe.item.className)))
+                if (itemRecipe == null || itemRecipe.item == null || itemRecipe.cost.currency == GameCurrency.Gold || itemRecipe.isGreat || itemRecipe.cost.value <= 0 || (banned != null && banned.Contains(itemRecipe.item.className)))
                 {
                     return false;
                 }

@@ -22,9 +22,9 @@ public abstract class Popup : PopupBase
     [NonSerialized]
     private bool _extraTimePassed;
 
-    public static Popup Spawn(Popup prototype)
+    public static T Spawn<T>(T prototype) where T : Popup
     {
-        var clone = (Popup)UnityEngine.Object.Instantiate(prototype, Vector3.zero, Quaternion.identity);
+        var clone = (T)UnityEngine.Object.Instantiate(prototype, Vector3.zero, Quaternion.identity);
         clone._autoSetZ = true;
         clone.gameObject.SetActive(true);
         return clone;

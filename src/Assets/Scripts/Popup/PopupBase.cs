@@ -252,6 +252,10 @@ public abstract class PopupBase : MonoBehaviour, IAnimation
     {
     }
 
+    IAnimation IAnimation.Retain() { return this; }
+    RalteNex.IRefCountObject RalteNex.IRefCountObject.Retain() { return this; }
+    void RalteNex.IRefCountObject.Release() { }
+
     void IAnimation.Stop()
     {
     }

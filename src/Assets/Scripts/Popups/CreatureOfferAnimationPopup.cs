@@ -6,9 +6,6 @@ namespace BravelandOnline
 {
     public abstract partial class CreatureOfferAnimationPopup : IapSupportPopup
     {
-        protected abstract CreatureMetadata creature {
-            get;
-        }
 
         private IEnumerator HornedAnimation(Creature c)
         {

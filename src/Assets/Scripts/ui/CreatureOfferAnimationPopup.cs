@@ -398,7 +398,7 @@ namespace BravelandOnline
                   
                 }
                 ability.Release();
-                c.SetIdleAnimation("e_unit_idle2");
+                c.SetIdleAnimation("e_unit_idle2", c.rareAnimation);
                 
                 enemy.transform.localPosition = enemyPos;
                 enemy.SetAlive();
@@ -428,7 +428,7 @@ namespace BravelandOnline
                  {
                      if (attack.currentEvent == "!act")
                      {
-                      c.SetIdleAnimation("e_unit_idle");
+                      c.SetIdleAnimation("e_unit_idle", c.rareAnimation);
                       StartCoroutine(EnemyDamaged(c));
                       
                      }   

@@ -116,7 +116,7 @@ public class RaidbossNotificator : MonoBehaviour
     private IEnumerator MakeRequest()
     {
         // Raidboss host never gets messages
-        if (Player.current.isRaidbossHost || Player.current.cache.clans.id == 0 || Player.current.cache.clans.role == ClanRole.Outcast)
+        if (Player.current.isRaidbossHost || Player.current.cache.clans.id == 0 || Player.current.cache.clans.role == ClanRole.Candidate)
             yield break;
 
         using (RemoteRequestSecure r = Remote.current.CheckBossBattle(Player.current.cache.clans.id))

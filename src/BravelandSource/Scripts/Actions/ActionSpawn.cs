@@ -178,6 +178,10 @@ public class ActionSpawn : LegacyCreatureAction, IAnimation
         this.StartCoroutine("AnimateOpacity");
     }
 
+    IAnimation IAnimation.Retain() { return this; }
+    RalteNex.IRefCountObject RalteNex.IRefCountObject.Retain() { return this; }
+    void RalteNex.IRefCountObject.Release() { }
+
     void IAnimation.Stop()
     {
     }

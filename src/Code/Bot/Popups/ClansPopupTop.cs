@@ -475,7 +475,7 @@ public class ClansPopupTop : Popup
             return;
         }
 
-        if (request.status != RemoteRequest.Status.Ok)
+        if (request.status != RemoteRequestStatus.Success)
         {
             _isSuccessful = false;
             _isCompleted = true;

@@ -157,6 +157,10 @@ public abstract class ActionTargetedSpawnBase : TargetedCreatureAction, IAnimati
         this.StartCoroutine("AnimateOpacity");
     }
 
+    IAnimation IAnimation.Retain() { return this; }
+    RalteNex.IRefCountObject RalteNex.IRefCountObject.Retain() { return this; }
+    void RalteNex.IRefCountObject.Release() { }
+
     void IAnimation.Stop()
     {
     }

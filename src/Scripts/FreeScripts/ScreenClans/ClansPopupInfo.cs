@@ -138,7 +138,7 @@ public class ClansPopupInfo : Popup
 
 		EntryLeftButton.Tap = (b) =>
 		{
-			if (_changedEntryType != ClanEntryType.Opened)
+			if (_changedEntryType != ClanEntryType.Open)
 			{
 				_changedEntryType -= 1;
 				ConfigureButtons();
@@ -201,7 +201,7 @@ public class ClansPopupInfo : Popup
 	{
 		RatingLeftButton.IsEnabled = _changedMinRating != 0 && editClan;
 		RatingRightButton.IsEnabled = _changedMinRating != 3200 && editClan;
-		EntryLeftButton.IsEnabled = _changedEntryType != ClanEntryType.Opened && editClan;
+		EntryLeftButton.IsEnabled = _changedEntryType != ClanEntryType.Open && editClan;
 		EntryRightButton.IsEnabled = _changedEntryType != ClanEntryType.Premoderated && editClan;
 		LanguageLeftButton.IsEnabled = _languageCodeIndex > 0 && editClan;
 		LanguageRightButton.IsEnabled = _languageCodeIndex < _availableLanguages.Length - 1 && editClan;

@@ -5,7 +5,7 @@ using RalteNex;
 
 namespace BravelandOnline
 {
-	public class HeroTavernPopup : BravelandOnline.Popup
+	public class HeroTavernPopup : Popup
 	{
 		[SerializeField]
 		private PPTextMesh _factionName;

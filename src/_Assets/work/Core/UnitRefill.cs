@@ -6,7 +6,7 @@ using RalteNex;
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using Core;
+using BravelandOnline.Core;
 
 namespace BravelandOnline.Core
 {
@@ -37,10 +37,10 @@ namespace BravelandOnline.Core
 
             protected override List<CreatureMetadata> GetAvailableCreatures()
             {
-                var result = CreatureMetadata.FindFilterSortUnlocked(c => c.minLevel <= Player.current.level && Player.current.GetAvaliableUnit(c.name) != null && c.faction != CreatureFaction.None && c.faction == Player.current.currentFaction.faction && c.minLevel <= basicUnitMinLevel && c.rareness <= minRareness, (a, b) => a.rareness - b.rareness);
+                var result = CreatureMetadata.FindFilterSortUnlocked(c => c.minLevel <= Player.current.level && Player.current.GetAvaliableUnit(c.name) != null && c.faction != CreatureFaction.Unknown && c.faction == Player.current.currentFaction.faction && c.minLevel <= basicUnitMinLevel && c.rareness <= minRareness, (a, b) => a.rareness - b.rareness);
                 if (result.Count == 0)
                 {
-                    result = CreatureMetadata.FindFilterSortUnlocked(c => c.minLevel <= Player.current.level && Player.current.GetAvaliableUnit(c.name) != null && c.faction != CreatureFaction.None && c.minLevel <= basicUnitMinLevel && c.rareness <= minRareness, (a, b) => a.rareness - b.rareness);
+                    result = CreatureMetadata.FindFilterSortUnlocked(c => c.minLevel <= Player.current.level && Player.current.GetAvaliableUnit(c.name) != null && c.faction != CreatureFaction.Unknown && c.minLevel <= basicUnitMinLevel && c.rareness <= minRareness, (a, b) => a.rareness - b.rareness);
                 }
 
                 return result;
@@ -65,7 +65,7 @@ namespace BravelandOnline.Core
 
             protected override List<CreatureMetadata> GetAvailableCreatures()
             {
-                return CreatureMetadata.FindFilterSortUnlocked(c => c.minLevel <= Player.current.level && Player.current.GetAvaliableUnit(c.name) != null && c.className != bannedUnitName && c.faction != CreatureFaction.None && c.rareness >= minRareness && c.rareness <= maxRareness, (a, b) => a.rareness - b.rareness);
+                return CreatureMetadata.FindFilterSortUnlocked(c => c.minLevel <= Player.current.level && Player.current.GetAvaliableUnit(c.name) != null && c.className != bannedUnitName && c.faction != CreatureFaction.Unknown && c.rareness >= minRareness && c.rareness <= maxRareness, (a, b) => a.rareness - b.rareness);
             }
 
             protected override void UpdateRarenessText()
@@ -155,7 +155,7 @@ namespace BravelandOnline.Core
 
             protected override List<CreatureMetadata> GetAvailableCreatures()
             {
-                return CreatureMetadata.FindFilterSortUnlocked(c => c.minLevel <= Player.current.level && Player.current.GetAvaliableUnit(c.name) != null && c.className != bannedUnitName && Tables.OfflineCreatures.Contains(c.className) && c.faction != CreatureFaction.None && c.rareness >= minRareness && c.rareness <= maxRareness, (a, b) => a.rareness - b.rareness);
+                return CreatureMetadata.FindFilterSortUnlocked(c => c.minLevel <= Player.current.level && Player.current.GetAvaliableUnit(c.name) != null && c.className != bannedUnitName && Tables.OfflineCreatures.Contains(c.className) && c.faction != CreatureFaction.Unknown && c.rareness >= minRareness && c.rareness <= maxRareness, (a, b) => a.rareness - b.rareness);
             }
         }
 
@@ -284,7 +284,7 @@ namespace BravelandOnline.Core
                     c.minLevel <= Player.current.level &&
                     Player.current.GetAvaliableUnit(c.name) != null &&
                     c.className != bannedUnitName &&
-                    c.faction != CreatureFaction.None &&
+                    c.faction != CreatureFaction.Unknown &&
                     c.rareness >= minRareness &&
                     c.rareness <= maxRareness,
                     (a, b) => a.rareness - b.rareness);
@@ -331,7 +331,7 @@ namespace BravelandOnline.Core
 
             public bool FixedRefillUnit()
             {
-                if (creature && creature.faction == CreatureFaction.None)
+                if (creature && creature.faction == CreatureFaction.Unknown)
                 {
                     creature = null;
                     amount = 0;

@@ -1,7 +1,8 @@
 using UnityEngine;
 
-public interface IAnimation
+public interface IAnimation : RalteNex.IRefCountObject
 {
+	new IAnimation Retain();
 	bool isFinished { get; }
 	string currentEvent { get; }
 

@@ -2,7 +2,7 @@ namespace BravelandOnline.Core
 {
 	public enum RemoteRequestStatus
 	{
-		OK,
+		Success,
 		Working,
 		Error,
 		Disposed,

@@ -53,7 +53,7 @@ public class ChangeNicknamePopup : Popup {
 			loading.Close();
 			while (loading)
 				yield return null;
-			if (r.status == RemoteRequestStatus.OK) {
+			if (r.status == RemoteRequestStatus.Success) {
 				AlertPopup.Create(Localization.GetMessage("ChangeNicknamePopup.Changed"));
 				Player.current.variables["change_nickname"] = true;
 				Player.current.Save();

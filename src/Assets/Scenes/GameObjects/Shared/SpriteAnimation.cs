@@ -69,5 +69,10 @@ public class SpriteAnimation : PooledObject<SpriteAnimation, PPSpriteAnimationCo
 	{
 	}
 
+	IAnimation IAnimation.Retain ()
+	{
+		return Retain ();
+	}
+
 	#endregion
 }

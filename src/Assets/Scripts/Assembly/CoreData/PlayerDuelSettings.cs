@@ -21,7 +21,7 @@ namespace BravelandOnline.Core {
 
             this._countWin = Mathf.Clamp(data.Int("winCount", 0), 0, MaxCountWin);
             this._time = data.Float("winTime", 0);
-            this.matchMode = (DuelsMatchingMode)data.Int("matchMode", (int)DuelsMatchingMode.SearchHard);
+            this.matchMode = (DuelsMatchingMode)data.Int("matchMode", (int)DuelsMatchingMode.OnlineOften);
             this.pvpTrimLeadership = data.Bool("pvpTrimLeadership", true);
         }
 

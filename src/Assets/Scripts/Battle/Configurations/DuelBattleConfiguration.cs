@@ -49,7 +49,7 @@ namespace BravelandOnline
                 BattleCpuPlayer cpu;
 
 		        if (result && (cpu = result as BattleCpuPlayer) != null) {
-		            if(this._enemy.faction == CreatureFaction.None)
+		            if(this._enemy.faction == CreatureFaction.Unknown)
 		                this._enemy.faction = CreatureFaction.Knights;
                     cpu.Setup(this._enemy, null);
 		        }

@@ -118,6 +118,10 @@ public class SpellSpawnInfernalApplicator : SpellApplicatorBase, IAnimation {
         StartCoroutine("AnimateOpacity");
     }
 
+    IAnimation IAnimation.Retain() { return this; }
+    IRefCountObject IRefCountObject.Retain() { return this; }
+    void IRefCountObject.Release() { }
+
     void IAnimation.Stop() { }
     #endregion
 

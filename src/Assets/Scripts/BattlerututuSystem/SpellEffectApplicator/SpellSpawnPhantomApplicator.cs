@@ -185,6 +185,10 @@ public class SpellSpawnPhantomApplicator : SpellApplicatorBase, IAnimation {
         StartCoroutine("AnimateOpacity");
     }
 
+    IAnimation IAnimation.Retain() { return this; }
+    IRefCountObject IRefCountObject.Retain() { return this; }
+    void IRefCountObject.Release() { }
+
     void IAnimation.Stop() { }
     #endregion
 

@@ -86,6 +86,10 @@ public class SpellSpawnTrapApplicator : SpellApplicatorBase, IAnimation {
         StartCoroutine(AnimateOpacity());
     }
 
+    IAnimation IAnimation.Retain() { return this; }
+    RalteNex.IRefCountObject RalteNex.IRefCountObject.Retain() { return this; }
+    void RalteNex.IRefCountObject.Release() { }
+
     void IAnimation.Stop() { }
     #endregion
 }

@@ -7,7 +7,6 @@ namespace BravelandOnline
 {
 	public abstract partial class CreatureOfferAnimationPopup : IapSupportPopup
 	{
-		protected abstract CreatureMetadata creature { get; }
 
 
 		private IEnumerator HammermanAnimation(Creature c)

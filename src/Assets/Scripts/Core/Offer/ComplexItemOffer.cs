@@ -236,7 +236,7 @@ namespace BravelandOnline.Core
         
         public GameCost? GetGameCost()
         {
-            GameCurrency currency = (typePrice == TypePriceItem.DiamondPrice || typePrice == TypePriceItem.Purchase || typePrice == TypePriceItem.DynamicDiamondPrice) ? GameCurrency.Diamonds : GameCurrency.Score;
+            GameCurrency currency = (typePrice == TypePriceItem.DiamondPrice || typePrice == TypePriceItem.Purchase || typePrice == TypePriceItem.DynamicDiamondPrice) ? GameCurrency.Diamonds : GameCurrency.Gold;
 
             if (typePrice == TypePriceItem.DiamondPrice || typePrice == TypePriceItem.GoldPrice)
             {

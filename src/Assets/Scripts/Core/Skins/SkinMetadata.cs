@@ -63,7 +63,7 @@ public class SkinMetadata : ScriptableObject
         return results;
     }
 
-    public static List<SkinMetadata> FindFilterSort(Predicate<SkinMetadata> filter, Comparison<SkinMetadata> sort)
+    public static List<SkinMetadata> FindFilterSort(Predicate<SkinMetadata> filter, Comparison<SkinMetadata> sort = null)
     {
         EnsurePalette();
         var results = new List<SkinMetadata>();

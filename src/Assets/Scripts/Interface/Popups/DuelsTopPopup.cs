@@ -563,7 +563,7 @@ namespace BravelandOnline
 				return;
 			}
 
-			if (request.status != ERemoteRequestStatus.Success)
+			if (request.status != RemoteRequestStatus.Success)
 			{
 				_isSuccessful = false;
 				_isCompleted = true;

@@ -17,7 +17,7 @@ public class ActionBuffBackfire : ActionBuff
 		var dmg = GetDamage(creature);
 		if (dmg > 0)
 		{
-			creature.TakeRawDamage(owner, this, dmg, false, false, animationSequence);
+			creature.TakeRawDamage(owner, this, dmg, false, false, animationSequence, null);
 		}
 		data.Apply(player, creature, owner.count, animationSequence);
 		battleScene.AddEffect(effect, player, creature, owner.count, animationSequence);

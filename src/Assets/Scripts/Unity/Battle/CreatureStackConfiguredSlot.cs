@@ -29,10 +29,9 @@ namespace BravelandOnline
                 case PlayerSide.Enemy:
                     succes = battleConfiguration.GetEnemySlot(slotNumber, out slot);
                     break;
-                case PlayerSide.LocalPlayer:
+                case PlayerSide.Player:
                     succes = battleConfiguration.GetPlayerSlot(slotNumber, out slot);
                     break;
-                case PlayerSide.LocalPlayerAlly:
                 case PlayerSide.Ally:
                 default:
                     succes = battleConfiguration.GetAllySlot(slotNumber, out slot);

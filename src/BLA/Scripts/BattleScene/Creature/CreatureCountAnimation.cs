@@ -52,6 +52,10 @@ public class CreatureCountAnimation : MonoBehaviour, IAnimation
         StartCoroutine("Logic");
     }
 
+    IAnimation IAnimation.Retain() { return this; }
+    RalteNex.IRefCountObject RalteNex.IRefCountObject.Retain() { return this; }
+    void RalteNex.IRefCountObject.Release() { }
+
     void IAnimation.Stop()
     {
         _isFinished = true;

@@ -107,7 +107,7 @@ public class ActionRanged: LegacyCreatureAction
 
 	public override Fix64 GetAverageDamage(CreatureStack enemy)
 	{
-		var data = CreatureStack.CalculateDamageData(enemy, owner, this, damage);
+		var data = CreatureStack.CalculateDamageData(enemy, owner, this, damage, Fix64.One);
 		// Assuming flat probability distribution
 		Fix64 avgDamage = (data.minValue + data.maxValue) / (Fix64)2;
 		return 
@@ -123,7 +123,7 @@ public class ActionRanged: LegacyCreatureAction
 		}
 		
 		bool checkRange = range >= 0 || rangeMin > 0;
-		if (!checkRange && proximity == ActionRangedProximity.None)
+		if (!checkRange && proximity == ActionRangedProximity.Allowed)
 		{
 			from = owner.tile;
 			return 0;
@@ -333,7 +333,7 @@ public class ActionRanged: LegacyCreatureAction
 			}
 		}
 
-		if (proximity != ActionRangedProximity.None)
+		if (proximity != ActionRangedProximity.Allowed)
 		{
 			foreach (var creature in battle.totalCreatures)
 			{

@@ -26,7 +26,7 @@ namespace BravelandOnline
 
 			if (_fader == null)
 				_fader = AnimatedFader.Create(transform.position.z - 0.01f);
-			_fader.Show();
+			_fader.Show(1f);
 
 			yield return new WaitForSeconds (0.5f);
 

@@ -66,7 +66,7 @@ namespace BravelandOnline
 				}
 				orderIndex++;
 				if (orderIndex <= start || orderIndex > finish) {
-					if (offer.showMode != OfferShowMode.Manual) {
+					if (offer.showMode != OfferShowMode.None) {
 						ShowSlot (offer);
 					}
 					continue;
@@ -96,7 +96,7 @@ namespace BravelandOnline
 						neeRefresh = true;
 					}
 				}
-				if (offer.showMode != OfferShowMode.Manual) {
+				if (offer.showMode != OfferShowMode.None) {
 					ShowSlot (offer);
 				}
 			}

@@ -53,4 +53,8 @@ public abstract class AnimationBase : MonoBehaviour, IAnimation
 	public virtual void ReleaseAnimationSequence(AnimationSequence animationSequence) { }
 	public virtual void Play() { }
 	public virtual void Stop() { }
+
+	public IAnimation Retain() { return this; }
+	RalteNex.IRefCountObject RalteNex.IRefCountObject.Retain() { return this; }
+	public void Release() { }
 }

@@ -124,14 +124,14 @@ public class AnimationSequence : PooledObject<AnimationSequence, object>
 		parent = null;
 	}
 
-	public void Play(IAnimation animation, CreatureStack owner, FieldTile target)
+	public void Play(IAnimation animation, CreatureStack owner = null, FieldTile tile = null)
 	{
 		if (animation == null)
 		{
 			return;
 		}
 		animation.SetOwner(owner);
-		animation.SetTarget(target);
+		animation.SetTarget(tile);
 		Monitor(animation);
 		animation.Play();
 	}

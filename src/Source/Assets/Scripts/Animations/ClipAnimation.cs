@@ -146,4 +146,5 @@ public class ClipAnimation : PooledObject<ClipAnimation, SwfClipController>, IAn
 
 	public void Play() { }
 	public void Stop() { }
+	IAnimation IAnimation.Retain() { return Retain(); }
 }

@@ -95,7 +95,7 @@ namespace BravelandOnline
         private void OnIdentifyEmailCompleted(RemoteRequest rr)
         {
             var request = (RemoteRequestAuth) rr;
-            if (rr.status == RemoteRequestStatus.SUCCESS)
+            if (rr.status == RemoteRequestStatus.Success)
             {
                 if (onLogin != null)
                 {

@@ -54,9 +54,9 @@ public class ArmyProfilePopup : Popup
       if (!BravelandOnline.Core.Tables.IsFactionUnlockedForPlayer(factions[i].Id))
         continue;
       int factionCreaturesCount = CreatureMetadata.FindFilterSortUnlocked(
-        (CreatureMetadata c) =>
+        (CreatureMetadata m) =>
         {
-          return c.faction == factions[i].Id;
+          return m.faction == factions[i].Id;
         }, null).Count;
 
       int units = Mathf.Min(factionCreaturesCount, GetCountOpenedFactionUnits(factions[i].Id.ToString()));

@@ -631,7 +631,7 @@ public class WaitingForPlayerActionState : BattleStateBase {
                             SetHealHint(tileObject);
                             break;
                         case ActionTargetType.Enemy:
-                            accent = targetInfo == ActionTargetCheckInfo.ActionHalf ? FieldTileAccent.OpponentHalf : FieldTileAccent.Opponent;
+                            accent = targetInfo == ActionTargetCheckInfo.ActionHalf ? FieldTileAccent.EnemyHalf : FieldTileAccent.Enemy;
                             scene.map[x, y].type = BattleTileType.Action;
                             SetDamageHint(tileObject);
                             break;

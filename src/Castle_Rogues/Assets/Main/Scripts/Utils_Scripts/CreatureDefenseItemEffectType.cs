@@ -3,7 +3,7 @@ public enum CreatureDefenseItemEffectType
     /// <summary>
     /// Defense effects from item to all damages
     /// </summary>
-    All,
+    Both,
     /// <summary>
     /// Defense effects from item to Physical
     /// </summary>

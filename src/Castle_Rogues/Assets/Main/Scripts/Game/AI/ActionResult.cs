@@ -1,6 +1,6 @@
 public enum ActionResult
 {
-	Apply,
+	None,
 	Miss,
 	Evasion
 }

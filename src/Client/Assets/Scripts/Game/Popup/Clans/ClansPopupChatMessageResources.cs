@@ -147,7 +147,7 @@ public class ClansPopupChatMessageResources : ClansPopupChatMessageBase
         DateTime UnixEpoch = new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc);
         long nonce = (DateTime.UtcNow - UnixEpoch).Ticks;
         
-        ResourceSendOperation operation = new ResourceSendOperation(nonce, _id, gaveResource);
+        ResourceSendOperation operation = new ResourceSendOperation(nonce, _id, gaveResource, 0);
         GetComponentInParent<Popup>().StartCoroutine(ResourceGiveCoroutine(operation));
     }
 

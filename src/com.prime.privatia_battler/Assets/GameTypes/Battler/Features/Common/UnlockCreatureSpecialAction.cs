@@ -11,7 +11,7 @@ public class UnlockCreatureSpecialAction : CreatureScript
         if (!action)
             return;
 
-        if (action.owner && action.owner.player && action.owner.player.side != PlayerSide.Bottom)
+        if (action.owner && action.owner.player && action.owner.player.side != PlayerSide.Player)
             return;
 
         if (arenaOnly)
@@ -22,7 +22,7 @@ public class UnlockCreatureSpecialAction : CreatureScript
 
     public bool GetIsLocked()
     {
-        if (action.owner && action.owner.player && action.owner.player.side != PlayerSide.Bottom)
+        if (action.owner && action.owner.player && action.owner.player.side != PlayerSide.Player)
             return action.isLocked;
 
         if (arenaOnly)

@@ -511,7 +511,7 @@ public class AILogicState : BattleStateBase
 		ActionRanged ranged = _defaultAction as ActionRanged;
 		if(!mover.GetEffectiveAttributes().custom.Bool("berserk") && _decideEscape && !_escaped && ranged != null)
 		{
-			if (ranged.proximity != ActionRangedProximity.Ignore || ranged.rangeAccurate > 0)
+			if (ranged.proximity != ActionRangedProximity.Allowed || ranged.rangeAccurate > 0)
 			{
 				string debugString;
 				FieldTile escapeTile = DecideRangedEscape(target, ranged, _moverActionPoints, null, out debugString);
@@ -643,7 +643,7 @@ public class AILogicState : BattleStateBase
 				FieldTile tile = field.GetTileAtIndex(i, j);
 				foreach(FieldTile neighbor in tile)
 				{
-					if(neighbor.creature != null && ranged.proximity != ActionRangedProximity.Ignore && IsEnemy(neighbor.creature))
+					if(neighbor.creature != null && ranged.proximity != ActionRangedProximity.Allowed && IsEnemy(neighbor.creature))
 					{
 						if(tile == _mover.tile)
 						{
@@ -1960,7 +1960,7 @@ public class AILogicState : BattleStateBase
 						continue;
 					float eval = 1f;
 					ActionHeal healAction = action as ActionHeal;
-					if(healAction.mode == CreatureStackHealing.HealHitPoints)
+					if(healAction.mode == CreatureStackHealing.HitPointsOnly)
 					{
 						eval = (float)Mathf.Min(t.stack.GetEffectiveAttributes().maxHitPoints - t.stack.hitPoints, totalHeal)/totalHeal;
 					}
@@ -1989,7 +1989,7 @@ public class AILogicState : BattleStateBase
 					if(!action.CanTarget(t.stack.tile))
 						continue;
 					float eval = 1f;
-					if(actionRand.mode == CreatureStackHealing.HealHitPoints)
+					if(actionRand.mode == CreatureStackHealing.HitPointsOnly)
 					{
 						eval = (float)Mathf.Min(t.stack.GetEffectiveAttributes().maxHitPoints - t.stack.hitPoints, totalHeal)/totalHeal;
 					}

@@ -31,7 +31,7 @@ public class FactionInfoPopup : Popup
     protected override void OnConfigure()
     {
         _okButton.Tap = new Action<PPButtonBase>(CloseHandler);
-        if (faction != CreatureFaction.NONE)
+        if (faction != CreatureFaction.Unknown)
         {
             _title.text = Tables.Factions[(int)faction].GetHeroName();
             _textEffect.text = Localization.GetMessage("Tables." + faction.ToString() + "Effect");

@@ -229,7 +229,7 @@ namespace BravelandOnline.Core
             {
                 while (r.status == RemoteRequestStatus.Working) yield return null;
 
-                if (r.status != RemoteRequestStatus.Complete)
+                if (r.status != RemoteRequestStatus.Success)
                 {
                     if (r.error.CheckOffline())
                     {
