@@ -8,6 +8,4 @@ public class Remote : RalteNex.GlobalSingleton<Remote> {
 public static class GameConfig { public static int serverId; public static string server; public static float requestTimeout, failedRequestTimeout; public static string installationId; public static void SetServer(string s){} }
 public static class GameServerConfig { public static string GetServerSuffix(int a, string b) { return ""; } public static void SetServerKeys(string s){} }
 }
-public class BattleScene : UnityEngine.MonoBehaviour { public static int RecalculateBattleResultXP(int x) { return x; } }
-public abstract class CreatureStackEffectBuilder : UnityEngine.MonoBehaviour { public abstract CreatureStackEffect CreateEffect(); }
 public class RegisterProvider { public static System.Collections.Generic.List<RegisterProvider> allProviders; public void RegistrationUpdated(int a, int b, BravelandOnline.Core.PlayerCache c){} }

@@ -1,6 +1,6 @@
 // Stand-in for LitJson's typed getters. Each reads the value (or the member `key` of an object) as the asked
 // type and answers the default when the receiver is null, the member is missing or null, or of another type.
-// Numbers read as any numeric type.
+// Numbers read as any numeric type, and as a bool (true when not zero).
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -67,6 +67,8 @@ namespace LitJson
 
         public static bool Bool(this JValue v, bool defaultValue = false)
         {
+            if (v != null && v.IsNumber)
+                return v.AsDouble() != 0;
             return v != null && v.ValueType == JValueType.Boolean ? (bool)v : defaultValue;
         }
 

@@ -3,6 +3,9 @@ public abstract class CreatureStackEffectCookie
 {
     public CreatureStackEffect effect;
     public CreatureStackEffectIndication indication;
+    // The player who applied it and how many creatures did.
+    public BattlePlayerBase player;
+    public int count;
 
     public abstract string id { get; }
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using BravelandOnline;
 using BravelandOnline.Core;
+using LitJson;
 using RalteNex;
 using UnityEngine;
 
@@ -147,7 +148,7 @@ public partial class BattleScene
 		return side == PlayerSide.Ally ? PlayerSide.Player : side;
 	}
 
-	// Steps between two tiles: straight on the hex grid, or along the way the stack can walk when one is given (-1: no way).
+	// Steps between two tiles: straight on the hex grid, or along the way the stack can walk when one is given (int.MaxValue: no way).
 	public int GetDistance(int x0, int y0, int x1, int y1, CreatureStack stack = null)
 	{
 		if (!stack)
@@ -173,8 +174,8 @@ public partial class BattleScene
 		var utility = AcquireUtilityMap();
 		utility.map[from.x, from.y].marked = true;
 		utility.queue.Enqueue(from);
-		int result = -1;
-		while (utility.queue.Count > 0 && result < 0)
+		int result = int.MaxValue;
+		while (utility.queue.Count > 0 && result == int.MaxValue)
 		{
 			var point = utility.queue.Dequeue();
 			foreach (var direction in Utilities.Directions)
@@ -198,6 +199,20 @@ public partial class BattleScene
 		}
 		ReleaseUtilityMap(utility);
 		return result;
+	}
+
+	// The walking distance to (x1, y1), and in (x, y) the farthest free tile on the way within the range.
+	public int GetDistance(int x0, int y0, int x1, int y1, int range, out int x, out int y, CreatureStack stack)
+	{
+		x = x1;
+		y = y1;
+		int distance = GetDistance(x0, y0, x1, y1, stack);
+		if (distance != int.MaxValue && TrimPath(stack, ref x, ref y, range) == 0)
+		{
+			x = x0;
+			y = y0;
+		}
+		return distance;
 	}
 
 	// Marks every tile the stack can walk to from (x0, y0) with its distance.
@@ -232,7 +247,7 @@ public partial class BattleScene
 		{
 			path.Add(point);
 			IntVector2 last;
-			if (GetDistance(start, point, out last, stack) < 0)
+			if (GetDistance(start, point, out last, stack) == int.MaxValue)
 				return 0;
 			point = last;
 		}
@@ -342,7 +357,11 @@ public partial class BattleScene
 		}
 		var cookie = builder.CreateEffectCookie();
 		if (cookie != null)
+		{
+			cookie.player = player;
+			cookie.count = count;
 			effect.AddCookie(cookie);
+		}
 		target.SetAttributesDirty();
 		target.RefreshEffectIndication();
 		return effect;

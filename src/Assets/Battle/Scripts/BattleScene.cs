@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using BravelandOnline;
+using RalteNex;
 using BravelandOnline.Core;
 using LitJson;
 using UnityEngine;
@@ -450,7 +451,7 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 			configuration.BattleEnd(this, win);
 			configuration.Dispose();
 		}
-		Player.current.onBattleEnd.Invoke(this);
+		Player.current.onBattleEnd.Fire(this);
 		SaveManager.current.Save(Player.current, true);
 
 		var prototype = BattleResult.battleEndPopupPrototype ? BattleResult.battleEndPopupPrototype : battleEndPopupPrototype;

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using BravelandOnline;
 using BravelandOnline.Core;
-using BravelandOnline.UI;
 using FixMath.NET;
 using LitJson;
 using RalteNex;
-using UnitySharedAssemblies;
 using UnityEngine;
 using PPDebug = BravelandOnline.PPDebug;
 
