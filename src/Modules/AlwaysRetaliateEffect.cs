@@ -6,8 +6,6 @@ using RaldeVik;
 using RalteNex;
 using BravelandOnline.Core;
 
-using ActionFarProjectileFeature = ProjectileFarFeature;
-using ArcherProfessionFeature = ProjectileFarFeature;
 using UnityEngine;
 
 public class AlwaysRetaliateEffect : CreatureStackEffectBuilder

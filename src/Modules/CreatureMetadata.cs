@@ -10,11 +10,7 @@ using RalteNex;
 using BravelandOnline;
 using BravelandOnline.Core;
 using RalteNex.Snippets;
-using CREG = SNCreature.Const;
-using FMLI = FactionMorale.LogInfo;
 
-using ActionFarProjectileFeature = ProjectileFarFeature;
-using ArcherProfessionFeature = ProjectileFarFeature;
 
 public class CreatureMetadata : MonoBehaviour
 {

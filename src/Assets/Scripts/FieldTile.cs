@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using PPTech;
+using RalteNex;
 using UnityEngine;
 
 public class FieldTile : MonoBehaviour

@@ -17,6 +17,7 @@ public abstract class ActionBase : MonoBehaviour
 	public string iconSprite;
 
     public CreatureStack owner { get; private set; }
+    protected BattleScene battleScene { get { return SingletonBehaviour<BattleScene>.current; } }
 	private BattlePlayerBase _player;
 
 	public BattlePlayerBase player
