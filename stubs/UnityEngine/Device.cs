@@ -5,8 +5,6 @@ using System.IO;
 
 namespace UnityEngine
 {
-	public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
-
 	public enum SystemLanguage
 	{
 		Afrikaans, Arabic, Basque, Belarusian, Bulgarian, Catalan, Chinese, Czech, Danish, Dutch, English, Estonian, Faroese,
@@ -25,8 +23,6 @@ namespace UnityEngine
 		}
 
 		public static string version { get { return EngineHost.version; } }
-
-		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 
 		public static SystemLanguage systemLanguage
 		{
@@ -69,7 +65,6 @@ namespace UnityEngine
 		public static int height { get { return s_Height; } }
 		public static bool fullScreen { get; set; } = true;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
-		public static float dpi { get { return 160f; } }
 
 		public static Resolution currentResolution
 		{

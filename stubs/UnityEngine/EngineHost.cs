@@ -157,16 +157,22 @@ namespace UnityEngine
 		internal static void Sync(GameObject go)
 		{
 			if (!go.alive || !go.m_InScene) return;
-			foreach (var c in go.m_Components.ToArray())
-			{
-				var mb = c as MonoBehaviour;
-				if (mb != null) SyncComponent(mb);
-			}
+			foreach (var c in go.m_Components.ToArray()) SyncComponent(c);
 			foreach (var child in go.transform.m_Children.ToArray()) Sync(child.gameObject);
 		}
 
-		internal static void SyncComponent(MonoBehaviour mb)
+		internal static void SyncComponent(Component c)
 		{
+			var mb = c as MonoBehaviour;
+			if (mb == null)
+			{
+				if (c.alive && !c.m_Awoken && c.gameObject.activeInHierarchy)
+				{
+					c.m_Awoken = true;
+					c.EngineAwake();
+				}
+				return;
+			}
 			if (!mb.alive) return;
 			var go = mb.gameObject;
 			bool active = go.activeInHierarchy;

@@ -9,7 +9,6 @@ namespace UnityEngine
 {
 	public class MonoBehaviour : Behaviour
 	{
-		[NonSerialized] internal bool m_Awoken;
 		[NonSerialized] internal bool m_Started;
 		[NonSerialized] internal bool m_Notified;
 
@@ -65,8 +64,6 @@ namespace UnityEngine
 			foreach (var co in EngineHost.s_Coroutines)
 				if (co.m_Owner == this) co.Stop();
 		}
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction { }
@@ -92,7 +89,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
 	}
 
 	// One running coroutine: it steps its routine, waits on what the routine yields, and hands control back

@@ -7,8 +7,6 @@ using System.Linq;
 
 namespace UnityEngine
 {
-	public enum HideFlags { None = 0, DontSave = 52 }
-
 	public class Object
 	{
 		[NonSerialized] internal bool m_Destroyed;
@@ -19,8 +17,6 @@ namespace UnityEngine
 			get { return m_Name; }
 			set { m_Name = value ?? ""; }
 		}
-
-		public HideFlags hideFlags { get; set; }
 
 		internal bool alive { get { return !m_Destroyed; } }
 
@@ -100,7 +96,7 @@ namespace UnityEngine
 		public static T FindObjectOfType<T>() where T : Object { return (T)FindObjectOfType(typeof(T)); }
 
 		// Clones an object that is no GameObject or Component (assets: ScriptableObject, Material, ...).
-		internal Object CloneAsset()
+		internal virtual Object CloneAsset()
 		{
 			var copy = (Object)Activator.CreateInstance(GetType(), true);
 			Serializer.CopyFields(this, copy, null);
@@ -110,8 +106,6 @@ namespace UnityEngine
 	}
 
 	public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
-
-	public enum PrimitiveType { Sphere, Capsule, Cylinder, Cube, Plane, Quad }
 
 	public class GameObject : Object
 	{
@@ -151,8 +145,6 @@ namespace UnityEngine
 				return true;
 			}
 		}
-		public bool isStatic { get; set; }
-		public bool CompareTag(string tag) { return this.tag == tag; }
 
 		public void SetActive(bool value)
 		{
@@ -181,11 +173,10 @@ namespace UnityEngine
 			c.name = name;
 			Serializer.ApplyDefaults(c);
 			m_Components.Add(c);
-			var mb = c as MonoBehaviour;
-			if (mb != null && m_InScene)
+			if (m_InScene)
 			{
-				EngineHost.s_Behaviours.Add(mb);
-				EngineHost.SyncComponent(mb);
+				if (c is MonoBehaviour) EngineHost.s_Behaviours.Add((MonoBehaviour)c);
+				EngineHost.SyncComponent(c);
 			}
 			return c;
 		}
@@ -260,16 +251,6 @@ namespace UnityEngine
 		}
 		public T GetComponentInParent<T>() { return (T)(object)GetComponentInParent(typeof(T)); }
 
-		public Component[] GetComponentsInParent(Type type, bool includeInactive = false)
-		{
-			var found = new List<Component>();
-			for (var t = transform; t != null; t = t.m_Parent)
-				if (includeInactive || t.gameObject.activeInHierarchy)
-					found.AddRange(t.gameObject.GetComponents(type));
-			return found.ToArray();
-		}
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return GetComponentsInParent(typeof(T), includeInactive).Cast<T>().ToArray(); }
-
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver)
 		{
 			bool received = false;
@@ -285,22 +266,18 @@ namespace UnityEngine
 				Debug.LogError("SendMessage " + methodName + " has no receiver!");
 		}
 		public void SendMessage(string methodName, SendMessageOptions options) { SendMessage(methodName, null, options); }
-
-		public static GameObject Find(string name)
-		{
-			foreach (var go in EngineHost.s_GameObjects)
-				if (go.alive && go.activeInHierarchy && go.name == name) return go;
-			return null;
-		}
 	}
 
 	public class Component : Object
 	{
 		[NonSerialized] internal GameObject m_GameObject;
+		[NonSerialized] internal bool m_Awoken;
+
+		// What an engine component does when its GameObject is first active (MonoBehaviours get Awake instead).
+		internal virtual void EngineAwake() { }
 
 		public GameObject gameObject { get { return m_GameObject; } }
 		public Transform transform { get { return m_GameObject.transform; } }
-		public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
 		public bool CompareTag(string tag) { return m_GameObject.tag == tag; }
 
 		public Component GetComponent(Type type) { return m_GameObject.GetComponent(type); }
@@ -321,8 +298,6 @@ namespace UnityEngine
 		public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { m_GameObject.GetComponentsInChildren(includeInactive, results); }
 		public Component GetComponentInParent(Type t) { return m_GameObject.GetComponentInParent(t); }
 		public T GetComponentInParent<T>() { return m_GameObject.GetComponentInParent<T>(); }
-		public Component[] GetComponentsInParent(Type t, bool includeInactive = false) { return m_GameObject.GetComponentsInParent(t, includeInactive); }
-		public T[] GetComponentsInParent<T>(bool includeInactive = false) { return m_GameObject.GetComponentsInParent<T>(includeInactive); }
 		public void SendMessage(string methodName, object value = null, SendMessageOptions options = SendMessageOptions.RequireReceiver) { m_GameObject.SendMessage(methodName, value, options); }
 		public void SendMessage(string methodName, SendMessageOptions options) { m_GameObject.SendMessage(methodName, null, options); }
 	}
@@ -338,8 +313,7 @@ namespace UnityEngine
 			{
 				if (m_Enabled == value) return;
 				m_Enabled = value;
-				var mb = this as MonoBehaviour;
-				if (mb != null && m_GameObject != null && m_GameObject.m_InScene) EngineHost.SyncComponent(mb);
+				if (m_GameObject != null && m_GameObject.m_InScene) EngineHost.SyncComponent(this);
 			}
 		}
 

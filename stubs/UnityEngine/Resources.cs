@@ -35,7 +35,6 @@ namespace UnityEngine
 		[NonSerialized] byte[] m_Bytes = new byte[0];
 
 		public TextAsset() { }
-		public TextAsset(string text) { m_Bytes = System.Text.Encoding.UTF8.GetBytes(text); }
 		internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
 
 		public byte[] bytes { get { return m_Bytes; } }
@@ -116,8 +115,6 @@ namespace UnityEngine
 			}
 			return c;
 		}
-
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
 
 		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
 

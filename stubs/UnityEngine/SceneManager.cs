@@ -16,11 +16,7 @@ namespace UnityEngine.SceneManagement
 
 		public string name { get; private set; }
 		public int buildIndex { get; private set; }
-		public bool isLoaded { get { return name != null; } }
-		public bool IsValid() { return name != null; }
 	}
-
-	public enum LoadSceneMode { Single, Additive }
 
 	public static class SceneManager
 	{
@@ -28,8 +24,6 @@ namespace UnityEngine.SceneManagement
 		internal static string s_Loading;
 		static Scene s_Active;
 		static KeyValuePair<string, int>? s_Pending;
-
-		public static int sceneCountInBuildSettings { get { return s_Table.Count; } }
 
 		public static Scene GetActiveScene() { return s_Active; }
 

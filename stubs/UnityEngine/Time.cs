@@ -17,9 +17,7 @@ namespace UnityEngine
 		public static float deltaTime { get { return s_InFixed ? fixedDeltaTime : s_Delta; } }
 		public static float unscaledTime { get { return s_Unscaled; } }
 		public static float unscaledDeltaTime { get { return s_UnscaledDelta; } }
-		public static float fixedTime { get { return s_FixedTime; } }
 		public static float realtimeSinceStartup { get { return (float)EngineHost.s_Clock.Elapsed.TotalSeconds; } }
-		public static int frameCount { get; private set; }
 
 		internal static void Advance(float step)
 		{
@@ -27,7 +25,6 @@ namespace UnityEngine
 			s_Delta = step * timeScale;
 			s_Unscaled += step;
 			s_Time += s_Delta;
-			frameCount++;
 		}
 
 		internal static void Reset()
@@ -35,11 +32,10 @@ namespace UnityEngine
 			s_Time = s_Unscaled = s_Delta = s_UnscaledDelta = s_FixedTime = 0f;
 			timeScale = 1f;
 			fixedDeltaTime = 0.02f;
-			frameCount = 0;
 		}
 	}
 
-	public enum LogType { Error, Assert, Warning, Log, Exception }
+	public enum LogType { Error, Warning, Log, Exception }
 
 	public static class Debug
 	{
@@ -48,31 +44,15 @@ namespace UnityEngine
 			string text = message == null ? "Null" : message.ToString();
 			if (type != LogType.Log) text = type + ": " + text;
 			Console.WriteLine(text);
-			if (type == LogType.Error || type == LogType.Exception || type == LogType.Assert) EngineHost.errors.Add(text);
+			if (type == LogType.Error || type == LogType.Exception) EngineHost.errors.Add(text);
 		}
 
 		public static void Log(object message) { Write(LogType.Log, message, null); }
 		public static void Log(object message, Object context) { Write(LogType.Log, message, context); }
-		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args), null); }
 		public static void LogWarning(object message) { Write(LogType.Warning, message, null); }
-		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message, context); }
 		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args), null); }
 		public static void LogError(object message) { Write(LogType.Error, message, null); }
-		public static void LogError(object message, Object context) { Write(LogType.Error, message, context); }
-		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args), null); }
 		public static void LogException(Exception exception) { Write(LogType.Exception, exception, null); }
 		public static void LogException(Exception exception, Object context) { Write(LogType.Exception, exception, context); }
-
-		public static void Assert(bool condition)
-		{
-			if (!condition) Write(LogType.Assert, "Assertion failed", null);
-		}
-
-		public static void Assert(bool condition, object message)
-		{
-			if (!condition) Write(LogType.Assert, message, null);
-		}
-
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 	}
 }

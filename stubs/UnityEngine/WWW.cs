@@ -33,7 +33,6 @@ namespace UnityEngine
 	{
 		static readonly HttpClient s_Client = new HttpClient();
 
-		readonly string m_Url;
 		readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();
 		readonly Task m_Task;
 		byte[] m_Bytes = new byte[0];
@@ -46,7 +45,6 @@ namespace UnityEngine
 
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
-			m_Url = url;
 			var request = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
 			if (postData != null)
 			{
@@ -82,10 +80,8 @@ namespace UnityEngine
 			}
 		}
 
-		public string url { get { return m_Url; } }
 		public bool isDone { get { return m_Task.IsCompleted; } }
 		public override bool keepWaiting { get { return !isDone; } }
-		public float progress { get { return isDone ? 1f : 0f; } }
 		public string error { get { return isDone ? m_Error : null; } }
 		public byte[] bytes { get { return isDone ? m_Bytes : new byte[0]; } }
 		public string text { get { return isDone ? Encoding.UTF8.GetString(m_Bytes) : ""; } }
