@@ -59,16 +59,21 @@ namespace UnityEngine
 
 	public static class Screen
 	{
-		internal static int s_Width = 1280, s_Height = 720, s_DisplayWidth = 1920, s_DisplayHeight = 1080;
+		internal static int s_Width = 1280, s_Height = 720, s_RefreshRate = 60, s_DisplayWidth = 1920, s_DisplayHeight = 1080;
 
 		public static int width { get { return s_Width; } }
 		public static int height { get { return s_Height; } }
 		public static bool fullScreen { get; set; } = true;
 		public static int sleepTimeout { get; set; } = SleepTimeout.SystemSetting;
 
+		// In full screen the screen runs at the resolution set; in a window, at the display's own.
 		public static Resolution currentResolution
 		{
-			get { return new Resolution { width = s_DisplayWidth, height = s_DisplayHeight, refreshRate = 60 }; }
+			get
+			{
+				return fullScreen ? new Resolution { width = s_Width, height = s_Height, refreshRate = s_RefreshRate }
+					: new Resolution { width = s_DisplayWidth, height = s_DisplayHeight, refreshRate = 60 };
+			}
 		}
 
 		public static Resolution[] resolutions
@@ -85,10 +90,18 @@ namespace UnityEngine
 			}
 		}
 
-		public static void SetResolution(int width, int height, bool fullscreen)
+		internal static void Reset()
+		{
+			SetResolution(1280, 720, true, 60);
+			sleepTimeout = SleepTimeout.SystemSetting;
+			QualitySettings.vSyncCount = 1;
+		}
+
+		public static void SetResolution(int width, int height, bool fullscreen, int preferredRefreshRate)
 		{
 			s_Width = width;
 			s_Height = height;
+			s_RefreshRate = preferredRefreshRate == 0 ? 60 : preferredRefreshRate;
 			fullScreen = fullscreen;
 		}
 	}

@@ -1,8 +1,9 @@
 // Engine stand-in (Unity is a host that can't be had here): the frame loop and the host API that the player
 // program (stubs/UnityPlayer) and the tests drive the stand-in with. Nothing of it is Unity's own API.
 //
-//   EngineHost.Reset()                     empty world: destroys every object, clears coroutines, Resources' cache,
-//                                          Input and PlayerPrefs' memory (read again from the data folder), time 0
+//   EngineHost.Reset()                     a restart: destroys every object, clears coroutines, Resources' cache, Input,
+//                                          the screen's settings and PlayerPrefs' memory (saved, then read again from
+//                                          the data folder); time 0; the scene table stays
 //   EngineHost.Frame()                     runs one frame; EngineHost.Frames(int n) runs n frames
 //   EngineHost.frameTime                   the fixed step a frame advances time by (seconds, default 1/60)
 //   EngineHost.version                     the game's version, Application.version (default "1.0")
@@ -84,6 +85,7 @@ namespace UnityEngine
 			PlayerPrefs.Forget();
 			Input.Clear();
 			Time.Reset();
+			Screen.Reset();
 			errors.Clear();
 		}
 

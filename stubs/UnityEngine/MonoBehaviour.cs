@@ -101,6 +101,7 @@ namespace UnityEngine
 		internal readonly IEnumerator m_Routine;
 		internal string m_MethodName;
 		Wait m_Wait;
+		int m_Frame;
 		float m_Until;
 		object m_Other;
 		bool m_Stepping, m_Stopped;
@@ -128,8 +129,8 @@ namespace UnityEngine
 			if (!m_Owner.alive || !m_Owner.gameObject.activeInHierarchy) { Stop(); return false; }
 			switch (m_Wait)
 			{
-				case Wait.Frame: return phase == EngineHost.PhaseUpdate;
-				case Wait.Seconds: return phase == EngineHost.PhaseUpdate && Time.time >= m_Until;
+				case Wait.Frame: return phase == EngineHost.PhaseUpdate && Time.s_Frame > m_Frame;
+				case Wait.Seconds: return phase == EngineHost.PhaseUpdate && Time.s_Frame > m_Frame && Time.time >= m_Until;
 				case Wait.EndOfFrame: return phase == EngineHost.PhaseEndOfFrame;
 				case Wait.FixedUpdate: return phase == EngineHost.PhaseFixed;
 				default:
@@ -165,6 +166,7 @@ namespace UnityEngine
 					}
 					var y = m_Routine.Current;
 					m_Other = y;
+					m_Frame = Time.s_Frame;
 					if (y is WaitForSeconds) { m_Wait = Wait.Seconds; m_Until = Time.time + ((WaitForSeconds)y).m_Seconds; }
 					else if (y is WaitForEndOfFrame) m_Wait = Wait.EndOfFrame;
 					else if (y is WaitForFixedUpdate) m_Wait = Wait.FixedUpdate;

@@ -12,10 +12,20 @@ namespace UnityEngine
 		[NonSerialized] internal bool m_Destroyed;
 		[NonSerialized] string m_Name = "";
 
+		// A component's name is its GameObject's.
 		public string name
 		{
-			get { return m_Name; }
-			set { m_Name = value ?? ""; }
+			get
+			{
+				var c = this as Component;
+				return c != null && c.m_GameObject != null ? c.m_GameObject.name : m_Name;
+			}
+			set
+			{
+				var c = this as Component;
+				if (c != null && c.m_GameObject != null) c.m_GameObject.name = value;
+				else m_Name = value ?? "";
+			}
 		}
 
 		internal bool alive { get { return !m_Destroyed; } }
@@ -40,7 +50,7 @@ namespace UnityEngine
 
 		public override int GetHashCode() { return System.Runtime.CompilerServices.RuntimeHelpers.GetHashCode(this); }
 
-		public override string ToString() { return m_Name + " (" + GetType().FullName + ")"; }
+		public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
 		public static Object Instantiate(Object original) { return Cloner.Clone(original, null, false, null); }
 		public static Object Instantiate(Object original, Transform parent) { return Instantiate(original, parent, false); }
@@ -170,7 +180,6 @@ namespace UnityEngine
 			}
 			var c = (Component)Activator.CreateInstance(componentType, true);
 			c.m_GameObject = this;
-			c.name = name;
 			Serializer.ApplyDefaults(c);
 			m_Components.Add(c);
 			if (m_InScene)

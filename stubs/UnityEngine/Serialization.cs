@@ -182,7 +182,6 @@ namespace UnityEngine
 				if (c is Transform || !c.alive) continue;
 				var copy = (Component)Activator.CreateInstance(c.GetType(), true);
 				copy.m_GameObject = go;
-				copy.name = go.name;
 				go.m_Components.Add(copy);
 				map[c] = copy;
 			}

@@ -10,6 +10,7 @@ namespace UnityEngine
 		static float s_Time, s_Unscaled, s_Delta, s_UnscaledDelta;
 		internal static float s_FixedTime;
 		internal static bool s_InFixed;
+		internal static int s_Frame;
 
 		public static float timeScale { get; set; } = 1f;
 		public static float fixedDeltaTime { get; set; } = 0.02f;
@@ -25,11 +26,13 @@ namespace UnityEngine
 			s_Delta = step * timeScale;
 			s_Unscaled += step;
 			s_Time += s_Delta;
+			s_Frame++;
 		}
 
 		internal static void Reset()
 		{
 			s_Time = s_Unscaled = s_Delta = s_UnscaledDelta = s_FixedTime = 0f;
+			s_Frame = 0;
 			timeScale = 1f;
 			fixedDeltaTime = 0.02f;
 		}

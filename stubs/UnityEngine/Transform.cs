@@ -21,7 +21,6 @@ namespace UnityEngine
 		internal void TakeOver(Transform old)
 		{
 			m_GameObject = old.m_GameObject;
-			name = old.name;
 			m_LocalPosition = old.m_LocalPosition;
 			m_LocalRotation = old.m_LocalRotation;
 			m_LocalScale = old.m_LocalScale;
