@@ -23,10 +23,9 @@ namespace UnityEngine
 
 		internal static GameObject Prefab(string file, string name)
 		{
-			var json = Read(file);
-			var refs = new List<Action<GameObject>>();
-			var root = Build(json, name, refs);
-			foreach (var r in refs) r(root);
+			var fields = new List<KeyValuePair<Component, JsonElement>>();
+			var root = Build(Read(file), name, fields);
+			foreach (var f in fields) SetFields(f.Key, f.Value, root);
 			return root;
 		}
 
@@ -48,7 +47,7 @@ namespace UnityEngine
 			return t;
 		}
 
-		static GameObject Build(JsonElement json, string defaultName, List<Action<GameObject>> refs)
+		static GameObject Build(JsonElement json, string defaultName, List<KeyValuePair<Component, JsonElement>> fields)
 		{
 			JsonElement v;
 			var go = new GameObject(json.TryGetProperty("name", out v) ? v.GetString() : defaultName, false);
@@ -60,7 +59,7 @@ namespace UnityEngine
 			if (json.TryGetProperty("scale", out v)) go.transform.localScale = (Vector3)Value(v, typeof(Vector3), null);
 			if (json.TryGetProperty("children", out v))
 				foreach (var c in v.EnumerateArray())
-					Build(c, "GameObject", refs).transform.SetParent(go.transform, false);
+					Build(c, "GameObject", fields).transform.SetParent(go.transform, false);
 			if (json.TryGetProperty("components", out v))
 				foreach (var c in v.EnumerateArray())
 				{
@@ -68,12 +67,13 @@ namespace UnityEngine
 					var comp = go.GetComponent(type) ?? go.AddComponent(type);
 					JsonElement e;
 					if (c.TryGetProperty("enabled", out e) && comp is Behaviour) ((Behaviour)comp).enabled = e.GetBoolean();
-					if (c.TryGetProperty("fields", out e)) SetFields(comp, e, refs);
+					if (c.TryGetProperty("fields", out e)) fields.Add(new KeyValuePair<Component, JsonElement>(comp, e));
 				}
 			return go;
 		}
 
-		static void SetFields(object target, JsonElement fields, List<Action<GameObject>> refs)
+		// root: the prefab whose objects { "ref": path } names (null in an asset file).
+		static void SetFields(object target, JsonElement fields, GameObject root)
 		{
 			foreach (var p in fields.EnumerateObject())
 			{
@@ -81,20 +81,13 @@ namespace UnityEngine
 				for (var t = target.GetType(); t != null && f == null; t = t.BaseType)
 					f = t.GetField(p.Name, Fields | BindingFlags.DeclaredOnly);
 				if (f == null) throw new InvalidDataException("No field " + p.Name + " in " + target.GetType().Name);
-				JsonElement r;
-				if (p.Value.ValueKind == JsonValueKind.Object && p.Value.TryGetProperty("ref", out r) && refs != null)
-				{
-					var path = r.GetString();
-					var field = f;
-					refs.Add(root => field.SetValue(target, Find(root, path, field.FieldType)));
-					continue;
-				}
-				f.SetValue(target, Value(p.Value, f.FieldType, refs));
+				f.SetValue(target, Value(p.Value, f.FieldType, root));
 			}
 		}
 
 		static object Find(GameObject root, string path, Type type)
 		{
+			if (root == null) throw new InvalidDataException("A reference to " + path + " outside a prefab");
 			var t = path == "" ? root.transform : root.transform.Find(path);
 			if (t == null) throw new InvalidDataException("No child " + path + " in prefab " + root.name);
 			return type == typeof(GameObject) ? (object)t.gameObject : t.GetComponent(type);
@@ -102,7 +95,7 @@ namespace UnityEngine
 
 		static float F(JsonElement a, int i) { return a.GetArrayLength() > i ? a[i].GetSingle() : 0f; }
 
-		static object Value(JsonElement v, Type type, List<Action<GameObject>> refs)
+		static object Value(JsonElement v, Type type, GameObject root)
 		{
 			if (v.ValueKind == JsonValueKind.Null) return null;
 			if (type == typeof(string)) return v.GetString();
@@ -116,10 +109,12 @@ namespace UnityEngine
 			if (type == typeof(Rect)) return new Rect(F(v, 0), F(v, 1), F(v, 2), F(v, 3));
 			if (type == typeof(Color)) return new Color(F(v, 0), F(v, 1), F(v, 2), v.GetArrayLength() > 3 ? F(v, 3) : 1f);
 			if (type == typeof(Color32)) return (Color32)new Color(F(v, 0) / 255f, F(v, 1) / 255f, F(v, 2) / 255f, v.GetArrayLength() > 3 ? F(v, 3) / 255f : 1f);
-			if (typeof(Object).IsAssignableFrom(type)) return Resources.Load(v.GetProperty("asset").GetString(), type);
+			JsonElement r;
+			if (typeof(Object).IsAssignableFrom(type))
+				return v.TryGetProperty("ref", out r) ? Find(root, r.GetString(), type) : Resources.Load(v.GetProperty("asset").GetString(), type);
 			if (type.IsArray)
 			{
-				var items = v.EnumerateArray().Select(e => Value(e, type.GetElementType(), refs)).ToArray();
+				var items = v.EnumerateArray().Select(e => Value(e, type.GetElementType(), root)).ToArray();
 				var a = Array.CreateInstance(type.GetElementType(), items.Length);
 				for (int i = 0; i < items.Length; i++) a.SetValue(items[i], i);
 				return a;
@@ -127,12 +122,12 @@ namespace UnityEngine
 			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))
 			{
 				var list = (IList)Activator.CreateInstance(type);
-				foreach (var e in v.EnumerateArray()) list.Add(Value(e, type.GetGenericArguments()[0], refs));
+				foreach (var e in v.EnumerateArray()) list.Add(Value(e, type.GetGenericArguments()[0], root));
 				return list;
 			}
 			var obj = Activator.CreateInstance(type, true);
 			Serializer.ApplyDefaults(obj);
-			SetFields(obj, v, refs);
+			SetFields(obj, v, root);
 			return obj;
 		}
 	}

@@ -10,9 +10,11 @@
 //   EngineHost.dataPath                    the player's data folder (Application.persistentDataPath, PlayerPrefs' file)
 //   EngineHost.resourcesPath               the folder Resources.Load reads (default: src/Assets/Resources found from
 //                                          the working directory upward)
-//   EngineHost.RegisterScene(string name, Action build)   a scene of the scene table: build makes its objects
-//   EngineHost.RegisterScene(string pattern, Type root)   the scene (name, or prefix ending in '*') is a GameObject
-//                                          named after it carrying the root component, reference fields filled blank
+//   EngineHost.RegisterScene(string pattern, Action build)  a scene of the scene table (a name, or a prefix ending
+//                                          in '*'; the order of registration gives the build index): build makes it
+//   EngineHost.RegisterScene(string pattern, Type root)    the scene is a "Main Camera" GameObject (Camera tagged
+//                                          MainCamera) and a GameObject named after the scene carrying the root
+//                                          component, its reference fields filled with blank children before Awake
 //   EngineHost.errors                      the errors and exceptions Debug logged since Reset
 //   Input, fed between frames (shows in the next frame, see Input.cs):
 //   EngineHost.Touch(int fingerId, TouchPhase phase, Vector2 position)   a touch begins, moves, ends or is canceled
@@ -59,7 +61,7 @@ namespace UnityEngine
 			set { Resources.s_Root = value; Resources.s_Cache.Clear(); }
 		}
 
-		public static void RegisterScene(string name, Action build) { SceneManager.Register(name, build); }
+		public static void RegisterScene(string pattern, Action build) { SceneManager.Register(pattern, build); }
 
 		public static void RegisterScene(string pattern, Type root)
 		{

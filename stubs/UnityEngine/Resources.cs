@@ -151,6 +151,7 @@ namespace UnityEngine
 	{
 		const int MaxDepth = 3;
 		static readonly Dictionary<string, List<Type>> s_ByName = new Dictionary<string, List<Type>>();
+		static readonly Dictionary<Type, Type> s_Concrete = new Dictionary<Type, Type>();
 		static int s_Assemblies;
 
 		static IEnumerable<Type> AllTypes()
@@ -188,8 +189,11 @@ namespace UnityEngine
 		internal static Type Concrete(Type t)
 		{
 			if (!t.IsAbstract && !t.IsInterface && !t.ContainsGenericParameters) return t;
-			return AllTypes().Where(s => t.IsAssignableFrom(s) && !s.IsAbstract && !s.IsInterface && !s.ContainsGenericParameters)
-				.OrderBy(s => Distance(s, t)).ThenBy(s => s.Name, StringComparer.Ordinal).FirstOrDefault();
+			Type found;
+			if (!s_Concrete.TryGetValue(t, out found))
+				s_Concrete[t] = found = AllTypes().Where(s => t.IsAssignableFrom(s) && !s.IsAbstract && !s.IsInterface && !s.ContainsGenericParameters)
+					.OrderBy(s => Distance(s, t)).ThenBy(s => s.Name, StringComparer.Ordinal).FirstOrDefault();
+			return found;
 		}
 
 		static int Distance(Type s, Type t)

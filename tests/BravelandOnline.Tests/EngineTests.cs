@@ -120,6 +120,56 @@ public class EngineTests : IDisposable
         Assert.Equal(new Vector3(11, 2, 3), copyChild.position);
     }
 
+    public class Panel : MonoBehaviour
+    {
+        public string title;
+        public TextMesh label;
+        public Transform[] icons;
+        public Panel popupPrototype;
+        public int awakes;
+
+        void Awake() { awakes++; }
+    }
+
+    public class BlankPanel : Panel { }
+
+    [Fact]
+    public void ResourcesBuildPrefabsFromDataFilesElseBlankTemplatesWithTheirReferenceFieldsFilled()
+    {
+        var resources = Path.Combine(_data, "Resources");
+        Directory.CreateDirectory(Path.Combine(resources, "Prefabs"));
+        File.WriteAllText(Path.Combine(resources, "Prefabs", "Built.prefab.json"), @"{ ""active"": false,
+            ""components"": [ { ""type"": ""EngineTests+Panel"", ""fields"": { ""title"": ""Hi"", ""label"": { ""ref"": ""Label"" }, ""icons"": [ { ""ref"": ""Label"" } ] } } ],
+            ""children"": [ { ""name"": ""Label"", ""components"": [ { ""type"": ""TextMesh"" } ] } ] }");
+        EngineHost.resourcesPath = resources;
+        try
+        {
+            var built = Resources.Load<Panel>("Prefabs/Built");
+            Assert.Equal("Hi", built.title);
+            Assert.Same(built.transform.Find("Label").GetComponent<TextMesh>(), built.label);
+            Assert.Same(built.label.transform, built.icons[0]);
+            Assert.Null(built.popupPrototype);
+
+            var blank = Resources.Load<Panel>("Prefabs/BlankPanel");
+            Assert.IsType<BlankPanel>(blank);
+            Assert.Same(blank, Resources.Load("Prefabs/BlankPanel", typeof(BlankPanel)));
+            Assert.False(blank.gameObject.activeSelf);
+            Assert.Same(blank.transform, blank.label.transform.parent);
+            Assert.Null(blank.popupPrototype.transform.parent);
+            Assert.Equal(0, blank.awakes);
+
+            var popup = Object.Instantiate(blank);
+            popup.gameObject.SetActive(true);
+            Assert.Equal(1, popup.awakes);
+            Assert.Same(popup.transform.Find("label"), popup.label.transform);
+            Assert.Null(Resources.Load<TextAsset>("Data/Missing"));
+        }
+        finally
+        {
+            EngineHost.resourcesPath = null;
+        }
+    }
+
     public class Lifecycle : MonoBehaviour
     {
         public List<string> log = new List<string>();
