@@ -203,25 +203,26 @@ namespace UnityEngine
 			return d;
 		}
 
-		static Type Fitting(string name, Type asked, Type family)
+		// The class of that name in the family (and of the asked type, if any) that can be made.
+		static Type ByName(string name, Type family, Type asked)
 		{
-			var byName = Named(name).FirstOrDefault(t => family.IsAssignableFrom(t) && asked.IsAssignableFrom(t) && !t.IsAbstract);
-			if (byName != null) return byName;
-			return family.IsAssignableFrom(asked) ? Concrete(asked) : null;
+			return Named(name).FirstOrDefault(t => family.IsAssignableFrom(t) && (asked == null || asked.IsAssignableFrom(t)) && !t.IsAbstract && !t.ContainsGenericParameters);
 		}
 
 		internal static Object Asset(string name, Type type)
 		{
-			if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+			bool component = typeof(Component).IsAssignableFrom(type);
+			var scriptable = type == typeof(Object) ? ByName(name, typeof(ScriptableObject), null) : null;
+			if (scriptable == null && (component || type == typeof(Object) || type == typeof(GameObject)))
 			{
-				var component = Fitting(name, type, typeof(Component));
-				if (component == null && type != typeof(Object) && type != typeof(GameObject)) return null;
+				var carried = ByName(name, typeof(Component), component ? type : null) ?? (component ? Concrete(type) : null);
+				if (carried == null && component) return null;
 				var go = new GameObject(name, false);
 				go.m_ActiveSelf = false;
-				if (component != null) Add(go, component, 0);
+				if (carried != null) Add(go, carried, 0);
 				return go;
 			}
-			var assetType = Fitting(name, type, typeof(ScriptableObject)) ?? Concrete(type);
+			var assetType = scriptable ?? ByName(name, typeof(ScriptableObject), type) ?? Concrete(type);
 			if (assetType == null) return null;
 			var asset = typeof(ScriptableObject).IsAssignableFrom(assetType)
 				? ScriptableObject.CreateInstance(assetType)

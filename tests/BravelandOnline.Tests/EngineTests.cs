@@ -150,9 +150,9 @@ public class EngineTests : IDisposable
             Assert.Same(built.label.transform, built.icons[0]);
             Assert.Null(built.popupPrototype);
 
-            var blank = Resources.Load<Panel>("Prefabs/BlankPanel");
+            var blank = Resources.Load<GameObject>("Prefabs/BlankPanel").GetComponent<Panel>();
             Assert.IsType<BlankPanel>(blank);
-            Assert.Same(blank, Resources.Load("Prefabs/BlankPanel", typeof(BlankPanel)));
+            Assert.Same(blank, Resources.Load<Panel>("Prefabs/BlankPanel"));
             Assert.False(blank.gameObject.activeSelf);
             Assert.Same(blank.transform, blank.label.transform.parent);
             Assert.Null(blank.popupPrototype.transform.parent);
