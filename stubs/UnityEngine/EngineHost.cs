@@ -1,17 +1,20 @@
 // Engine stand-in (Unity is a host that can't be had here): the frame loop and the host API that the player
 // program (stubs/UnityPlayer) and the tests drive the stand-in with. Nothing of it is Unity's own API.
 //
-//   EngineHost.Reset()                     empty world: destroys every object, clears coroutines, Resources' cache,
-//                                          Input and PlayerPrefs' memory (read again from the data folder), time 0
+//   EngineHost.Reset()                     a restart: destroys every object, clears coroutines, Resources' cache, Input,
+//                                          the screen's settings and PlayerPrefs' memory (saved, then read again from
+//                                          the data folder); time 0; the scene table stays
 //   EngineHost.Frame()                     runs one frame; EngineHost.Frames(int n) runs n frames
 //   EngineHost.frameTime                   the fixed step a frame advances time by (seconds, default 1/60)
 //   EngineHost.version                     the game's version, Application.version (default "1.0")
 //   EngineHost.dataPath                    the player's data folder (Application.persistentDataPath, PlayerPrefs' file)
 //   EngineHost.resourcesPath               the folder Resources.Load reads (default: src/Assets/Resources found from
 //                                          the working directory upward)
-//   EngineHost.RegisterScene(string name, Action build)   a scene of the scene table: build makes its objects
-//   EngineHost.RegisterScene(string pattern, Type root)   the scene (name, or prefix ending in '*') is a GameObject
-//                                          named after it carrying the root component, reference fields filled blank
+//   EngineHost.RegisterScene(string pattern, Action build)  a scene of the scene table (a name, or a prefix ending
+//                                          in '*'; the order of registration gives the build index): build makes it
+//   EngineHost.RegisterScene(string pattern, Type root)    the scene is a "Main Camera" GameObject (Camera tagged
+//                                          MainCamera) and a GameObject named after the scene carrying the root
+//                                          component, its reference fields filled with blank children before Awake
 //   EngineHost.errors                      the errors and exceptions Debug logged since Reset
 //   Input, fed between frames (shows in the next frame, see Input.cs):
 //   EngineHost.Touch(int fingerId, TouchPhase phase, Vector2 position)   a touch begins, moves, ends or is canceled
@@ -58,7 +61,7 @@ namespace UnityEngine
 			set { Resources.s_Root = value; Resources.s_Cache.Clear(); }
 		}
 
-		public static void RegisterScene(string name, Action build) { SceneManager.Register(name, build); }
+		public static void RegisterScene(string pattern, Action build) { SceneManager.Register(pattern, build); }
 
 		public static void RegisterScene(string pattern, Type root)
 		{
@@ -84,6 +87,7 @@ namespace UnityEngine
 			PlayerPrefs.Forget();
 			Input.Clear();
 			Time.Reset();
+			Screen.Reset();
 			errors.Clear();
 		}
 
@@ -157,16 +161,22 @@ namespace UnityEngine
 		internal static void Sync(GameObject go)
 		{
 			if (!go.alive || !go.m_InScene) return;
-			foreach (var c in go.m_Components.ToArray())
-			{
-				var mb = c as MonoBehaviour;
-				if (mb != null) SyncComponent(mb);
-			}
+			foreach (var c in go.m_Components.ToArray()) SyncComponent(c);
 			foreach (var child in go.transform.m_Children.ToArray()) Sync(child.gameObject);
 		}
 
-		internal static void SyncComponent(MonoBehaviour mb)
+		internal static void SyncComponent(Component c)
 		{
+			var mb = c as MonoBehaviour;
+			if (mb == null)
+			{
+				if (c.alive && !c.m_Awoken && c.gameObject.activeInHierarchy)
+				{
+					c.m_Awoken = true;
+					c.EngineAwake();
+				}
+				return;
+			}
 			if (!mb.alive) return;
 			var go = mb.gameObject;
 			bool active = go.activeInHierarchy;

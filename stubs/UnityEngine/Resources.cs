@@ -35,7 +35,6 @@ namespace UnityEngine
 		[NonSerialized] byte[] m_Bytes = new byte[0];
 
 		public TextAsset() { }
-		public TextAsset(string text) { m_Bytes = System.Text.Encoding.UTF8.GetBytes(text); }
 		internal TextAsset(byte[] bytes) { m_Bytes = bytes; }
 
 		public byte[] bytes { get { return m_Bytes; } }
@@ -117,8 +116,6 @@ namespace UnityEngine
 			return c;
 		}
 
-		public static Object[] LoadAll(string path) { return LoadAll(path, typeof(Object)); }
-
 		public static T[] LoadAll<T>(string path) where T : Object { return LoadAll(path, typeof(T)).Cast<T>().ToArray(); }
 
 		public static Object[] LoadAll(string path, Type systemTypeInstance)
@@ -154,6 +151,7 @@ namespace UnityEngine
 	{
 		const int MaxDepth = 3;
 		static readonly Dictionary<string, List<Type>> s_ByName = new Dictionary<string, List<Type>>();
+		static readonly Dictionary<Type, Type> s_Concrete = new Dictionary<Type, Type>();
 		static int s_Assemblies;
 
 		static IEnumerable<Type> AllTypes()
@@ -191,8 +189,11 @@ namespace UnityEngine
 		internal static Type Concrete(Type t)
 		{
 			if (!t.IsAbstract && !t.IsInterface && !t.ContainsGenericParameters) return t;
-			return AllTypes().Where(s => t.IsAssignableFrom(s) && !s.IsAbstract && !s.IsInterface && !s.ContainsGenericParameters)
-				.OrderBy(s => Distance(s, t)).ThenBy(s => s.Name, StringComparer.Ordinal).FirstOrDefault();
+			Type found;
+			if (!s_Concrete.TryGetValue(t, out found))
+				s_Concrete[t] = found = AllTypes().Where(s => t.IsAssignableFrom(s) && !s.IsAbstract && !s.IsInterface && !s.ContainsGenericParameters)
+					.OrderBy(s => Distance(s, t)).ThenBy(s => s.Name, StringComparer.Ordinal).FirstOrDefault();
+			return found;
 		}
 
 		static int Distance(Type s, Type t)
@@ -202,25 +203,26 @@ namespace UnityEngine
 			return d;
 		}
 
-		static Type Fitting(string name, Type asked, Type family)
+		// The class of that name in the family (and of the asked type, if any) that can be made.
+		static Type ByName(string name, Type family, Type asked)
 		{
-			var byName = Named(name).FirstOrDefault(t => family.IsAssignableFrom(t) && asked.IsAssignableFrom(t) && !t.IsAbstract);
-			if (byName != null) return byName;
-			return family.IsAssignableFrom(asked) ? Concrete(asked) : null;
+			return Named(name).FirstOrDefault(t => family.IsAssignableFrom(t) && (asked == null || asked.IsAssignableFrom(t)) && !t.IsAbstract && !t.ContainsGenericParameters);
 		}
 
 		internal static Object Asset(string name, Type type)
 		{
-			if (type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type))
+			bool component = typeof(Component).IsAssignableFrom(type);
+			var scriptable = type == typeof(Object) ? ByName(name, typeof(ScriptableObject), null) : null;
+			if (scriptable == null && (component || type == typeof(Object) || type == typeof(GameObject)))
 			{
-				var component = Fitting(name, type, typeof(Component));
-				if (component == null && type != typeof(Object) && type != typeof(GameObject)) return null;
+				var carried = ByName(name, typeof(Component), component ? type : null) ?? (component ? Concrete(type) : null);
+				if (carried == null && component) return null;
 				var go = new GameObject(name, false);
 				go.m_ActiveSelf = false;
-				if (component != null) Add(go, component, 0);
+				if (carried != null) Add(go, carried, 0);
 				return go;
 			}
-			var assetType = Fitting(name, type, typeof(ScriptableObject)) ?? Concrete(type);
+			var assetType = scriptable ?? ByName(name, typeof(ScriptableObject), type) ?? Concrete(type);
 			if (assetType == null) return null;
 			var asset = typeof(ScriptableObject).IsAssignableFrom(assetType)
 				? ScriptableObject.CreateInstance(assetType)
