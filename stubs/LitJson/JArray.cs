@@ -22,10 +22,9 @@ namespace LitJson
             get { return _items.Count; }
         }
 
-        public new JValue this[int index]
+        public JValue this[int index]
         {
             get { return _items[index]; }
-            set { _items[index] = value; }
         }
 
         public void Add(JValue value)

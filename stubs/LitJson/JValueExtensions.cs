@@ -133,22 +133,23 @@ namespace LitJson
             return v.Value(key) as JArray;
         }
 
-        // The object member `key`, put there new unless it is an object already. The receiver must be an object.
+        // The object member `key`, put there new unless it is of the asked kind already. The receiver must be an object.
         public static JObject EnsureObject(this JValue v, string key)
         {
-            var obj = (JObject)v;
-            var member = obj[key] as JObject;
-            if (member == null)
-                obj[key] = member = new JObject();
-            return member;
+            return Ensure<JObject>(v, key);
         }
 
         public static JArray EnsureArray(this JValue v, string key)
         {
+            return Ensure<JArray>(v, key);
+        }
+
+        static T Ensure<T>(JValue v, string key) where T : JValue, new()
+        {
             var obj = (JObject)v;
-            var member = obj[key] as JArray;
+            var member = obj[key] as T;
             if (member == null)
-                obj[key] = member = new JArray();
+                obj[key] = member = new T();
             return member;
         }
 
