@@ -3,6 +3,7 @@ using BravelandOnline.Core;
 using System.Collections.Generic;
 using LitJson;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {

@@ -1,5 +1,6 @@
 using BravelandOnline.Core;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using PPTech;
 using LitJson;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

@@ -1,5 +1,6 @@
 using System;
 using LitJson;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

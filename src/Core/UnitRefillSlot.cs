@@ -1,6 +1,7 @@
 using BravelandOnline.Core;
 using LitJson;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

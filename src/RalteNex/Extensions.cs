@@ -25,6 +25,20 @@ namespace RalteNex
 			return Quaternion.AngleAxis((float)(Math.Atan2(direction.y, direction.x) * 180.0 / Math.PI), Vector3.forward);
 		}
 
+		/// <summary>The length of the vector's x and y.</summary>
+		public static float LengthV2(this Vector3 vector)
+		{
+			return (float)Math.Sqrt(vector.x * vector.x + vector.y * vector.y);
+		}
+
+		/// <summary>The length of the vector's x and y; direction gets them scaled to length 1 (zero for a zero vector).</summary>
+		public static float NormalizeV2(this Vector3 vector, out Vector3 direction)
+		{
+			float length = vector.LengthV2();
+			direction = length > 0f ? new Vector3(vector.x / length, vector.y / length, 0f) : Vector3.zero;
+			return length;
+		}
+
 		/// <summary>The shortest rotation that turns the right axis along the vector (about the view axis when
 		/// the vector points left).</summary>
 		public static Quaternion RotationRight(this Vector3 direction)

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
-using FixMath.NET;
-using LitJson;
 using UnityEngine;
 
 namespace RalteNex
@@ -102,17 +100,6 @@ namespace RalteNex
 		public static string ChanceToString(float probability)
 		{
 			return (probability * 100f).ToString("0.#", CultureInfo.InvariantCulture) + "%";
-		}
-
-		public static Fix64 ToFix64(this float value)
-		{
-			return (Fix64)value;
-		}
-
-		/// <summary>The number for a JSON log.</summary>
-		public static JValue ToJson(this Fix64 value)
-		{
-			return (double)value;
 		}
 
 		/// <summary>

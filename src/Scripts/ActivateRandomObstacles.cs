@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using PPTech;
+using RalteNex;
 
 namespace Braveland
 {

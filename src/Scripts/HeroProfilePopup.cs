@@ -2,6 +2,7 @@ using FTRuntime;
 using BravelandOnline.Core;
 using UnityEngine;
 using System.Collections;
+using RalteNex;
 
 public class HeroProfilePopup : HeroPopup {
 

@@ -7,6 +7,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using System;
 using System.Linq;
+using RalteNex;
 
 namespace BravelandOnline
 {

@@ -28,6 +28,8 @@ namespace UnityEngine
 
 		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
 
+		public static int targetFrameRate { get; set; } = -1;
+
 		public static SystemLanguage systemLanguage
 		{
 			get

@@ -1,5 +1,6 @@
 using FixMath.NET;
 using BravelandOnline;
+using RalteNex;
 
 public class OffenseWeakEnemiesFeature : CreatureFeature
 {

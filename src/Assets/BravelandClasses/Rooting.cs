@@ -2,6 +2,7 @@ using System.Collections;
 using UnityEngine;
 using BravelandOnline;
 using FixMath.NET;
+using RalteNex;
 
 public class RootingFeature : CreatureFeature
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using LitJson;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

@@ -3,6 +3,7 @@ using LitJson;
 using PPTech;
 using System.Collections;
 using UnityEngine;
+using RalteNex;
 
 public class ActionButton : PPSpriteButton
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using RalteNex.CommonControls;
 using BravelandOnline.Core;
+using RalteNex;
 
 namespace BravelandOnline
 {

@@ -3,6 +3,7 @@ using LitJson;
 using System.Collections;
 using UnityEngine;
 using Utility = RalteNex.Utilities;
+using RalteNex;
 
 public class Chest : Activatable
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline {
     public class CreatureChestOfferPopup : CreatureOfferAnimationPopup {

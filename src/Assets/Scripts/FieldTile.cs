@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 public class FieldTile : MonoBehaviour
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 
 using BravelandOnline;
+using RalteNex;
 
 public class GooglePlayGamesButton : MonoBehaviour {
 	public PPSprite gamesIcon;

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 public class HelpButton : PPSpriteButton
 {

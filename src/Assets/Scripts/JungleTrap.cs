@@ -2,6 +2,7 @@ using FixMath.NET;
 using PPTech;
 using System.Collections;
 using UnityEngine;
+using RalteNex;
 
 public class JungleTrap : Activatable
 {

@@ -1,3 +1,4 @@
+using RalteNex;
 namespace BravelandOnline
 {
 	public partial class IapManager

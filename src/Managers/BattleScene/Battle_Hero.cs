@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using FTRuntime;
 using System;
+using RalteNex;
 
 public class BattleHero : MonoBehaviour
 {

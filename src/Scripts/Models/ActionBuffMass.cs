@@ -2,6 +2,7 @@ using FixMath.NET;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using RalteNex;
 
 public abstract class ActionBuffMass : LegacyCreatureAction
 {

@@ -1,3 +1,4 @@
+using RalteNex;
 public class ActionBuffRandomWulfLeader : ActionBuffRandom
 {
 	public int minTargets

@@ -1,3 +1,4 @@
+using RalteNex;
 public class ActionChest : ActionChestBase
 {
 	public bool coinsCountAbsolute;

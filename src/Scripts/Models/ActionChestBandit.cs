@@ -1,5 +1,6 @@
 using BravelandOnline;
 using UnityEngine;
+using RalteNex;
 
 public class ActionChestBandit : ActionChestBase
 {

@@ -3,6 +3,7 @@ using BravelandOnline.Core;
 using PPTech;
 using UnityEngine;
 using UnityEngine.UI;
+using RalteNex;
 
 namespace BravelandOnline
 {

@@ -2,6 +2,7 @@ using BravelandOnline.Core;
 using PPGame;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {

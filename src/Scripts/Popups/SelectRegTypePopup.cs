@@ -1,6 +1,7 @@
 using PPTech;
 using UnityEngine;
 using UnityEngine.UI;
+using RalteNex;
 
 namespace BravelandOnline
 {

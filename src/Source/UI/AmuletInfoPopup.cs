@@ -2,6 +2,7 @@ using System.Collections;
 using BravelandOnline.Core;
 using UnityEngine;
 using PPTech;
+using RalteNex;
 
 public class CraftAmuletInfoPopup : InfoPopup {
 	public PPSprite imageCraft;

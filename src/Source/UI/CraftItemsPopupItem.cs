@@ -4,6 +4,7 @@ using PPTech;
 using UnityEngine;
 using LitJson;
 using BravelandOnline.Core;
+using RalteNex;
 
 namespace BravelandOnline {
 

@@ -4,6 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using PPTech;
 using BravelandOnline.Core;
+using RalteNex;
 
 public class CustomMessagePopup : Popup {
 	public PPSpriteButton closeButton;

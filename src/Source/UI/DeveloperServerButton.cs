@@ -1,5 +1,6 @@
 using UnityEngine;
 using PPTech;
+using RalteNex;
 
 namespace BravelandOnline {
 	public class DeveloperServerButton : MonoBehaviour {

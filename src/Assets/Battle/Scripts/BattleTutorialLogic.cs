@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using UnityEngine;
 using PPTech;
+using RalteNex;
 
 public abstract class BattleTutorialLogic : MonoBehaviour
 {

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using PPTech;
 using PPTech.Gui;
+using RalteNex;
 
 public class BattleTutorialMessage : MonoBehaviour
 {

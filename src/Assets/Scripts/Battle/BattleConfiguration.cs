@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using LitJson;
 using BravelandOnline.Core;
+using RalteNex;
 
 namespace BravelandOnline
 {

@@ -1,6 +1,7 @@
 using BravelandOnline;
 using FixMath.NET;
 using UnityEngine;
+using RalteNex;
 
 #region structs
 [System.Serializable]

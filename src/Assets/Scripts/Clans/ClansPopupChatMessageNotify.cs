@@ -3,6 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Localization = RalteNex.Localization;
 using BravelandOnline.Core;
+using RalteNex;
 
 public class ClansPopupChatMessageNotify : ClansPopupChatMessageBase
 {   

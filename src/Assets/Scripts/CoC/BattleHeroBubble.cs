@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using RalteNex;
 
 public class BattleHeroBubble : MonoBehaviour
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using BravelandOnline;
 using BravelandOnline.Core;
+using RalteNex;
 
 public class BattlePlayerBase : MonoBehaviour
 {

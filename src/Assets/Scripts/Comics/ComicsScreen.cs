@@ -1,6 +1,7 @@
 using System.Collections;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 public class ComicsScreen : MonoBehaviour
 {

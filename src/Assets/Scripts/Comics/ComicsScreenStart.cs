@@ -1,5 +1,6 @@
 using System.Collections;
 using PPTech;
+using RalteNex;
 
 public class ComicsScreenStart : ComicsScreen
 {

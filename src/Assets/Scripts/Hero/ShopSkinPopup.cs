@@ -2,6 +2,7 @@ using System;
 using BravelandOnline;
 using BravelandOnline.Core;
 using UnityEngine;
+using RalteNex;
 
 public class ShopSkinPopup : Popup
 {

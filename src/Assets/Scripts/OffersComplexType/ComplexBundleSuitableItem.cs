@@ -6,6 +6,7 @@ using BravelandOnline;
 using BravelandOnline.Core;
 using UnityEngine;
 using LitJson;
+using RalteNex;
 
 public class ComplexBundleSuitableItem : ComplexBundleType
 {

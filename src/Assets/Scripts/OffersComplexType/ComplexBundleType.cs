@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using BravelandOnline.Core;
 using UnityEngine;
+using RalteNex;
 
 public abstract class ComplexBundleType
 {

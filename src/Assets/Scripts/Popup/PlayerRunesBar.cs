@@ -6,6 +6,7 @@ using UnityEngine;
 using BravelandOnline.Core;
 using Random = UnityEngine.Random;
 using Debug = UnityEngine.Debug;
+using RalteNex;
 
 namespace BravelandOnline
 {

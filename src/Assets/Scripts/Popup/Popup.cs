@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 public abstract class Popup : PopupBase
 {

@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 public abstract class PopupBase : MonoBehaviour, IAnimation
 {

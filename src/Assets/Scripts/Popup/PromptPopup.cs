@@ -3,6 +3,7 @@ using System.Collections;
 using PPTech;
 using UnityEngine;
 using BravelandOnline.Core;
+using RalteNex;
 
 public enum PromptPopupResult
 { 

@@ -6,6 +6,7 @@ using PPTech.Extension;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using RalteNex;
 
 /// <summary>
 /// Объект в списке существ

@@ -2,6 +2,7 @@ using BravelandOnline.Core;
 using PPTech;
 using System;
 using UnityEngine;
+using RalteNex;
 
 /// <summary>
 /// Информация и попап для получения существа от клана

@@ -4,6 +4,7 @@ using BravelandOnline;
 using BravelandOnline.Core;
 using PPTech.Extension;
 using UnityEngine;
+using RalteNex;
 
 /// <summary>
 /// Объект в списке ресурсов

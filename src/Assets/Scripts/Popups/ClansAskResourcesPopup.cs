@@ -5,6 +5,7 @@ using System.Collections;
 using BravelandOnline.Core;
 using PPTech.Extension;
 using System;
+using RalteNex;
 
 /// <summary>
 /// Окно клановых запросов

@@ -5,6 +5,7 @@ using PPTech;
 using System;
 using System.Collections;
 using UnityEngine;
+using RalteNex;
 
 
 /// <summary>

@@ -5,6 +5,7 @@ using BravelandOnline.Core;
 using LitJson;
 using System;
 using System.Collections.Generic;
+using RalteNex;
 
 public class ComplexBundleItem : ComplexBundleType
 {

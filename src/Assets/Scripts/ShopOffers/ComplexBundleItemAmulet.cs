@@ -3,6 +3,7 @@ using System.Collections;
 using BravelandOnline;
 using BravelandOnline.Core;
 using LitJson;
+using RalteNex;
 
 public class ComplexBundleItemAmulet : ComplexBundleType
 {

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections;
 using BravelandOnline.Core;
 using LitJson;
+using RalteNex;
 
 public class ComplexBundleItemResource : ComplexBundleType
 {

@@ -1,4 +1,5 @@
 using UnityEngine;
+using RalteNex;
 
 [RequireComponent(typeof(Canvas))]
 [RequireComponent(typeof(CanvasGroup))]

@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using System.Collections.Generic;
+using RalteNex;
 
 public class UGuiGraphicRaycaster : GraphicRaycaster
 {

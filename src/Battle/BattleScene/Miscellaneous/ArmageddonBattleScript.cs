@@ -2,6 +2,7 @@ using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 using BravelandOnline.Core;
+using RalteNex;
 
 namespace BravelandOnline
 {

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using RalteNex;
 
 public class ActionSpawn : LegacyCreatureAction, IAnimation
 {

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using RalteNex;
 
 public abstract class ActionTargetedSpawnBase : TargetedCreatureAction, IAnimation
 {

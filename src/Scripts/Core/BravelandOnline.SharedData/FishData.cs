@@ -1,6 +1,7 @@
 using System;
 using BravelandOnline.Core;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {

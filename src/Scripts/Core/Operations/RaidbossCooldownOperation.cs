@@ -2,6 +2,7 @@ using System;
 using LitJson;
 using UnityEngine;
 using BravelandOnline;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

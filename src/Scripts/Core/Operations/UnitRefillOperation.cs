@@ -2,6 +2,7 @@ using System;
 using LitJson;
 using BravelandOnline;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

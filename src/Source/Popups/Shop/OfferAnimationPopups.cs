@@ -3,6 +3,7 @@ using UnityEngine;
 
 using BravelandOnline;
 using PPTech;
+using RalteNex;
 
 namespace BravelandOnline
 {

@@ -1,4 +1,5 @@
 using System;
+using RalteNex;
 
 public abstract class LegacySpell : Spell
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using RalteNex;
 
 public class ActionTargetingInfernalPoints : ActionTargetingBase
 {

@@ -1,5 +1,6 @@
 using System;
 using UnityEngine;
+using RalteNex;
 
 public class ActionTargetingProximityCurrent : ActionTargetingBase
 {

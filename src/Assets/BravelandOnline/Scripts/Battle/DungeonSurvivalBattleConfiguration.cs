@@ -6,6 +6,7 @@ using Math = System.Math;
 using Random = UnityEngine.Random;
 using BravelandOnline.Core;
 using JsonObject = LitJson.JObject;
+using RalteNex;
 
 namespace BravelandOnline
 {

@@ -6,6 +6,7 @@ using UnityEngine;
 using RemoteToken = System.String;
 
 using LitJson;
+using RalteNex;
 
 namespace BravelandOnline.Core {
     // Player cache

@@ -1,5 +1,6 @@
 using LitJson;
 using UnityEngine;
+using RalteNex;
 
 public class ActionHeal : LegacyCreatureAction
 {

@@ -1,6 +1,7 @@
 using System.Collections;
 using System.Collections.Generic;
 using FixMath.NET;
+using RalteNex;
 
 public class ActionLightningBolt : LegacyCreatureAction
 {

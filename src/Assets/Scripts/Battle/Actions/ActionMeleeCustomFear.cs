@@ -1,3 +1,4 @@
+using RalteNex;
 public class ActionMeleeCustomFear : ActionMelee
 {
     public const string FearedKey = "IsFeared";

@@ -5,6 +5,7 @@ using BravelandOnline.Core;
 using LitJson;
 using UnityEngine;
 using PPTech;
+using RalteNex;
 
 namespace BravelandOnline
 {

@@ -4,6 +4,7 @@ using BravelandOnline.Core;
 using LitJson;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {

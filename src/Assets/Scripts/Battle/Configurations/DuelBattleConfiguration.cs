@@ -4,6 +4,7 @@ using PPTech;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {

@@ -1,5 +1,6 @@
 using System.Collections;
 using UnityEngine;
+using RalteNex;
 
 public class SpellSpawnTrapApplicator : SpellApplicatorBase, IAnimation {
     public Trap trapPrototype;

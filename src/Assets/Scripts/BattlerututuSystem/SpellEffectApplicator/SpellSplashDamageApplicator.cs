@@ -1,6 +1,7 @@
 using BravelandOnline;
 using FixMath.NET;
 using UnityEngine;
+using RalteNex;
 
 public class SpellSplashDamageApplicator : SpellApplicatorBase {
     public ActionDamageType damageType;

@@ -7,6 +7,7 @@ namespace BravelandOnline
     using PPCore;
     using PPTech;
     using UnityEngine;
+    using RalteNex;
 
     public class NodeEventCooldownPopup : Popup
     {

@@ -1,5 +1,6 @@
 using FixMath.NET;
 using UnityEngine;
+using RalteNex;
 
 public class ActionRangedShotgun : ActionRanged
 {

@@ -2,6 +2,7 @@ using FixMath.NET;
 using LitJson;
 using System;
 using UnityEngine;
+using RalteNex;
 
 public class ActionRangedVampiricHeal : ActionRanged
 {

@@ -1,6 +1,7 @@
 using System;
 using LitJson;
 using PPTech;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

@@ -1,6 +1,7 @@
 using BravelandOnline.Core;
 using LitJson;
 using PPTech;
+using RalteNex;
 
 namespace BravelandOnline
 {

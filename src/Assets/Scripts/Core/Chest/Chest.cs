@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using LitJson;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

@@ -3,6 +3,7 @@ using LitJson;
 using PPTech;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

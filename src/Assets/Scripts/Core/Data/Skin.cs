@@ -1,5 +1,6 @@
 using FTRuntime;
 using UnityEngine;
+using RalteNex;
 
 public class Skin : ScriptableObject
 {

@@ -3,6 +3,7 @@ using System;
 using System.Collections;
 using System.Collections.ObjectModel;
 using LitJson;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

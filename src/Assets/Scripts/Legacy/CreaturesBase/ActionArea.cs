@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using FixMath.NET;
+using RalteNex;
 
 [System.Serializable]
 public class ActionAreaOffset

@@ -1,5 +1,6 @@
 using UnityEngine;
 using FixMath.NET;
+using RalteNex;
 
 public class ActionBuffBackfire : ActionBuff
 {

@@ -6,6 +6,7 @@ using LitJson;
 using PPTech;
 using PPTech.Extension;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {

@@ -1,6 +1,7 @@
 using LitJson;
 using UnityEngine;
 using System;
+using RalteNex;
 
 public class ActionMeleeFear: ActionMelee
 {

@@ -3,6 +3,7 @@
 using UnityEngine;
 
 using FixMath.NET;
+using RalteNex;
 
 public class ActionMeleeRetaliationAnimation: ActionMelee
 {

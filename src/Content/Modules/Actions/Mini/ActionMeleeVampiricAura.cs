@@ -2,6 +2,7 @@ using UnityEngine;
 using LitJson;
 
 using FixMath.NET;
+using RalteNex;
 
 public class ActionMeleeVampiricAura: ActionMelee
 {

@@ -5,6 +5,7 @@ using System.Collections;
 using System.Collections.Generic;
 
 using FixMath.NET;
+using RalteNex;
 
 public class ActionRandomEffect: TargetedCreatureAction
 {

@@ -5,6 +5,7 @@ using BravelandOnline.Core;
 using PPTech;
 using UnityEngine;
 using LitJson;
+using RalteNex;
 
 public class TaskPopup : Popup
 {

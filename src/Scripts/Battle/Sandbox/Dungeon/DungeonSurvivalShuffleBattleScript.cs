@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {

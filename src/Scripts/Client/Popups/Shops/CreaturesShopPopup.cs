@@ -2,6 +2,7 @@ using PPTech;
 using System;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {

@@ -5,6 +5,7 @@ using System;
 using System.Collections;
 using System.Runtime.CompilerServices;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {

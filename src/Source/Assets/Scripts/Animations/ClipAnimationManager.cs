@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using FTRuntime;
+using RalteNex;
 
 public class ClipAnimationManager : Singleton<ClipAnimationManager>
 {

@@ -6,6 +6,7 @@ using JsonObject = LitJson.JObject;
 using JsonValue = LitJson.JValue;
 using UnityEngine;
 using PPTech;
+using RalteNex;
 
 namespace BravelandOnline
 {

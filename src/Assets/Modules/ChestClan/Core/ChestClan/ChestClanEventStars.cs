@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using BravelandOnline.Server;
 using LitJson;
 using UnityEngine;
+using RalteNex;
 
 
 namespace BravelandOnline.Core

@@ -2,6 +2,7 @@ using UnityEngine;
 using System.Collections.Generic;
 using LitJson;
 using PPTech;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

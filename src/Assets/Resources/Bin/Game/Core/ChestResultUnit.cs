@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Linq;
 using LitJson;
 using PPTech;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

@@ -1,3 +1,4 @@
+using RalteNex;
 public abstract class LegacyCreatureAction : CreatureAction {
     public ActionTargetType targetType;
 

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using PPTech;
 using Torrenix.GamePlot.Player;
+using RalteNex;
 
 public class WaitingForPlayerActionState : BattleStateBase {
     public static readonly WaitingForPlayerActionState instance = new WaitingForPlayerActionState();

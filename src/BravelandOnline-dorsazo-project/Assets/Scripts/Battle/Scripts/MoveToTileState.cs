@@ -58,7 +58,7 @@ public class MoveToTileState : BattleStateBase {
                 var restMovement = creature.moveSpeed * Time.deltaTime;
                 Vector3 moveDir = default(Vector3);
                 while (true) {
-                    var deltaMovement = (currentPosition - targetPosition).NormalizeV2(ref moveDir);
+                    var deltaMovement = (currentPosition - targetPosition).NormalizeV2(out moveDir);
                     if (deltaMovement > restMovement) {
                         deltaMovement -= restMovement;
                         currentPosition.x = targetPosition.x + moveDir.x * deltaMovement;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using PPTech;
 using BravelandOnline.Core;
+using RalteNex;
 
 
 namespace BravelandOnline

@@ -1,6 +1,7 @@
 using BravelandOnline.Core;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {

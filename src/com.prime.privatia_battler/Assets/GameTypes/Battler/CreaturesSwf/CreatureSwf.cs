@@ -1,6 +1,7 @@
 using FTRuntime;
 using System;
 using UnityEngine;
+using RalteNex;
 
 [Serializable]
 public class ClipAssetInfo

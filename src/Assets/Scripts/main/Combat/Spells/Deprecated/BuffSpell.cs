@@ -1,3 +1,4 @@
+using RalteNex;
 public class BuffSpell : LegacySpell {
     public CreatureStackEffectBuilder[] effects;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using BravelandOnline.Core;
 using LitJson;
 using UnityEngine;
+using RalteNex;
 
 
 namespace BravelandOnline {

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using RalteNex;
 
 
 public class ActionTargetedSpawnTrap : ActionTargetedSpawnBase

@@ -1,4 +1,5 @@
 using UnityEngine;
+using RalteNex;
 
 
 public class ActionWaveSplashImp : ActionRanged

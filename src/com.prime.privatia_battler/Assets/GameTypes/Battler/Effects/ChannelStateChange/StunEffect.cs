@@ -1,6 +1,7 @@
 using LitJson;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 public class StunEffect : CreatureStackEffectBuilder
 {

@@ -1,5 +1,6 @@
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 public class VeilEffect : CreatureStackEffectBuilder
 {

@@ -1,4 +1,5 @@
 using System.Collections;
+using RalteNex;
 
 public class ActionOnCreatureDeath : CreatureScript
 {

@@ -1,3 +1,4 @@
+using RalteNex;
 public class ConfigureAI : CreatureScript
 {
     public int minSpecialDelay;

@@ -2,6 +2,7 @@ using FixMath.NET;
 using LitJson;
 using System.Collections;
 using UnityEngine;
+using RalteNex;
 
 public class ResurrectOnDeath : CreatureScript, ICreatureStackEffectBuilder
 {

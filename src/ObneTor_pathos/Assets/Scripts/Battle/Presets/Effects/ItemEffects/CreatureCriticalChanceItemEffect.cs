@@ -1,4 +1,5 @@
 using FixMath.NET;
+using RalteNex;
 
 public class CreatureCriticalChanceItemEffect : ItemEffect {
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using LitJson;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

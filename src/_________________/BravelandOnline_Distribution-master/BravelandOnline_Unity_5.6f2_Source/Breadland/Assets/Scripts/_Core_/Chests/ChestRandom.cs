@@ -5,6 +5,7 @@ using LitJson;
 using PPTech;
 using Random = UnityEngine.Random;
 using Mathf = UnityEngine.Mathf;
+using RalteNex;
 
 
 namespace BravelandOnline.Core

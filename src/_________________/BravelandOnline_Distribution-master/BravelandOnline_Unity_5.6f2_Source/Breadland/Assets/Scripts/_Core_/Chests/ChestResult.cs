@@ -1,6 +1,7 @@
 using LitJson;
 using PPTech;
 using FTRuntime;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

@@ -1,6 +1,7 @@
 using FixMath.NET;
 using PPTech;
 using System.Text;
+using RalteNex;
 
 public class CreatureFactionDamageLevelItemEffect : CreatureFactionItemEffectBase {
 

@@ -1,5 +1,6 @@
 using System.Text;
 using PPTech;
+using RalteNex;
 
 public class CreatureFactionItemEffectBase : ItemEffect {
 
