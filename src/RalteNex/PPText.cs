@@ -108,7 +108,7 @@ namespace RalteNex
 			return result.ToString();
 		}
 
-		static int VisibleLength(string word)
+		internal static int VisibleLength(string word)
 		{
 			int length = 0;
 			bool inTag = false;
