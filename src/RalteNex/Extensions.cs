@@ -39,21 +39,10 @@ namespace RalteNex
 			return length;
 		}
 
-		/// <summary>The shortest rotation that turns the right axis along the vector (about the view axis when
-		/// the vector points left).</summary>
-		public static Quaternion RotationRight(this Vector3 direction)
+		/// <summary>The rotation about the view axis that turns the right axis along the vector.</summary>
+		public static Quaternion RotationRight(this Vector2 direction)
 		{
-			double length = Math.Sqrt(direction.x * direction.x + direction.y * direction.y + direction.z * direction.z);
-			if (length == 0)
-			{
-				return Quaternion.identity;
-			}
-			// axis = right x direction
-			double ay = -direction.z / length, az = direction.y / length;
-			double sin = Math.Sqrt(ay * ay + az * az);
-			double angle = Math.Atan2(sin, direction.x / length) * 180.0 / Math.PI;
-			var axis = sin > 1e-9 ? new Vector3(0f, (float)(ay / sin), (float)(az / sin)) : Vector3.forward;
-			return Quaternion.AngleAxis((float)angle, axis);
+			return new Vector3(direction.x, direction.y).RotationRightV2();
 		}
 
 		/// <summary>negative, zero or positive after the value's sign.</summary>

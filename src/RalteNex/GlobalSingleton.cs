@@ -1,13 +1,10 @@
 using System;
-using UnityEngine;
-using Object = UnityEngine.Object;
 
 namespace RalteNex
 {
 	/// <summary>
 	/// One object of T for the whole run, made on first use. A class derives from GlobalSingleton&lt;Self&gt; to be
-	/// reached as Self.current; GlobalSingleton&lt;T&gt;.current reaches the same object. A component T lives on
-	/// a GameObject kept across scenes, and an existing one is found first.
+	/// reached as Self.current; GlobalSingleton&lt;T&gt;.current reaches the same object.
 	/// </summary>
 	public class GlobalSingleton<T> where T : class
 	{
@@ -29,18 +26,6 @@ namespace RalteNex
 		{
 			if (s_current != null)
 			{
-				return;
-			}
-			if (typeof(Component).IsAssignableFrom(typeof(T)))
-			{
-				var found = Object.FindObjectOfType(typeof(T)) as T;
-				if (found == null)
-				{
-					var obj = new GameObject(typeof(T).Name);
-					Object.DontDestroyOnLoad(obj);
-					found = obj.AddComponent(typeof(T)) as T;
-				}
-				s_current = found;
 				return;
 			}
 			var instance = (T)Activator.CreateInstance(typeof(T), true);

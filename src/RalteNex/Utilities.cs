@@ -177,6 +177,11 @@ namespace RalteNex
 			return 2f * (1f - t) * (control - start) + 2f * t * (end - control);
 		}
 
+		public static Vector2 BezierDerivative(float t, Vector2 start, Vector2 control, Vector2 end)
+		{
+			return 2f * (1f - t) * (control - start) + 2f * t * (end - control);
+		}
+
 		/// <summary>An asset that a build may leave out: null when it isn't there.</summary>
 		public static T LoadExcludableObject<T>(string path) where T : UnityEngine.Object
 		{
