@@ -1,8 +1,9 @@
 // Engine stand-in (Unity is a host that can't be had here): the frame loop and the host API that the player
 // program (stubs/UnityPlayer) and the tests drive the stand-in with. Nothing of it is Unity's own API.
 //
-//   EngineHost.Reset()                     empty world: destroys every object, clears coroutines, Resources' cache,
-//                                          Input and PlayerPrefs' memory (read again from the data folder), time 0
+//   EngineHost.Reset()                     a restart: destroys every object, clears coroutines, Resources' cache, Input,
+//                                          the screen's settings and PlayerPrefs' memory (saved, then read again from
+//                                          the data folder); time 0; the scene table stays
 //   EngineHost.Frame()                     runs one frame; EngineHost.Frames(int n) runs n frames
 //   EngineHost.frameTime                   the fixed step a frame advances time by (seconds, default 1/60)
 //   EngineHost.version                     the game's version, Application.version (default "1.0")
@@ -84,6 +85,7 @@ namespace UnityEngine
 			PlayerPrefs.Forget();
 			Input.Clear();
 			Time.Reset();
+			Screen.Reset();
 			errors.Clear();
 		}
 
@@ -157,16 +159,22 @@ namespace UnityEngine
 		internal static void Sync(GameObject go)
 		{
 			if (!go.alive || !go.m_InScene) return;
-			foreach (var c in go.m_Components.ToArray())
-			{
-				var mb = c as MonoBehaviour;
-				if (mb != null) SyncComponent(mb);
-			}
+			foreach (var c in go.m_Components.ToArray()) SyncComponent(c);
 			foreach (var child in go.transform.m_Children.ToArray()) Sync(child.gameObject);
 		}
 
-		internal static void SyncComponent(MonoBehaviour mb)
+		internal static void SyncComponent(Component c)
 		{
+			var mb = c as MonoBehaviour;
+			if (mb == null)
+			{
+				if (c.alive && !c.m_Awoken && c.gameObject.activeInHierarchy)
+				{
+					c.m_Awoken = true;
+					c.EngineAwake();
+				}
+				return;
+			}
 			if (!mb.alive) return;
 			var go = mb.gameObject;
 			bool active = go.activeInHierarchy;
