@@ -25,21 +25,24 @@ namespace RalteNex
 			return Quaternion.AngleAxis((float)(Math.Atan2(direction.y, direction.x) * 180.0 / Math.PI), Vector3.forward);
 		}
 
-		/// <summary>The shortest rotation that turns the right axis along the vector (about the view axis when
-		/// the vector points left).</summary>
-		public static Quaternion RotationRight(this Vector3 direction)
+		/// <summary>The length of the vector's x and y.</summary>
+		public static float LengthV2(this Vector3 vector)
 		{
-			double length = Math.Sqrt(direction.x * direction.x + direction.y * direction.y + direction.z * direction.z);
-			if (length == 0)
-			{
-				return Quaternion.identity;
-			}
-			// axis = right x direction
-			double ay = -direction.z / length, az = direction.y / length;
-			double sin = Math.Sqrt(ay * ay + az * az);
-			double angle = Math.Atan2(sin, direction.x / length) * 180.0 / Math.PI;
-			var axis = sin > 1e-9 ? new Vector3(0f, (float)(ay / sin), (float)(az / sin)) : Vector3.forward;
-			return Quaternion.AngleAxis((float)angle, axis);
+			return (float)Math.Sqrt(vector.x * vector.x + vector.y * vector.y);
+		}
+
+		/// <summary>The length of the vector's x and y; direction gets them scaled to length 1 (zero for a zero vector).</summary>
+		public static float NormalizeV2(this Vector3 vector, out Vector3 direction)
+		{
+			float length = vector.LengthV2();
+			direction = length > 0f ? new Vector3(vector.x / length, vector.y / length, 0f) : Vector3.zero;
+			return length;
+		}
+
+		/// <summary>The rotation about the view axis that turns the right axis along the vector.</summary>
+		public static Quaternion RotationRight(this Vector2 direction)
+		{
+			return new Vector3(direction.x, direction.y).RotationRightV2();
 		}
 
 		/// <summary>negative, zero or positive after the value's sign.</summary>

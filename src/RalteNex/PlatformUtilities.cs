@@ -8,6 +8,8 @@ namespace RalteNex
 	/// </summary>
 	public static class PlatformUtilities
 	{
+		const string PlatformCode = "android";
+
 		/// <summary>The folder the game keeps its files in.</summary>
 		public static string saveDataDirectory
 		{
@@ -25,18 +27,10 @@ namespace RalteNex
 			return Uri.TryCreate(url, UriKind.Absolute, out uri) && (uri.Scheme == Uri.UriSchemeHttp || uri.Scheme == Uri.UriSchemeHttps);
 		}
 
-		/// <summary>The platform's code in requests to the server: "android", "ios", else the player's name.</summary>
+		/// <summary>The platform's code in requests to the server: this client is the Android build.</summary>
 		public static string GetPlatformCode()
 		{
-			switch (Application.platform)
-			{
-				case RuntimePlatform.Android:
-					return "android";
-				case RuntimePlatform.IPhonePlayer:
-					return "ios";
-				default:
-					return Application.platform.ToString().ToLowerInvariant();
-			}
+			return PlatformCode;
 		}
 
 		public static string GetVersion()

@@ -24,6 +24,8 @@ namespace UnityEngine
 
 		public static string version { get { return EngineHost.version; } }
 
+		public static int targetFrameRate { get; set; } = -1;
+
 		public static SystemLanguage systemLanguage
 		{
 			get

@@ -5,6 +5,7 @@ using LitJson;
 using RalteNex;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

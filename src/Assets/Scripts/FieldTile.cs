@@ -6,6 +6,7 @@ using System.Diagnostics;
 using PPTech;
 using RalteNex;
 using UnityEngine;
+using RalteNex;
 
 public class FieldTile : MonoBehaviour
 {

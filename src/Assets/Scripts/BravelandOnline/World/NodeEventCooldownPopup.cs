@@ -6,6 +6,7 @@ namespace BravelandOnline
     using LitJson;
     using PPTech;
     using UnityEngine;
+    using RalteNex;
 
     public class NodeEventCooldownPopup : Popup
     {

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using LitJson;
 using RalteNex;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

@@ -4,6 +4,7 @@ using RalteNex;
 using PPTech;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {
