@@ -9,7 +9,6 @@ namespace UnityEngine
 {
 	public class MonoBehaviour : Behaviour
 	{
-		[NonSerialized] internal bool m_Awoken;
 		[NonSerialized] internal bool m_Started;
 		[NonSerialized] internal bool m_Notified;
 
@@ -65,8 +64,6 @@ namespace UnityEngine
 			foreach (var co in EngineHost.s_Coroutines)
 				if (co.m_Owner == this) co.Stop();
 		}
-
-		public static void print(object message) { Debug.Log(message); }
 	}
 
 	public class YieldInstruction { }
@@ -92,7 +89,6 @@ namespace UnityEngine
 	public class AsyncOperation : YieldInstruction
 	{
 		public bool isDone { get; internal set; }
-		public float progress { get { return isDone ? 1f : 0f; } }
 	}
 
 	// One running coroutine: it steps its routine, waits on what the routine yields, and hands control back
@@ -105,6 +101,7 @@ namespace UnityEngine
 		internal readonly IEnumerator m_Routine;
 		internal string m_MethodName;
 		Wait m_Wait;
+		int m_Frame;
 		float m_Until;
 		object m_Other;
 		bool m_Stepping, m_Stopped;
@@ -132,8 +129,8 @@ namespace UnityEngine
 			if (!m_Owner.alive || !m_Owner.gameObject.activeInHierarchy) { Stop(); return false; }
 			switch (m_Wait)
 			{
-				case Wait.Frame: return phase == EngineHost.PhaseUpdate;
-				case Wait.Seconds: return phase == EngineHost.PhaseUpdate && Time.time >= m_Until;
+				case Wait.Frame: return phase == EngineHost.PhaseUpdate && Time.s_Frame > m_Frame;
+				case Wait.Seconds: return phase == EngineHost.PhaseUpdate && Time.s_Frame > m_Frame && Time.time >= m_Until;
 				case Wait.EndOfFrame: return phase == EngineHost.PhaseEndOfFrame;
 				case Wait.FixedUpdate: return phase == EngineHost.PhaseFixed;
 				default:
@@ -169,6 +166,7 @@ namespace UnityEngine
 					}
 					var y = m_Routine.Current;
 					m_Other = y;
+					m_Frame = Time.s_Frame;
 					if (y is WaitForSeconds) { m_Wait = Wait.Seconds; m_Until = Time.time + ((WaitForSeconds)y).m_Seconds; }
 					else if (y is WaitForEndOfFrame) m_Wait = Wait.EndOfFrame;
 					else if (y is WaitForFixedUpdate) m_Wait = Wait.FixedUpdate;
