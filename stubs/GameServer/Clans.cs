@@ -63,8 +63,11 @@ namespace GameServer
             _handlers["clan.list"] = r =>
             {
                 var filter = r.Get("filter");
+                var language = r.Bool("language") ? r.Get("l") : null;
+                var found = _clans.Values.Where(c => (string.IsNullOrEmpty(filter) || c.Name.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0)
+                    && (language == null || c.Language == "" || c.Language == language));
                 var clans = new JsonArray();
-                foreach (var clan in _clans.Values.Where(c => string.IsNullOrEmpty(filter) || c.Name.IndexOf(filter, StringComparison.OrdinalIgnoreCase) >= 0).Take(r.Int("count", 20)))
+                foreach (var clan in found.Take(r.Int("count", 20)))
                     clans.Add(new JsonObject { ["id"] = clan.Id, ["name"] = clan.Name, ["stars"] = StarsOf(clan), ["size"] = clan.Members.Count, ["minRating"] = clan.MinRating, ["type"] = clan.Entry });
                 return new JsonObject { ["clans"] = clans };
             };

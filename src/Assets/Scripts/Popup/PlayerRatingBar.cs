@@ -37,7 +37,7 @@ namespace BravelandOnline
 		{
 			amountText.text = p.cache.rating.ToString();
 
-			bool shifted = p.level < 6 || String.IsNullOrEmpty(p.cache.name) || p.cache.registerType == RegistrationType.None;
+			bool shifted = p.level < 6 || String.IsNullOrEmpty(p.cache.name) || p.cache.registerType == RegisterType.None;
 			opacityController.opacity = shifted ? 0 : 1;
 
 			if (shifted != _shifted)

@@ -98,7 +98,7 @@ namespace BravelandOnline
 
 					if (player.variables.ContainsKey("offerRegistration") &&
 						player.variables.Bool("offerRegistration") &&
-						player.cache.registerType == LoginType.Guest)
+						player.cache.registerType == RegisterType.Passive)
 					{
 						player.variables.Remove("offerRegistration");
 

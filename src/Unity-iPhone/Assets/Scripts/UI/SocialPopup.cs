@@ -119,12 +119,12 @@ namespace BravelandOnline
                 Close();
                 Popup.Spawn(_changeNickPopupPrototype);
             };
-            if (Player.current.cache.registerType == RegisterProvider.ProviderType.Ok || Player.current.cache.registerType == RegisterProvider.ProviderType.Facebook)
+            if (Player.current.cache.registerType == RegisterType.Ok || Player.current.cache.registerType == RegisterType.Facebook)
             {
                 _gameGroupButton.gameObject.SetActive(false);
             }
 
-            _changeNickButton.gameObject.SetActive(!Player.current.variables.Bool("change_nickname") && (Player.current.cache.registerType == RegisterProvider.ProviderType.Facebook || Player.current.cache.registerType == RegisterProvider.ProviderType.GamersChoice));
+            _changeNickButton.gameObject.SetActive(!Player.current.variables.Bool("change_nickname") && (Player.current.cache.registerType == RegisterType.Facebook || Player.current.cache.registerType == RegisterType.GamersChoice));
 
             if (!_changeNickButton.gameObject.activeSelf)
             {
