@@ -220,7 +220,7 @@ namespace BravelandOnline.Core
 			{
 				NewGame();
 			}
-			isOnline = request != null && request.status == RemoteRequestStatus.OK;
+			isOnline = request != null && request.status == RemoteRequestStatus.Success;
 			if (request != null)
 				request.UpdateStatus(this, true);
 			hasContent = true;

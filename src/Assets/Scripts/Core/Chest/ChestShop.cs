@@ -124,7 +124,7 @@ namespace BravelandOnline.Core
 			{
 				while (r.status == RemoteRequestStatus.Working)
 					yield return null;
-				if (r.status != RemoteRequestStatus.OK)
+				if (r.status != RemoteRequestStatus.Success)
 				{
 					if (!background)
 					{
