@@ -24,6 +24,10 @@ namespace UnityEngine
 
 		public static string version { get { return EngineHost.version; } }
 
+		public static RuntimePlatform platform { get { return RuntimePlatform.Android; } }
+
+		public static int targetFrameRate { get; set; } = -1;
+
 		public static SystemLanguage systemLanguage
 		{
 			get
