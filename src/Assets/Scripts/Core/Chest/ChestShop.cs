@@ -124,7 +124,7 @@ namespace BravelandOnline.Core
 			{
 				while (r.status == RemoteRequestStatus.Working)
 					yield return null;
-				if (r.status != RemoteRequestStatus.OK)
+				if (r.status != RemoteRequestStatus.Success)
 				{
 					if (!background)
 					{
@@ -139,7 +139,7 @@ namespace BravelandOnline.Core
 			}
 			if (Player.current.AddExchangeOperation(operation))
 			{
-				var save = SaveManager.current.Save(Player.current, false);
+				var save = GlobalSingleton<SaveManager>.current.Save(Player.current, false);
 				while (!save.IsCompleted)
 					yield return null;
 				if (flag != null)
