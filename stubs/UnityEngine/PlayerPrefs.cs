@@ -1,5 +1,5 @@
-// Engine stand-in (Unity is a host that can't be had here): PlayerPrefs, kept in PlayerPrefs.json in the
-// player's data folder (Application.persistentDataPath). Read on first use; written by Save and when the
+// Engine stand-in (Unity is a host that can't be had here): PlayerPrefs, kept in PlayerPrefs.json (numbers) and
+// PlayerPrefs.strings.json (texts) in the player's data folder (Application.persistentDataPath). Read on first use; written by Save and when the
 // stand-in restarts (EngineHost.Reset), as Unity writes them on quit.
 using System.Collections.Generic;
 using System.IO;
@@ -10,18 +10,35 @@ namespace UnityEngine
 	public static class PlayerPrefs
 	{
 		static Dictionary<string, int> s_Ints;
+		static Dictionary<string, string> s_Strings;
 		static bool s_Dirty;
 
 		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+		static string StringsPath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.strings.json"); } }
 
 		static Dictionary<string, int> Ints
 		{
 			get
 			{
 				if (s_Ints == null)
-					s_Ints = File.Exists(FilePath) ? JsonSerializer.Deserialize<Dictionary<string, int>>(File.ReadAllText(FilePath)) : new Dictionary<string, int>();
+					s_Ints = Read<int>(FilePath);
 				return s_Ints;
 			}
+		}
+
+		static Dictionary<string, string> Strings
+		{
+			get
+			{
+				if (s_Strings == null)
+					s_Strings = Read<string>(StringsPath);
+				return s_Strings;
+			}
+		}
+
+		static Dictionary<string, T> Read<T>(string path)
+		{
+			return File.Exists(path) ? JsonSerializer.Deserialize<Dictionary<string, T>>(File.ReadAllText(path)) : new Dictionary<string, T>();
 		}
 
 		public static void SetInt(string key, int value)
@@ -36,14 +53,27 @@ namespace UnityEngine
 			return Ints.TryGetValue(key, out v) ? v : defaultValue;
 		}
 
-		public static bool HasKey(string key) { return Ints.ContainsKey(key); }
+		public static void SetString(string key, string value)
+		{
+			Strings[key] = value;
+			s_Dirty = true;
+		}
 
-		public static void DeleteKey(string key) { s_Dirty |= Ints.Remove(key); }
+		public static string GetString(string key, string defaultValue = "")
+		{
+			string v;
+			return Strings.TryGetValue(key, out v) ? v : defaultValue;
+		}
+
+		public static bool HasKey(string key) { return Ints.ContainsKey(key) || Strings.ContainsKey(key); }
+
+		public static void DeleteKey(string key) { s_Dirty |= Ints.Remove(key) | Strings.Remove(key); }
 
 		public static void Save()
 		{
-			if (s_Ints == null || !s_Dirty) return;
-			File.WriteAllText(FilePath, JsonSerializer.Serialize(s_Ints));
+			if (!s_Dirty) return;
+			if (s_Ints != null) File.WriteAllText(FilePath, JsonSerializer.Serialize(s_Ints));
+			if (s_Strings != null) File.WriteAllText(StringsPath, JsonSerializer.Serialize(s_Strings));
 			s_Dirty = false;
 		}
 
@@ -52,6 +82,7 @@ namespace UnityEngine
 		{
 			Save();
 			s_Ints = null;
+			s_Strings = null;
 		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using LitJson;
+using RalteNex;
 using UnityEngine;
 
 namespace BravelandOnline.Core

@@ -83,7 +83,7 @@ namespace BravelandOnline
 				player.refreshStatus = false;
 				Remote.current.RefreshStatus().OnCompleted(r =>
 				{
-					if (r.status == Result.OK)
+					if (r.status == RemoteRequestStatus.Success)
 					{
 						Player.current.RefreshFactions();
 					}
