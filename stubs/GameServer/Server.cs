@@ -3,8 +3,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Security.Cryptography;
 using System.Text;
 using System.Text.Json.Nodes;
 using System.Threading.Tasks;
@@ -178,9 +180,9 @@ namespace GameServer
                 if (path.StartsWith("api/"))
                     reply = Answer(path.Substring(4), form);
                 else if (path == "pays")
-                    reply = Pay(form);
+                    reply = Signed(form, "pays") ? Pay(form) : new JsonObject { ["error_code"] = "sig", ["success"] = false };
                 else if (path == "track")
-                    reply = new JsonObject { ["success"] = true };
+                    reply = new JsonObject { ["success"] = Signed(form, "track") };
                 else
                     reply = null;
             }
@@ -253,6 +255,20 @@ namespace GameServer
                 form[part.Substring(name, part.IndexOf('"', name) - name)] = value.EndsWith("\r\n") ? value.Substring(0, value.Length - 2) : value;
             }
             return form;
+        }
+
+        /// <summary>Whether the form carries the signature WapSmsKeyRequest makes with the project's secret.</summary>
+        bool Signed(Dictionary<string, string> form, string service)
+        {
+            string sig;
+            if (!form.TryGetValue("sig", out sig))
+                return false;
+            var raw = new StringBuilder((string)_config[service + "Project"]);
+            foreach (var pair in form.Where(p => p.Key != "sig").OrderBy(p => p.Key, StringComparer.Ordinal))
+                raw.Append(pair.Key).Append('=').Append(pair.Value);
+            raw.Append((string)_config[service + "Secret"]);
+            using (var md5 = MD5.Create())
+                return sig == string.Concat(md5.ComputeHash(Encoding.UTF8.GetBytes(raw.ToString())).Select(b => b.ToString("x2")));
         }
 
         static string Unescape(string value)
