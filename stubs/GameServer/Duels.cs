@@ -1,5 +1,10 @@
 // Game server stand-in: duel matching over the websocket (ranked and friendly duels, the online arena, raid bosses),
 // the duel ladder and the online arena.
+// duel.match answers {registration, endpoint}. On the socket a client sends {c:"register", token}, gets
+// {c:"registered"} and waits for a client of the same kind (same arena event, friendly duel or raid boss message);
+// then each gets {c:"session", index, host, seed, enemy, army, campaignParams, complexity[, reward]}. From there
+// every message goes to the other client as it is; "end" is also answered with {c:"result", ..., status}.
+// {c:"cancel"} while waiting is answered with {c:"cancel"}; a closed socket closes the other one.
 using System;
 using System.Collections.Generic;
 using System.Linq;
