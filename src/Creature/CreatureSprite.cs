@@ -1,6 +1,6 @@
 using UnityEngine;
 using BravelandOnline;
-using RaldeVik;
+using RalteNex;
 
 public class CreatureSprite : Creature 
 {
@@ -43,7 +43,7 @@ public class CreatureSprite : Creature
 
     public override IAnimation GetAnimation()
     {
-        return RaldeVik.SpriteAnimation.Acquire(sprite).AutoRelease();
+        return SpriteAnimation.Acquire(sprite).AutoRelease();
     }
 
     protected override void OnAwake()

@@ -5,7 +5,6 @@ using System.Linq;
 using UnityEngine;
 using FixMath.NET;
 using LitJson;
-using RaldeVik;
 using RalteNex;
 using BravelandOnline;
 using BravelandOnline.Core;

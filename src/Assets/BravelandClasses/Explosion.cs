@@ -32,7 +32,7 @@ public class ExplosionFeature : CreatureFeature
 				return null;
 			}
 
-			target.Die (animationSequence);
+			target.Die (animationSequence, null, null, null, ActionDamageFlags.None);
 			return null;
 		}
 	}

@@ -1,6 +1,7 @@
 using UnityEngine;
 using FixMath.NET;
 using BravelandOnline;
+using RalteNex;
 
 public class SightingShotFeature : CreatureFeature
 {	

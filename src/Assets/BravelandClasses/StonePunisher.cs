@@ -1,6 +1,7 @@
 using UnityEngine;
 using FixMath.NET;
 using BravelandOnline;
+using RalteNex;
 using System.Collections.Generic;
 
 public class StonePunisherFeature : CreatureFeature

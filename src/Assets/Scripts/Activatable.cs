@@ -1,6 +1,5 @@
 using System.Collections;
 using UnityEngine;
-using EffectsButlerState = EffectsButlerComponent.EffectsButlerState;
 using RalteNex;
 
 public class Activatable : Placeable

@@ -43,7 +43,6 @@ public abstract class Creature : MonoBehaviour
 	public abstract IPPOpaque opaque { get; }
 	public PPOpacityController opacityController;
 
-	public enum MoveType { Walk, Fly, Teleport }
 	public MoveType moveType = MoveType.Walk;
 
 	[CreatureAnimation]

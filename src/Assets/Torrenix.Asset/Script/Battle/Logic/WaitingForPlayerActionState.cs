@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using UnityEngine;
 using PPTech;
-using Torrenix.GamePlot.Player;
 using RalteNex;
 
 public class WaitingForPlayerActionState : BattleStateBase {
@@ -602,7 +601,7 @@ public class WaitingForPlayerActionState : BattleStateBase {
                     if ((_allowMovement || _meleeAction) && scene.map[x, y].type == BattleTileType.MoveLast)
                         tileObject.accent = FieldTileAccent.MoveLast;
                     else if ((_allowMovement || _meleeAction) && scene.map[x, y].type == BattleTileType.Move)
-                        tileObject.accent = _allowMovement ? FieldTileAccent.Move : FieldTileAccent.Charge;
+                        tileObject.accent = FieldTileAccent.Move;
                     else if (_allowMovement && (scene.map[x, y].type == BattleTileType.Activate || scene.map[x, y].type == BattleTileType.MoveActivate))
                         tileObject.accent = FieldTileAccent.Obstacle;
                     else

@@ -1,6 +1,7 @@
 using UnityEngine;
 using LitJson;
 using PPTech;
+using RalteNex;
 
 public class FreezeEffect : CreatureStackEffectBuilder {
 

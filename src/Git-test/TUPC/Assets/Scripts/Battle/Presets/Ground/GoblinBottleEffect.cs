@@ -1,5 +1,6 @@
 using UnityEngine;
 using PPTech;
+using RalteNex;
 
 public class GoblinBottleEffect : CreatureStackEffectBuilder {
 
