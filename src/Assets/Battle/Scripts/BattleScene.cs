@@ -121,11 +121,13 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 
 	IEnumerator Logic()
 	{
+		var loader = Loader.FinishLoading();
 		scripts = GetComponents<BattleSceneScript>();
 		yield return RunScripts(BattleSceneScript.Phase.Configure);
 		CreatePlayers();
 		LoadArmies();
 		yield return RunScripts(BattleSceneScript.Phase.Loaded);
+		yield return loader.Hide();
 		if (ui)
 			ui.Configure(this);
 		foreach (var player in _players)
