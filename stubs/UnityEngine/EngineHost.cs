@@ -144,7 +144,7 @@ namespace UnityEngine
 
 		internal static void Call(object target, MethodInfo m, object[] args)
 		{
-			if (m == null) return;
+			if (m == null || args == null && m.GetParameters().Length > 0) return;
 			try
 			{
 				var r = m.Invoke(target, args);

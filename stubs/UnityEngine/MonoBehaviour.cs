@@ -195,13 +195,14 @@ namespace UnityEngine
 	// The message methods of a behaviour's class, found once per class by name.
 	internal static class Messages
 	{
-		static readonly Dictionary<KeyValuePair<Type, string>, MethodInfo> s_Cache = new Dictionary<KeyValuePair<Type, string>, MethodInfo>();
+		static readonly Dictionary<Type, Dictionary<string, MethodInfo>> s_Cache = new Dictionary<Type, Dictionary<string, MethodInfo>>();
 
 		internal static MethodInfo Find(Type type, string name)
 		{
-			var key = new KeyValuePair<Type, string>(type, name);
+			Dictionary<string, MethodInfo> byName;
+			if (!s_Cache.TryGetValue(type, out byName)) s_Cache[type] = byName = new Dictionary<string, MethodInfo>();
 			MethodInfo m;
-			if (s_Cache.TryGetValue(key, out m)) return m;
+			if (byName.TryGetValue(name, out m)) return m;
 			for (var t = type; t != null && m == null; t = t.BaseType)
 			{
 				foreach (var candidate in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -210,7 +211,7 @@ namespace UnityEngine
 						if (m == null || candidate.GetParameters().Length == 0) m = candidate;
 					}
 			}
-			s_Cache[key] = m;
+			byName[name] = m;
 			return m;
 		}
 	}

@@ -159,6 +159,7 @@ namespace UnityEngine
 			{
 				var go = pair.Value as GameObject;
 				if (go == null) continue;
+				go.m_InScene = true;
 				EngineHost.s_GameObjects.Add(go);
 				foreach (var c in go.m_Components)
 					if (c is MonoBehaviour) EngineHost.s_Behaviours.Add((MonoBehaviour)c);
@@ -170,7 +171,6 @@ namespace UnityEngine
 		static GameObject CopyTree(GameObject src, Dictionary<Object, Object> map)
 		{
 			var go = new GameObject(src.name, false, src.transform is RectTransform);
-			go.m_InScene = true;
 			go.m_ActiveSelf = src.m_ActiveSelf;
 			go.layer = src.layer;
 			go.tag = src.tag;
