@@ -21,9 +21,7 @@ namespace UnityEngine
 		internal void TakeOver(Transform old)
 		{
 			m_GameObject = old.m_GameObject;
-			m_LocalPosition = old.m_LocalPosition;
-			m_LocalRotation = old.m_LocalRotation;
-			m_LocalScale = old.m_LocalScale;
+			CopyLocal(old);
 			m_Parent = old.m_Parent;
 			if (m_Parent != null) m_Parent.m_Children[m_Parent.m_Children.IndexOf(old)] = this;
 			foreach (var c in old.m_Children) { c.m_Parent = this; m_Children.Add(c); }
