@@ -39,6 +39,14 @@ namespace RalteNex
 			return length;
 		}
 
+		/// <summary>The vector's length; direction gets the vector scaled to length 1 (zero for a zero vector).</summary>
+		public static float Normalize(this Vector2 vector, out Vector2 direction)
+		{
+			float length = (float)Math.Sqrt(vector.x * vector.x + vector.y * vector.y);
+			direction = length > 0f ? new Vector2(vector.x / length, vector.y / length) : Vector2.zero;
+			return length;
+		}
+
 		/// <summary>The rotation about the view axis that turns the right axis along the vector.</summary>
 		public static Quaternion RotationRight(this Vector2 direction)
 		{

@@ -124,6 +124,12 @@ namespace RalteNex
 			return low < list.Count && compare(list[low], value) == 0 ? low : ~low;
 		}
 
+		/// <summary>BinarySearchFirst over the items' keys.</summary>
+		public static int BinarySearchFirst<T, K, V>(this IList<T> list, V value, Func<T, K> key, BinarySearchComparer<K, V> compare)
+		{
+			return list.BinarySearchFirst(value, (item, v) => compare(key(item), v));
+		}
+
 		public static void Shuffle<T>(this IList<T> list)
 		{
 			for (int i = list.Count - 1; i > 0; i--)
