@@ -40,7 +40,7 @@ public class PPButtonBase : MonoBehaviour
 		get
 		{
 			GlobalSingleton<PPInputManager>.current.RefreshTouches();
-			return _fireFrame == Time.frameCount;
+			return _fireFrame == PPFrameHook.frame;
 		}
 	}
 
@@ -67,18 +67,15 @@ public class PPButtonBase : MonoBehaviour
 
 	protected virtual void Awake()
 	{
-		GlobalSingleton<PPInputManager>.current.AddButton(this);
+		var manager = GlobalSingleton<PPInputManager>.current;
+		manager.AddButton(this);
+		manager.RefreshTouches();
 		Press(false);
 	}
 
 	protected virtual void OnDestroy()
 	{
 		GlobalSingleton<PPInputManager>.current.RemoveButton(this);
-	}
-
-	void Update()
-	{
-		GlobalSingleton<PPInputManager>.current.RefreshTouches();
 	}
 
 	public bool CheckPosition(Vector2 position)
@@ -111,7 +108,7 @@ public class PPButtonBase : MonoBehaviour
 
 	internal void Fire()
 	{
-		_fireFrame = Time.frameCount;
+		_fireFrame = PPFrameHook.frame;
 		if (Tap != null)
 			Tap(this);
 	}

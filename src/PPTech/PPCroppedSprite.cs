@@ -21,8 +21,8 @@ public class PPCroppedSprite : PPSprite
 		crop.top = Mathf.Clamp(crop.top, 0, Mathf.FloorToInt(height) - crop.bottom);
 		var area = GetSpriteArea();
 		var s = new Vector2(Mathf.Abs(scale.x), Mathf.Abs(scale.y));
-		croppedArea = Rect.MinMaxRect(area.xMin + crop.left * s.x, area.yMin + crop.bottom * s.y,
-			area.xMax - crop.right * s.x, area.yMax - crop.top * s.y);
+		croppedArea = new Rect(area.xMin + crop.left * s.x, area.yMin + crop.bottom * s.y,
+			area.width - (crop.left + crop.right) * s.x, area.height - (crop.bottom + crop.top) * s.y);
 	}
 }
 

@@ -23,7 +23,6 @@ public class PPGraphicsCore : AutoSingletonBehaviour<PPGraphicsCore>
 		for (int i = 0; i < cameras.Length; i++)
 		{
 			var camera = cameras[i];
-			camera.orthographic = true;
 			camera.orthographicSize = Mathf.Max(originalCameraSize, DesignWidth / 2f / camera.aspect);
 			foreach (var configurable in camera.GetComponents<IPPGraphicsCoreConfigurable>())
 				configurable.OnCoreConfigured(this);

@@ -3,8 +3,8 @@ using System.Collections.ObjectModel;
 using RalteNex;
 using UnityEngine;
 
-// Reads the engine's touches once a frame (at the first RefreshTouches of the frame: buttons call
-// it in their Update, and the layers' Touches before answering), puts each new touch on the front
+// Reads the engine's touches once a frame (at the first RefreshTouches of the frame: each frame
+// from PPTech's frame hook, and before a layer's Touches or a button's fireAction answer), puts each new touch on the front
 // layer under it, and hands it to the button under it in that layer: a touch that comes down and
 // is lifted on an enabled button fires the button.
 public class PPInputManager : GlobalSingleton<PPInputManager>
@@ -75,9 +75,10 @@ public class PPInputManager : GlobalSingleton<PPInputManager>
 
 	public void RefreshTouches()
 	{
-		if (_frame == Time.frameCount)
+		PPFrameHook.Add(RefreshTouches);
+		if (_frame == PPFrameHook.frame)
 			return;
-		_frame = Time.frameCount;
+		_frame = PPFrameHook.frame;
 		var input = Input.touches;
 		for (int i = _touches.Count - 1; i >= 0; i--)
 		{

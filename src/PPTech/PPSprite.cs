@@ -122,7 +122,7 @@ public class PPSprite : PPOpaqueBehaviour
 		var o = offset;
 		float x1 = area.xMin * s.x + o.x, x2 = area.xMax * s.x + o.x;
 		float y1 = area.yMin * s.y + o.y, y2 = area.yMax * s.y + o.y;
-		return Rect.MinMaxRect(Mathf.Min(x1, x2), Mathf.Min(y1, y2), Mathf.Max(x1, x2), Mathf.Max(y1, y2));
+		return new Rect(Mathf.Min(x1, x2), Mathf.Min(y1, y2), Mathf.Abs(x2 - x1), Mathf.Abs(y2 - y1));
 	}
 
 	void Update()

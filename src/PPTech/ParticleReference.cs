@@ -39,11 +39,18 @@ public class ParticleReference : PPOpaqueBehaviour
 			s.Stop();
 	}
 
+	// Takes away the particles shown: the instance of the reference goes (a new one comes with the
+	// next Play); a system of this object's own stops.
 	public void Clear()
 	{
-		var s = system;
-		if (s)
-			s.Clear();
+		if (_instance)
+		{
+			Destroy(_instance);
+			_instance = null;
+			_system = null;
+		}
+		else
+			Stop();
 	}
 
 	public bool IsAlive()

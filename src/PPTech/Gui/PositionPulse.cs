@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 namespace PPTech.Gui
@@ -25,7 +26,7 @@ namespace PPTech.Gui
 
 		void Apply()
 		{
-			float t = period > 0f ? 0.5f - 0.5f * Mathf.Cos(2f * Mathf.PI * _time / period) : 0f;
+			float t = period > 0f ? 0.5f - 0.5f * (float)Math.Cos(2.0 * Math.PI * _time / period) : 0f;
 			transform.localPosition = origin + offset * t;
 		}
 	}
