@@ -67,9 +67,7 @@ public class PPButtonBase : MonoBehaviour
 
 	protected virtual void Awake()
 	{
-		var manager = GlobalSingleton<PPInputManager>.current;
-		manager.AddButton(this);
-		manager.RefreshTouches();
+		GlobalSingleton<PPInputManager>.current.AddButton(this);
 		Press(false);
 	}
 

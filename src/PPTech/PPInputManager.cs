@@ -47,6 +47,7 @@ public class PPInputManager : GlobalSingleton<PPInputManager>
 
 	internal void AddLayer(PPInputLayer layer)
 	{
+		PPFrameHook.Add(RefreshTouches);
 		_layers.Add(layer);
 		Sort();
 	}
@@ -58,6 +59,7 @@ public class PPInputManager : GlobalSingleton<PPInputManager>
 
 	internal void AddButton(PPButtonBase button)
 	{
+		PPFrameHook.Add(RefreshTouches);
 		if (!_buttons.Contains(button))
 			_buttons.Add(button);
 	}
