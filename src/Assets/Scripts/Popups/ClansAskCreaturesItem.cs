@@ -2,7 +2,7 @@ using BravelandOnline;
 using BravelandOnline.Core;
 using LitJson;
 using PPTech;
-using PPTech.Extension;
+using RalteNex;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;

@@ -2,7 +2,7 @@ using PPTech;
 using System.Collections;
 using BravelandOnline;
 using BravelandOnline.Core;
-using PPTech.Extension;
+using RalteNex;
 using UnityEngine;
 
 /// <summary>

@@ -3,7 +3,7 @@ using UnityEngine;
 using LitJson;
 using System.Collections;
 using BravelandOnline.Core;
-using PPTech.Extension;
+using RalteNex;
 using System;
 
 /// <summary>

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using BravelandOnline.Core;
 using LitJson;
 using PPTech;
-using PPTech.Extension;
+using RalteNex;
 using UnityEngine;
 
 namespace BravelandOnline

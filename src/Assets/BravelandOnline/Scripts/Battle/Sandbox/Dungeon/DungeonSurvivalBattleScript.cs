@@ -142,7 +142,7 @@ namespace BravelandOnline
 				}
 			}
 
-			spawnAnimation.transform.Find ("CreatureOpacity").GetComponent<OpacityAnimation>().opaque = spawn.creature.opaque;
+			spawnAnimation.transform.Find ("CreatureOpacity").GetComponent<OpacityAnimation>().opaque = spawn.creature.opaque as Component;
 
 			UpdateKillCount ();
 
