@@ -158,7 +158,7 @@ namespace BravelandOnline {
 			//Setup hint.
 
 			infoSprite.opacity = recipe.hasHint ? 1 : 0;
-			infoButton.Tap = recipe.hasHint ? OnInfoTap : null;
+			infoButton.Tap = recipe.hasHint ? OnInfoTap : (System.Action<PPButtonBase>)null;
 			infoButton.ShouldReceiveInput = recipe.hasHint;
 
             OnItemsChanged(Core.Player.current, null);
