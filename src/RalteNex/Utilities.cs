@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Text;
-using FixMath.NET;
-using LitJson;
 using UnityEngine;
 
 namespace RalteNex
@@ -104,17 +102,6 @@ namespace RalteNex
 			return (probability * 100f).ToString("0.#", CultureInfo.InvariantCulture) + "%";
 		}
 
-		public static Fix64 ToFix64(this float value)
-		{
-			return (Fix64)value;
-		}
-
-		/// <summary>The number for a JSON log.</summary>
-		public static JValue ToJson(this Fix64 value)
-		{
-			return (double)value;
-		}
-
 		/// <summary>
 		/// Like Array.BinarySearch over a list sorted by compare: the index of the first item comparing equal to
 		/// value, else the bitwise complement of the index where value would go.
@@ -135,6 +122,12 @@ namespace RalteNex
 				}
 			}
 			return low < list.Count && compare(list[low], value) == 0 ? low : ~low;
+		}
+
+		/// <summary>BinarySearchFirst over the items' keys.</summary>
+		public static int BinarySearchFirst<T, K, V>(this IList<T> list, V value, Func<T, K> key, BinarySearchComparer<K, V> compare)
+		{
+			return list.BinarySearchFirst(value, (item, v) => compare(key(item), v));
 		}
 
 		public static void Shuffle<T>(this IList<T> list)
@@ -186,6 +179,11 @@ namespace RalteNex
 
 		/// <summary>The direction of the Bezier curve at t.</summary>
 		public static Vector3 BezierDerivative(float t, Vector3 start, Vector3 control, Vector3 end)
+		{
+			return 2f * (1f - t) * (control - start) + 2f * t * (end - control);
+		}
+
+		public static Vector2 BezierDerivative(float t, Vector2 start, Vector2 control, Vector2 end)
 		{
 			return 2f * (1f - t) * (control - start) + 2f * t * (end - control);
 		}

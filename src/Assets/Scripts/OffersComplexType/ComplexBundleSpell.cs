@@ -2,6 +2,8 @@ using UnityEngine;
 using System.Collections;
 using BravelandOnline;
 using BravelandOnline.Core;
+using LitJson;
+using RalteNex;
 
 public class ComplexBundleSpell : ComplexBundleType
 {

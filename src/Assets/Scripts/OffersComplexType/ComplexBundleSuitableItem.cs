@@ -5,6 +5,8 @@ using System.Collections.ObjectModel;
 using BravelandOnline;
 using BravelandOnline.Core;
 using UnityEngine;
+using LitJson;
+using RalteNex;
 
 public class ComplexBundleSuitableItem : ComplexBundleType
 {

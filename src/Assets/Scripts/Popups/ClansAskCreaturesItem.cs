@@ -6,6 +6,7 @@ using RalteNex;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using RalteNex;
 
 /// <summary>
 /// Объект в списке существ

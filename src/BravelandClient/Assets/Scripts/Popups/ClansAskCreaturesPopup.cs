@@ -6,6 +6,7 @@ using LitJson;
 using PPTech;
 using RalteNex;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {
