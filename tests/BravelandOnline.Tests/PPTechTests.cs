@@ -91,7 +91,9 @@ public class PPTechTests : IDisposable
     [Fact]
     public void DisabledOrHiddenButtonLetsTheTouchThroughAndShowsItsDisabledSprite()
     {
-        var back = Make<PPSpriteButton>("Back", Vector3.zero);
+        // A blank placeholder, as the engine stand-in makes a prefab it has no data for: tappable where it stands.
+        var back = Object.Instantiate(Resources.Load<PPSpriteButton>("Prefabs/BackButton"), new Vector3(0, 0, 0), Quaternion.identity);
+        back.gameObject.SetActive(true);
         var front = Make<PPSpriteButton>("Front", new Vector3(0, 0, -1));
         front.DisabledState = "button_disabled";
         int backTaps = 0, frontTaps = 0;
