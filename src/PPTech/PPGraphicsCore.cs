@@ -4,7 +4,6 @@ using UnityEngine;
 // Sets up the game's 2D cameras for the screen: orthographic, showing at least the design area
 // (1364 x 768 units, originalCameraSize the half height) whatever the screen's proportions, and then
 // lets the IPPGraphicsCoreConfigurable components of each camera adjust it.
-[RequireComponent(typeof(Camera))]
 public class PPGraphicsCore : AutoSingletonBehaviour<PPGraphicsCore>
 {
 	const float DesignWidth = 1364f;
@@ -17,8 +16,14 @@ public class PPGraphicsCore : AutoSingletonBehaviour<PPGraphicsCore>
 
 	protected override void DoAwake()
 	{
+		// Made where the scene had none: its own camera follows the main one and shows no layer.
 		if (!GetComponent<Camera>())
-			gameObject.AddComponent<Camera>();
+		{
+			var main = Camera.main;
+			gameObject.AddComponent<Camera>().cullingMask = 0;
+			if (main)
+				transform.position = main.transform.position;
+		}
 		var cameras = Camera.allCameras;
 		for (int i = 0; i < cameras.Length; i++)
 		{
