@@ -5,16 +5,11 @@ using System.Linq;
 using UnityEngine;
 using FixMath.NET;
 using LitJson;
-using RaldeVik;
 using RalteNex;
 using BravelandOnline;
 using BravelandOnline.Core;
 using RalteNex.Snippets;
-using CREG = SNCreature.Const;
-using FMLI = FactionMorale.LogInfo;
 
-using ActionFarProjectileFeature = ProjectileFarFeature;
-using ArcherProfessionFeature = ProjectileFarFeature;
 
 public class CreatureMetadata : MonoBehaviour
 {
