@@ -2,8 +2,10 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using LitJson;
+using RalteNex;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

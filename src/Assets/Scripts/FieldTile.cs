@@ -4,7 +4,9 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Diagnostics;
 using PPTech;
+using RalteNex;
 using UnityEngine;
+using RalteNex;
 
 public class FieldTile : MonoBehaviour
 {
@@ -165,7 +167,7 @@ public class FieldTile : MonoBehaviour
         }
     }
 
-    public PPTech.IntVector2 index
+    public RalteNex.IntVector2 index
     {
         get { return new IntVector2(tileX, tileY); }
     }

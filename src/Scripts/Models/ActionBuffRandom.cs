@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using RalteNex;
 
 public class ActionBuffRandom : ActionBuffMass
 {
@@ -58,7 +59,7 @@ public class ActionBuffRandom : ActionBuffMass
 
 	protected virtual bool AppliesTo(CreatureStack c)
 	{
-		if (targetType == TargetType.None)
+		if (targetType == ActionTargetType.None)
 		{
 			return false;
 		}

@@ -1,4 +1,5 @@
 using UnityEngine;
+using RalteNex;
 
 public class ActionTargetedBarbarian : TargetedCreatureAction
 {
@@ -45,7 +46,7 @@ public class ActionTargetedBarbarian : TargetedCreatureAction
 
         if (this.damage.maxValue > 0)
         {
-            PPTech.IntVector2 idx = target.index;
+            RalteNex.IntVector2 idx = target.index;
             for (int i = 0; i < this.count; i++)
             {
                 idx += Utilities.Directions[this._direction];

@@ -83,7 +83,7 @@ namespace BravelandOnline
 				player.refreshStatus = false;
 				Remote.current.RefreshStatus().OnCompleted(r =>
 				{
-					if (r.status == Result.OK)
+					if (r.status == RemoteRequestStatus.Success)
 					{
 						Player.current.RefreshFactions();
 					}
@@ -98,7 +98,7 @@ namespace BravelandOnline
 
 					if (player.variables.ContainsKey("offerRegistration") &&
 						player.variables.Bool("offerRegistration") &&
-						player.cache.registerType == LoginType.Guest)
+						player.cache.registerType == RegisterType.Passive)
 					{
 						player.variables.Remove("offerRegistration");
 

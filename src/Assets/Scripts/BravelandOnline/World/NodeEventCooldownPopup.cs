@@ -4,9 +4,9 @@ namespace BravelandOnline
     using System.Collections;
     using BravelandOnline.Core;
     using LitJson;
-    using PPCore;
     using PPTech;
     using UnityEngine;
+    using RalteNex;
 
     public class NodeEventCooldownPopup : Popup
     {

@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using LitJson;
+using RalteNex;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

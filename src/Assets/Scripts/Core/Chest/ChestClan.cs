@@ -1,8 +1,10 @@
 using System;
 using LitJson;
+using RalteNex;
 using PPTech;
 using UnityEngine;
 using Random = UnityEngine.Random;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {

@@ -6,6 +6,7 @@ using JsonObject = LitJson.JObject;
 using JsonValue = LitJson.JValue;
 using UnityEngine;
 using PPTech;
+using RalteNex;
 
 namespace BravelandOnline
 {
@@ -75,7 +76,7 @@ namespace BravelandOnline
         {
             BattlePlayerBase result = base.CreateBattlePlayer(location, host);
 
-            if (result && result.side == BattleSide.Left)
+            if (result && result.side == PlayerSide.Player)
             {
                 BattlePlayer player = result as BattlePlayer;
                 if (player)

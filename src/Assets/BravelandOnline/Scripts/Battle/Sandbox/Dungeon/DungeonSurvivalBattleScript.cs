@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {
@@ -71,7 +72,7 @@ namespace BravelandOnline
 		{
 			// do not call previous method
 
-			if (stack.startPlayer.side == BattleSide.Left || stack.isSummoned)
+			if (stack.startPlayer.side == PlayerSide.Player || stack.isSummoned)
 				return;
 
 			dead.Add (stack);

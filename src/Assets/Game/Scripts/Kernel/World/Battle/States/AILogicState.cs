@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.Linq;
 using BravelandOnline;
 using BravelandOnline.Core;
-using BravelandOnline.UI;
 using FixMath.NET;
 using LitJson;
 using RalteNex;
-using UnitySharedAssemblies;
 using UnityEngine;
 using PPDebug = BravelandOnline.PPDebug;
 
@@ -4761,7 +4759,7 @@ public class AILogicState : BattleStateBase
 		}
 		else
 		{
-			if(!_mover.isWaiting && scene.currentActor.type == BattleActorType.Creature)
+			if(!_mover.isWaiting && scene.currentActor.type == BattleSceneActorType.Creature)
 			{
 				int all_cou = 0;
 				int fast_cou = 0;
