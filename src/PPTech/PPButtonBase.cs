@@ -40,7 +40,7 @@ public class PPButtonBase : MonoBehaviour
 		get
 		{
 			GlobalSingleton<PPInputManager>.current.RefreshTouches();
-			return _fireFrame == Time.frameCount;
+			return _fireFrame == PPFrameHook.frame;
 		}
 	}
 
@@ -76,11 +76,6 @@ public class PPButtonBase : MonoBehaviour
 		GlobalSingleton<PPInputManager>.current.RemoveButton(this);
 	}
 
-	void Update()
-	{
-		GlobalSingleton<PPInputManager>.current.RefreshTouches();
-	}
-
 	public bool CheckPosition(Vector2 position)
 	{
 		var sprite = GetComponent<PPSprite>();
@@ -111,7 +106,7 @@ public class PPButtonBase : MonoBehaviour
 
 	internal void Fire()
 	{
-		_fireFrame = Time.frameCount;
+		_fireFrame = PPFrameHook.frame;
 		if (Tap != null)
 			Tap(this);
 	}
