@@ -22,6 +22,7 @@ public partial class BattleScene
 
 	void PrepareField()
 	{
+		field.Init(false);
 		map = new BattleTile[mapWidth, mapHeight];
 	}
 

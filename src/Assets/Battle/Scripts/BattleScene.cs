@@ -119,6 +119,12 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 		StartCoroutine(Logic());
 	}
 
+	void OnDestroy()
+	{
+		if (configuration != null)
+			configuration.Dispose();
+	}
+
 	IEnumerator Logic()
 	{
 		var loader = Loader.FinishLoading();
@@ -449,10 +455,7 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 		foreach (var player in _players.ToArray())
 			yield return player.OnWin(this, winner);
 		if (configuration != null)
-		{
 			configuration.BattleEnd(this, win);
-			configuration.Dispose();
-		}
 		Player.current.onBattleEnd.Fire(this);
 		SaveManager.current.Save(Player.current, true);
 
