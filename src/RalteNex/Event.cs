@@ -6,70 +6,59 @@ namespace RalteNex
 	/// <summary>
 	/// A list of listeners fired together. A listener added or removed while firing takes effect from the next Fire.
 	/// </summary>
-	public class Event
+	public abstract class EventBase<TListener> where TListener : Delegate
 	{
-		readonly List<Action> _listeners = new List<Action>();
+		readonly List<TListener> _listeners = new List<TListener>();
 
-		public void AddListener(Action listener)
+		public void AddListener(TListener listener)
 		{
 			_listeners.Add(listener);
 		}
 
-		public void RemoveListener(Action listener)
+		public void RemoveListener(TListener listener)
 		{
 			_listeners.Remove(listener);
 		}
 
-		public void Fire()
-		{
-			foreach (var listener in _listeners.ToArray())
-				listener();
-		}
-	}
-
-	public class Event<T>
-	{
-		readonly List<Action<T>> _listeners = new List<Action<T>>();
-
-		public void AddListener(Action<T> listener)
-		{
-			_listeners.Add(listener);
-		}
-
-		public void RemoveListener(Action<T> listener)
-		{
-			_listeners.Remove(listener);
-		}
-
-		public void RemoveAllListeners()
+		protected void Clear()
 		{
 			_listeners.Clear();
 		}
 
+		protected TListener[] listeners
+		{
+			get { return _listeners.ToArray(); }
+		}
+	}
+
+	public class Event : EventBase<Action>
+	{
+		public void Fire()
+		{
+			foreach (var listener in listeners)
+				listener();
+		}
+	}
+
+	public class Event<T> : EventBase<Action<T>>
+	{
+		public void RemoveAllListeners()
+		{
+			Clear();
+		}
+
 		public void Fire(T arg)
 		{
-			foreach (var listener in _listeners.ToArray())
+			foreach (var listener in listeners)
 				listener(arg);
 		}
 	}
 
-	public class Event<T1, T2>
+	public class Event<T1, T2> : EventBase<Action<T1, T2>>
 	{
-		readonly List<Action<T1, T2>> _listeners = new List<Action<T1, T2>>();
-
-		public void AddListener(Action<T1, T2> listener)
-		{
-			_listeners.Add(listener);
-		}
-
-		public void RemoveListener(Action<T1, T2> listener)
-		{
-			_listeners.Remove(listener);
-		}
-
 		public void Fire(T1 arg1, T2 arg2)
 		{
-			foreach (var listener in _listeners.ToArray())
+			foreach (var listener in listeners)
 				listener(arg1, arg2);
 		}
 	}
