@@ -166,7 +166,7 @@ namespace BravelandOnline
 				AlertPopup.Create(Localization.GetMessage("DiamondShopPopup.WaitUntilPurchase"));
 				return;
 			}
-			_pendingPurchase = IapManager.current.Purchase(_showcase, id);
+			_pendingPurchase = IapManager.current.Purchase(_showcase, id, 0);
 			StartCoroutine(WaitForPurchaseCoroutine());
 		}
 		
