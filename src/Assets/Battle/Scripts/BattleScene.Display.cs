@@ -1,14 +1,13 @@
 using BravelandOnline;
 using BravelandOnline.Core;
 using LitJson;
-using PPTech;
+using RalteNex;
 using UnityEngine;
 
 // What the battle shows: numbers flying off the tiles, the stacks' bars and indications, info popups,
 // tutorial messages, and the state it reports.
 public partial class BattleScene
 {
-	public PPInputLayer touchLayer;
 	public GameObject creatureStackIndicationPrototype;
 	public GameObject help;
 	public GameObject damageNumberPrototype;
@@ -25,6 +24,12 @@ public partial class BattleScene
 	public InfoPopup infoPopupPrototype;
 	public PPSpriteBundle abilitiesSpriteBundle;
 	public PPSpriteBundle uiSpriteBundle;
+
+	// The field takes the touches no panel or popup in front of it took.
+	public PPInputLayer touchLayer
+	{
+		get { return GlobalSingleton<PPInputManager>.current.groundLayer; }
+	}
 
 	// A number flying off the stack's tile, made from the given prototype.
 	public static void ShowDamageNumber(CreatureStack stack, int value, GameObject prototype)
