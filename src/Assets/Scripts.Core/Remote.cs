@@ -23,7 +23,8 @@ namespace BravelandOnline.Core
 
         public bool isOnline { get; set; }
 
-        public bool isAuthenticated { get; private set; }
+        /// <summary>False once the server has refused the session (another device took it over).</summary>
+        public bool isAuthenticated { get; private set; } = true;
 
         static string[] hosts
         {
@@ -67,7 +68,7 @@ namespace BravelandOnline.Core
         public void Logout()
         {
             remoteSessionToken = null;
-            isAuthenticated = false;
+            isAuthenticated = true;
         }
 
         public RemoteRequestSecure RegisterEmail(string name, string email, string password)
