@@ -1170,7 +1170,7 @@ namespace BravelandOnline
 
 			var allItems = Item.FindFilterSort((Item x) =>
 				{
-					if (x == null || x.costCurrency == Currency.Nothing || x.minLevel < 46 || Player.current.GetItem(x) != null)
+					if (x == null || x.minLevel < 46 || Player.current.GetItem(x) != null)
 						return false;
 					return true;
 				});

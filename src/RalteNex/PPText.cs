@@ -39,7 +39,7 @@ namespace RalteNex
 			return units == 1 ? 0 : units >= 2 && units <= 4 ? 1 : 2;
 		}
 
-		public static bool IsNullOrWhiteSpace(string value)
+		public static bool IsNullOrWhiteSpace(this string value)
 		{
 			return string.IsNullOrWhiteSpace(value);
 		}

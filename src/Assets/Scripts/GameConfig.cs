@@ -89,6 +89,8 @@ namespace BravelandOnline
 
 		public static string eulaUrl { get { return Value("eulaUrl").String("eulaUrl"); } }
 
+		public static string supportUrl { get { return Value("supportUrl").String("supportUrl"); } }
+
 		public static string installationId
 		{
 			get

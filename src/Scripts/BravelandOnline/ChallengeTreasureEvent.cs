@@ -173,7 +173,7 @@ namespace BravelandOnline
 				}
 			}
 			
-			Player.current.Save(false);
+			Core.Player.current.Save(false);
 			BattleEvent.AfterBattleOffer(notification.Bool("win"));
 		}
 		public override string GetSpotSprite()

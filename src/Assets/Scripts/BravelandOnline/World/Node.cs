@@ -72,7 +72,7 @@ namespace BravelandOnline
             get
             {
                 return _config ??
-                       (_config = Player.current.worldMapData.EnsureObject("nodes").EnsureObject(this.name));
+                       (_config = Core.Player.current.worldMapData.EnsureObject("nodes").EnsureObject(this.name));
             }
         }
 
