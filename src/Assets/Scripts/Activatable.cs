@@ -1,6 +1,7 @@
 using System.Collections;
 using UnityEngine;
 using EffectsButlerState = EffectsButlerComponent.EffectsButlerState;
+using RalteNex;
 
 public class Activatable : Placeable
 {
@@ -43,8 +44,8 @@ public class Activatable : Placeable
 		helpButton = helpGo.GetComponent<PPButtonBase>();
 		helpButton.Tap = (b) =>
 			{
-				var description = PPTech.Localization.GetMessage("Placeables." + helpId + ".Title");
-				var details = PPTech.Localization.GetMessage("Placeables." + helpId + ".Description");
+				var description = RalteNex.Localization.GetMessage("Placeables." + helpId + ".Title");
+				var details = RalteNex.Localization.GetMessage("Placeables." + helpId + ".Description");
 
 				var info = (InfoPopup)Popup.Spawn(popupPrototype);
 				info.title = description;

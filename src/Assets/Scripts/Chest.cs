@@ -2,7 +2,8 @@ using FixMath.NET;
 using LitJson;
 using System.Collections;
 using UnityEngine;
-using Utility = PPTech.Utilities;
+using Utility = RalteNex.Utilities;
+using RalteNex;
 
 public class Chest : Activatable
 {

@@ -5,6 +5,7 @@ using System.Collections.ObjectModel;
 using System.Diagnostics;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 public class FieldTile : MonoBehaviour
 {
@@ -165,7 +166,7 @@ public class FieldTile : MonoBehaviour
         }
     }
 
-    public PPTech.IntVector2 index
+    public RalteNex.IntVector2 index
     {
         get { return new IntVector2(tileX, tileY); }
     }

@@ -1,7 +1,7 @@
 using BravelandOnline.Core;
-using PPGame;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {

@@ -2,10 +2,11 @@ using BravelandOnline;
 using BravelandOnline.Core;
 using LitJson;
 using PPTech;
-using PPTech.Extension;
+using RalteNex;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using RalteNex;
 
 /// <summary>
 /// Объект в списке существ

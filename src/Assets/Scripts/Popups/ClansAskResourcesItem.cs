@@ -2,8 +2,9 @@ using PPTech;
 using System.Collections;
 using BravelandOnline;
 using BravelandOnline.Core;
-using PPTech.Extension;
+using RalteNex;
 using UnityEngine;
+using RalteNex;
 
 /// <summary>
 /// Объект в списке ресурсов

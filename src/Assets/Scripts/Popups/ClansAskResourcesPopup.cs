@@ -3,8 +3,9 @@ using UnityEngine;
 using LitJson;
 using System.Collections;
 using BravelandOnline.Core;
-using PPTech.Extension;
+using RalteNex;
 using System;
+using RalteNex;
 
 /// <summary>
 /// Окно клановых запросов

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using PPTech;
 using UnityEngine;
+using RalteNex;
 
 namespace BravelandOnline
 {
@@ -142,7 +143,7 @@ namespace BravelandOnline
 				}
 			}
 
-			spawnAnimation.transform.Find ("CreatureOpacity").GetComponent<OpacityAnimation>().opaque = spawn.creature.opaque;
+			spawnAnimation.transform.Find ("CreatureOpacity").GetComponent<OpacityAnimation>().opaque = spawn.creature.opaque as Component;
 
 			UpdateKillCount ();
 

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using LitJson;
+using RalteNex;
 
 namespace BravelandOnline.Core
 {
@@ -68,7 +69,7 @@ namespace BravelandOnline.Core
 
 		public override string GetAdjective ()
 		{
-			return PPTech.Localization.GetMessage("ChestPrison.Prison");
+			return RalteNex.Localization.GetMessage("ChestPrison.Prison");
 		}
 
 		public List<ChestResult> Consume()

@@ -5,6 +5,7 @@ using LitJson;
 using PPTech;
 using Random = UnityEngine.Random;
 using Mathf = UnityEngine.Mathf;
+using RalteNex;
 
 
 namespace BravelandOnline.Core
@@ -104,7 +105,7 @@ namespace BravelandOnline.Core
 
         public static string GetTitle(KeyValuePair<string, int> type)
         {
-            return string.Format(PPTech.Localization.GetMessage("ChestRandom.Title"), type.Value);
+            return string.Format(RalteNex.Localization.GetMessage("ChestRandom.Title"), type.Value);
         }
 
         public override string id
@@ -114,7 +115,7 @@ namespace BravelandOnline.Core
 
 		public override string GetAdjective ()
 		{
-			return PPTech.Localization.GetMessage("ChestRandom.Random");
+			return RalteNex.Localization.GetMessage("ChestRandom.Random");
 		}
 
         public List<ChestResult> ConsumeUnconditionallyOld(int countSlots, JObject extraLog)
@@ -210,7 +211,7 @@ namespace BravelandOnline.Core
         public IEnumerator GenerateRemoteChestResult(int countSlots, GameCost cost, ValueRef<bool> flag, int offerId )
         {
             if (flag != null) { flag.Value = false; }
-            LoadingPopup loader = LoadingPopup.Create(PPTech.Localization.GetMessage("Common.Loading"), 0.0f, 1.0f);
+            LoadingPopup loader = LoadingPopup.Create(RalteNex.Localization.GetMessage("Common.Loading"), 0.0f, 1.0f);
 
             ChestType type;
             switch (countSlots)
@@ -233,11 +234,11 @@ namespace BravelandOnline.Core
                 {
                     if (r.error.CheckOffline())
                     {
-                        AlertPopup.Create(PPTech.Localization.GetMessage("UnitRefill.NoConnection"));
+                        AlertPopup.Create(RalteNex.Localization.GetMessage("UnitRefill.NoConnection"));
                     }
                     else
                     {
-                        AlertPopup.Create(PPTech.Localization.GetMessage("HeroItemsEnchantPopupButton.OperationError"));
+                        AlertPopup.Create(RalteNex.Localization.GetMessage("HeroItemsEnchantPopupButton.OperationError"));
                     }
                    
                     loader.Close();
