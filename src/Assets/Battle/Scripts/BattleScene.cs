@@ -119,13 +119,21 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 		StartCoroutine(Logic());
 	}
 
+	void OnDestroy()
+	{
+		if (configuration != null)
+			configuration.Dispose();
+	}
+
 	IEnumerator Logic()
 	{
+		var loader = Loader.FinishLoading();
 		scripts = GetComponents<BattleSceneScript>();
 		yield return RunScripts(BattleSceneScript.Phase.Configure);
 		CreatePlayers();
 		LoadArmies();
 		yield return RunScripts(BattleSceneScript.Phase.Loaded);
+		yield return loader.Hide();
 		if (ui)
 			ui.Configure(this);
 		foreach (var player in _players)
@@ -447,10 +455,7 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 		foreach (var player in _players.ToArray())
 			yield return player.OnWin(this, winner);
 		if (configuration != null)
-		{
 			configuration.BattleEnd(this, win);
-			configuration.Dispose();
-		}
 		Player.current.onBattleEnd.Fire(this);
 		SaveManager.current.Save(Player.current, true);
 

@@ -1,36 +1,27 @@
 using System;
+using UnityEngine;
 
-namespace BravelandOnline
+// A creature's card: its icon, name, level and leadership, and what it is.
+public class UnitInfoShortPopup : Popup
 {
-	// A creature's card: portrait, stars, name, leadership and description.
-	public class UnitInfoShortPopup : Popup
+	[SerializeField] protected PPButtonBase _okButton;
+	[SerializeField] protected PPSprite _icon;
+	[SerializeField] protected PPTextMesh _title;
+	[SerializeField] protected PPTextMesh _stats;
+	[SerializeField] protected PPTextMesh _description;
+
+	[NonSerialized] public CreatureMetadata creature;
+
+	protected override void OnConfigure()
 	{
-		public PPButtonBase closeButton;
-		public PPSprite portraitSprite;
-		public PPSprite starSprite;
-		public PPTextMesh titleLabel;
-		public PPTextMesh leadershipLabel;
-		public PPTextMesh descriptionLabel;
-
-		public Action<UnitInfoShortPopup> onClose;
-
-		public CreatureMetadata creature { get; set; }
-
-		protected override void OnConfigure()
+		_title.text = creature.title;
+		_stats.text = string.Format("{0} / {1}", creature.level, creature.leadership);
+		_description.text = creature.description;
+		if (creature.iconSpriteBundle)
 		{
-			closeButton.Tap = CloseHandler;
-			portraitSprite.ChangeBundle(creature.iconSpriteBundle);
-			portraitSprite.Play(creature.iconSprite);
-			starSprite.Play(starSprite.startSprite + "_" + creature.level);
-			titleLabel.text = creature.title;
-			leadershipLabel.text = creature.leadership.ToString();
-			descriptionLabel.text = creature.description;
+			_icon.ChangeBundle(creature.iconSpriteBundle);
+			_icon.Play(creature.iconSprite);
 		}
-
-		protected override void OnClose()
-		{
-			if (onClose != null)
-				onClose(this);
-		}
+		_okButton.Tap = CloseHandler;
 	}
 }
