@@ -2,7 +2,6 @@
 
 using FixMath.NET;
 using LitJson;
-using RaldeVik;
 using RalteNex;
 using BravelandOnline.Core;
 

@@ -1,6 +1,5 @@
 using FixMath.NET;
 using LitJson;
-using Storage = BravelandOnline.Core.Storage;
 
 public class HealingApplicator : ActivatableApplicator
 {

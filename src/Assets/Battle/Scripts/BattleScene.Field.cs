@@ -15,6 +15,15 @@ public partial class BattleScene
 
 	readonly Stack<UtilityMap> _utilityMaps = new Stack<UtilityMap>();
 	readonly List<BattleReward> _rewards = new List<BattleReward>();
+	readonly List<PendingMove> _pendingMoves = new List<PendingMove>();
+
+	struct PendingMove
+	{
+		public CreatureStack stack;
+		public FieldTile tile;
+		public bool useActionPoints;
+		public bool animate;
+	}
 
 	public BattleTile[,] map { get; private set; }
 	public int mapWidth { get { return field.tilesWidth; } }
@@ -413,6 +422,39 @@ public partial class BattleScene
 			animationSequence.Monitor(animation);
 			animation.Release();
 			StartCoroutine(animation);
+		}
+	}
+
+	// A stack driven off to a tile (a scared one, say) once the current action is over: walking there, or put there.
+	public void AddMoveStackAction(CreatureStack stack, FieldTile tile, bool useActionPoints, bool animate)
+	{
+		_pendingMoves.Add(new PendingMove { stack = stack, tile = tile, useActionPoints = useActionPoints, animate = animate });
+	}
+
+	IEnumerator MovePendingStacks()
+	{
+		while (_pendingMoves.Count > 0)
+		{
+			var move = _pendingMoves[0];
+			var stack = move.stack;
+			var tile = move.tile;
+			_pendingMoves.RemoveAt(0);
+			if (!stack || stack.isDead || !tile.IsFreeFor(stack))
+				continue;
+			if (!move.animate)
+			{
+				tile.AttachStack(stack);
+				field.AssignStackToTile(stack, tile);
+				AddAnimateTileActionsAction(stack);
+				continue;
+			}
+			var current = currentStack;
+			var currentDecision = _decision;
+			currentStack = stack;
+			_decision = BattleDecision.Move(tile.index);
+			yield return new MoveToTileState { scene = this, useActionPoints = move.useActionPoints }.Logic(false);
+			currentStack = current;
+			_decision = currentDecision;
 		}
 	}
 

@@ -29,6 +29,7 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 	public bool showEncountered = true;
 	public bool hideHealing;
 	public bool disableHover;
+	public bool zoomIn;
 	public bool killAll;
 	public CreatureStack kill;
 	public int spellsAppliedEnemy;
@@ -396,6 +397,7 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 				retaliation = null;
 			}
 		}
+		yield return MovePendingStacks();
 		yield return AnimatePendingTileActions();
 
 		if (_extraActions > 0 && !stack.isDead)

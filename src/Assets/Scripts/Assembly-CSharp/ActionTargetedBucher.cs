@@ -17,7 +17,7 @@ public class ActionTargetedBucher : TargetedCreatureAction
 
     public override DamageInput GetDamageInput(FieldTile target)
     {
-        return this.damage.CreateDamageInput(1f);
+        return this.damage.CreateDamageInput(1f.ToFix64());
     }
 
     protected override void ProcessTarget(ref FieldTile target)
@@ -60,7 +60,7 @@ public class ActionTargetedBucher : TargetedCreatureAction
                 FieldTile tileAtIndex = SingletonBehaviour<BattleScene>.current.field.GetTileAtIndex(a);
                 if (!((Object)tileAtIndex == (Object)null) && !((Object)tileAtIndex.creature == (Object)null) && SingletonBehaviour<BattleScene>.current.IsEnemy(this.owner, null, tileAtIndex.creature, null))
                 {
-                    tileAtIndex.creature.TakeActionDamage(this.owner, this, this.damage, 1f / (float)(i + 1), this.animationSequence);
+                    tileAtIndex.creature.TakeActionDamage(this.owner, this, this.damage, (1f / (float)(i + 1)).ToFix64(), this.animationSequence);
                 }
             }
         }
