@@ -29,7 +29,7 @@ namespace BravelandOnline
 
 		public static string appId { get { return settings.String("appId"); } }
 
-		public static int clientVersion { get { return settings.Int("clientVersion"); } }
+		public static Version clientVersion { get { return new Version(Application.version); } }
 
 		internal static string defaultServerId { get { return settings.String("server"); } }
 
@@ -67,7 +67,7 @@ namespace BravelandOnline
 			}
 		}
 
-		public static int serverMinClientVersion { get { return Value("minClientVersion").Int("minClientVersion"); } }
+		public static Version serverMinClientVersion { get { return new Version(Value("minClientVersion").String("minClientVersion") ?? "0.0"); } }
 
 		public static float requestTimeout { get { return Value("requestTimeout").Float("requestTimeout"); } }
 
@@ -122,7 +122,7 @@ namespace BravelandOnline
 
 		public static string GetVersionString()
 		{
-			return string.Format("{0} ({1})", Application.version, clientVersion);
+			return server.isDeveloper ? Application.version + " " + serverId : Application.version;
 		}
 
 		/// <summary>

@@ -259,7 +259,7 @@ public class ClansPopupClan : Popup
 
     IEnumerator SaveInfoClanCoroutine(int id, string text)
     {
-        LoadingPopup loading = LoadingPopup.Create(Localization.GetMessage("ClansPopupClan.Saving"), backOpacity: 0.5f);
+        LoadingPopup loading = LoadingPopup.Create(Localization.GetMessage("ClansPopupClan.Saving"), 0.5f);
         using (var r = Remote.current.EditClan(id, info: text))
         {
             while (r.status == RemoteRequestStatus.Working)
@@ -743,7 +743,7 @@ public class ClansPopupClan : Popup
     {
         _isLoaded = false;
 
-        var loading = LoadingPopup.Create(Localization.GetMessage("ClansPopupClan.GettingClan"), backOpacity: 0.5f);
+        var loading = LoadingPopup.Create(Localization.GetMessage("ClansPopupClan.GettingClan"), 0.5f);
         if(!observe)
         {
             long count = BravelandOnline.Core.Player.current.cache.clans.lastIdMessages;
@@ -912,7 +912,7 @@ public class ClansPopupClan : Popup
 
     IEnumerator LeaveClanCoroutine(int id)
     {
-        LoadingPopup loading = LoadingPopup.Create(Localization.GetMessage("ClansPopupClan.LeavingClan"), backOpacity: 0.5f);
+        LoadingPopup loading = LoadingPopup.Create(Localization.GetMessage("ClansPopupClan.LeavingClan"), 0.5f);
         using (var r = Remote.current.MemberClan("kick", id))
         {
             while (r.status == RemoteRequestStatus.Working)
@@ -955,7 +955,7 @@ public class ClansPopupClan : Popup
 
     IEnumerator JoinClanCoroutine(string clanName, int id)
     {
-        LoadingPopup loading = LoadingPopup.Create(Localization.GetMessage("ClansPopupClan.JoiningClan"), backOpacity: 0.5f);
+        LoadingPopup loading = LoadingPopup.Create(Localization.GetMessage("ClansPopupClan.JoiningClan"), 0.5f);
         using (var r = Remote.current.JoinClan(id))
         {
             while (r.status == RemoteRequestStatus.Working)

@@ -64,6 +64,8 @@ public class ClansPopupChat : Popup
 
 	public static Event<Player> s_onReadMessages = new Event<Player>();
 
+	private Player player { get { return Player.current; } }
+
 	private bool _forceUpdate;
 	private bool _canStartRaidbossBattle;
 	private bool _canConnectRaidbossBattle;
