@@ -171,6 +171,7 @@ namespace BravelandOnline
 
         private IEnumerator Start()
         {
+            Loader loader = Loader.FinishLoading();
             JObject data = Player.current.worldMapData;
             JObject nodesData = data.Object("nodes");
             foreach (Node node in _nodes)
@@ -198,6 +199,7 @@ namespace BravelandOnline
             view.Start();
             view.Focus(hero.transform.position);
             Refresh();
+            loader.Hide();
 
             if (Player.current.needCheckNode && !string.IsNullOrEmpty(BattleScene.nodeName))
             {
