@@ -1,6 +1,7 @@
 using System.Collections;
 using LitJson;
 using RalteNex;
+using BravelandOnline.Core;
 using UnityEngine;
 
 namespace BravelandOnline

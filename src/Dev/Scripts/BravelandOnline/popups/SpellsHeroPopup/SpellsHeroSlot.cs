@@ -72,7 +72,7 @@ namespace BravelandOnline
 
             if (playerSpell == null)
             {
-                Spawn(libraryPopupPrototype);
+                Popup.Spawn(libraryPopupPrototype);
                 popup.Close();
                 return;
             }

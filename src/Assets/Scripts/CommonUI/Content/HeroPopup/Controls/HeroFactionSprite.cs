@@ -1,7 +1,6 @@
 using System.Collections;
 using System.Collections.Generic;
 using BravelandOnline.Core;
-using BravelandOnline.Core.Configuration;
 using RalteNex;
 using UnityEngine;
 

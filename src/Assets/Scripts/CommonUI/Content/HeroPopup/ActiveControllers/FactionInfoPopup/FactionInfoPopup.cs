@@ -3,7 +3,6 @@ using System.Text;
 using RalteNex;
 using BravelandOnline;
 using BravelandOnline.Core;
-using BravelandOnline.Core.Configuration;
 using UnityEngine;
 
 public class FactionInfoPopup : Popup

@@ -1,6 +1,5 @@
 using System;
 using BravelandOnline.Core;
-using BravelandOnline.Core.Configuration;
 using LitJson;
 using RalteNex;
 using UnityEngine;
