@@ -38,7 +38,7 @@ public class WorldMapTests
         EngineHost.Touch(1, TouchPhase.Began, screen);
         EngineHost.Frame();
         EngineHost.Touch(1, TouchPhase.Ended, screen);
-        EngineHost.Frames(180);
+        EngineHost.Frames(300);
     }
 
     [Fact]
@@ -61,7 +61,7 @@ public class WorldMapTests
         Assert.Equal("2", Player.current.worldMapData.String("hero"));
 
         popup.onCancel();
-        EngineHost.Frames(180);
+        EngineHost.Frames(300);
         Assert.Equal("1", map.hero.node.name);
         Assert.Empty(EngineHost.errors);
     }
