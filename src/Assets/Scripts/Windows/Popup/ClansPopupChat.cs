@@ -63,6 +63,7 @@ public class ClansPopupChat : Popup
 	private float _messagesPeriod;
 
 	public static Event<Player> s_onReadMessages = new Event<Player>();
+	Player player { get { return Player.current; } }
 
 	private bool _forceUpdate;
 	private bool _canStartRaidbossBattle;

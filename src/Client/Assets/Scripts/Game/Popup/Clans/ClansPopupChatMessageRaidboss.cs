@@ -6,7 +6,6 @@ using LitJson;
 
 using BravelandOnline;
 using BravelandOnline.Core;
-using BravelandOnline.Internal;
 
 using RalteNex;
 

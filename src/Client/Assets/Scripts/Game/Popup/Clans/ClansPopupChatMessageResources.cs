@@ -7,7 +7,6 @@ using LitJson;
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using BravelandOnline.Internal;
 
 using RalteNex;
 
