@@ -134,7 +134,7 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 		CreatePlayers();
 		LoadArmies();
 		yield return RunScripts(BattleSceneScript.Phase.Loaded);
-		yield return loader.Hide();
+		loader.Hide();
 		if (ui)
 			ui.Configure(this);
 		foreach (var player in _players)
