@@ -4,7 +4,6 @@ using System.Collections.ObjectModel;
 using System.Collections.Generic;
 using UnityEngine;
 using PPTech;
-using Torrenix.GamePlot.Player;
 using RalteNex;
 
 public class WaitingForPlayerActionState : BattleStateBase {
@@ -602,7 +601,7 @@ public class WaitingForPlayerActionState : BattleStateBase {
                     if ((_allowMovement || _meleeAction) && scene.map[x, y].type == BattleTileType.MoveLast)
                         tileObject.accent = FieldTileAccent.MoveLast;
                     else if ((_allowMovement || _meleeAction) && scene.map[x, y].type == BattleTileType.Move)
-                        tileObject.accent = _allowMovement ? FieldTileAccent.Move : FieldTileAccent.Charge;
+                        tileObject.accent = FieldTileAccent.Move;
                     else if (_allowMovement && (scene.map[x, y].type == BattleTileType.Activate || scene.map[x, y].type == BattleTileType.MoveActivate))
                         tileObject.accent = FieldTileAccent.Obstacle;
                     else
@@ -841,7 +840,7 @@ public class WaitingForPlayerActionState : BattleStateBase {
             min = CreatureStack.ProcessDamageValueEffects((int)(long)FixMath.NET.Fix64.Floor(data.minValue), stack, owner, _currentDecision.action, false, data.type);
             max = CreatureStack.ProcessDamageValueEffects((int)(long)FixMath.NET.Fix64.Floor(data.maxValue), stack, owner, _currentDecision.action, false, data.type);
         }
-        return stack.indication.damageIndicator.SetDamage(min, max, (data.flags & DamageFlags.FirstStrike) > 0);
+        return stack.indication.damageIndicator.SetDamage(min, max, (data.flags & ActionDamageFlags.ProfessionBonusFlag) > 0);
     }
 
     bool SetHealHint(FieldTile tile) {
