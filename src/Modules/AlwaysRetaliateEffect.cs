@@ -2,12 +2,9 @@
 
 using FixMath.NET;
 using LitJson;
-using RaldeVik;
 using RalteNex;
 using BravelandOnline.Core;
 
-using ActionFarProjectileFeature = ProjectileFarFeature;
-using ArcherProfessionFeature = ProjectileFarFeature;
 using UnityEngine;
 
 public class AlwaysRetaliateEffect : CreatureStackEffectBuilder
