@@ -29,6 +29,7 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 	public bool showEncountered = true;
 	public bool hideHealing;
 	public bool disableHover;
+	public bool zoomIn;
 	public bool killAll;
 	public CreatureStack kill;
 	public int spellsAppliedEnemy;
@@ -119,13 +120,21 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 		StartCoroutine(Logic());
 	}
 
+	void OnDestroy()
+	{
+		if (configuration != null)
+			configuration.Dispose();
+	}
+
 	IEnumerator Logic()
 	{
+		var loader = Loader.FinishLoading();
 		scripts = GetComponents<BattleSceneScript>();
 		yield return RunScripts(BattleSceneScript.Phase.Configure);
 		CreatePlayers();
 		LoadArmies();
 		yield return RunScripts(BattleSceneScript.Phase.Loaded);
+		yield return loader.Hide();
 		if (ui)
 			ui.Configure(this);
 		foreach (var player in _players)
@@ -388,6 +397,7 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 				retaliation = null;
 			}
 		}
+		yield return MovePendingStacks();
 		yield return AnimatePendingTileActions();
 
 		if (_extraActions > 0 && !stack.isDead)
@@ -447,10 +457,7 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 		foreach (var player in _players.ToArray())
 			yield return player.OnWin(this, winner);
 		if (configuration != null)
-		{
 			configuration.BattleEnd(this, win);
-			configuration.Dispose();
-		}
 		Player.current.onBattleEnd.Fire(this);
 		SaveManager.current.Save(Player.current, true);
 
