@@ -183,7 +183,8 @@ namespace UnityEngine
 			return s_ByName.TryGetValue(name, out found) ? found : new List<Type>();
 		}
 
-		internal static Type Resolve(string name) { return Type.GetType(name) ?? Named(name).Concat(AllTypes().Where(t => t.FullName == name)).FirstOrDefault(); }
+		// An engine object's class first: a short name such as Node also names nested classes of the libraries.
+		internal static Type Resolve(string name) { return Type.GetType(name) ?? Named(name).Concat(AllTypes().Where(t => t.FullName == name)).OrderBy(t => typeof(Object).IsAssignableFrom(t) ? 0 : 1).FirstOrDefault(); }
 
 		// The type itself when it can be made, else its nearest subclass that can (by name on a tie).
 		internal static Type Concrete(Type t)
