@@ -1,5 +1,6 @@
 using System.Collections;
 using BravelandOnline.Core;
+using LitJson;
 using RalteNex;
 using UnityEngine;
 using System;
