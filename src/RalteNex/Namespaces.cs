@@ -1,5 +1,5 @@
 // Parts of the framework that game files import but take nothing from yet. Their types are written where a
-// caller needs one (WebSocketConnection in RalteNex.Net belongs to the duels).
+// caller needs one.
 namespace RalteNex.CommonControls
 {
 }

@@ -2,8 +2,9 @@
 // the duel ladder and the online arena.
 // duel.match answers {registration, endpoint}. On the socket a client sends {c:"register", token}, gets
 // {c:"registered"} and waits for a client of the same kind (same arena event, friendly duel or raid boss message);
-// then each gets {c:"session", index, host, seed, enemy, army, campaignParams, complexity[, reward]}. From there
-// every message goes to the other client as it is; "end" is also answered with {c:"result", ..., status}.
+// then each gets {c:"session", index, host, seed, friendly, player, enemy, army, campaignParams, complexity[, reward]}:
+// player and enemy are the two profiles with the army each brought to duel.match. From there every message goes to the
+// other client as it is; "end" is also answered with {c:"result", delta, status}, delta the rating a ranked duel brings.
 // {c:"cancel"} while waiting is answered with {c:"cancel"}; a closed socket closes the other one.
 using System;
 using System.Collections.Generic;
@@ -153,6 +154,8 @@ namespace GameServer
             var duelId = r.Long("clanDuelId");
             var session = new JsonObject
             {
+                ["player"] = r.Json("player"),
+                ["friendly"] = r.Bool("friendly"),
                 ["army"] = r.Json("army"),
                 ["campaignParams"] = r.Json("campaignParams"),
                 ["complexity"] = r.Int("complexity", -1),
@@ -256,9 +259,8 @@ namespace GameServer
                 outgoing.Add(new KeyValuePair<Seat, JsonObject>(seat.Peer, message));
                 if (command == "end")
                 {
-                    var result = message.DeepClone().AsObject();
-                    result["c"] = "result";
-                    result["status"] = Status(seat.Ticket.Account);
+                    var delta = Rate(seat.Ticket, (bool?)message["win"] == true);
+                    var result = new JsonObject { ["c"] = "result", ["delta"] = delta, ["status"] = Status(seat.Ticket.Account) };
                     outgoing.Add(new KeyValuePair<Seat, JsonObject>(seat, result));
                 }
             }
@@ -294,15 +296,35 @@ namespace GameServer
         JsonObject Session(Seat seat, Seat other, int index, int seed)
         {
             var session = seat.Ticket.Session.DeepClone().AsObject();
-            var enemy = Profile(other.Ticket.Account);
-            if (other.Ticket.Session["army"] != null)
-                enemy["army"] = other.Ticket.Session["army"].DeepClone();
+            session["player"] = Fighter(seat.Ticket);
+            session["enemy"] = Fighter(other.Ticket);
             session["c"] = "session";
             session["index"] = index;
             session["host"] = index == 0;
             session["seed"] = seed;
-            session["enemy"] = enemy;
             return session;
+        }
+
+        // A player as the other client sees them: the profile with the army, spells and mana they brought to the match.
+        JsonObject Fighter(Ticket ticket)
+        {
+            var fighter = Profile(ticket.Account);
+            var army = ticket.Session["player"] as JsonObject;
+            if (army != null)
+                foreach (var pair in army)
+                    fighter[pair.Key] = pair.Value == null ? null : pair.Value.DeepClone();
+            return fighter;
+        }
+
+        // The rating a ranked duel (or the online arena) brings its player at its end, as duel.end counts it.
+        int Rate(Ticket ticket, bool win)
+        {
+            if (ticket.Key != "duel" && !ticket.Key.StartsWith("arena:"))
+                return 0;
+            var account = ticket.Account;
+            var delta = win ? ConfigInt("ratingWin") : -Math.Min(ConfigInt("ratingLoss"), account.Rating);
+            account.Rating += delta;
+            return delta;
         }
 
         void Leave(Seat seat)

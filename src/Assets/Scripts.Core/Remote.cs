@@ -196,7 +196,7 @@ namespace BravelandOnline.Core
             }
             return Secure("duel.match", Form("mode", (int)mode, "eventId", eventId, "clanDuelId", clanDuelId,
                 "raidboss", isRaidbossDuel, "army", armyArray, "friendly", friendlyPvp, "campaignParams", campaignParams,
-                "complexity", (int)complexity));
+                "complexity", (int)complexity, "player", DuelsConfiguration.MakePlayerArmyJson(-1, true, friendlyPvp)));
         }
 
         public RemoteRequestSecure EndDuel(RemoteEndDuelData data)

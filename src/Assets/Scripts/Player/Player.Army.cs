@@ -47,7 +47,7 @@ namespace BravelandOnline.Core
 
 		public CreatureFaction faction { get { return currentFaction != null ? currentFaction.faction : CreatureFaction.Unknown; } }
 		public string skinId { get { return currentFaction != null ? currentFaction.currentSkinId : null; } }
-		public PlayerSpellData[] spells { get { return _spells.ToArray(); } }
+		public IReadOnlyList<PlayerSpellData> spells { get { return _spells; } }
 
 		public int currentPreset
 		{

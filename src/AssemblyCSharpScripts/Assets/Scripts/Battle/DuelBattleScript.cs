@@ -1,6 +1,5 @@
 using System.Collections;
 using BravelandOnline.Core;
-using BravelandOnline.Core.Protocol;
 using RalteNex;
 using UnityEngine;
 using LitJson;

@@ -113,4 +113,17 @@ public struct BattleDecision
 		if (!string.IsNullOrEmpty(name))
 			obj["name"] = name;
 	}
+
+	public static BattleDecision ReadJson(JValue obj)
+	{
+		var decision = new BattleDecision
+		{
+			type = (BattleDecisionType)System.Enum.Parse(typeof(BattleDecisionType), obj.String("type")),
+			index = obj.Int("index"),
+			name = obj.String("name"),
+		};
+		if (obj.Value("x") != null)
+			decision.target = new IntVector2(obj.Int("x"), obj.Int("y"));
+		return decision;
+	}
 }

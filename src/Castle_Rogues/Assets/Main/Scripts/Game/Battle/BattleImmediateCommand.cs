@@ -28,4 +28,13 @@ public class BattleImmediateCommand : ICompletable
 		obj["type"] = type.ToString();
 		obj["amount"] = amount;
 	}
+
+	public static BattleImmediateCommand ReadJson(JValue obj)
+	{
+		return new BattleImmediateCommand
+		{
+			type = (BattleImmediateCommandType)System.Enum.Parse(typeof(BattleImmediateCommandType), obj.String("type")),
+			amount = obj.Int("amount"),
+		};
+	}
 }
