@@ -87,7 +87,7 @@ namespace BravelandOnline
 		}
 
 		/// <summary>
-		/// Logs the player in with the account a login request answers.
+		/// Logs the player in with the account a login request answers, from the local save when it is that account's.
 		/// </summary>
 		public static RegisterProviderOperation Enter(MonoBehaviour host, RemoteRequestAuth request)
 		{
@@ -105,7 +105,12 @@ namespace BravelandOnline
 				operation.Complete(request.error.code == "not_authenticated" ? RegisterProviderOperationResult.UserNotFound : RegisterProviderOperationResult.Error);
 				yield break;
 			}
-			var login = Player.current.Login(null, request);
+			var saveData = SaveManager.current.Load();
+			while (!saveData.IsCompleted)
+				yield return null;
+			if (!saveData.IsSuccessful || !saveData.HasData || saveData.SessionToken != Remote.current.remoteSessionToken)
+				saveData = null;
+			var login = Player.current.Login(saveData, request);
 			while (login.MoveNext())
 				yield return login.Current;
 			operation.Complete(login.Result == PlayerLoginResult.OK ? RegisterProviderOperationResult.Success : RegisterProviderOperationResult.Error);
