@@ -327,7 +327,7 @@ namespace BravelandOnline
 
             if (TotalLeadership() < leadership)
             {
-                PromptPopup.Create(Localization.GetMessage("OnlineArenaPopup.LowArmy"), textScale: 1f).onResult =
+                PromptPopup.Create(Localization.GetMessage("OnlineArenaPopup.LowArmy")).onResult =
                     p =>
                     {
                         if (p.result == PromptPopupResult.Yes)
@@ -360,7 +360,7 @@ namespace BravelandOnline
                 return;
             if (!_duelAvailable)
             {
-                var prompt = PromptPopup.Create(Localization.GetMessage("Duels2Popup.SpeedWaiting"), textScale: 1f);
+                var prompt = PromptPopup.Create(Localization.GetMessage("Duels2Popup.SpeedWaiting"));
                 prompt.onResult = p =>
                 {
                     if (p.result == PromptPopupResult.Yes)
@@ -801,7 +801,7 @@ namespace BravelandOnline
                             if (!_rulesPreset[rule.Key].ContainsKey(value.Value.ToString()))
                                 continue;
                             countAndFaction += _rulesPreset[rule.Key][value.Value.ToString()] +
-                                               (counter++ == rule.Value.Count() ? string.Empty : " ");
+                                               (counter++ == ((JObject) rule.Value).Count ? string.Empty : " ");
                         }
                         if (listRules.Count == 0 && listRule.Count == 0)
                             countAndFaction = countAndFaction[0].ToString().ToUpper() + countAndFaction.Substring(1);
@@ -981,7 +981,7 @@ namespace BravelandOnline
                 var spawnedArenaSphere = player.GetRandomValue(GameRandomType.Drop);
                 if (spawnedArenaSphere < player.cache.vars.arenaSphereDropProbability)
                 {
-                    results.Add(new ChestResultResources("arena_sphere"));
+                    results.Add(new ChestResultResources("arena_sphere", 1));
                     continue;
                 }
                 

@@ -224,7 +224,7 @@ namespace BravelandOnline.Core
 				CreatureImmunities[kv.Key] = ((JArray)kv.Value).ToStringArray();
 			faceLocation = new Dictionary<string, Vector3>();
 			foreach (var kv in root.Object("faceLocation"))
-				faceLocation[kv.Key] = new Vector3(kv.Value[0].Float(), kv.Value[1].Float(), kv.Value[2].Float());
+				faceLocation[kv.Key] = new Vector3(((JArray)kv.Value)[0].Float(), ((JArray)kv.Value)[1].Float(), ((JArray)kv.Value)[2].Float());
 		}
 
 		static T[] Read<T>(JArray array, Func<JValue, T> read)

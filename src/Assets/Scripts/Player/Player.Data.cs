@@ -227,7 +227,7 @@ namespace BravelandOnline.Core
 			var presets = j.Array("presets");
 			for (int i = 0; i < PresetCount && presets != null && i < presets.Count; i++)
 				for (int k = 0; k < SquadSize && k < presets[i].Array().Count; k++)
-					_presets[i][k] = presets[i][k].String();
+					_presets[i][k] = presets[i].Array()[k].String();
 			_currentPreset = Mathf.Clamp(j.Int("preset"), 0, PresetCount - 1);
 			foreach (JObject it in j.Array("items"))
 			{
