@@ -27,6 +27,14 @@ namespace RalteNex
 			return form == 0 ? (compound ? compoundOne : one) : form == 1 ? (compound ? compoundFew : few) : many;
 		}
 
+		/// <summary>
+		/// As Decline for an int; a fraction (1.5) takes the few form, as after a fractional number.
+		/// </summary>
+		public static string Decline(this float value, string one, string few, string many)
+		{
+			return value == (int)value ? Decline((int)value, one, few, many) : few;
+		}
+
 		static int FormOf(int value)
 		{
 			int n = value < 0 ? -value : value;
