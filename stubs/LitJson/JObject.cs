@@ -29,9 +29,10 @@ namespace LitJson
             set { _members[key] = value; }
         }
 
-        public void Add(string key, JValue value)
+        public JObject Add(string key, JValue value)
         {
             _members.Add(key, value);
+            return this;
         }
 
         public bool TryGetValue(string key, out JValue value)

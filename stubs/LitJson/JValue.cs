@@ -42,6 +42,11 @@ namespace LitJson
             get { return this.Value(key); }
         }
 
+        public JValue this[int index]
+        {
+            get { var a = this as JArray; return a != null && index >= 0 && index < a.Count ? a[index] : null; }
+        }
+
         internal bool IsNumber
         {
             get { return ValueType == JValueType.Int || ValueType == JValueType.Long || ValueType == JValueType.Double; }

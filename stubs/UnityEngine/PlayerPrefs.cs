@@ -1,5 +1,5 @@
-// Engine stand-in (Unity is a host that can't be had here): PlayerPrefs, kept in PlayerPrefs.json (numbers) and
-// PlayerPrefs.strings.json (texts) in the player's data folder (Application.persistentDataPath). Read on first use; written by Save and when the
+// Engine stand-in (Unity is a host that can't be had here): PlayerPrefs, kept in PlayerPrefs.json (whole numbers),
+// PlayerPrefs.floats.json and PlayerPrefs.strings.json (texts) in the player's data folder (Application.persistentDataPath). Read on first use; written by Save and when the
 // stand-in restarts (EngineHost.Reset), as Unity writes them on quit.
 using System.Collections.Generic;
 using System.IO;
@@ -10,10 +10,12 @@ namespace UnityEngine
 	public static class PlayerPrefs
 	{
 		static Dictionary<string, int> s_Ints;
+		static Dictionary<string, float> s_Floats;
 		static Dictionary<string, string> s_Strings;
 		static bool s_Dirty;
 
 		static string FilePath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.json"); } }
+		static string FloatsPath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.floats.json"); } }
 		static string StringsPath { get { return Path.Combine(Application.persistentDataPath, "PlayerPrefs.strings.json"); } }
 
 		static Dictionary<string, int> Ints
@@ -23,6 +25,16 @@ namespace UnityEngine
 				if (s_Ints == null)
 					s_Ints = Read<int>(FilePath);
 				return s_Ints;
+			}
+		}
+
+		static Dictionary<string, float> Floats
+		{
+			get
+			{
+				if (s_Floats == null)
+					s_Floats = Read<float>(FloatsPath);
+				return s_Floats;
 			}
 		}
 
@@ -53,6 +65,18 @@ namespace UnityEngine
 			return Ints.TryGetValue(key, out v) ? v : defaultValue;
 		}
 
+		public static void SetFloat(string key, float value)
+		{
+			Floats[key] = value;
+			s_Dirty = true;
+		}
+
+		public static float GetFloat(string key, float defaultValue = 0f)
+		{
+			float v;
+			return Floats.TryGetValue(key, out v) ? v : defaultValue;
+		}
+
 		public static void SetString(string key, string value)
 		{
 			Strings[key] = value;
@@ -65,14 +89,15 @@ namespace UnityEngine
 			return Strings.TryGetValue(key, out v) ? v : defaultValue;
 		}
 
-		public static bool HasKey(string key) { return Ints.ContainsKey(key) || Strings.ContainsKey(key); }
+		public static bool HasKey(string key) { return Ints.ContainsKey(key) || Floats.ContainsKey(key) || Strings.ContainsKey(key); }
 
-		public static void DeleteKey(string key) { s_Dirty |= Ints.Remove(key) | Strings.Remove(key); }
+		public static void DeleteKey(string key) { s_Dirty |= Ints.Remove(key) | Floats.Remove(key) | Strings.Remove(key); }
 
 		public static void Save()
 		{
 			if (!s_Dirty) return;
 			if (s_Ints != null) File.WriteAllText(FilePath, JsonSerializer.Serialize(s_Ints));
+			if (s_Floats != null) File.WriteAllText(FloatsPath, JsonSerializer.Serialize(s_Floats));
 			if (s_Strings != null) File.WriteAllText(StringsPath, JsonSerializer.Serialize(s_Strings));
 			s_Dirty = false;
 		}
@@ -82,6 +107,7 @@ namespace UnityEngine
 		{
 			Save();
 			s_Ints = null;
+			s_Floats = null;
 			s_Strings = null;
 		}
 	}

@@ -97,16 +97,16 @@ namespace BravelandOnline.Core
 			earned = _diamondsEarned;
 		}
 
-		public void TotalResourceSpendings(out long spent, out long earned)
+		public void TotalResourceSpendings(out int spent, out int earned)
 		{
-			spent = _resourcesSpent;
-			earned = _resourcesEarned;
+			spent = (int)_resourcesSpent;
+			earned = (int)_resourcesEarned;
 		}
 
-		public void TotalItemSpendings(out long spent, out long earned)
+		public void TotalItemSpendings(out int spent, out int earned)
 		{
-			spent = _itemsSpent;
-			earned = _itemsEarned;
+			spent = (int)_itemsSpent;
+			earned = (int)_itemsEarned;
 		}
 
 		public void AddRunes(int amount)

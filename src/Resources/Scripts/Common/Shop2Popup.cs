@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using BravelandOnline.Core;
+using LitJson;
 using RalteNex;
 using UnityEngine;
 

@@ -1,5 +1,4 @@
 using LitJson;
-using BravelandOnline.Shop;
 using System;
 using System.Collections;
 using RalteNex;

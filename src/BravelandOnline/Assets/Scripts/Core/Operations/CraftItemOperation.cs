@@ -98,7 +98,7 @@ namespace BravelandOnline.Core {
                 bool isConversion = false;
                 RewardItemConversionPopup item = RewardItemConversionPopup.Create(
                     string.Format(RalteNex.Localization.GetMessage("CraftingRecipeItem.CreateGLItem"), recipe.title, recipeProduct.title),
-                    recipeProduct as CraftingRecipeItemTriggered);
+                    recipeProduct as CraftingRecipeItemTriggered, 0);
 
                 item.onResult = p => {
                     isConversion = p.result;
