@@ -16,6 +16,7 @@
 //                                          MainCamera) and a GameObject named after the scene carrying the root
 //                                          component, its reference fields filled with blank children before Awake
 //   EngineHost.errors                      the errors and exceptions Debug logged since Reset
+//   EngineHost.requests                    the WWW requests still waiting for their answer
 //   Input, fed between frames (shows in the next frame, see Input.cs):
 //   EngineHost.Touch(int fingerId, TouchPhase phase, Vector2 position)   a touch begins, moves, ends or is canceled
 //   EngineHost.Mouse(Vector2 position)     the mouse pointer's position
@@ -60,6 +61,8 @@ namespace UnityEngine
 			get { return Resources.s_Root ?? (Resources.s_Root = Resources.FindRoot()); }
 			set { Resources.s_Root = value; Resources.s_Cache.Clear(); }
 		}
+
+		public static int requests { get { return WWW.s_Running; } }
 
 		public static void RegisterScene(string pattern, Action build) { SceneManager.Register(pattern, build); }
 

@@ -6,8 +6,10 @@
 // else a blank placeholder: a GameObject (inactive template named after P's last part) carrying the component
 // class of that name when it fits the asked type, else the asked type, or a ScriptableObject of that class or the
 // asked type, or an empty engine asset (Material, Texture2D, ...). The component and GameObject reference fields
-// of a blank are filled with blank children made the same way, to a depth of 3; a field whose name holds
-// "prototype", "prefab" or "template" gets a blank template of its own instead of a child, as a prefab would be.
+// of a blank are filled with blank children made the same way, to a depth of 3, each child at a place of its own
+// beside its siblings (32 units apart along x, a level down 8 along y, then 2 along x) so that blank buttons of one
+// popup don't overlap; a field whose name holds "prototype", "prefab" or "template" gets a blank template of its own
+// instead of a child, as a prefab would be.
 // A missing text asset is null, as in Unity.
 //
 // Prefab file (JSON): one object for the root GameObject, children alike:
@@ -253,7 +255,12 @@ namespace UnityEngine
 				bool template = owner == null || lower.Contains("prototype") || lower.Contains("prefab") || lower.Contains("template");
 				if (depth >= MaxDepth) continue;
 				var child = new GameObject(f.Name, !template && owner.m_InScene, ft == typeof(RectTransform) || !template && owner.transform is RectTransform);
-				if (!template) child.transform.SetParent(owner.transform, false);
+				if (!template)
+				{
+					float step = 32 >> 2 * depth, at = (owner.transform.childCount + 1) * step;
+					child.transform.SetParent(owner.transform, false);
+					child.transform.localPosition = depth % 2 == 0 ? new Vector3(at, 0, 0) : new Vector3(0, at, 0);
+				}
 				if (concrete != null) Add(child, concrete, depth + 1);
 				f.SetValue(target, ft == typeof(GameObject) ? (object)child : child.GetComponent(ft));
 			}

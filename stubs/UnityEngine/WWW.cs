@@ -32,6 +32,7 @@ namespace UnityEngine
 	public class WWW : CustomYieldInstruction, IDisposable
 	{
 		static readonly HttpClient s_Client = new HttpClient();
+		internal static int s_Running;
 
 		readonly CancellationTokenSource m_Cancel = new CancellationTokenSource();
 		readonly Task m_Task;
@@ -58,7 +59,9 @@ namespace UnityEngine
 						request.Content.Headers.Remove(h.Key);
 						request.Content.Headers.TryAddWithoutValidation(h.Key, h.Value);
 					}
+			Interlocked.Increment(ref s_Running);
 			m_Task = Run(request);
+			m_Task.ContinueWith(t => Interlocked.Decrement(ref s_Running), TaskContinuationOptions.ExecuteSynchronously);
 		}
 
 		async Task Run(HttpRequestMessage request)
