@@ -69,6 +69,7 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 	public ActionBase retaliation { get; private set; }
 	public bool skipPhase { get; set; }
 	public bool processingPlayerInput { get; private set; }
+	public bool isFinished { get { return _battleOver; } }
 
 	public bool disableTasks
 	{
