@@ -101,6 +101,12 @@ public class DuelTests : IDisposable
 		return BattleScene.current;
 	}
 
+	// The battle has ended (its end popup comes once the result is configured).
+	static bool Over()
+	{
+		return BattleResult.winMode != BattleWinMode.None;
+	}
+
 	static PvpRemoteBattlePlayer RemoteOf(BattleScene scene)
 	{
 		return scene.players.OfType<PvpRemoteBattlePlayer>().Single();
@@ -119,14 +125,14 @@ public class DuelTests : IDisposable
 		int received = 0, sentAt = -1;
 		string last = null;
 		WebSocketEvent e;
-		while (Until(() => scene.isFinished || scene.currentPlayer == remote && scene.actionNumber != sentAt || peer.GetEvent(out e)))
+		while (Until(() => Over() || scene.currentPlayer == remote && scene.actionNumber != sentAt || peer.GetEvent(out e)))
 		{
 			while (peer.GetEvent(out e))
 			{
 				last = e.jsonValue.String("c");
 				received += last == "ad" ? 1 : 0;
 			}
-			if (scene.isFinished)
+			if (Over())
 				break;
 			if (scene.currentPlayer != remote || scene.actionNumber == sentAt)
 				continue;
@@ -154,7 +160,7 @@ public class DuelTests : IDisposable
 		var scene = Duel(out peer);
 		peer.Dispose();
 
-		Assert.True(Until(() => scene.isFinished, 60));
+		Assert.True(Until(() => Over(), 60));
 		var config = (PvpBattleConfiguration)scene.configuration;
 		Assert.Equal(PvpBattleOfflineMode.RemoteDisconnect, config.offlineModes);
 		Assert.NotNull(Object.FindObjectOfType<AlertPopup>());
@@ -172,7 +178,7 @@ public class DuelTests : IDisposable
 		var remote = RemoteOf(scene);
 		peer.Disconnect(PvpBattleConfiguration.SurrenderCode, "Surrender");
 
-		Assert.True(Until(() => scene.isFinished, 60));
+		Assert.True(Until(() => Over(), 60));
 		Assert.Equal(PvpBattleOfflineMode.RemoteSurrender, ((PvpBattleConfiguration)scene.configuration).offlineModes);
 		Assert.True(remote.totalArmy.All(s => s.isDead));
 		Assert.True(BattleResult.win);
