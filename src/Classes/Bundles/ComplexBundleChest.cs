@@ -130,9 +130,9 @@ public class ComplexBundleChest : ComplexBundleType
 		switch (_chestId)
 		{
 			case "premium":
-				return new GameCost(GameCurrency.Diamonds, GlobalSingleton<Player>.current.chestPremium.cost);
+				return new GameCost(GameCurrency.Diamonds, GlobalSingleton<Player>.current.chestPremium.cost.value);
 			case "premium_small":
-				return new GameCost(GameCurrency.Diamonds, GlobalSingleton<Player>.current.chestPremiumSmall.cost);
+				return new GameCost(GameCurrency.Diamonds, GlobalSingleton<Player>.current.chestPremiumSmall.cost.value);
 			case "normal":
 				return GlobalSingleton<Player>.current.chestNormal.cost;
 			default:

@@ -101,7 +101,7 @@ namespace BravelandOnline.Core
         {
             return (DES) new DESCryptoServiceProvider()
             {
-                Key = new byte[8]{ (byte) 0, (byte) 0, (byte) 0, (byte) 0, (byte) 0, (byte) 0, (byte) 0, (byte) 0 },
+                Key = new byte[8]{ (byte) 2, (byte) 0, (byte) 0, (byte) 0, (byte) 0, (byte) 0, (byte) 0, (byte) 0 },
                 IV = new byte[8]{ (byte) 0, (byte) 0, (byte) 0, (byte) 0, (byte) 0, (byte) 0, (byte) 0, (byte) 0 },
                 Mode = CipherMode.CBC,
                 Padding = PaddingMode.PKCS7

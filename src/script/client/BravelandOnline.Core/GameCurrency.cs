@@ -4,5 +4,6 @@ namespace BravelandOnline.Core
 	{
 		Gold,
 		Diamonds,
+		Real,
 	}
 }

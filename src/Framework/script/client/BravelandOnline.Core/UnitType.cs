@@ -4,5 +4,6 @@ namespace BravelandOnline.Core
 	{
 		Exclusive = 0,
 		New = 1,
+		PvE = 2,
 	}
 }

@@ -14,7 +14,7 @@ namespace BravelandOnline.Core
             for (int i = 0; i < Tables.Factions.Length; i++)
             {
                 Tables.FactionInfo enbl = Tables.Factions[i];
-                if (enbl.Id != CreatureFaction.Empire)
+                if (enbl.Id != CreatureFaction.Unknown)
                 {
                     PlayerFactionData playerFaction = Player.current.GetFaction(enbl.Id);
                     if (playerFaction != null && !playerFaction.isBought && (bannedItems == null || !bannedItems.Contains(enbl.Id.ToString())))
