@@ -18,6 +18,14 @@ namespace RalteNex
 				{
 					Initialize();
 				}
+				else
+				{
+					var singleton = s_current as GlobalSingleton<T>;
+					if (singleton != null)
+					{
+						singleton.Refresh();
+					}
+				}
 				return s_current;
 			}
 		}
@@ -40,6 +48,11 @@ namespace RalteNex
 		internal virtual void Setup()
 		{
 			DoAwake();
+		}
+
+		// On each use after the first.
+		internal virtual void Refresh()
+		{
 		}
 
 		protected virtual void DoAwake()

@@ -13,10 +13,24 @@ namespace RalteNex
 
 		internal override void Setup()
 		{
+			MakeHelper();
+			base.Setup();
+		}
+
+		// The helper is made again when its object was destroyed, as a restart of the engine destroys every object.
+		internal override void Refresh()
+		{
+			if (!_helper)
+			{
+				MakeHelper();
+			}
+		}
+
+		void MakeHelper()
+		{
 			var obj = new GameObject(typeof(TSelf).Name);
 			Object.DontDestroyOnLoad(obj);
 			_helper = AddHelper(obj);
-			base.Setup();
 		}
 
 		protected abstract THelper AddHelper(GameObject obj);

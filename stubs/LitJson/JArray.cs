@@ -22,7 +22,7 @@ namespace LitJson
             get { return _items.Count; }
         }
 
-        public JValue this[int index]
+        public new JValue this[int index]
         {
             get { return _items[index]; }
         }

@@ -14,7 +14,9 @@
 //                                          in '*'; the order of registration gives the build index): build makes it
 //   EngineHost.RegisterScene(string pattern, Type root)    the scene is a "Main Camera" GameObject (Camera tagged
 //                                          MainCamera) and a GameObject named after the scene carrying the root
-//                                          component, its reference fields filled with blank children before Awake
+//                                          component, laid out by the prefab data file Scenes/<name> under
+//                                          resourcesPath if there is one; reference fields left empty are filled
+//                                          with blank children before Awake
 //   EngineHost.errors                      the errors and exceptions Debug logged since Reset
 //   EngineHost.requests                    the WWW requests still waiting for their answer
 //   Input, fed between frames (shows in the next frame, see Input.cs):

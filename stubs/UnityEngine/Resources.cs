@@ -69,7 +69,7 @@ namespace UnityEngine
 			return Path.Combine(Directory.GetCurrentDirectory(), "src", "Assets", "Resources");
 		}
 
-		static string File(string path) { return Path.Combine(EngineHost.resourcesPath, path.Replace('/', Path.DirectorySeparatorChar)); }
+		internal static string File(string path) { return Path.Combine(EngineHost.resourcesPath, path.Replace('/', Path.DirectorySeparatorChar)); }
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 
@@ -275,15 +275,29 @@ namespace UnityEngine
 						yield return f;
 		}
 
-		// A scene of the scene table made from its root class: a GameObject named after the scene carrying it,
-		// its reference fields filled blank before Awake, and the scene's Main Camera.
+		// A scene of the scene table made from its root class: a GameObject named after the scene carrying it, laid
+		// out by the prefab data file Scenes/<scene> when there is one, the reference fields of its components that
+		// nothing set filled blank before Awake, and the scene's Main Camera.
 		internal static void SceneRoot(string scene, Type root)
 		{
 			var camera = new GameObject("Main Camera", typeof(Camera));
 			camera.tag = "MainCamera";
-			var go = new GameObject(scene);
-			go.SetActive(false);
-			Add(go, root, 0);
+			var file = Resources.File("Scenes/" + scene) + ".prefab.json";
+			GameObject go;
+			if (File.Exists(file))
+			{
+				var layout = DataFile.Prefab(file, scene);
+				layout.m_ActiveSelf = false;
+				go = Object.Instantiate(layout);
+				go.name = scene;
+			}
+			else
+			{
+				go = new GameObject(scene);
+				go.SetActive(false);
+			}
+			if (go.GetComponent(root) == null) go.AddComponent(root);
+			foreach (var c in go.m_Components.ToArray()) Fill(c, go, 0);
 			go.SetActive(true);
 		}
 	}

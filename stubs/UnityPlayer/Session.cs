@@ -1,0 +1,219 @@
+// The start (Unity's player can't be had here): the engine's part of running the game. A session starts the game
+// server stand-in on this machine, points the game's server setting (GameConfig.json in the player's data folder)
+// at it, registers the scene table, and then loads scenes and runs frames as typed commands ask:
+//   frames N      runs N frames; a frame waits for the answers of the requests it sent, so they come in the next one
+//   screen        the active objects as a tree: the texts labels show, and buttons as [button] or [button disabled];
+//                 a second object of one name under one parent shows as name#2, and so on
+//   tap PATH      a touch down and, a frame later, up on the object at PATH (names from a root down, split by '/'),
+//                 fed to Input at its place on the screen as the camera of its input layer shows it; then a few frames
+//   scene NAME    loads the scene
+//   quit          ends the session
+// It writes "scene NAME" when another scene becomes the active one.
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using RalteNex;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+
+namespace UnityPlayer
+{
+	public class Session : IDisposable
+	{
+		const int FramesAfterTap = 30;
+		static readonly TimeSpan AnswerWait = TimeSpan.FromSeconds(10);
+
+		readonly GameServer.Server _server = new GameServer.Server();
+		readonly TextWriter _out;
+		string _scene;
+
+		public Session(string dataPath, TextWriter output)
+		{
+			_out = output;
+			_server.Start(0);
+			Directory.CreateDirectory(dataPath);
+			EngineHost.dataPath = dataPath;
+			File.WriteAllText(Path.Combine(dataPath, "GameConfig.json"),
+				"{\"servers\":{\"main\":" + _server.ClientSettings().ToJsonString() + "}}");
+			Scenes.Register();
+		}
+
+		public void Dispose()
+		{
+			EngineHost.Reset();
+			_server.Stop();
+		}
+
+		// Runs one typed command; false when it ends the session.
+		public bool Run(string line)
+		{
+			var words = line.Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
+			string argument = words.Length > 1 ? words[1].Trim() : "";
+			int count;
+			switch (words.Length > 0 ? words[0] : "")
+			{
+				case "":
+					break;
+				case "frames":
+					if (int.TryParse(argument, out count) && count >= 0)
+						Frames(count);
+					else
+						_out.WriteLine("frames N: N is a count of frames");
+					break;
+				case "screen":
+					_out.Write(Screen());
+					break;
+				case "tap":
+					Tap(argument);
+					break;
+				case "scene":
+					Load(argument);
+					break;
+				case "quit":
+					return false;
+				default:
+					_out.WriteLine("unknown command " + words[0] + " (frames N, screen, tap PATH, scene NAME, quit)");
+					break;
+			}
+			return true;
+		}
+
+		public void Load(string scene)
+		{
+			SceneManager.LoadScene(scene);
+			Frames(1);
+		}
+
+		public void Frames(int count)
+		{
+			for (int i = 0; i < count; i++)
+			{
+				EngineHost.Frame();
+				var clock = Stopwatch.StartNew();
+				while (EngineHost.requests > 0 && clock.Elapsed < AnswerWait)
+					Thread.Sleep(1);
+				var scene = SceneManager.GetActiveScene().name;
+				if (scene != _scene)
+					_out.WriteLine("scene " + (_scene = scene));
+			}
+		}
+
+		public string Screen()
+		{
+			var text = new StringBuilder();
+			foreach (var child in Named(Roots()))
+				Write(text, child.Value, child.Key, 0);
+			return text.ToString();
+		}
+
+		public bool Tap(string path)
+		{
+			var target = Find(path);
+			if (!target)
+			{
+				_out.WriteLine("tap: no active object " + path);
+				return false;
+			}
+			var screen = ScreenPoint(target);
+			EngineHost.Touch(1, TouchPhase.Began, screen);
+			Frames(1);
+			EngineHost.Touch(1, TouchPhase.Ended, screen);
+			Frames(1 + FramesAfterTap);
+			return true;
+		}
+
+		static List<Transform> Roots()
+		{
+			return UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).ToList();
+		}
+
+		static List<Transform> Children(Transform parent)
+		{
+			var children = new List<Transform>();
+			for (int i = 0; i < parent.childCount; i++)
+				if (parent.GetChild(i).gameObject.activeSelf)
+					children.Add(parent.GetChild(i));
+			return children;
+		}
+
+		// The objects with the names the screen shows them by: the second of a name as name#2, and so on.
+		static List<KeyValuePair<string, Transform>> Named(List<Transform> objects)
+		{
+			var seen = new Dictionary<string, int>();
+			var named = new List<KeyValuePair<string, Transform>>();
+			foreach (var t in objects)
+			{
+				int n;
+				seen[t.name] = n = seen.TryGetValue(t.name, out n) ? n + 1 : 1;
+				named.Add(new KeyValuePair<string, Transform>(n == 1 ? t.name : t.name + "#" + n, t));
+			}
+			return named;
+		}
+
+		static void Write(StringBuilder text, Transform t, string name, int depth)
+		{
+			text.Append(' ', depth * 2).Append(name);
+			var label = Label(t);
+			if (label != null)
+				text.Append(" \"").Append(label.Replace("\n", "\\n")).Append('"');
+			var button = t.GetComponent<PPButtonBase>();
+			if (button)
+				text.Append(button.IsEnabled && button.ShouldReceiveInput ? " [button]" : " [button disabled]");
+			var uiButton = t.GetComponent<Button>();
+			if (uiButton)
+				text.Append(uiButton.interactable ? " [button]" : " [button disabled]");
+			text.AppendLine();
+			foreach (var child in Named(Children(t)))
+				Write(text, child.Value, child.Key, depth + 1);
+		}
+
+		static string Label(Transform t)
+		{
+			var label = t.GetComponent<PPTextMesh>();
+			if (label)
+				return label.text;
+			var mesh = t.GetComponent<TextMesh>();
+			if (mesh)
+				return mesh.text;
+			var uiText = t.GetComponent<Text>();
+			return uiText ? uiText.text : null;
+		}
+
+		static Transform Find(string path)
+		{
+			var objects = Roots();
+			Transform found = null;
+			foreach (var name in path.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries))
+			{
+				found = Named(objects).Where(o => o.Key == name).Select(o => o.Value).FirstOrDefault();
+				if (!found)
+					return null;
+				objects = Children(found);
+			}
+			return found;
+		}
+
+		// Where the object shows on the screen: a button's area's middle, else its position, through the camera
+		// of the input layer that holds it.
+		static Vector2 ScreenPoint(Transform target)
+		{
+			var world = target.position;
+			var button = target.GetComponent<PPButtonBase>();
+			if (button)
+			{
+				var sprite = target.GetComponent<PPSprite>();
+				var area = button.TouchArea != new Rect() || !sprite ? button.TouchArea : sprite.GetSpriteArea();
+				world += target.rotation * Vector3.Scale(area.center, target.lossyScale);
+			}
+			var layerArea = TouchLayerArea.FindLayer(target);
+			var layer = layerArea ? layerArea.Layer : GlobalSingleton<PPInputManager>.current.groundLayer;
+			var camera = layer.camera;
+			return camera ? (Vector2)camera.WorldToScreenPoint(world) : (Vector2)world;
+		}
+	}
+}

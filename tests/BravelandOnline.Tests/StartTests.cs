@@ -1,0 +1,79 @@
+using System;
+using System.IO;
+using BravelandOnline;
+using BravelandOnline.Core;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityPlayer;
+using Xunit;
+
+// The start as `dotnet run --project stubs/UnityPlayer` runs it: the player's session, its server stand-in and scene
+// table, driven by the typed commands.
+public class StartTests : IDisposable
+{
+	readonly StringWriter _out = new StringWriter();
+	readonly Session _session;
+
+	public StartTests()
+	{
+		EngineHost.Reset();
+		_session = new Session(Directory.CreateTempSubdirectory("start").FullName, _out);
+		// The game's state of the tests before, which a new process would not have.
+		GameConfig.Restart();
+		var logout = Player.current.Logout(RemoveMode.SaveCacheDelete);
+		while (logout.MoveNext())
+			EngineHost.Frame();
+		Remote.current.Logout();
+	}
+
+	public void Dispose()
+	{
+		_session.Dispose();
+	}
+
+	string Run(string command)
+	{
+		_out.GetStringBuilder().Clear();
+		Assert.True(_session.Run(command));
+		return _out.ToString();
+	}
+
+	[Fact]
+	public void NewPlayerGoesFromTheLoaderToTheCityWhoseLabelsShowAndWhoseButtonOpensItsPopup()
+	{
+		_session.Load("loader");
+		string shown = "";
+		for (int i = 0; i < 50 && !shown.Contains("scene main"); i++)
+			shown += Run("frames 10");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.True(Player.current.isOnline);
+
+		Run("frames 30");
+		var city = Run("screen");
+		Assert.Contains("Level \"1\"", city);
+		Assert.Contains("Amount \"" + Player.current.gold + "\"", city);
+		Assert.Contains("tavernButton [button disabled]", city);
+
+		Run("tap main/armyButton");
+		Assert.Contains("_messageLabel \"The army shop opens at level 3.\"", Run("screen"));
+		Run("tap AlertPopup(Clone)/okButton");
+		Run("frames 30");
+		Assert.DoesNotContain("AlertPopup", Run("screen"));
+		Assert.Contains("tap: no active object AlertPopup(Clone)/okButton", Run("tap AlertPopup(Clone)/okButton"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void BlankButtonsOfOnePopupEachTakeTheirOwnTap()
+	{
+		_session.Load("update_os");
+		foreach (var answer in new[] { PromptPopupResult.Yes, PromptPopupResult.No })
+		{
+			var prompt = PromptPopup.Create("Leave?");
+			Run("frames 30");
+			Run("tap PromptPopup(Clone)/" + (answer == PromptPopupResult.Yes ? "_yesButton" : "_noButton"));
+			Assert.Equal(answer, prompt.result);
+			Run("frames 30");
+		}
+	}
+}
