@@ -218,7 +218,7 @@ public class ClansPopupChatMessageCreature : ClansPopupChatMessageBase
                         {
                             var alertPopup = AlertPopup.Create(textMessage);
                             var spriteComponent = alertPopup.GetComponent<PPSprite>();
-                            spriteComponent.startScale = new Vector3(spriteComponent.startScale.x, 1f + ((countDonators - 6) * 0.14f), spriteComponent.startScale.z);
+                            spriteComponent.startScale = new Vector3(spriteComponent.startScale.x, 1f + ((countDonators - 6) * 0.14f));
                             var textComponent = alertPopup.GetComponentInChildren<PPSpriteButton>();
                             textComponent.gameObject.transform.Translate(new Vector3(0, -((countDonators - 6) * 17), 0));
                         }
