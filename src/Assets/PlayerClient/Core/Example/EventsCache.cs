@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using BravelandOnline.Server;
 using LitJson;
 using RalteNex;
 using UnityEngine;
