@@ -12,7 +12,7 @@ public class BattleTests
 {
     // A campaign battle of a fresh player's squad (peasants and archers) against the undead, started through its
     // configuration; with auto the AI plays both sides. The battle scene stands as its data prefab describes.
-    static BattleScene StartCampaignBattle(string battle, int seed, bool auto = true)
+    internal static BattleScene StartCampaignBattle(string battle, int seed, bool auto = true)
     {
         EngineHost.Reset();
         EngineHost.dataPath = Directory.CreateTempSubdirectory("battle").FullName;
