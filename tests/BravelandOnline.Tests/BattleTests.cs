@@ -12,7 +12,7 @@ public class BattleTests
 {
     // A campaign battle of a fresh player's squad (peasants and archers) against the undead, started through its
     // configuration; with auto the AI plays both sides. The battle scene stands as its data prefab describes.
-    static BattleScene StartCampaignBattle(string battle, int seed, bool auto = true)
+    internal static BattleScene StartCampaignBattle(string battle, int seed, bool auto = true)
     {
         EngineHost.Reset();
         EngineHost.dataPath = Directory.CreateTempSubdirectory("battle").FullName;
@@ -42,6 +42,7 @@ public class BattleTests
         for (int i = 0; i < 200000 && !Object.FindObjectOfType<BattleEndPopup>(); i++)
             EngineHost.Frame();
         Assert.True(Object.FindObjectOfType<BattleEndPopup>());
+        Assert.Empty(EngineHost.errors);
         return ((BattleLogAccumulate)scene.log).Flush();
     }
 
