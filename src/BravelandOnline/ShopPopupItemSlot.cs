@@ -178,11 +178,6 @@ namespace BravelandOnline
                 image.ChangeBundle(iconInfo.bundle);
                 image.Play(iconInfo.sprite);
 
-                if (iconInfo.position == ShopItemIconPosition.Top)
-                {
-                    image.offset = new Vector2(0, 57);
-                }
-
                 if (iconInfo.scale != 1.0f)
                 {
                     image.scale = new Vector2(iconInfo.scale, iconInfo.scale);
