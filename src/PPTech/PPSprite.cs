@@ -9,7 +9,7 @@ public class PPSprite : PPOpaqueBehaviour
 	public PPSpriteBundle spriteBundle;
 	[PPSpriteProperty]
 	public string startSprite;
-	public Vector3 startScale = Vector3.one;
+	public Vector2 startScale = Vector2.one;
 	public Vector2 startOffset;
 	public Color startColor = Color.white;
 
