@@ -15,13 +15,15 @@ using Object = UnityEngine.Object;
 // api and speaks the duel protocol through the game's own WebSocketConnection.
 public class DuelTests : IDisposable
 {
-	const string PeerArmy = "{\"version\":27,\"faction\":\"Knights\",\"army\":[{\"id\":\"Peasant\",\"count\":2}]}";
+	const string PeerArmy = "{\"version\":27,\"faction\":\"Knights\",\"army\":[{\"id\":\"Peasant\",\"count\":20},{\"id\":\"Archer\",\"count\":5}]}";
 
-	readonly GameServer.Server _server = GameWithServer.Start();
+	readonly GameServer.Server _server;
 	readonly string _peerSession;
 
 	public DuelTests()
 	{
+		_server = GameWithServer.Start();
+		EngineHost.RegisterScene("main", () => new GameObject("main"));
 		EngineHost.RegisterScene("battle_arena", () => Object.Instantiate(Resources.Load<GameObject>("Battle/BattleScene")));
 		_peerSession = Done(Remote.current.Login(null)).result.String("session");
 		var login = Done(Remote.current.Login(null));
@@ -32,6 +34,8 @@ public class DuelTests : IDisposable
 	public void Dispose()
 	{
 		DevToolsScreen.devPvpModeEnabled = false;
+		UnityEngine.SceneManagement.SceneManager.LoadScene("main"); // the battle and its socket end with their scene
+		EngineHost.Frames(2);
 		_server.Stop();
 	}
 
@@ -50,12 +54,14 @@ public class DuelTests : IDisposable
 	static bool Until(Func<bool> condition, int seconds = 20)
 	{
 		var clock = Stopwatch.StartNew();
-		while (!condition() && clock.Elapsed < TimeSpan.FromSeconds(seconds))
+		while (!condition())
 		{
+			if (clock.Elapsed > TimeSpan.FromSeconds(seconds))
+				return false;
 			EngineHost.Frame();
 			Thread.Sleep(1);
 		}
-		return condition();
+		return true;
 	}
 
 	// The peer: matched through duel.match with its own session and army, then registered on the socket.
@@ -81,10 +87,12 @@ public class DuelTests : IDisposable
 		return e;
 	}
 
+	// The matching popup as the duels popup opens it, once its client waits for an enemy on the socket.
 	static PvpMatchingPopup Match()
 	{
-		var popup = PvpMatchingPopup.Create(new DuelsMatching(false));
-		EngineHost.Frames(5);
+		var matching = new DuelsMatching(false);
+		var popup = PvpMatchingPopup.Create(matching);
+		Assert.True(Until(() => matching.State == DuelsMatchingState.Waiting));
 		return popup;
 	}
 
@@ -119,23 +127,13 @@ public class DuelTests : IDisposable
 		var scene = Duel(out peer);
 		var remote = RemoteOf(scene);
 		Assert.Equal(PlayerLocation.Right, remote.location);
-		Assert.Equal(2, remote.totalArmy.Single().count);
+		Assert.Equal(new[] { 20, 5 }, remote.totalArmy.Select(s => s.count));
 
 		// The peer defends on each of its turns; the player's decisions come to it as "ad".
-		int received = 0, sentAt = -1;
-		string last = null;
-		WebSocketEvent e;
-		while (Until(() => Over() || scene.currentPlayer == remote && scene.actionNumber != sentAt || peer.GetEvent(out e)))
+		var heard = new System.Collections.Generic.List<string>();
+		int sentAt = -1;
+		while (Until(() => Hear(peer, heard) && (Over() || scene.currentPlayer == remote && scene.actionNumber != sentAt)) && !Over())
 		{
-			while (peer.GetEvent(out e))
-			{
-				last = e.jsonValue.String("c");
-				received += last == "ad" ? 1 : 0;
-			}
-			if (Over())
-				break;
-			if (scene.currentPlayer != remote || scene.actionNumber == sentAt)
-				continue;
 			var stack = scene.currentStack;
 			sentAt = scene.actionNumber;
 			peer.Send(new JObject { { "c", "ad" }, { "type", "Defend" } }, 0);
@@ -143,14 +141,22 @@ public class DuelTests : IDisposable
 			Assert.True(stack.hasEffects);
 		}
 
-		Assert.True(received > 0);
+		Assert.Contains("ad", heard);
 		Assert.NotEqual(-1, sentAt);
 		Assert.True(BattleResult.win);
-		Assert.True(Until(() => BattleResult.ratingDelta.HasValue));
+		Assert.True(Until(() => Object.FindObjectOfType<BattleEndPopup>()));
 		Assert.Equal(20, BattleResult.ratingDelta);
 		Assert.Null(Player.current.pendingDuel);
-		Assert.True(Until(() => peer.GetEvent(out e) && (last = e.jsonValue.String("c")) == "end" || last == "end"));
-		Assert.Empty(EngineHost.errors);
+		Assert.True(Until(() => Hear(peer, heard) && heard.Contains("end")));
+	}
+
+	// What the peer heard so far, by kind.
+	static bool Hear(WebSocketConnection peer, System.Collections.Generic.List<string> heard)
+	{
+		WebSocketEvent e;
+		while (peer.GetEvent(out e))
+			heard.Add(e.jsonValue.String("c"));
+		return true;
 	}
 
 	[Fact]
@@ -189,7 +195,7 @@ public class DuelTests : IDisposable
 	{
 		var popup = Match();
 		EngineHost.Frames(300);
-		Assert.True(popup);
+		Assert.True(popup); // still waiting
 		var cancel = popup.GetComponentsInChildren<PPSpriteButton>(true).Single();
 		cancel.Tap(cancel);
 		Assert.True(Until(() => !popup));

@@ -162,6 +162,8 @@ namespace BravelandOnline.Core
 		public PlayerUnitData GetPickedUnit(int index, out int morale, int preset = -1)
 		{
 			morale = 0;
+			if (preset >= PresetCount)
+				return null;
 			var squad = _presets[preset < 0 ? _currentPreset : preset];
 			if (index < 0 || index >= squad.Length)
 				return null;

@@ -144,7 +144,7 @@ namespace BravelandOnline
 				else if (e.type == WebSocketEventType.Error)
 					ReportDisconnect(PvpBattleOfflineMode.LocalDisconnect);
 			}
-			if (!_offlinePopup && BattleResult.winMode == BattleWinMode.None && (_showRemoteDisconnect == true || _showLocalDisconnect == true && !autoSurrender))
+			if (!_offlinePopup && !BattleScene.current.isFinished && (_showRemoteDisconnect == true || _showLocalDisconnect == true && !autoSurrender))
 				_offlinePopup = ShowOfflinePopup();
 		}
 
