@@ -268,12 +268,14 @@ namespace BravelandOnline.Core
 				pendingDuel = new PlayerPendingDuel();
 				pendingDuel.FromJson(j.Object("pendingDuel"));
 			}
-			foreach (JObject op in j.Array("exchangeOperations"))
-			{
-				var operation = CreateExchangeOperation(op);
-				if (operation != null)
-					_exchangeOperations.Add(operation);
-			}
+			var operations = j.Array("exchangeOperations");
+			if (operations != null)
+				foreach (JObject op in operations)
+				{
+					var operation = CreateExchangeOperation(op);
+					if (operation != null)
+						_exchangeOperations.Add(operation);
+				}
 			var misc = j.Object("misc");
 			lastReadTextMessageId = misc.Long("lastReadTextMessageId");
 			reachedMaxLevel = misc.Int("reachedMaxLevel");
