@@ -72,7 +72,7 @@ public class ServerTests : IDisposable
 		var continued = Done(Remote.current.ContinueGame(session));
 		Assert.Null(continued.error);
 		Assert.Equal(login.result.Int("userId"), continued.result.Int("userId"));
-		Assert.Equal("not_authenticated", Done(Remote.current.ContinueGame("unknown")).error.code);
+		Assert.Equal("not_authenticated", Done(Remote.current.ContinueGame(new string('0', 32))).error.code);
 		Assert.False(Remote.current.isAuthenticated);
 	}
 
