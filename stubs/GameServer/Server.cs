@@ -85,8 +85,6 @@ namespace GameServer
 
         public string Url { get { return "http://127.0.0.1:" + Port + "/"; } }
 
-        public bool IsRunning { get { return _listener != null; } }
-
         /// <summary>The server entry of the game's server settings that points the game at this server.</summary>
         public JsonObject ClientSettings()
         {

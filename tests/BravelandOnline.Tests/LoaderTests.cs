@@ -5,6 +5,7 @@ using BravelandOnline;
 using BravelandOnline.Core;
 using UnityEngine;
 using UnityEngine.SceneManagement;
+using UnityPlayer;
 using Xunit;
 
 public class LoaderTests : IDisposable
@@ -13,10 +14,7 @@ public class LoaderTests : IDisposable
 
 	public LoaderTests()
 	{
-		EngineHost.RegisterScene("loader", typeof(LoaderScreen));
-		EngineHost.RegisterScene("lobby", typeof(LobbyScreen));
-		EngineHost.RegisterScene("main", typeof(CityScreen));
-		EngineHost.RegisterScene("update_game", typeof(UpdateGameScreen));
+		Scenes.Register();
 	}
 
 	public void Dispose()
