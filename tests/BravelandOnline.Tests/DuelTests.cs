@@ -23,12 +23,14 @@ public class DuelTests : IDisposable
 	public DuelTests()
 	{
 		_server = GameWithServer.Start();
-		EngineHost.RegisterScene("main", () => new GameObject("main"));
+		EngineHost.RegisterScene("main", () => new GameObject("Camera") { tag = "MainCamera" }.AddComponent<Camera>());
+		UnityEngine.SceneManagement.SceneManager.LoadScene("main"); // the city, with its camera, opens the duels
 		EngineHost.RegisterScene("battle_arena", () => Object.Instantiate(Resources.Load<GameObject>("Battle/BattleScene")));
 		_peerSession = Done(Remote.current.Login(null)).result.String("session");
 		var login = Done(Remote.current.Login(null));
 		Run(Player.current.Login(null, login));
 		DevToolsScreen.devPvpModeEnabled = true; // the player's side plays by the AI, so its decisions come on their own
+		EngineHost.Frames(2);
 	}
 
 	public void Dispose()
@@ -148,6 +150,7 @@ public class DuelTests : IDisposable
 		Assert.Equal(20, BattleResult.ratingDelta);
 		Assert.Null(Player.current.pendingDuel);
 		Assert.True(Until(() => Hear(peer, heard) && heard.Contains("end")));
+		Assert.True(EngineHost.errors.Count == 0, string.Join("\n", EngineHost.errors));
 	}
 
 	// What the peer heard so far, by kind.
