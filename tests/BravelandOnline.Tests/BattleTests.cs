@@ -42,6 +42,7 @@ public class BattleTests
         for (int i = 0; i < 200000 && !Object.FindObjectOfType<BattleEndPopup>(); i++)
             EngineHost.Frame();
         Assert.True(Object.FindObjectOfType<BattleEndPopup>());
+        EngineHost.Frames(120);
         Assert.Empty(EngineHost.errors);
         return ((BattleLogAccumulate)scene.log).Flush();
     }
