@@ -15,7 +15,7 @@ public class BattleTests
     internal static BattleScene StartCampaignBattle(string battle, int seed, bool auto = true)
     {
         EngineHost.Reset();
-        EngineHost.dataPath = Directory.CreateTempSubdirectory("battle").FullName;
+        EngineHost.dataPath = TestData.Folder;
         var player = Player.current;
         Drive(player.Logout(RemoveMode.SaveCacheDelete));
         Drive(player.Login(null, null));

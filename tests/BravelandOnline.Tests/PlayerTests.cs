@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using BravelandOnline;
 using BravelandOnline.Core;
 using LitJson;
@@ -13,7 +14,7 @@ public class PlayerTests
     // A fresh player as the loader leaves it: the account loaded, then a new game.
     static Player Fresh()
     {
-        EngineHost.dataPath = Directory.CreateTempSubdirectory("player").FullName;
+        EngineHost.dataPath = TestData.Folder;
         var p = Player.current;
         Drive(p.Logout(RemoveMode.SaveCacheDelete));
         Drive(p.Login(null, null));
@@ -99,8 +100,8 @@ public class PlayerTests
         var chest = p.chestNormal;
         var cost = chest.cost;
         Drive(chest.Consume());
-        Assert.Equal(ChestNormal.CreatureSlots, chest.result.Count);
-        Assert.All(chest.result, r => Assert.IsAssignableFrom<ChestResultUnit>(r));
+        // Distinct creatures of the player's factions at its level: the Knights have two at level 1.
+        Assert.Equal(new[] { "Archer", "Peasant" }, chest.result.Select(r => ((ChestResultUnit)r).creature.name).OrderBy(n => n));
         Assert.Equal(1000 - cost.value, p.gold);
         Assert.False(chest.isAvailable);
         Drive(chest.Consume());

@@ -15,9 +15,10 @@ static class GameWithServer
 {
 	public static GameServer.Server Start()
 	{
+		EngineHost.Reset(); // a world of its own: what earlier tests left running stays out
 		var server = new GameServer.Server();
 		server.Start();
-		EngineHost.dataPath = Directory.CreateTempSubdirectory("server").FullName;
+		EngineHost.dataPath = TestData.Folder;
 		File.WriteAllText(Path.Combine(EngineHost.dataPath, "GameConfig.json"),
 			"{\"servers\":{\"main\":" + server.ClientSettings().ToJsonString() + "}}");
 		GameConfig.Restart();

@@ -17,7 +17,7 @@ public class StartTests : IDisposable
 	public StartTests()
 	{
 		EngineHost.Reset();
-		_session = new Session(Directory.CreateTempSubdirectory("start").FullName, _out);
+		_session = new Session(TestData.Folder, _out);
 		// The game's state of the tests before, which a new process would not have.
 		GameConfig.Restart();
 		var logout = Player.current.Logout(RemoveMode.SaveCacheDelete);

@@ -13,7 +13,7 @@ public class WorldMapTests
     static WorldMap Open(JObject notification = null)
     {
         EngineHost.Reset();
-        EngineHost.dataPath = Directory.CreateTempSubdirectory("worldmap").FullName;
+        EngineHost.dataPath = TestData.Folder;
         EngineHost.RegisterScene("adventure", () => Object.Instantiate(Resources.Load<GameObject>("World/AdventureWorldMap")));
         var p = Player.current;
         Drive(p.Logout(RemoveMode.SaveCacheDelete));
