@@ -1,0 +1,62 @@
+using System;
+using System.IO;
+using BravelandOnline;
+using BravelandOnline.Core;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using UnityPlayer;
+using Xunit;
+
+// A job's test as a player plays it: the player program's session (its server stand-in and scene table) from the
+// loader, a new player through its guest login into the city, then the typed commands.
+public class GameSession : IDisposable
+{
+	readonly StringWriter _out = new StringWriter();
+	public readonly Session session;
+
+	public GameSession()
+	{
+		EngineHost.Reset();
+		session = new Session(TestData.Folder, _out);
+		// The game's state of the tests before, which a new process would not have.
+		GameConfig.Restart();
+		var logout = Player.current.Logout(RemoveMode.SaveCacheDelete);
+		while (logout.MoveNext())
+			EngineHost.Frame();
+		Remote.current.Logout();
+	}
+
+	public void Dispose()
+	{
+		session.Dispose();
+	}
+
+	// From the loader to the city.
+	public void Enter()
+	{
+		session.Load("loader");
+		for (int i = 0; i < 50 && SceneManager.GetActiveScene().name != "main"; i++)
+			session.Frames(10);
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		session.Frames(30);
+	}
+
+	// The player at a level, as the xp of its battles would raise it.
+	public void ReachLevel(int level)
+	{
+		var player = Player.current;
+		while (player.level < level)
+		{
+			player.AddXP(Tables.Levels[player.level].XP - player.xp);
+			player.LevelUp();
+		}
+	}
+
+	// A typed command of the player program; what it printed.
+	public string Run(string command)
+	{
+		_out.GetStringBuilder().Clear();
+		Assert.True(session.Run(command));
+		return _out.ToString();
+	}
+}
