@@ -11,31 +11,22 @@ using Xunit;
 // table, driven by the typed commands.
 public class StartTests : IDisposable
 {
-	readonly StringWriter _out = new StringWriter();
+	readonly GameSession _game = new GameSession();
 	readonly Session _session;
 
 	public StartTests()
 	{
-		EngineHost.Reset();
-		_session = new Session(TestData.Folder, _out);
-		// The game's state of the tests before, which a new process would not have.
-		GameConfig.Restart();
-		var logout = Player.current.Logout(RemoveMode.SaveCacheDelete);
-		while (logout.MoveNext())
-			EngineHost.Frame();
-		Remote.current.Logout();
+		_session = _game.session;
 	}
 
 	public void Dispose()
 	{
-		_session.Dispose();
+		_game.Dispose();
 	}
 
 	string Run(string command)
 	{
-		_out.GetStringBuilder().Clear();
-		Assert.True(_session.Run(command));
-		return _out.ToString();
+		return _game.Run(command);
 	}
 
 	[Fact]
