@@ -27,7 +27,7 @@ namespace GameServer
         // Registration types as the game's RegisterType numbers them.
         const int Guest = 1, EmailRegistration = 2;
 
-        const int ResourceSend = 1, ResourceReceive = 2, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
+        const int ResourceSend = 1, ResourceReceive = 2, EnchantItem = 3, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
 
         readonly Dictionary<string, Account> _sessions = new Dictionary<string, Account>();
         readonly List<Account> _accounts = new List<Account>();
@@ -102,7 +102,7 @@ namespace GameServer
                     result[pair.Key] = new JsonObject
                     {
                         ["cost"] = new JsonObject { ["currency"] = pair.Key, ["value"] = (int)price["base"] + (int)price["step"] * r.Int("level") },
-                        ["chance"] = Math.Max(0.1, (double)price["chance"] - 0.1 * r.Int("level")),
+                        ["chance"] = EnchantChance(pair.Key, r.Int("level")),
                         ["pricePerMinute"] = price["pricePerMinute"].DeepClone(),
                         ["currentCooldown"] = 0,
                     };
@@ -269,6 +269,8 @@ namespace GameServer
             {
                 var reserved = account.Reserved.First(o => SameOperation(o, operation));
                 account.Reserved.Remove(reserved);
+                if ((int)reserved["type"] == EnchantItem)
+                    reserved["success"] = _random.NextDouble() < EnchantChance((string)reserved["slot"], (int)reserved["level"]);
                 completed.Add(reserved);
             }
             account.Save = save;
@@ -285,6 +287,13 @@ namespace GameServer
                     account.Parcels.Remove(parcel);
             }
             return new JsonObject { ["exchangeOperations"] = completed };
+        }
+
+        // The chance an enchantment of an item at a level succeeds, paid in the currency named.
+        double EnchantChance(string currency, int level)
+        {
+            var price = _config["enchantment"][currency];
+            return price == null ? 0 : Math.Max(0.1, (double)price["chance"] - 0.1 * level);
         }
 
         JsonObject Reserve(Request r)

@@ -92,8 +92,12 @@ namespace BravelandOnline.Core
 			onUnitsPickedChanged.Fire(this);
 		}
 
+		// Opens the factions the level (and the server's keys) unlock, their heroes for hire, and activates them all.
 		public void RefreshFactions()
 		{
+			foreach (var faction in CreatureMetadata.AvailableFactions)
+				if (GetFaction(faction) == null && Tables.IsFactionUnlockedForPlayer(faction))
+					AddFaction(faction);
 			for (int i = 0; i < _factions.Count; i++)
 				_factions[i].Activate();
 			if (currentFaction == null && _factions.Count > 0)

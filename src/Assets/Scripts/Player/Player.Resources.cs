@@ -149,6 +149,7 @@ namespace BravelandOnline.Core
 			if (ShouldLevelUp() <= 0)
 				return;
 			level++;
+			RefreshFactions();
 			LogAction("levelUp", new JObject(2) { { "level", level }, { "xp", xp } });
 			onLevelChanged.Fire(this);
 		}
