@@ -88,4 +88,122 @@ public class JobsHeroTests : IDisposable
 		Assert.Equal("WeaponSwordIron", Player.current.GetEquippedItem(PlayerItemSlot.Weapon).name);
 		Assert.Empty(EngineHost.errors);
 	}
+
+	[Fact]
+	public void ServerEnchantsAnItemForGoldAndTheNextStepIsRefusedShortOfGold()
+	{
+		City(4);
+		Player.current.AddItem(Item.Find("WeaponSwordRed"));
+		Tap("main/TopBars/Hero");
+		Tap("HeroPopup(Clone)/Slots/Weapon/HeroPopupSlot(Clone)");
+		Assert.Contains("Value \"1000\"", Tap("HeroItemsPopup(Clone)/Items/Slot0/HeroItemsPopupItem(Clone)/Upgrade"));
+		var enchanted = Tap("HeroItemsEnchantPopup(Clone)/Content/gold");
+
+		Assert.Contains("Success!", enchanted);
+		Assert.Contains("Red sword is enchanted.", enchanted);
+		Assert.Equal(1, Player.current.GetItem(Item.Find("WeaponSwordRed")).level);
+		Assert.Equal(0, Player.current.gold);
+		Tap("InfoPopup(Clone)/_okButton");
+		Assert.Contains("Comment \"<color=#3b1803b3>Enchanted 1 of 5</color>\"", _game.Run("screen"));
+		Assert.Contains("Not enough gold. Get more?", Tap("HeroItemsEnchantPopup(Clone)/Content/gold"));
+		Assert.Equal(1, Player.current.GetItem(Item.Find("WeaponSwordRed")).level);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void BlessingIsRefusedShortOfDiamondsAndBoughtWithThem()
+	{
+		City(4);
+		Tap("main/TopBars/Hero");
+		Assert.Contains("Comment \"A blessed hero", Tap("HeroPopup(Clone)/Premium/Disabled"));
+		Tap("BlessingPopup(Clone)/Day");
+		Assert.Contains("Not enough diamonds. Get more?", Tap("PromptPopup(Clone)/_yesButton"));
+		Tap("PromptPopup(Clone)/_noButton");
+		Assert.False(Player.current.blessing.hasBlessing);
+
+		Player.current.AddDiamonds(100, "Task", "reward");
+		Tap("BlessingPopup(Clone)/Day");
+		var blessed = Tap("PromptPopup(Clone)/_yesButton");
+
+		Assert.Contains("Comment \"The blessing lasts ", blessed);
+		Assert.True(Player.current.blessing.hasBlessing);
+		Assert.Equal(50, Player.current.diamonds);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void TavernHiresTheMageAndTheCityComesBackWithTheAcademy()
+	{
+		City(5);
+		Player.current.AddDiamonds(200, "Task", "reward");
+		_game.Run("frames 10");
+		Assert.Contains("Faction \"Knight\"", Tap("main/tavernButton"));
+		Assert.Contains("Hire the hero for 200 diamonds?", Tap("HeroTavernPopup(Clone)/Slots/HeroTavernPopupSlot(Clone)#4/Recruit"));
+		Tap("PromptPopup(Clone)/_yesButton");
+		var city = CityScreen.current;
+		Tap("ShopSkinPopup(Clone)/Slots/ShopSkinSlot(Clone)/Apply");
+
+		Assert.NotSame(city, CityScreen.current);
+		Assert.Equal(CreatureFaction.Academy, Player.current.faction);
+		Assert.Equal("AcademyCommon", Player.current.skinId);
+		Assert.Equal(20, Player.current.diamonds);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void SkinShopSellsTheKnightAnArmoredSkinForGold()
+	{
+		City(5);
+		Tap("main/tavernButton");
+		Tap("HeroTavernPopup(Clone)/Left");
+		Tap("HeroTavernPopup(Clone)/Left");
+		Assert.Contains("Text \"Change\\nskin\"", _game.Run("screen"));
+		var shop = Tap("HeroTavernPopup(Clone)/Slots/HeroTavernPopupSlot(Clone)/Recruit");
+		Assert.Contains("Value \"500\"", shop);
+		Assert.Contains("Buy the skin for 500 gold?", Tap("ShopSkinPopup(Clone)/Slots/ShopSkinSlot(Clone)#2/Apply"));
+		Tap("PromptPopup(Clone)/_yesButton");
+
+		Assert.Equal("KnightsArmored", Player.current.skinId);
+		Assert.Equal(CreatureFaction.Knights, Player.current.faction);
+		Assert.Equal(500, Player.current.gold);
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void LibraryGivesAFreeScrollWhoseSpellTheSpellBookShows()
+	{
+		City(5);
+		Assert.Contains("Count \"x1\"", Tap("main/spellsButton"));
+		Tap("SpellsLibraryPopup(Clone)/Free");
+		Assert.Contains("New!", Tap("Shop2ChestResultPopup(Clone)/Slots/Shop2ChestResultLockedSlot(Clone)"));
+		Tap("Shop2ChestResultPopup(Clone)/Ok");
+		var book = Tap("SpellsLibraryPopup(Clone)/SpellBook");
+
+		Assert.Single(Player.current.spells);
+		Assert.Contains("Slices \"<color=#E67800>1</color>/2\"", book);
+		Assert.Equal(0, Player.current.scrollFree.count);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void TaskRewardIsClaimedOnlineAndATaskIsReplaced()
+	{
+		City(7);
+		Player.current.AddItemResource(new ItemResource("wood", 5));
+		var tasks = Player.current.tasks;
+		int done = tasks.GetProgress(1).isCompleted ? 1 : 2;
+		var replaced = tasks.GetProgress(0).id;
+		Tap("main/tasksButton");
+		Assert.Contains("You get 300 Gold.", Tap("TaskPopup(Clone)/Tasks/Slot" + done + "/TaskPopupSlot(Clone)/Apply"));
+		Assert.Equal(1300, Player.current.gold);
+		Assert.Null(tasks.GetProgress(done));
+		Tap("AlertPopup(Clone)/okButton");
+
+		Assert.Contains("Replace the task with another?", Tap("TaskPopup(Clone)/Tasks/Slot0/TaskPopupSlot(Clone)/Apply"));
+		Tap("PromptPopup(Clone)/_yesButton");
+		Assert.NotEqual(replaced, tasks.GetProgress(0).id);
+		Assert.False(tasks.isAvailableUpdate);
+		Assert.Empty(EngineHost.errors);
+	}
 }
