@@ -15,8 +15,20 @@ public class PPSpriteButton : PPButtonBase
 	[SerializeField]
 	string _hoverState;
 	PPOpacityController _opacityController;
+	PPSprite _visual;
 
-	public PPSprite visual { get; private set; }
+	// Found (or added) on first use: a popup may set the button's state before the button's own Awake.
+	public PPSprite visual
+	{
+		get
+		{
+			if (!_visual)
+				_visual = GetComponent<PPSprite>();
+			if (!_visual)
+				_visual = gameObject.AddComponent<PPSprite>();
+			return _visual;
+		}
+	}
 
 	public string NormalState
 	{
@@ -47,14 +59,6 @@ public class PPSpriteButton : PPButtonBase
 				visual.opacityController = _opacityController;
 			return _opacityController;
 		}
-	}
-
-	protected override void Awake()
-	{
-		visual = GetComponent<PPSprite>();
-		if (!visual)
-			visual = gameObject.AddComponent<PPSprite>();
-		base.Awake();
 	}
 
 	public void ChangeSprite(string normal, string pressed, string hover, string disabled)

@@ -80,8 +80,11 @@ namespace UnityEngine
 				FieldInfo f = null;
 				for (var t = target.GetType(); t != null && f == null; t = t.BaseType)
 					f = t.GetField(p.Name, Fields | BindingFlags.DeclaredOnly);
-				if (f == null) throw new InvalidDataException("No field " + p.Name + " in " + target.GetType().Name);
-				f.SetValue(target, Value(p.Value, f.FieldType, root));
+				var property = f == null && target.GetType().Assembly == typeof(Object).Assembly ? target.GetType().GetProperty(p.Name) : null;
+				if (property != null && property.CanWrite)
+					property.SetValue(target, Value(p.Value, property.PropertyType, root));
+				else if (f == null) throw new InvalidDataException("No field " + p.Name + " in " + target.GetType().Name);
+				else f.SetValue(target, Value(p.Value, f.FieldType, root));
 			}
 		}
 

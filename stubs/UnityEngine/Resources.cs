@@ -16,6 +16,7 @@
 //   { "name": "AlertPopup", "active": true, "layer": 0, "tag": "Untagged",
 //     "position": [x, y, z], "rotation": [x, y, z] (Euler degrees), "scale": [x, y, z],
 //     "components": [ { "type": "AlertPopup", "enabled": true, "fields": { "wrapLength": 35, ... } } ],
+//     (an engine component's serialized values under its property names: { "type": "TextMesh", "fields": { "text": "" } })
 //     "children": [ { ... } ] }
 // Asset file (JSON): { "type": "CraftingRecipe", "fields": { ... } }.
 // Field values follow the field's type: numbers, strings, booleans, enums by name or number, Vector2/3/4, Quaternion
