@@ -27,7 +27,7 @@ namespace GameServer
         // Registration types as the game's RegisterType numbers them.
         const int Guest = 1, EmailRegistration = 2;
 
-        const int ResourceSend = 1, ResourceReceive = 2, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
+        const int ResourceSend = 1, ResourceReceive = 2, UnitRefill = 9, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
 
         readonly Dictionary<string, Account> _sessions = new Dictionary<string, Account>();
         readonly List<Account> _accounts = new List<Account>();
@@ -212,6 +212,8 @@ namespace GameServer
                     },
                 ["parcels"] = account.Parcels.DeepClone(),
             };
+            foreach (var value in _config["status"].AsObject())
+                status[value.Key] = value.Value.DeepClone();
             if (account.RegisteredUtc != DateTime.MinValue)
                 status["registrationTime"] = Time(account.RegisteredUtc);
             return status;
@@ -269,6 +271,8 @@ namespace GameServer
             {
                 var reserved = account.Reserved.First(o => SameOperation(o, operation));
                 account.Reserved.Remove(reserved);
+                if ((int)reserved["type"] == UnitRefill)
+                    reserved["refill"] = Refill(save);
                 completed.Add(reserved);
             }
             account.Save = save;
@@ -296,6 +300,7 @@ namespace GameServer
             var type = (int)operation["type"];
             if (type == RaidbossCooldown)
                 account.RaidbossAvailableUtc = DateTime.UtcNow;
+
             else if (type == ResourceSend || type == CreatureSend)
                 Donate(account, operation, type == ResourceSend ? "resourceAmount" : "amount");
             else if (type == ResourceReceive || type == CreatureReceive)
@@ -304,6 +309,19 @@ namespace GameServer
                 throw new Failure("already_reserved");
             account.Reserved.Add(operation);
             return new JsonObject { ["exchangeOperation"] = operation.DeepClone() };
+        }
+
+        // The army shop's slots: for each, one of its creatures (config unitRefill) that the player's save holds, or none.
+        JsonArray Refill(JsonObject save)
+        {
+            var owned = (save["units"] as JsonArray ?? new JsonArray()).Select(u => (string)u["id"]).ToList();
+            var refill = new JsonArray();
+            foreach (var slot in _config["unitRefill"].AsArray())
+            {
+                var creatures = slot.AsArray().Select(c => (string)c).Where(owned.Contains).ToList();
+                refill.Add(creatures.Count == 0 ? "" : creatures[_random.Next(creatures.Count)]);
+            }
+            return refill;
         }
 
         JsonObject Profile(Account account)
@@ -365,8 +383,10 @@ namespace GameServer
                 account.Parcels.Add(new JsonObject
                 {
                     ["id"] = _orders,
-                    ["orderId"] = order,
-                    ["items"] = new JsonArray(new JsonObject { ["type"] = 1, ["amount"] = (int)bought["diamonds"] + (int)bought["bonus"] }),
+                    ["type"] = 1,
+                    ["amount"] = (int)bought["diamonds"] + (int)bought["bonus"],
+                    ["source"] = "purchase",
+                    ["extra"] = new JsonObject { ["orderId"] = order },
                 });
                 return new JsonObject { ["success"] = true, ["finished"] = true, ["order_id"] = order, ["problem"] = 0 };
             }

@@ -1,5 +1,5 @@
-// Google Play billing stand-in: the store answers unpaid. It knows no products and every purchase ends unpaid
-// (as canceled), unless a test has set the purchase itself with SetPurchase.
+// Google Play billing stand-in: the store answers unpaid. It lists each product asked for (named by its id, with no
+// price) and every purchase ends unpaid (as canceled), unless a test has set the purchase itself with SetPurchase.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -54,7 +54,7 @@ namespace RalteNex.GooglePlay.Billing
 
 		public void RequestProducts(Action<GooglePlayBillingProduct[]> received, string[] ids)
 		{
-			received(new GooglePlayBillingProduct[0]);
+			received(Array.ConvertAll(ids, id => new GooglePlayBillingProduct { Id = id, Title = id, PriceText = "", PriceCurrency = "" }));
 		}
 
 		void Fire<T>(Func<T, IEnumerator> handlers, T argument)

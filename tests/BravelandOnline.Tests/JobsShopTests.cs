@@ -1,6 +1,7 @@
 using System;
 using BravelandOnline;
 using BravelandOnline.Core;
+using LitJson;
 using UnityEngine;
 using Xunit;
 
@@ -42,6 +43,56 @@ public class JobsShopTests : IDisposable
 
 		_game.Run("tap Shop2ChestResultPopup(Clone)/Ok");
 		Assert.DoesNotContain("Shop2ChestResultPopup", _game.Run("screen"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	// The army shop a day later, when the server has put the day's creatures in its slots; the slot's path that
+	// sells the creature.
+	string OpenArmyShopNextDay(string creature)
+	{
+		var refill = Player.current.unitRefill;
+		refill.ReadJson(new JObject { { "updateOn", DateTime.UtcNow.AddMinutes(-1) }, { "slots", new JObject() } });
+		refill.Step(0, true);
+		_game.Run("tap main/armyButton");
+		_game.Run("frames 30");
+		int i = 0;
+		while (refill.slots[i].creature.name != creature)
+			i++;
+		return "Shop2Popup(Clone)/RefillSlots/Shop2UnitRefillSlot(Clone)" + (i == 0 ? "" : "#" + (i + 1)) + "/Content";
+	}
+
+	[Fact]
+	public void ArmyShopSellsTheDaysCreatureForGold()
+	{
+		EnterAt(6);
+		var player = Player.current;
+		var archers = player.GetAvaliableUnit("Archer");
+		int count = archers.amount, gold = player.gold;
+
+		var slot = OpenArmyShopNextDay("Archer");
+		Assert.Contains("Count \"" + count + "/", _game.Run("screen"));
+		_game.Run("tap " + slot);
+		Assert.Equal(count + 1, archers.amount);
+		Assert.Equal(gold - 100, player.gold);
+		Assert.Contains("Count \"" + (count + 1) + "/", _game.Run("screen"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void ShortOfGoldThePlayerWhoBuysGoldDirectlyPaysTheRestInDiamonds()
+	{
+		EnterAt(6);
+		var player = Player.current;
+		player.UpdateRemoteStatus(new JObject { { "buyingGoldDirectly", true } }, true);
+		player.SpendGold(player.gold - 40);
+		int archers = player.GetAvaliableUnit("Archer").amount, diamonds = player.diamonds;
+
+		_game.Run("tap " + OpenArmyShopNextDay("Archer"));
+		_game.Run("tap GoldBuyDirectlyPopup(Clone)/buyButton");
+		// 60 gold short at 20 + 2 a level gold a diamond.
+		Assert.Equal(diamonds - 2, player.diamonds);
+		Assert.Equal(0, player.gold);
+		Assert.Equal(archers + 1, player.GetAvaliableUnit("Archer").amount);
 		Assert.Empty(EngineHost.errors);
 	}
 }

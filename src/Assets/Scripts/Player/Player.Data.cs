@@ -495,6 +495,11 @@ namespace BravelandOnline.Core
 		IEnumerator ConsumeParcels(ParcelConsumedResultDisplayMode mode, ParcelOrderChecker checker)
 		{
 			var results = new List<ParcelConsumedResult>();
+			// An order's parcel comes with the server's status after the purchase.
+			if (checker != null)
+				using (var r = Remote.current.RefreshStatus())
+					while (r.status == RemoteRequestStatus.Working)
+						yield return null;
 			while (_parcels.Count > 0)
 			{
 				var parcel = _parcels[0];
