@@ -1,4 +1,5 @@
-// Engine stand-in (Unity is a host that can't be had here): uGUI. Events, the event system with its input module
+// Engine stand-in (Unity is a host that can't be had here): uGUI. Events (with the calls their prefab lays out,
+// m_PersistentCalls, before those added at run time), the event system with its input module
 // (a press and release on the same graphic clicks it, from the Input the host feeds), the graphic raycaster
 // (which graphics' rectangles hold the pointer) and the UI components keeping the values set. Nothing is drawn.
 using System;
@@ -16,26 +17,54 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 
+	// A call laid out with the event in its prefab: a public method of an object by name, given the event's argument
+	// when it takes one.
+	[Serializable]
+	public class PersistentCall
+	{
+		public Object m_Target;
+		public string m_MethodName;
+
+		internal void Invoke(object[] args)
+		{
+			if (!m_Target) return;
+			var method = m_Target.GetType().GetMethods().First(m => m.Name == m_MethodName && m.GetParameters().Length == args.Length);
+			method.Invoke(m_Target, args);
+		}
+	}
+
 	[Serializable]
 	public class UnityEvent
 	{
+		public List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 		[NonSerialized] readonly List<UnityAction> m_Calls = new List<UnityAction>();
 
 		public void AddListener(UnityAction call) { m_Calls.Add(call); }
 		public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
 		public void RemoveAllListeners() { m_Calls.Clear(); }
-		public void Invoke() { foreach (var c in m_Calls.ToArray()) c(); }
+
+		public void Invoke()
+		{
+			foreach (var p in m_PersistentCalls) p.Invoke(new object[0]);
+			foreach (var c in m_Calls.ToArray()) c();
+		}
 	}
 
 	[Serializable]
 	public abstract class UnityEvent<T0>
 	{
+		public List<PersistentCall> m_PersistentCalls = new List<PersistentCall>();
 		[NonSerialized] readonly List<UnityAction<T0>> m_Calls = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> call) { m_Calls.Add(call); }
 		public void RemoveListener(UnityAction<T0> call) { m_Calls.Remove(call); }
 		public void RemoveAllListeners() { m_Calls.Clear(); }
-		public void Invoke(T0 arg0) { foreach (var c in m_Calls.ToArray()) c(arg0); }
+
+		public void Invoke(T0 arg0)
+		{
+			foreach (var p in m_PersistentCalls) p.Invoke(new object[] { arg0 });
+			foreach (var c in m_Calls.ToArray()) c(arg0);
+		}
 	}
 }
 
@@ -263,7 +292,9 @@ namespace UnityEngine.UI
 		[Serializable]
 		public class ButtonClickedEvent : Events.UnityEvent { }
 
-		public ButtonClickedEvent onClick { get; set; } = new ButtonClickedEvent();
+		public ButtonClickedEvent m_OnClick = new ButtonClickedEvent();
+
+		public ButtonClickedEvent onClick { get { return m_OnClick; } set { m_OnClick = value; } }
 
 		public virtual void OnPointerClick(PointerEventData eventData)
 		{
@@ -273,9 +304,14 @@ namespace UnityEngine.UI
 
 	public class InputField : Selectable, IPointerClickHandler
 	{
+		[Serializable]
+		public class OnChangeEvent : Events.UnityEvent<string> { }
+
 		string m_Text = "";
+		public OnChangeEvent m_OnValueChanged = new OnChangeEvent();
 
 		public Text textComponent { get; set; }
+		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
 		public bool isFocused { get; private set; }
 
 		public string text
@@ -283,8 +319,10 @@ namespace UnityEngine.UI
 			get { return m_Text; }
 			set
 			{
+				if (m_Text == (value ?? "")) return;
 				m_Text = value ?? "";
 				if (textComponent != null) textComponent.text = m_Text;
+				onValueChanged.Invoke(m_Text);
 			}
 		}
 

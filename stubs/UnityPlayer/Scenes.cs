@@ -16,6 +16,7 @@ namespace UnityPlayer
 			EngineHost.RegisterScene("update_os", typeof(UpdateOsScreen));
 			EngineHost.RegisterScene("update_game", typeof(UpdateGameScreen));
 			EngineHost.RegisterScene("lobby", typeof(LobbyScreen));
+			EngineHost.RegisterScene("license", typeof(LicenseGameScreen));
 			EngineHost.RegisterScene("main", typeof(CityScreen));
 			EngineHost.RegisterScene("adventure", Prefab("World/AdventureWorldMap"));
 			EngineHost.RegisterScene("battle_start", Prefab("Battle/BattleScene"));

@@ -6,6 +6,7 @@
 //                 a second object of one name under one parent shows as name#2, and so on
 //   tap PATH      a touch down and, a frame later, up on the object at PATH (names from a root down, split by '/'),
 //                 fed to Input at its place on the screen as the camera of its input layer shows it; then a few frames
+//   type PATH TEXT  puts TEXT in the input field at PATH as the keyboard would; then a frame
 //   scene NAME    loads the scene
 //   quit          ends the session
 // It writes "scene NAME" when another scene becomes the active one.
@@ -71,13 +72,17 @@ namespace UnityPlayer
 				case "tap":
 					Tap(argument);
 					break;
+				case "type":
+					var field = argument.Split((char[])null, 2, StringSplitOptions.RemoveEmptyEntries);
+					Type(field[0], field.Length > 1 ? field[1] : "");
+					break;
 				case "scene":
 					Load(argument);
 					break;
 				case "quit":
 					return false;
 				default:
-					_out.WriteLine("unknown command " + words[0] + " (frames N, screen, tap PATH, scene NAME, quit)");
+					_out.WriteLine("unknown command " + words[0] + " (frames N, screen, tap PATH, type PATH TEXT, scene NAME, quit)");
 					break;
 			}
 			return true;
@@ -124,6 +129,20 @@ namespace UnityPlayer
 			Frames(1);
 			EngineHost.Touch(1, TouchPhase.Ended, screen);
 			Frames(1 + FramesAfterTap);
+			return true;
+		}
+
+		public bool Type(string path, string text)
+		{
+			var target = Find(path);
+			var field = target ? target.GetComponent<InputField>() : null;
+			if (!field)
+			{
+				_out.WriteLine("type: no active input field " + path);
+				return false;
+			}
+			field.text = text;
+			Frames(1);
 			return true;
 		}
 
