@@ -17,8 +17,8 @@ namespace UnityEngine.Events
 	public delegate void UnityAction();
 	public delegate void UnityAction<T0>(T0 arg0);
 
-	// A call laid out with the event in its prefab: a public method of an object by name, given the event's argument
-	// when it takes one.
+	// A call laid out with the event in its prefab: the public method of that name of a component of the target
+	// object, given the event's argument when it takes one.
 	[Serializable]
 	public class PersistentCall
 	{
@@ -28,8 +28,14 @@ namespace UnityEngine.Events
 		internal void Invoke(object[] args)
 		{
 			if (!m_Target) return;
-			var method = m_Target.GetType().GetMethods().First(m => m.Name == m_MethodName && m.GetParameters().Length == args.Length);
-			method.Invoke(m_Target, args);
+			var go = m_Target as GameObject ?? ((Component)m_Target).gameObject;
+			var target = go.GetComponents<Component>().First(c => Method(c, args) != null);
+			Method(target, args).Invoke(target, args);
+		}
+
+		System.Reflection.MethodInfo Method(Component c, object[] args)
+		{
+			return c.GetType().GetMethods().FirstOrDefault(m => m.Name == m_MethodName && m.GetParameters().Length == args.Length);
 		}
 	}
 

@@ -1,6 +1,7 @@
 using System;
 using BravelandOnline;
 using BravelandOnline.Core;
+using LitJson;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -20,7 +21,14 @@ public class JobsCityTests : IDisposable
 	{
 		foreach (var c in commands)
 			_game.Run(c.Contains(' ') ? c : "tap " + c);
-		return _game.Run("screen");
+		var dbg = _game.Run("screen"); System.IO.File.AppendAllText("/tmp/jc/" + new System.Diagnostics.StackTrace().GetFrame(1).GetMethod().Name + ".txt", "> " + string.Join(" | ", commands) + "\n" + dbg + string.Join("\n", EngineHost.errors)); return dbg;
+	}
+
+	// Whether a label shows the message, however it wraps.
+	static bool Shows(string shown, string key, params object[] args)
+	{
+		Func<string, string> bare = text => text.Replace("\\n", "").Replace("\n", "").Replace(" ", "");
+		return bare(shown).Contains(bare(string.Format(RalteNex.Localization.GetMessage(key), args)));
 	}
 
 	// From the city through the settings and the social popup's register button to the lobby.
@@ -115,6 +123,119 @@ public class JobsCityTests : IDisposable
 		Play("AlertPopup(Clone)/okButton", "type " + popup + "_passwordInput secret1", popup + "_loginButton", "frames 30");
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 		Assert.Equal(id, Player.current.cache.userId);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J6_ARegisteredPlayerChangesTheNicknameOnce()
+	{
+		_game.Enter();
+		Register("Percival", "percival@example.com", "secret1");
+		var popup = "ChangeNicknamePopup(Clone)/";
+		var shown = Play("main/TopBars/Settings", "SettingsPopup(Clone)/Social", "SocialPopup(Clone)/ChangeNick", popup + "Change");
+		Assert.Contains(RalteNex.Localization.GetMessage("ChangeNicknamePopup.EnterName"), shown);
+		shown = Play("AlertPopup(Clone)/okButton", "type " + popup + "Nickname Lancelot", popup + "Change", "frames 10");
+		Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("ChangeNicknamePopup.Changed") + "\"", shown);
+		Assert.True(Player.current.variables.Bool("change_nickname"));
+		shown = Play("AlertPopup(Clone)/okButton", "SettingsPopup(Clone)/Social");
+		Assert.DoesNotContain("ChangeNick", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J7_TheCityOpensItsBuildingsByLevelAndSavesOnItsOwn()
+	{
+		_game.Enter();
+		var shown = Play("main/spellsStoneButton");
+		Assert.Contains("spellsButton [button disabled]", shown);
+		Assert.True(Shows(shown, "CityScreen.ThroughAdventure"));
+		shown = Play("AlertPopup(Clone)/okButton", "frames 10", "main/duelsButton");
+		Assert.True(Shows(shown, "CityScreen.Duels", 6));
+		Play("AlertPopup(Clone)/okButton", "frames 10");
+
+		var saved = Player.current.lastTimeSaveUtc;
+		Player.current.LogAction("city", new JObject());
+		Assert.Contains("\"" + RalteNex.Localization.GetMessage("Screen.Saving") + "\"", Play("frames 1"));
+		Play("frames 30");
+		Assert.False(Player.current.shouldSave);
+		Assert.True(Player.current.lastTimeSaveUtc > saved);
+
+		_game.ReachLevel(5);
+		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5" })
+			Player.current.variables[tutorial] = true;
+		shown = Play("scene main", "frames 30");
+		Assert.Contains("spellsButton [button]", shown);
+		Assert.Contains("tavernButton [button]", shown);
+		Assert.Contains("tasksButton [button disabled]", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J9_ALevelUpAtLevelEightHandsOverItsChest()
+	{
+		_game.Enter();
+		_game.ReachLevel(7);
+		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5", "initializeTask", "tutorial6", "tutorial_academy", "tutorial_orcs", "tutorial_undead" })
+			Player.current.variables[tutorial] = true;
+		Player.current.AddXP(Tables.Levels[7].XP - Player.current.xp);
+		var gold = Player.current.gold;
+		var shown = Play("scene main", "frames 30");
+		Assert.Equal(8, Player.current.level);
+		Assert.Contains("level \"8\"", shown);
+		shown = Play("_levelUpPopupPrototype(Clone)/button", "frames 30");
+		Assert.Contains("Shop2ChestResultPopup", shown);
+		Assert.True(Player.current.gold > gold);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J42_ANewResolutionFromTheSettingsGoesThroughItsSceneBackToTheCity()
+	{
+		_game.Enter();
+		var popup = "SettingsDisplayPopup(Clone)/";
+		var shown = Play("main/TopBars/Settings", "SettingsPopup(Clone)/Display", popup + "Right", popup + "WindowMode");
+		Assert.Contains("Resolution \"1365×768\"", shown);
+		Play(popup + "Apply", "frames 10");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.Equal(1365, UnityEngine.Screen.width);
+		Assert.False(UnityEngine.Screen.fullScreen);
+		Assert.True(ChangeResolutionScreen.shouldConfirm);
+		Assert.Equal(1280, PlayerPrefs.GetInt("VideoOptions.PrevScreenWidth"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J43_TheVolumesAndLanguagesAreSetFromTheSettings()
+	{
+		_game.Enter();
+		var popup = "SettingsVolumePopup(Clone)/";
+		Play("main/TopBars/Settings", "SettingsPopup(Clone)/Volume", popup + "Music/Left", popup + "Music/Left", popup + "Sound/Left");
+		Assert.Equal(0.5f, PPSoundManager.current.musicVolumePersistent);
+		Assert.Equal(0.75f, PPSoundManager.current.soundVolume);
+		var shown = Play(popup + "Close", "frames 10", "SettingsPopup(Clone)/Language");
+		Assert.Contains("title \"English\"", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J44_TheSettingsShowLegalInformationCreditsAndHelp()
+	{
+		_game.Enter();
+		Assert.Contains("LegalPopup(Clone)", Play("main/TopBars/Settings", "SettingsPopup(Clone)/Legal", "LegalPopup(Clone)/_supportButton"));
+		Assert.Contains("CreditsPopup(Clone)", Play("LegalPopup(Clone)/_closeButton", "frames 10", "SettingsPopup(Clone)/Credits"));
+		Assert.Contains("ReferencePopup(Clone)", Play("CreditsPopup(Clone)/_closeButton", "frames 10", "SettingsPopup(Clone)/Help"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J46_TheEndingComicsGoBackToTheCityWhichHandsOverTheRoyalGift()
+	{
+		_game.Enter();
+		Player.current.variables["endStory"] = true;
+		Play("scene comics_final", "frames 600");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.Contains("RewardPopup", Play("frames 30"));
+		Assert.False(Player.current.variables.Bool("endStory"));
 		Assert.Empty(EngineHost.errors);
 	}
 }
