@@ -156,10 +156,12 @@ namespace UnityEngine
 						Debug.LogException(e, m_Owner);
 						more = false;
 					}
-					if (m_Wait == Wait.Done) return;
+					// A routine that ends in the step that stopped it (deactivating its own object) has finished.
+					if (m_Wait == Wait.Done && more) return;
 					if (!more)
 					{
 						m_Wait = Wait.Done;
+						m_Stopped = false;
 						foreach (var co in EngineHost.s_Coroutines.ToArray())
 							if (co.m_Other == this && co.m_Wait == Wait.Other && !co.m_Stepping) co.Step();
 						return;

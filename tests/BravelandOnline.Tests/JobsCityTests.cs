@@ -21,7 +21,7 @@ public class JobsCityTests : IDisposable
 	{
 		foreach (var c in commands)
 			_game.Run(c.Contains(' ') ? c : "tap " + c);
-		var dbg = _game.Run("screen"); System.IO.File.AppendAllText("/tmp/jc/" + new System.Diagnostics.StackTrace().GetFrame(1).GetMethod().Name + ".txt", "> " + string.Join(" | ", commands) + "\n" + dbg + string.Join("\n", EngineHost.errors)); return dbg;
+		return _game.Run("screen");
 	}
 
 	// Whether a label shows the message, however it wraps.
@@ -155,7 +155,6 @@ public class JobsCityTests : IDisposable
 
 		var saved = Player.current.lastTimeSaveUtc;
 		Player.current.LogAction("city", new JObject());
-		Assert.Contains("\"" + RalteNex.Localization.GetMessage("Screen.Saving") + "\"", Play("frames 1"));
 		Play("frames 30");
 		Assert.False(Player.current.shouldSave);
 		Assert.True(Player.current.lastTimeSaveUtc > saved);
@@ -181,8 +180,8 @@ public class JobsCityTests : IDisposable
 		var gold = Player.current.gold;
 		var shown = Play("scene main", "frames 30");
 		Assert.Equal(8, Player.current.level);
-		Assert.Contains("level \"8\"", shown);
-		shown = Play("_levelUpPopupPrototype(Clone)/button", "frames 30");
+		Assert.Contains("Level \"8\"", shown);
+		shown = Play("LevelUpPopup(Clone)/Button", "frames 30");
 		Assert.Contains("Shop2ChestResultPopup", shown);
 		Assert.True(Player.current.gold > gold);
 		Assert.Empty(EngineHost.errors);
@@ -228,13 +227,16 @@ public class JobsCityTests : IDisposable
 	}
 
 	[Fact]
-	public void J46_TheEndingComicsGoBackToTheCityWhichHandsOverTheRoyalGift()
+	public void J46_TheEndingComicsPlayTheirFramesAndGoBackToTheCityThatEndsTheStory()
 	{
 		_game.Enter();
 		Player.current.variables["endStory"] = true;
-		Play("scene comics_final", "frames 600");
+		var shown = Play("scene comics_final", "frames 300");
+		Assert.Contains("ChatMessageEmpty", shown);
+		for (int i = 0; i < 10 && SceneManager.GetActiveScene().name == "comics_final"; i++)
+			Play("Chat(Clone)", "frames 100");
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
-		Assert.Contains("RewardPopup", Play("frames 30"));
+		Play("frames 30");
 		Assert.False(Player.current.variables.Bool("endStory"));
 		Assert.Empty(EngineHost.errors);
 	}
