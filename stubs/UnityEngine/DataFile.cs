@@ -50,7 +50,15 @@ namespace UnityEngine
 		static GameObject Build(JsonElement json, string defaultName, List<KeyValuePair<Component, JsonElement>> fields)
 		{
 			JsonElement v;
-			var go = new GameObject(json.TryGetProperty("name", out v) ? v.GetString() : defaultName, false);
+			GameObject go;
+			if (json.TryGetProperty("prefab", out v))
+			{
+				go = Cloner.Copy(Resources.Load<GameObject>(v.GetString()), new Dictionary<Object, Object>());
+				go.m_ActiveSelf = true;
+				if (json.TryGetProperty("name", out v)) go.name = v.GetString();
+			}
+			else
+				go = new GameObject(json.TryGetProperty("name", out v) ? v.GetString() : defaultName, false);
 			if (json.TryGetProperty("active", out v)) go.m_ActiveSelf = v.GetBoolean();
 			if (json.TryGetProperty("layer", out v)) go.layer = v.GetInt32();
 			if (json.TryGetProperty("tag", out v)) go.tag = v.GetString();

@@ -133,11 +133,8 @@ namespace UnityEngine
 			if (root == null) return original.CloneAsset();
 
 			var map = new Dictionary<Object, Object>();
-			var copyRoot = CopyTree(root, map);
+			var copyRoot = Copy(root, map);
 			copyRoot.name = root.name + "(Clone)";
-			foreach (var pair in map)
-				if (pair.Key is Component)
-					Serializer.CopyFields(pair.Key, pair.Value, map);
 
 			var t = copyRoot.transform;
 			var src = root.transform;
@@ -166,6 +163,16 @@ namespace UnityEngine
 			}
 			EngineHost.Sync(copyRoot);
 			return map[original];
+		}
+
+		// A copy of the whole hierarchy, outside the scene, with references inside it pointed at the copies.
+		internal static GameObject Copy(GameObject root, Dictionary<Object, Object> map)
+		{
+			var copyRoot = CopyTree(root, map);
+			foreach (var pair in map)
+				if (pair.Key is Component)
+					Serializer.CopyFields(pair.Key, pair.Value, map);
+			return copyRoot;
 		}
 
 		static GameObject CopyTree(GameObject src, Dictionary<Object, Object> map)
