@@ -120,6 +120,13 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 		StartCoroutine(Logic());
 	}
 
+	// The auto battle button hands the user's side to the AI and back.
+	void Update()
+	{
+		if (ui && ui.aiBattleButton.fireAction)
+			ui.aiBattleButton.isSelected = aiBattleActivated = !aiBattleActivated;
+	}
+
 	void OnDestroy()
 	{
 		if (configuration != null)
@@ -136,7 +143,10 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 		yield return RunScripts(BattleSceneScript.Phase.Loaded);
 		loader.Hide();
 		if (ui)
+		{
 			ui.Configure(this);
+			ui.aiBattleButton.IsEnabled = configuration != null && configuration.isAiBattleAllowed;
+		}
 		foreach (var player in _players)
 		{
 			player.Initialize(ui ? ui.rageButton : null);
