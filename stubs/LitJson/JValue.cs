@@ -182,9 +182,10 @@ namespace LitJson
             }
         }
 
+        // A string value is its text, as the game reads names out of arrays; any other value its JSON.
         public override string ToString()
         {
-            return ToJson();
+            return ValueType == JValueType.String ? (string)_value : ToJson();
         }
     }
 }

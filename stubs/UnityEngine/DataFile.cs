@@ -72,12 +72,24 @@ namespace UnityEngine
 				foreach (var c in v.EnumerateArray())
 				{
 					var type = Type(c.GetProperty("type").GetString());
-					var comp = go.GetComponent(type) ?? go.AddComponent(type);
+					var comp = go.GetComponent(type) ?? Swap(go, type) ?? go.AddComponent(type);
 					JsonElement e;
 					if (c.TryGetProperty("enabled", out e) && comp is Behaviour) ((Behaviour)comp).enabled = e.GetBoolean();
 					if (c.TryGetProperty("fields", out e)) fields.Add(new KeyValuePair<Component, JsonElement>(comp, e));
 				}
 			return go;
+		}
+
+		// A subclass's component takes the place of its base class's, keeping its fields, as Unity keeps the fields of a
+		// component whose script is changed.
+		static Component Swap(GameObject go, Type type)
+		{
+			var old = go.m_Components.FirstOrDefault(c => type.IsSubclassOf(c.GetType()));
+			if (old == null) return null;
+			var swapped = go.AddComponent(type);
+			Serializer.CopyFields(old, swapped, null);
+			go.m_Components.Remove(old);
+			return swapped;
 		}
 
 		// root: the prefab whose objects { "ref": path } names (null in an asset file).

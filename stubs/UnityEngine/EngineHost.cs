@@ -119,6 +119,7 @@ namespace UnityEngine
 					Call(mb, Messages.Find(mb.GetType(), "Start"), null);
 				}
 			Dispatch("Update");
+			Animation.FireEvents();
 			RunCoroutines(PhaseUpdate);
 			Dispatch("LateUpdate");
 			foreach (var d in s_PendingDestroys.ToArray())

@@ -1,6 +1,7 @@
 // Engine stand-in (Unity is a host that can't be had here): renderers, materials, meshes, textures, fonts,
 // text meshes, particles, lines and animation, as plain components and assets keeping the values set.
-// Nothing is drawn; what the game reads back (bounds, particle and clip life) is computed from those values.
+// Nothing is drawn; what the game reads back (bounds, particle and clip life) is computed from those values, and
+// the events of a playing clip call their functions on time.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -337,14 +338,26 @@ namespace UnityEngine
 
 	public class AnimationClip : Object
 	{
+		[SerializeField] AnimationEvent[] m_Events = new AnimationEvent[0];
+
 		public float length { get; set; }
 		public WrapMode wrapMode { get; set; }
+		public AnimationEvent[] events { get { return m_Events; } set { m_Events = value; } }
+	}
+
+	// A call, by name, that a clip makes on its GameObject's behaviours at a time of its own.
+	[Serializable]
+	public class AnimationEvent
+	{
+		public float time;
+		public string functionName;
 	}
 
 	public class AnimationState
 	{
 		internal AnimationClip m_Clip;
 		internal float m_Start = float.NaN;
+		internal float m_Fired;
 
 		public string name { get { return m_Clip.name; } }
 		public AnimationClip clip { get { return m_Clip; } }
@@ -368,6 +381,7 @@ namespace UnityEngine
 		[SerializeField] WrapMode m_WrapMode;
 		[SerializeField] bool m_PlayAutomatically = true;
 		[NonSerialized] List<AnimationState> m_States;
+		static readonly List<Animation> s_Playing = new List<Animation>();
 
 		List<AnimationState> States
 		{
@@ -391,7 +405,24 @@ namespace UnityEngine
 			if (state == null) return false;
 			foreach (var s in States) s.m_Start = float.NaN;
 			state.m_Start = Time.time;
+			state.m_Fired = -1f;
+			if (!s_Playing.Contains(this)) s_Playing.Add(this);
 			return true;
+		}
+
+		// Each frame: the events of the playing clips whose time has come, sent to the GameObject as Unity sends them.
+		internal static void FireEvents()
+		{
+			s_Playing.RemoveAll(a => !a.alive || !a.States.Any(s => s.enabled));
+			foreach (var a in s_Playing.ToArray())
+				foreach (var s in a.States.Where(s => s.enabled && a.enabled && a.gameObject.activeInHierarchy).ToList())
+				{
+					float from = s.m_Fired;
+					s.m_Fired = s.time;
+					foreach (var e in s.m_Clip.events)
+						if (e.time > from && e.time <= s.m_Fired && a.alive)
+							a.SendMessage(e.functionName, null, SendMessageOptions.DontRequireReceiver);
+				}
 		}
 
 		public void Stop() { foreach (var s in States) s.m_Start = float.NaN; }

@@ -34,7 +34,8 @@ namespace UnityEngine
 			var routine = m == null ? null : (IEnumerator)m.Invoke(this, m.GetParameters().Length == 0 ? null : new[] { value });
 			if (routine == null)
 			{
-				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
+				// A method that isn't a coroutine has run, as Unity runs it.
+				if (m == null) Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");
 				return null;
 			}
 			var co = StartCoroutine(routine);

@@ -149,7 +149,10 @@ namespace UnityEngine
 		public int layer { get; set; }
 		public string tag { get; set; } = "Untagged";
 		public bool activeSelf { get { return m_ActiveSelf; } }
-		public bool activeInHierarchy
+		// False outside the scene (a prefab), as the game's pools read it to tell a prefab from an instance.
+		public bool activeInHierarchy { get { return m_InScene && activeChain; } }
+
+		internal bool activeChain
 		{
 			get
 			{
@@ -215,7 +218,7 @@ namespace UnityEngine
 
 		internal void Collect(Type type, bool includeInactive, List<Component> found, bool first)
 		{
-			if (!includeInactive && !activeInHierarchy) return;
+			if (!includeInactive && !activeChain) return;
 			foreach (var c in m_Components)
 				if (c.alive && type.IsInstanceOfType(c))
 				{

@@ -17,8 +17,9 @@
 //     "position": [x, y, z], "rotation": [x, y, z] (Euler degrees), "scale": [x, y, z],
 //     "components": [ { "type": "AlertPopup", "enabled": true, "fields": { "wrapLength": 35, ... } } ],
 //     "children": [ { ... } ] }
-// A child may be an instance of another prefab (or blank): { "prefab": "Resources/Path", "name": ..., "position": ... },
-// active unless it says otherwise.
+// The root or a child may be an instance of another prefab (or blank): { "prefab": "Resources/Path", "name": ..., ... },
+// active unless it says otherwise; a component of a subclass named there takes the place of its base class's, keeping
+// its fields (a variant of a popup).
 // Asset file (JSON): { "type": "CraftingRecipe", "fields": { ... } }.
 // Field values follow the field's type: numbers, strings, booleans, enums by name or number, Vector2/3/4, Quaternion
 // (x, y, z, w), Rect (x, y, w, h) and Color (r, g, b, a) as arrays of numbers, arrays and List<> as arrays, a
