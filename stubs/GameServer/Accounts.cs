@@ -311,17 +311,18 @@ namespace GameServer
             return new JsonObject { ["exchangeOperation"] = operation.DeepClone() };
         }
 
-        // The army shop's slots: for each, one of its creatures (config unitRefill) that the player's save holds, or none.
+        // The army shop's slots: for each, one of its creatures (config unitRefill) that the player's save holds and no
+        // slot before holds, or none.
         JsonArray Refill(JsonObject save)
         {
             var owned = (save["units"] as JsonArray ?? new JsonArray()).Select(u => (string)u["id"]).ToList();
-            var refill = new JsonArray();
+            var refill = new List<string>();
             foreach (var slot in _config["unitRefill"].AsArray())
             {
-                var creatures = slot.AsArray().Select(c => (string)c).Where(owned.Contains).ToList();
+                var creatures = slot.AsArray().Select(c => (string)c).Where(c => owned.Contains(c) && !refill.Contains(c)).ToList();
                 refill.Add(creatures.Count == 0 ? "" : creatures[_random.Next(creatures.Count)]);
             }
-            return refill;
+            return new JsonArray(refill.Select(c => (JsonNode)c).ToArray());
         }
 
         JsonObject Profile(Account account)

@@ -54,7 +54,8 @@ public class JobsShopTests : IDisposable
 		refill.ReadJson(new JObject { { "updateOn", DateTime.UtcNow.AddMinutes(-1) }, { "slots", new JObject() } });
 		refill.Step(0, true);
 		_game.Run("tap main/armyButton");
-		_game.Run("frames 30");
+		for (int wait = 0; wait < 30 && !refill.slots[0].creature; wait++)
+			_game.Run("frames 10");
 		int i = 0;
 		while (refill.slots[i].creature.name != creature)
 			i++;
