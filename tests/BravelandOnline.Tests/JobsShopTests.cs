@@ -2,6 +2,7 @@ using System;
 using BravelandOnline;
 using BravelandOnline.Core;
 using LitJson;
+using RalteNex.GooglePlay.Billing;
 using UnityEngine;
 using Xunit;
 
@@ -94,6 +95,57 @@ public class JobsShopTests : IDisposable
 		Assert.Equal(diamonds - 2, player.diamonds);
 		Assert.Equal(0, player.gold);
 		Assert.Equal(archers + 1, player.GetAvaliableUnit("Archer").amount);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void DiamondsOfTheShopComeAsTheServersParcelOnlyWhenTheStoreHasBeenPaid()
+	{
+		EnterAt(1);
+		var player = Player.current;
+		int diamonds = player.diamonds;
+
+		_game.Run("tap main/TopBars/Diamonds");
+		_game.Run("frames 30");
+		var shop = _game.Run("screen");
+		Assert.Contains("Amount \"100\"", shop);
+		Assert.Contains("Amount \"600\"", shop);
+		const string buy = "tap DiamondShopPopup(Clone)/Slots/DiamondShopSlot(Clone)/Buy";
+		_game.Run(buy);
+		_game.Run("frames 60");
+		Assert.DoesNotContain("LoadingPopup", _game.Run("screen"));
+		Assert.Equal(diamonds, player.diamonds);
+
+		GooglePlayBillingManager.current.SetPurchase(new GooglePlayBillingPurchase { ProductId = "diamonds_small", PurchaseData = "order", PurchaseSignature = "signature" });
+		_game.Run(buy);
+		_game.Run("frames 120");
+		Assert.Contains("_finishLabel \"Thank you", _game.Run("screen"));
+		Assert.Equal(diamonds + 100, player.diamonds);
+		_game.Run("tap LoadingPopup(Clone)/_finishButton");
+		Assert.DoesNotContain("LoadingPopup", _game.Run("screen"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void GoldOfTheShopIsBoughtForDiamondsAndShortOfThemTheDiamondShopIsOffered()
+	{
+		EnterAt(1);
+		var player = Player.current;
+		int gold = player.gold, diamonds = player.diamonds;
+
+		_game.Run("tap main/TopBars/Gold");
+		_game.Run("tap GoldShopPopup(Clone)/Slot1/Buy");
+		Assert.Contains("Buy 1000 gold for 10 diamonds?", _game.Run("screen"));
+		_game.Run("tap PromptPopup(Clone)/_yesButton");
+		Assert.Equal(gold + 1000, player.gold);
+		Assert.Equal(diamonds - 10, player.diamonds);
+
+		_game.Run("tap GoldShopPopup(Clone)/Slot3/Buy");
+		_game.Run("tap PromptPopup(Clone)/_yesButton");
+		Assert.Equal(gold + 1000, player.gold);
+		Assert.Contains("You don't have enough diamonds.", _game.Run("screen"));
+		_game.Run("tap PromptPopup(Clone)/_yesButton");
+		Assert.Contains("DiamondShopPopup(Clone)", _game.Run("screen"));
 		Assert.Empty(EngineHost.errors);
 	}
 }
