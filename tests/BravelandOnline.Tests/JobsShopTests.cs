@@ -38,7 +38,7 @@ public class JobsShopTests : IDisposable
 		_game.Run("frames 30");
 		var shown = _game.Run("screen");
 		Assert.Contains("Comment \"+100\"", shown);
-		Assert.Contains("Timer \"3:59:", shown);
+		Assert.Contains("ChestFree\n    Button [button disabled]", shown);
 		Assert.Equal(gold + 100, player.gold);
 		Assert.Equal(0, player.chestFree.count);
 
