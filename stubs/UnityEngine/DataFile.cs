@@ -52,7 +52,15 @@ namespace UnityEngine
 		static GameObject Build(JsonElement json, string defaultName, List<KeyValuePair<Component, JsonElement>> fields)
 		{
 			JsonElement v;
-			var go = new GameObject(json.TryGetProperty("name", out v) ? v.GetString() : defaultName, false);
+			GameObject go;
+			if (json.TryGetProperty("prefab", out v))
+			{
+				go = Cloner.Copy(Resources.Load<GameObject>(v.GetString()), new Dictionary<Object, Object>());
+				go.m_ActiveSelf = true;
+				if (json.TryGetProperty("name", out v)) go.name = v.GetString();
+			}
+			else
+				go = new GameObject(json.TryGetProperty("name", out v) ? v.GetString() : defaultName, false);
 			if (json.TryGetProperty("active", out v)) go.m_ActiveSelf = v.GetBoolean();
 			if (json.TryGetProperty("layer", out v)) go.layer = v.GetInt32();
 			if (json.TryGetProperty("tag", out v)) go.tag = v.GetString();
@@ -66,12 +74,24 @@ namespace UnityEngine
 				foreach (var c in v.EnumerateArray())
 				{
 					var type = Type(c.GetProperty("type").GetString());
-					var comp = go.GetComponent(type) ?? go.AddComponent(type);
+					var comp = go.GetComponent(type) ?? Swap(go, type) ?? go.AddComponent(type);
 					JsonElement e;
 					if (c.TryGetProperty("enabled", out e) && comp is Behaviour) ((Behaviour)comp).enabled = e.GetBoolean();
 					if (c.TryGetProperty("fields", out e)) fields.Add(new KeyValuePair<Component, JsonElement>(comp, e));
 				}
 			return go;
+		}
+
+		// A subclass's component takes the place of its base class's, keeping its fields, as Unity keeps the fields of a
+		// component whose script is changed.
+		static Component Swap(GameObject go, Type type)
+		{
+			var old = go.m_Components.FirstOrDefault(c => type.IsSubclassOf(c.GetType()));
+			if (old == null) return null;
+			var swapped = go.AddComponent(type);
+			Serializer.CopyFields(old, swapped, null);
+			go.m_Components.Remove(old);
+			return swapped;
 		}
 
 		// root: the prefab whose objects { "ref": path } names (null in an asset file).
@@ -82,8 +102,11 @@ namespace UnityEngine
 				FieldInfo f = null;
 				for (var t = target.GetType(); t != null && f == null; t = t.BaseType)
 					f = t.GetField(p.Name, Fields | BindingFlags.DeclaredOnly);
-				if (f == null) throw new InvalidDataException("No field " + p.Name + " in " + target.GetType().Name);
-				f.SetValue(target, Value(p.Value, f.FieldType, root));
+				var property = f == null && target.GetType().Assembly == typeof(Object).Assembly ? target.GetType().GetProperty(p.Name) : null;
+				if (property != null && property.CanWrite)
+					property.SetValue(target, Value(p.Value, property.PropertyType, root));
+				else if (f == null) throw new InvalidDataException("No field " + p.Name + " in " + target.GetType().Name);
+				else f.SetValue(target, Value(p.Value, f.FieldType, root));
 			}
 		}
 

@@ -1,0 +1,151 @@
+using System;
+using BravelandOnline;
+using BravelandOnline.Core;
+using LitJson;
+using RalteNex.GooglePlay.Billing;
+using UnityEngine;
+using Xunit;
+
+// The shop's jobs as a player does them, from the city: chests, the army's refill, diamonds and gold, offers, parcels.
+public class JobsShopTests : IDisposable
+{
+	readonly GameSession _game = new GameSession();
+
+	public void Dispose()
+	{
+		_game.Dispose();
+	}
+
+	// The city at a level, its autosave done.
+	void EnterAt(int level)
+	{
+		_game.Enter();
+		_game.ReachLevel(level);
+		_game.Run("frames 60");
+	}
+
+	[Fact]
+	public void FreeChestOfTheArmyShopGivesItsGoldShownCardByCard()
+	{
+		EnterAt(3);
+		var player = Player.current;
+		int gold = player.gold;
+
+		_game.Run("tap main/armyButton");
+		Assert.Contains("Count \"x1\"", _game.Run("screen"));
+		_game.Run("tap Shop2Popup(Clone)/ChestFree/Button");
+		_game.Run("tap Shop2ChestResultPopup(Clone)/Slots/Shop2ChestResultLockedSlot(Clone)");
+		_game.Run("frames 30");
+		var shown = _game.Run("screen");
+		Assert.Contains("Comment \"+100\"", shown);
+		Assert.Contains("ChestFree\n    Button [button disabled]", shown);
+		Assert.Equal(gold + 100, player.gold);
+		Assert.Equal(0, player.chestFree.count);
+
+		_game.Run("tap Shop2ChestResultPopup(Clone)/Ok");
+		Assert.DoesNotContain("Shop2ChestResultPopup", _game.Run("screen"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	// The army shop a day later, when the server has put the day's creatures in its slots; the slot's path that
+	// sells the creature.
+	string OpenArmyShopNextDay(string creature)
+	{
+		var refill = Player.current.unitRefill;
+		refill.ReadJson(new JObject { { "updateOn", DateTime.UtcNow.AddMinutes(-1) }, { "slots", new JObject() } });
+		refill.Step(0, true);
+		_game.Run("tap main/armyButton");
+		for (int wait = 0; wait < 30 && !refill.slots[0].creature; wait++)
+			_game.Run("frames 10");
+		int i = 0;
+		while (refill.slots[i].creature.name != creature)
+			i++;
+		return "Shop2Popup(Clone)/RefillSlots/Shop2UnitRefillSlot(Clone)" + (i == 0 ? "" : "#" + (i + 1)) + "/Content";
+	}
+
+	[Fact]
+	public void ArmyShopSellsTheDaysCreatureForGold()
+	{
+		EnterAt(6);
+		var player = Player.current;
+		var archers = player.GetAvaliableUnit("Archer");
+		int count = archers.amount, gold = player.gold;
+
+		var slot = OpenArmyShopNextDay("Archer");
+		Assert.Contains("Count \"" + count + "/", _game.Run("screen"));
+		_game.Run("tap " + slot);
+		Assert.Equal(count + 1, archers.amount);
+		Assert.Equal(gold - 100, player.gold);
+		Assert.Contains("Count \"" + (count + 1) + "/", _game.Run("screen"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void ShortOfGoldThePlayerWhoBuysGoldDirectlyPaysTheRestInDiamonds()
+	{
+		EnterAt(6);
+		var player = Player.current;
+		player.UpdateRemoteStatus(new JObject { { "buyingGoldDirectly", true } }, true);
+		player.SpendGold(player.gold - 40);
+		int archers = player.GetAvaliableUnit("Archer").amount, diamonds = player.diamonds;
+
+		_game.Run("tap " + OpenArmyShopNextDay("Archer"));
+		_game.Run("tap GoldBuyDirectlyPopup(Clone)/buyButton");
+		// 60 gold short at 20 + 2 a level gold a diamond.
+		Assert.Equal(diamonds - 2, player.diamonds);
+		Assert.Equal(0, player.gold);
+		Assert.Equal(archers + 1, player.GetAvaliableUnit("Archer").amount);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void DiamondsOfTheShopComeAsTheServersParcelOnlyWhenTheStoreHasBeenPaid()
+	{
+		EnterAt(1);
+		var player = Player.current;
+		int diamonds = player.diamonds;
+
+		_game.Run("tap main/TopBars/Diamonds");
+		_game.Run("frames 30");
+		var shop = _game.Run("screen");
+		Assert.Contains("Amount \"100\"", shop);
+		Assert.Contains("Amount \"600\"", shop);
+		const string buy = "tap DiamondShopPopup(Clone)/Slots/DiamondShopSlot(Clone)/Buy";
+		_game.Run(buy);
+		_game.Run("frames 60");
+		Assert.DoesNotContain("LoadingPopup", _game.Run("screen"));
+		Assert.Equal(diamonds, player.diamonds);
+
+		GooglePlayBillingManager.current.SetPurchase(new GooglePlayBillingPurchase { ProductId = "diamonds_small", PurchaseData = "order", PurchaseSignature = "signature" });
+		_game.Run(buy);
+		_game.Run("frames 120");
+		Assert.Contains("_finishLabel \"Thank you", _game.Run("screen"));
+		Assert.Equal(diamonds + 100, player.diamonds);
+		_game.Run("tap LoadingPopup(Clone)/_finishButton");
+		Assert.DoesNotContain("LoadingPopup", _game.Run("screen"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void GoldOfTheShopIsBoughtForDiamondsAndShortOfThemTheDiamondShopIsOffered()
+	{
+		EnterAt(1);
+		var player = Player.current;
+		int gold = player.gold, diamonds = player.diamonds;
+
+		_game.Run("tap main/TopBars/Gold");
+		_game.Run("tap GoldShopPopup(Clone)/Slot1/Buy");
+		Assert.Contains("Buy 1000 gold for 10 diamonds?", _game.Run("screen"));
+		_game.Run("tap PromptPopup(Clone)/_yesButton");
+		Assert.Equal(gold + 1000, player.gold);
+		Assert.Equal(diamonds - 10, player.diamonds);
+
+		_game.Run("tap GoldShopPopup(Clone)/Slot3/Buy");
+		_game.Run("tap PromptPopup(Clone)/_yesButton");
+		Assert.Equal(gold + 1000, player.gold);
+		Assert.Contains("You don't have enough diamonds.", _game.Run("screen"));
+		_game.Run("tap PromptPopup(Clone)/_yesButton");
+		Assert.Contains("DiamondShopPopup(Clone)", _game.Run("screen"));
+		Assert.Empty(EngineHost.errors);
+	}
+}
