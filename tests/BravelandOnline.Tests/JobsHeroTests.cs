@@ -105,7 +105,7 @@ public class JobsHeroTests : IDisposable
 		Assert.Equal(0, Player.current.gold);
 		Tap("InfoPopup(Clone)/_okButton");
 		Assert.Contains("Comment \"<color=#3b1803b3>Enchanted 1 of 5</color>\"", _game.Run("screen"));
-		Assert.Contains("You don't have enough gold. Buy some?", Tap("HeroItemsEnchantPopup(Clone)/Content/gold"));
+		Assert.Contains("You don't have enough gold. Buy\\nsome?", Tap("HeroItemsEnchantPopup(Clone)/Content/gold"));
 		Assert.Equal(1, Player.current.GetItem(Item.Find("WeaponSwordRed")).level);
 		Assert.Empty(EngineHost.errors);
 	}
@@ -117,7 +117,7 @@ public class JobsHeroTests : IDisposable
 		Tap("main/TopBars/Hero");
 		Assert.Contains("Comment \"A blessed hero", Tap("HeroPopup(Clone)/Premium/Disabled"));
 		Tap("BlessingPopup(Clone)/Day");
-		Assert.Contains("You don't have enough diamonds. Buy some?", Tap("PromptPopup(Clone)/_yesButton"));
+		Assert.Contains("You don't have enough diamonds. Buy\\nsome?", Tap("PromptPopup(Clone)/_yesButton"));
 		Tap("PromptPopup(Clone)/_noButton");
 		Assert.False(Player.current.blessing.hasBlessing);
 

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using BravelandOnline;
 using BravelandOnline.Core;
 using LitJson;
@@ -47,20 +48,24 @@ public class JobsShopTests : IDisposable
 		Assert.Empty(EngineHost.errors);
 	}
 
-	// The army shop a day later, when the server has put the day's creatures in its slots; the slot's path that
-	// sells the creature.
+	// The army shop a day later, when the server has put the day's creatures in its slots (at random among the
+	// player's, so days go by until the creature is there); the slot's path that sells the creature.
 	string OpenArmyShopNextDay(string creature)
 	{
 		var refill = Player.current.unitRefill;
-		refill.ReadJson(new JObject { { "updateOn", DateTime.UtcNow.AddMinutes(-1) }, { "slots", new JObject() } });
-		refill.Step(0, true);
-		_game.Run("tap main/armyButton");
-		for (int wait = 0; wait < 30 && !refill.slots[0].creature; wait++)
-			_game.Run("frames 10");
-		int i = 0;
-		while (refill.slots[i].creature.name != creature)
-			i++;
-		return "Shop2Popup(Clone)/RefillSlots/Shop2UnitRefillSlot(Clone)" + (i == 0 ? "" : "#" + (i + 1)) + "/Content";
+		for (int day = 0; day < 20; day++)
+		{
+			refill.ReadJson(new JObject { { "updateOn", DateTime.UtcNow.AddMinutes(-1) }, { "slots", new JObject() } });
+			refill.Step(0, true);
+			_game.Run("tap main/armyButton");
+			for (int wait = 0; wait < 30 && !refill.slots[0].creature; wait++)
+				_game.Run("frames 10");
+			int i = refill.slots.ToList().FindIndex(s => s.creature && s.creature.name == creature);
+			if (i >= 0)
+				return "Shop2Popup(Clone)/RefillSlots/Shop2UnitRefillSlot(Clone)" + (i == 0 ? "" : "#" + (i + 1)) + "/Content";
+			_game.Run("tap Shop2Popup(Clone)/Close");
+		}
+		throw new Exception(creature + " is never in the army shop");
 	}
 
 	[Fact]
