@@ -68,7 +68,7 @@ public class JobsCityTests : IDisposable
 		var id = Player.current.cache.userId;
 		var shown = Play("lobby/newGameButton", "frames 30");
 		Assert.Equal("license", SceneManager.GetActiveScene().name);
-		Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("NewGameScreen.NoConnect") + "\"", shown);
+		Assert.True(Shows(shown, "NewGameScreen.NoConnect"));
 		Assert.NotEqual(id, Player.current.cache.userId);
 		Play("AlertPopup(Clone)/okButton", "frames 30");
 		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
@@ -82,7 +82,7 @@ public class JobsCityTests : IDisposable
 		var shown = Play("lobby/loginButton");
 		Assert.Contains("Text \"" + RegisterProvider.GetText(RegisterType.Facebook) + "\"", shown);
 		shown = Play("SelectRegTypePopup(Clone)/Center/Provider(Clone)#2", "frames 10");
-		Assert.Contains("errorLabel \"" + RalteNex.Localization.GetMessage("LobbyScreen.Error.cant_login") + "\"", shown);
+		Assert.True(Shows(shown, "LobbyScreen.Error.cant_login"));
 		Assert.Equal(RegisterType.Passive, Player.current.cache.registerType);
 		Assert.Empty(EngineHost.errors);
 	}
@@ -95,9 +95,9 @@ public class JobsCityTests : IDisposable
 		var popup = "_registerUserProfilePopupPrototype(Clone)/";
 		var shown = Play("type " + popup + "_nameInput Arthur", "type " + popup + "_emailInput arthur@example.com",
 			"type " + popup + "_passwordInput secret1", "type " + popup + "_passwordConfirmationInput secret2", popup + "_registerButton");
-		Assert.Contains("_errorText \"" + RalteNex.Localization.GetMessage("RegisterEmailPopup.PasswordsNotMatch") + "\"", shown);
+		Assert.True(Shows(shown, "RegisterEmailPopup.PasswordsNotMatch"));
 		shown = Play("type " + popup + "_passwordConfirmationInput secret1", popup + "_registerButton", "frames 10");
-		Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("RegisterEmailPopup.RecoverConfirmationCode") + "\"", shown);
+		Assert.True(Shows(shown, "RegisterEmailPopup.RecoverConfirmationCode"));
 		Play("AlertPopup(Clone)/okButton", "frames 10");
 		Assert.Equal(RegisterType.GamersChoice, Player.current.cache.registerType);
 		Assert.Equal("Arthur", Player.current.cache.name);
@@ -116,10 +116,10 @@ public class JobsCityTests : IDisposable
 		Play("lobby/loginButton", "SelectRegTypePopup(Clone)/Center/Provider(Clone)",
 			"type " + popup + "_emailInput morgana@example.com", popup + "_forgotButton");
 		var shown = Play("_recoverEmailPasswordPopupPrototype(Clone)/_recoverButton", "frames 10");
-		Assert.Contains(RalteNex.Localization.GetMessage("RecoverEmailPasswordPopup.PasswordRecoverEmail"), shown);
+		Assert.True(Shows(shown, "RecoverEmailPasswordPopup.PasswordRecoverEmail"));
 		Play("AlertPopup(Clone)/okButton", "frames 10");
 		shown = Play("type " + popup + "_passwordInput wrong", popup + "_loginButton", "frames 10");
-		Assert.Contains(RalteNex.Localization.GetMessage("AuthenticateEmailPopup.WrongPassword"), shown);
+		Assert.True(Shows(shown, "AuthenticateEmailPopup.WrongPassword"));
 		Play("AlertPopup(Clone)/okButton", "type " + popup + "_passwordInput secret1", popup + "_loginButton", "frames 30");
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 		Assert.Equal(id, Player.current.cache.userId);
@@ -133,9 +133,9 @@ public class JobsCityTests : IDisposable
 		Register("Percival", "percival@example.com", "secret1");
 		var popup = "ChangeNicknamePopup(Clone)/";
 		var shown = Play("main/TopBars/Settings", "SettingsPopup(Clone)/Social", "SocialPopup(Clone)/ChangeNick", popup + "Change");
-		Assert.Contains(RalteNex.Localization.GetMessage("ChangeNicknamePopup.EnterName"), shown);
+		Assert.True(Shows(shown, "ChangeNicknamePopup.EnterName"));
 		shown = Play("AlertPopup(Clone)/okButton", "type " + popup + "Nickname Lancelot", popup + "Change", "frames 10");
-		Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("ChangeNicknamePopup.Changed") + "\"", shown);
+		Assert.True(Shows(shown, "ChangeNicknamePopup.Changed"));
 		Assert.True(Player.current.variables.Bool("change_nickname"));
 		shown = Play("AlertPopup(Clone)/okButton", "SettingsPopup(Clone)/Social");
 		Assert.DoesNotContain("ChangeNick", shown);
@@ -238,6 +238,16 @@ public class JobsCityTests : IDisposable
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 		Play("frames 30");
 		Assert.False(Player.current.variables.Bool("endStory"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J8_WithoutASocialNetworkTheCityMenHaveNoFriendToInvite()
+	{
+		_game.Enter();
+		var shown = Play("main/Invites/Man1", "frames 10");
+		Assert.False(CityScreen.current.invites[0].GetComponent<CityMan>().isActive);
+		Assert.DoesNotContain("Popup", shown);
 		Assert.Empty(EngineHost.errors);
 	}
 }
