@@ -218,7 +218,7 @@ namespace UnityPlayer
 		}
 
 		// Where the object shows on the screen: a button's area's middle, else its position, through the camera
-		// of the input layer that holds it.
+		// of the input layer that holds it (of its canvas for a UI object; a canvas without one is the screen).
 		static Vector2 ScreenPoint(Transform target)
 		{
 			var world = target.position;
@@ -229,6 +229,9 @@ namespace UnityPlayer
 				var area = button.TouchArea != new Rect() || !sprite ? button.TouchArea : sprite.GetSpriteArea();
 				world += target.rotation * Vector3.Scale(area.center, target.lossyScale);
 			}
+			var canvas = target.GetComponentInParent<Canvas>();
+			if (canvas)
+				return canvas.worldCamera ? (Vector2)canvas.worldCamera.WorldToScreenPoint(world) : (Vector2)world;
 			var layerArea = TouchLayerArea.FindLayer(target);
 			var layer = layerArea ? layerArea.Layer : GlobalSingleton<PPInputManager>.current.groundLayer;
 			var camera = layer.camera;

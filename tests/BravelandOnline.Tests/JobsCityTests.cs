@@ -250,4 +250,36 @@ public class JobsCityTests : IDisposable
 		Assert.DoesNotContain("Popup", shown);
 		Assert.Empty(EngineHost.errors);
 	}
+
+	[Fact]
+	public void J45_ADeveloperOpensTheToolsFromTheSettingsAndTurnsOnTheDevDuels()
+	{
+		_game.Enter();
+		Play("main/TopBars/Settings");
+		for (int i = 0; i < 5; i++)
+			Play("SettingsPopup(Clone)/Developer");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+
+		PlayerPrefs.SetInt("Developer.Enabled", 1);
+		try
+		{
+			Play("SettingsPopup(Clone)/Close", "frames 10", "main/TopBars/Settings");
+			for (int i = 0; i < 5; i++)
+				Play("SettingsPopup(Clone)/Developer");
+			var shown = Play("frames 10");
+			Assert.Equal("dev_tools", SceneManager.GetActiveScene().name);
+			Assert.Contains("ServerLabel \"Server: <color=white>" + GameConfig.serverId + "</color>\"", shown);
+			Play("dev_tools/DevPvp");
+			Assert.True(DevToolsScreen.devPvpModeEnabled);
+			Play("dev_tools/Reset", "AlertPopup(Clone)/okButton", "frames 10");
+			Assert.Equal("lobby", SceneManager.GetActiveScene().name);
+			Assert.False(PlayerPrefs.HasKey("Developer.Enabled"));
+		}
+		finally
+		{
+			DevToolsScreen.devPvpModeEnabled = false;
+			PlayerPrefs.DeleteKey("Developer.Enabled");
+		}
+		Assert.Empty(EngineHost.errors);
+	}
 }
