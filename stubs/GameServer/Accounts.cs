@@ -37,7 +37,15 @@ namespace GameServer
         void AddAccountHandlers()
         {
             Open("config", r => Config("client").AsObject());
-            Open("login", r => Login(r.Account = FindBySession(r.Get("session")) ?? NewAccount()));
+            // A login without a session is a new guest; one with a session the server no longer knows is refused.
+            Open("login", r =>
+            {
+                var account = string.IsNullOrEmpty(r.Get("session")) ? NewAccount() : FindBySession(r.Get("session"));
+                if (account == null)
+                    throw new Failure("not_authenticated");
+                r.Account = account;
+                return Login(account);
+            });
             Open("continue", r =>
             {
                 var account = FindBySession(r.Get("session"));

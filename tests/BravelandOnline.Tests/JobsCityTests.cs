@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Net.Http;
 using BravelandOnline;
 using BravelandOnline.Core;
 using LitJson;
@@ -39,6 +41,14 @@ public class JobsCityTests : IDisposable
 		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
 	}
 
+	// Another device logs in to the e-mail account, taking its session.
+	static void LogInElsewhere(string email, string password)
+	{
+		var form = new Dictionary<string, string> { { "email", email }, { "password", password } };
+		using (var device = new HttpClient())
+			device.PostAsync(GameConfig.server.GetApiServers()[0] + "email.login", new FormUrlEncodedContent(form)).Result.EnsureSuccessStatusCode();
+	}
+
 	void Register(string name, string email, string password)
 	{
 		var request = Remote.current.RegisterEmail(name, email, password);
@@ -58,6 +68,22 @@ public class JobsCityTests : IDisposable
 		_game.Enter();
 		Assert.Equal(id, Player.current.cache.userId);
 		Assert.Contains("Amount \"" + Player.current.gold + "\"", Play());
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J1_AStartWhoseSessionAnotherDeviceTookGoesToTheLobby()
+	{
+		_game.Enter();
+		Register("Tristan", "tristan@example.com", "secret1");
+		LogInElsewhere("tristan@example.com", "secret1");
+		// The game closes with its save kept, as a new start of the program finds it.
+		var close = Player.current.Logout(RemoveMode.None);
+		while (close.MoveNext())
+			_game.Run("frames 1");
+		Play("scene loader", "frames 60");
+		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
+		Assert.False(Player.current.isOnline);
 		Assert.Empty(EngineHost.errors);
 	}
 
@@ -166,6 +192,20 @@ public class JobsCityTests : IDisposable
 		Assert.Contains("spellsButton [button]", shown);
 		Assert.Contains("tavernButton [button]", shown);
 		Assert.Contains("tasksButton [button disabled]", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J7_WhenAnotherDeviceEntersTheAccountTheCitySaysSoAndLogsOutToTheLobby()
+	{
+		_game.Enter();
+		Register("Gawain", "gawain@example.com", "secret1");
+		LogInElsewhere("gawain@example.com", "secret1");
+		Player.current.LogAction("city", new JObject());
+		Assert.True(Shows(Play("frames 30"), "LobbyScreen.AnotherDeviceEnter"));
+		Play("AlertPopup(Clone)/okButton", "frames 30");
+		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
+		Assert.False(Player.current.isOnline);
 		Assert.Empty(EngineHost.errors);
 	}
 
