@@ -2,8 +2,8 @@
 // server stand-in on this machine, points the game's server setting (GameConfig.json in the player's data folder)
 // at it, registers the scene table, and then loads scenes and runs frames as typed commands ask:
 //   frames N      runs N frames; a frame waits for the answers of the requests it sent, so they come in the next one
-//   screen        the active objects as a tree: the texts labels show, and buttons as [button] or [button disabled];
-//                 a second object of one name under one parent shows as name#2, and so on
+//   screen        the active objects as a tree: the texts labels and input fields show, and buttons as [button] or
+//                 [button disabled]; a second object of one name under one parent shows as name#2, and so on
 //   tap PATH      a touch down and, a frame later, up on the object at PATH (names from a root down, split by '/'),
 //                 fed to Input at its place on the screen as the camera of its input layer shows it; then a few frames
 //   type PATH TEXT  puts TEXT in the input field at PATH as the keyboard would; then a frame
@@ -200,7 +200,10 @@ namespace UnityPlayer
 			if (mesh)
 				return mesh.text;
 			var uiText = t.GetComponent<Text>();
-			return uiText ? uiText.text : null;
+			if (uiText)
+				return uiText.text;
+			var input = t.GetComponent<InputField>();
+			return input ? input.text : null;
 		}
 
 		static Transform Find(string path)
