@@ -49,6 +49,14 @@ public class JobsCityTests : IDisposable
 			device.PostAsync(GameConfig.server.GetApiServers()[0] + "email.login", new FormUrlEncodedContent(form)).Result.EnsureSuccessStatusCode();
 	}
 
+	// The game closes with its save kept, as a new start of the program finds it.
+	void CloseGame()
+	{
+		var close = Player.current.Logout(RemoveMode.None);
+		while (close.MoveNext())
+			_game.Run("frames 1");
+	}
+
 	void Register(string name, string email, string password)
 	{
 		var request = Remote.current.RegisterEmail(name, email, password);
@@ -63,9 +71,12 @@ public class JobsCityTests : IDisposable
 		_game.Enter();
 		var id = Player.current.cache.userId;
 		Player.current.AddGold(5);
+		var gold = Player.current.gold;
 		Player.current.Save(true);
 		_game.Run("frames 30");
+		CloseGame();
 		_game.Enter();
+		Assert.Equal(gold, Player.current.gold);
 		Assert.Equal(id, Player.current.cache.userId);
 		Assert.Contains("Amount \"" + Player.current.gold + "\"", Play());
 		Assert.Empty(EngineHost.errors);
@@ -77,10 +88,7 @@ public class JobsCityTests : IDisposable
 		_game.Enter();
 		Register("Tristan", "tristan@example.com", "secret1");
 		LogInElsewhere("tristan@example.com", "secret1");
-		// The game closes with its save kept, as a new start of the program finds it.
-		var close = Player.current.Logout(RemoveMode.None);
-		while (close.MoveNext())
-			_game.Run("frames 1");
+		CloseGame();
 		Play("scene loader", "frames 60");
 		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
 		Assert.False(Player.current.isOnline);
