@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using System.Net.Http;
 using BravelandOnline;
 using BravelandOnline.Core;
 using LitJson;
@@ -39,6 +41,22 @@ public class JobsCityTests : IDisposable
 		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
 	}
 
+	// Another device logs in to the e-mail account, taking its session.
+	static void LogInElsewhere(string email, string password)
+	{
+		var form = new Dictionary<string, string> { { "email", email }, { "password", password } };
+		using (var device = new HttpClient())
+			device.PostAsync(GameConfig.server.GetApiServers()[0] + "email.login", new FormUrlEncodedContent(form)).Result.EnsureSuccessStatusCode();
+	}
+
+	// The game closes with its save kept, as a new start of the program finds it.
+	void CloseGame()
+	{
+		var close = Player.current.Logout(RemoveMode.None);
+		while (close.MoveNext())
+			_game.Run("frames 1");
+	}
+
 	void Register(string name, string email, string password)
 	{
 		var request = Remote.current.RegisterEmail(name, email, password);
@@ -53,11 +71,27 @@ public class JobsCityTests : IDisposable
 		_game.Enter();
 		var id = Player.current.cache.userId;
 		Player.current.AddGold(5);
+		var gold = Player.current.gold;
 		Player.current.Save(true);
 		_game.Run("frames 30");
+		CloseGame();
 		_game.Enter();
+		Assert.Equal(gold, Player.current.gold);
 		Assert.Equal(id, Player.current.cache.userId);
 		Assert.Contains("Amount \"" + Player.current.gold + "\"", Play());
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J1_AStartWhoseSessionAnotherDeviceTookGoesToTheLobby()
+	{
+		_game.Enter();
+		Register("Tristan", "tristan@example.com", "secret1");
+		LogInElsewhere("tristan@example.com", "secret1");
+		CloseGame();
+		Play("scene loader", "frames 60");
+		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
+		Assert.False(Player.current.isOnline);
 		Assert.Empty(EngineHost.errors);
 	}
 
@@ -68,7 +102,7 @@ public class JobsCityTests : IDisposable
 		var id = Player.current.cache.userId;
 		var shown = Play("lobby/newGameButton", "frames 30");
 		Assert.Equal("license", SceneManager.GetActiveScene().name);
-		Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("NewGameScreen.NoConnect") + "\"", shown);
+		Assert.True(Shows(shown, "NewGameScreen.NoConnect"));
 		Assert.NotEqual(id, Player.current.cache.userId);
 		Play("AlertPopup(Clone)/okButton", "frames 30");
 		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
@@ -82,7 +116,7 @@ public class JobsCityTests : IDisposable
 		var shown = Play("lobby/loginButton");
 		Assert.Contains("Text \"" + RegisterProvider.GetText(RegisterType.Facebook) + "\"", shown);
 		shown = Play("SelectRegTypePopup(Clone)/Center/Provider(Clone)#2", "frames 10");
-		Assert.Contains("errorLabel \"" + RalteNex.Localization.GetMessage("LobbyScreen.Error.cant_login") + "\"", shown);
+		Assert.True(Shows(shown, "LobbyScreen.Error.cant_login"));
 		Assert.Equal(RegisterType.Passive, Player.current.cache.registerType);
 		Assert.Empty(EngineHost.errors);
 	}
@@ -95,9 +129,9 @@ public class JobsCityTests : IDisposable
 		var popup = "_registerUserProfilePopupPrototype(Clone)/";
 		var shown = Play("type " + popup + "_nameInput Arthur", "type " + popup + "_emailInput arthur@example.com",
 			"type " + popup + "_passwordInput secret1", "type " + popup + "_passwordConfirmationInput secret2", popup + "_registerButton");
-		Assert.Contains("_errorText \"" + RalteNex.Localization.GetMessage("RegisterEmailPopup.PasswordsNotMatch") + "\"", shown);
+		Assert.True(Shows(shown, "RegisterEmailPopup.PasswordsNotMatch"));
 		shown = Play("type " + popup + "_passwordConfirmationInput secret1", popup + "_registerButton", "frames 10");
-		Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("RegisterEmailPopup.RecoverConfirmationCode") + "\"", shown);
+		Assert.True(Shows(shown, "RegisterEmailPopup.RecoverConfirmationCode"));
 		Play("AlertPopup(Clone)/okButton", "frames 10");
 		Assert.Equal(RegisterType.GamersChoice, Player.current.cache.registerType);
 		Assert.Equal("Arthur", Player.current.cache.name);
@@ -116,10 +150,10 @@ public class JobsCityTests : IDisposable
 		Play("lobby/loginButton", "SelectRegTypePopup(Clone)/Center/Provider(Clone)",
 			"type " + popup + "_emailInput morgana@example.com", popup + "_forgotButton");
 		var shown = Play("_recoverEmailPasswordPopupPrototype(Clone)/_recoverButton", "frames 10");
-		Assert.Contains(RalteNex.Localization.GetMessage("RecoverEmailPasswordPopup.PasswordRecoverEmail"), shown);
+		Assert.True(Shows(shown, "RecoverEmailPasswordPopup.PasswordRecoverEmail"));
 		Play("AlertPopup(Clone)/okButton", "frames 10");
 		shown = Play("type " + popup + "_passwordInput wrong", popup + "_loginButton", "frames 10");
-		Assert.Contains(RalteNex.Localization.GetMessage("AuthenticateEmailPopup.WrongPassword"), shown);
+		Assert.True(Shows(shown, "AuthenticateEmailPopup.WrongPassword"));
 		Play("AlertPopup(Clone)/okButton", "type " + popup + "_passwordInput secret1", popup + "_loginButton", "frames 30");
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 		Assert.Equal(id, Player.current.cache.userId);
@@ -133,9 +167,9 @@ public class JobsCityTests : IDisposable
 		Register("Percival", "percival@example.com", "secret1");
 		var popup = "ChangeNicknamePopup(Clone)/";
 		var shown = Play("main/TopBars/Settings", "SettingsPopup(Clone)/Social", "SocialPopup(Clone)/ChangeNick", popup + "Change");
-		Assert.Contains(RalteNex.Localization.GetMessage("ChangeNicknamePopup.EnterName"), shown);
+		Assert.True(Shows(shown, "ChangeNicknamePopup.EnterName"));
 		shown = Play("AlertPopup(Clone)/okButton", "type " + popup + "Nickname Lancelot", popup + "Change", "frames 10");
-		Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("ChangeNicknamePopup.Changed") + "\"", shown);
+		Assert.True(Shows(shown, "ChangeNicknamePopup.Changed"));
 		Assert.True(Player.current.variables.Bool("change_nickname"));
 		shown = Play("AlertPopup(Clone)/okButton", "SettingsPopup(Clone)/Social");
 		Assert.DoesNotContain("ChangeNick", shown);
@@ -166,6 +200,20 @@ public class JobsCityTests : IDisposable
 		Assert.Contains("spellsButton [button]", shown);
 		Assert.Contains("tavernButton [button]", shown);
 		Assert.Contains("tasksButton [button disabled]", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J7_WhenAnotherDeviceEntersTheAccountTheCitySaysSoAndLogsOutToTheLobby()
+	{
+		_game.Enter();
+		Register("Gawain", "gawain@example.com", "secret1");
+		LogInElsewhere("gawain@example.com", "secret1");
+		Player.current.LogAction("city", new JObject());
+		Assert.True(Shows(Play("frames 30"), "LobbyScreen.AnotherDeviceEnter"));
+		Play("AlertPopup(Clone)/okButton", "frames 30");
+		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
+		Assert.False(Player.current.isOnline);
 		Assert.Empty(EngineHost.errors);
 	}
 
@@ -238,6 +286,48 @@ public class JobsCityTests : IDisposable
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 		Play("frames 30");
 		Assert.False(Player.current.variables.Bool("endStory"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J8_WithoutASocialNetworkTheCityMenHaveNoFriendToInvite()
+	{
+		_game.Enter();
+		var shown = Play("main/Invites/Man1", "frames 10");
+		Assert.False(CityScreen.current.invites[0].GetComponent<CityMan>().isActive);
+		Assert.DoesNotContain("Popup", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J45_ADeveloperOpensTheToolsFromTheSettingsAndTurnsOnTheDevDuels()
+	{
+		_game.Enter();
+		Play("main/TopBars/Settings");
+		for (int i = 0; i < 5; i++)
+			Play("SettingsPopup(Clone)/Developer");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+
+		PlayerPrefs.SetInt("Developer.Enabled", 1);
+		try
+		{
+			Play("SettingsPopup(Clone)/Close", "frames 10", "main/TopBars/Settings");
+			for (int i = 0; i < 5; i++)
+				Play("SettingsPopup(Clone)/Developer");
+			var shown = Play("frames 10");
+			Assert.Equal("dev_tools", SceneManager.GetActiveScene().name);
+			Assert.Contains("ServerLabel \"Server: <color=white>" + GameConfig.serverId + "</color>\"", shown);
+			Play("dev_tools/DevPvp");
+			Assert.True(DevToolsScreen.devPvpModeEnabled);
+			Play("dev_tools/Reset", "AlertPopup(Clone)/okButton", "frames 10");
+			Assert.Equal("lobby", SceneManager.GetActiveScene().name);
+			Assert.False(PlayerPrefs.HasKey("Developer.Enabled"));
+		}
+		finally
+		{
+			DevToolsScreen.devPvpModeEnabled = false;
+			PlayerPrefs.DeleteKey("Developer.Enabled");
+		}
 		Assert.Empty(EngineHost.errors);
 	}
 }
