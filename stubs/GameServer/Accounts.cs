@@ -20,6 +20,7 @@ namespace GameServer
         public readonly JsonArray Parcels = new JsonArray();
         public readonly JsonArray Defenses = new JsonArray();
         public readonly HashSet<int> ArmedOffers = new HashSet<int>();
+        public readonly HashSet<int> AcceptedOffers = new HashSet<int>();
     }
 
     public partial class Server
@@ -214,6 +215,10 @@ namespace GameServer
             };
             foreach (var value in _config["status"].AsObject())
                 status[value.Key] = value.Value.DeepClone();
+            var offers = new JsonArray();
+            foreach (var offer in _config["offers"].AsObject())
+                offers.Add(new JsonObject { ["id"] = int.Parse(offer.Key), ["type"] = offer.Value["type"].DeepClone(), ["product"] = offer.Value["product"]?.DeepClone() });
+            status["offers"] = new JsonObject { ["available"] = offers, ["accepted"] = new JsonArray(account.AcceptedOffers.Select(id => (JsonNode)id).ToArray()) };
             if (account.RegisteredUtc != DateTime.MinValue)
                 status["registrationTime"] = Time(account.RegisteredUtc);
             return status;
@@ -380,6 +385,12 @@ namespace GameServer
                 var bought = products.FirstOrDefault(p => (string)p["store"] == product);
                 if (account == null || bought == null || string.IsNullOrEmpty(purchase))
                     return new JsonObject { ["success"] = false, ["finished"] = false, ["problem"] = 1 };
+                // The offer armed for this product is accepted with its purchase.
+                foreach (var offer in account.ArmedOffers.Where(o => (string)_config["offers"][o.ToString()]["product"] == (string)bought["id"]).ToList())
+                {
+                    account.ArmedOffers.Remove(offer);
+                    account.AcceptedOffers.Add(offer);
+                }
                 var order = "order-" + ++_orders;
                 account.Parcels.Add(new JsonObject
                 {

@@ -208,7 +208,9 @@ namespace UnityEngine
 			{
 				foreach (var child in go.transform.m_Children.ToArray()) DestroyNow(child.gameObject);
 				foreach (var c in go.m_Components.ToArray()) DestroyComponent(c);
-				if (go.transform.m_Parent != null) go.transform.m_Parent.m_Children.Remove(go.transform);
+				// By reference: a destroyed transform no longer equals itself.
+				var t = go.transform;
+				if (!ReferenceEquals(t.m_Parent, null)) t.m_Parent.m_Children.RemoveAll(c => ReferenceEquals(c, t));
 				go.m_Destroyed = true;
 				s_GameObjects.Remove(go);
 				return;

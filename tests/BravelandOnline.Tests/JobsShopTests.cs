@@ -148,4 +148,31 @@ public class JobsShopTests : IDisposable
 		Assert.Contains("DiamondShopPopup(Clone)", _game.Run("screen"));
 		Assert.Empty(EngineHost.errors);
 	}
+
+	[Fact]
+	public void ServersOfferShowsInTheCityAndItsPurchaseBringsItsDiamondsAndEndsIt()
+	{
+		EnterAt(1);
+		var player = Player.current;
+		int diamonds = player.diamonds;
+
+		_game.Run("tap main/OfferBar/DefaultSlot(Clone)/Button");
+		_game.Run("frames 60");
+		Assert.Contains("Amount \"300\"", _game.Run("screen"));
+		const string buy = "tap DiamondsOfferPopup(Clone)/Content/Buy";
+		_game.Run(buy);
+		_game.Run("frames 60");
+		Assert.Equal(diamonds, player.diamonds);
+
+		GooglePlayBillingManager.current.SetPurchase(new GooglePlayBillingPurchase { ProductId = "offer_diamonds", PurchaseData = "order", PurchaseSignature = "signature" });
+		_game.Run(buy);
+		_game.Run("frames 120");
+		Assert.Equal(diamonds + 300, player.diamonds);
+		_game.Run("tap LoadingPopup(Clone)/_finishButton");
+		_game.Run("frames 30");
+		var city = _game.Run("screen");
+		Assert.DoesNotContain("DiamondsOfferPopup", city);
+		Assert.DoesNotContain("DefaultSlot", city);
+		Assert.Empty(EngineHost.errors);
+	}
 }
