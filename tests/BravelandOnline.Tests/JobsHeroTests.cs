@@ -65,6 +65,29 @@ public class JobsHeroTests : IDisposable
 	}
 
 	[Fact]
+	public void ForgeMakesAnAmuletAtTheServerOfTwoOfItsResourcesAndTheHeroWearsIt()
+	{
+		City(4);
+		foreach (var resource in new[] { "wood", "iron", "leather" })
+			Player.current.AddItemResource(new ItemResource(resource, 3));
+		const string amulet = "CraftItemsPopup(Clone)/Items/Slot0/CraftItemsPopupItem(Clone)";
+		Tap("main/heroButton");
+		Assert.Contains("Title \"Wooden amulet\"", Tap("CraftItemsPopup(Clone)/Tabs/Amulets"));
+		Assert.Contains("Make it for 50 gold?", Tap(amulet + "/Craft"));
+		Tap("PromptPopup(Clone)/_yesButton");
+		Assert.Contains("You made Wooden amulet\\nof wisdom.", _game.Run("frames 600") + _game.Run("screen"));
+		Assert.Contains("_title \"Wooden amulet of wisdom\"", Tap("CraftAmuletInfoPopup(Clone)/_okButton"));
+		Assert.Contains("Equip it now?", Tap("ItemAccessoryInfoPopup(Clone)/_okButton"));
+		var hero = Tap("PromptPopup(Clone)/_yesButton");
+
+		Assert.Contains("Value \"Mages' leadership: 485 \"", hero);
+		Assert.Equal("AmuletWisdom", Player.current.GetEquippedItem(PlayerItemSlot.Amulet).name);
+		Assert.Equal(950, Player.current.gold);
+		Assert.Equal(5, Player.current.GetItemResource("wood") + Player.current.GetItemResource("iron") + Player.current.GetItemResource("leather"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
 	public void HeroTakesAnItemOfItsLevelFromASlotAndShowsWhatItAdds()
 	{
 		City(4);
