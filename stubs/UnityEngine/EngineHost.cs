@@ -81,8 +81,10 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (var go in s_GameObjects.ToArray())
-				if (go.alive && go.transform.parent == null) DestroyNow(go);
+			// Again while the OnDestroy of those gone made objects (a singleton's helper asked for anew).
+			while (s_GameObjects.Any(go => go.alive))
+				foreach (var go in s_GameObjects.ToArray())
+					if (go.alive && go.transform.parent == null) DestroyNow(go);
 			s_GameObjects.Clear();
 			s_Behaviours.Clear();
 			s_Coroutines.Clear();
