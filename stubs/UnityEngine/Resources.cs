@@ -16,6 +16,7 @@
 //   { "name": "AlertPopup", "active": true, "layer": 0, "tag": "Untagged",
 //     "position": [x, y, z], "rotation": [x, y, z] (Euler degrees), "scale": [x, y, z],
 //     "components": [ { "type": "AlertPopup", "enabled": true, "fields": { "wrapLength": 35, ... } } ],
+//     (an engine component's serialized values under its property names: { "type": "TextMesh", "fields": { "text": "" } })
 //     "children": [ { ... } ] }
 // The root or a child may be an instance of another prefab (or blank): { "prefab": "Resources/Path", "name": ..., ... },
 // active unless it says otherwise; a component of a subclass named there takes the place of its base class's, keeping

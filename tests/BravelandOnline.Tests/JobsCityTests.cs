@@ -1,0 +1,243 @@
+using System;
+using BravelandOnline;
+using BravelandOnline.Core;
+using LitJson;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+// The city's jobs as a player does them, from the program's start: the taps from the city to what the job ends in.
+public class JobsCityTests : IDisposable
+{
+	readonly GameSession _game = new GameSession();
+
+	public void Dispose()
+	{
+		_game.Dispose();
+	}
+
+	// Runs the commands, a bare path being a tap; then what the screen shows.
+	string Play(params string[] commands)
+	{
+		foreach (var c in commands)
+			_game.Run(c.Contains(' ') ? c : "tap " + c);
+		return _game.Run("screen");
+	}
+
+	// Whether a label shows the message, however it wraps.
+	static bool Shows(string shown, string key, params object[] args)
+	{
+		Func<string, string> bare = text => text.Replace("\\n", "").Replace("\n", "").Replace(" ", "");
+		return bare(shown).Contains(bare(string.Format(RalteNex.Localization.GetMessage(key), args)));
+	}
+
+	// From the city through the settings and the social popup's register button to the lobby.
+	void ToLobby()
+	{
+		_game.Enter();
+		Play("main/TopBars/Settings", "SettingsPopup(Clone)/Social", "SocialPopup(Clone)/Register", "frames 10");
+		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
+	}
+
+	void Register(string name, string email, string password)
+	{
+		var request = Remote.current.RegisterEmail(name, email, password);
+		while (request.status == RemoteRequestStatus.Working)
+			_game.Run("frames 1");
+		Assert.Equal(RemoteRequestStatus.Success, request.status);
+	}
+
+	[Fact]
+	public void J1_AReturningPlayerContinuesFromTheLoaderIntoTheCity()
+	{
+		_game.Enter();
+		var id = Player.current.cache.userId;
+		Player.current.AddGold(5);
+		Player.current.Save(true);
+		_game.Run("frames 30");
+		_game.Enter();
+		Assert.Equal(id, Player.current.cache.userId);
+		Assert.Contains("Amount \"" + Player.current.gold + "\"", Play());
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J2_ANewGameFromTheLobbyMeetsTheLicenceRefusalAndGoesBackToTheLobby()
+	{
+		ToLobby();
+		var id = Player.current.cache.userId;
+		var shown = Play("lobby/newGameButton", "frames 30");
+		Assert.Equal("license", SceneManager.GetActiveScene().name);
+		Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("NewGameScreen.NoConnect") + "\"", shown);
+		Assert.NotEqual(id, Player.current.cache.userId);
+		Play("AlertPopup(Clone)/okButton", "frames 30");
+		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J3_LoggingInWithFacebookIsRefusedInTheLobby()
+	{
+		ToLobby();
+		var shown = Play("lobby/loginButton");
+		Assert.Contains("Text \"" + RegisterProvider.GetText(RegisterType.Facebook) + "\"", shown);
+		shown = Play("SelectRegTypePopup(Clone)/Center/Provider(Clone)#2", "frames 10");
+		Assert.Contains("errorLabel \"" + RalteNex.Localization.GetMessage("LobbyScreen.Error.cant_login") + "\"", shown);
+		Assert.Equal(RegisterType.Passive, Player.current.cache.registerType);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J4_AGuestRegistersByEmailFromTheLobby()
+	{
+		ToLobby();
+		Play("lobby/loginButton", "SelectRegTypePopup(Clone)/Center/Provider(Clone)", "AuthenticateEmailPopup(Clone)/_registerButton");
+		var popup = "_registerUserProfilePopupPrototype(Clone)/";
+		var shown = Play("type " + popup + "_nameInput Arthur", "type " + popup + "_emailInput arthur@example.com",
+			"type " + popup + "_passwordInput secret1", "type " + popup + "_passwordConfirmationInput secret2", popup + "_registerButton");
+		Assert.Contains("_errorText \"" + RalteNex.Localization.GetMessage("RegisterEmailPopup.PasswordsNotMatch") + "\"", shown);
+		shown = Play("type " + popup + "_passwordConfirmationInput secret1", popup + "_registerButton", "frames 10");
+		Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("RegisterEmailPopup.RecoverConfirmationCode") + "\"", shown);
+		Play("AlertPopup(Clone)/okButton", "frames 10");
+		Assert.Equal(RegisterType.GamersChoice, Player.current.cache.registerType);
+		Assert.Equal("Arthur", Player.current.cache.name);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J5_ARegisteredPlayerRecoversThePasswordAndLogsInByEmailIntoTheCity()
+	{
+		ToLobby();
+		Register("Morgana", "morgana@example.com", "secret1");
+		var id = Player.current.cache.userId;
+		var popup = "AuthenticateEmailPopup(Clone)/";
+		Play("lobby/newGameButton", "frames 30", "AlertPopup(Clone)/okButton", "frames 30");
+		Assert.NotEqual(id, Player.current.cache.userId);
+		Play("lobby/loginButton", "SelectRegTypePopup(Clone)/Center/Provider(Clone)",
+			"type " + popup + "_emailInput morgana@example.com", popup + "_forgotButton");
+		var shown = Play("_recoverEmailPasswordPopupPrototype(Clone)/_recoverButton", "frames 10");
+		Assert.Contains(RalteNex.Localization.GetMessage("RecoverEmailPasswordPopup.PasswordRecoverEmail"), shown);
+		Play("AlertPopup(Clone)/okButton", "frames 10");
+		shown = Play("type " + popup + "_passwordInput wrong", popup + "_loginButton", "frames 10");
+		Assert.Contains(RalteNex.Localization.GetMessage("AuthenticateEmailPopup.WrongPassword"), shown);
+		Play("AlertPopup(Clone)/okButton", "type " + popup + "_passwordInput secret1", popup + "_loginButton", "frames 30");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.Equal(id, Player.current.cache.userId);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J6_ARegisteredPlayerChangesTheNicknameOnce()
+	{
+		_game.Enter();
+		Register("Percival", "percival@example.com", "secret1");
+		var popup = "ChangeNicknamePopup(Clone)/";
+		var shown = Play("main/TopBars/Settings", "SettingsPopup(Clone)/Social", "SocialPopup(Clone)/ChangeNick", popup + "Change");
+		Assert.Contains(RalteNex.Localization.GetMessage("ChangeNicknamePopup.EnterName"), shown);
+		shown = Play("AlertPopup(Clone)/okButton", "type " + popup + "Nickname Lancelot", popup + "Change", "frames 10");
+		Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("ChangeNicknamePopup.Changed") + "\"", shown);
+		Assert.True(Player.current.variables.Bool("change_nickname"));
+		shown = Play("AlertPopup(Clone)/okButton", "SettingsPopup(Clone)/Social");
+		Assert.DoesNotContain("ChangeNick", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J7_TheCityOpensItsBuildingsByLevelAndSavesOnItsOwn()
+	{
+		_game.Enter();
+		var shown = Play("main/spellsStoneButton");
+		Assert.Contains("spellsButton [button disabled]", shown);
+		Assert.True(Shows(shown, "CityScreen.ThroughAdventure"));
+		shown = Play("AlertPopup(Clone)/okButton", "frames 10", "main/duelsButton");
+		Assert.True(Shows(shown, "CityScreen.Duels", 6));
+		Play("AlertPopup(Clone)/okButton", "frames 10");
+
+		var saved = Player.current.lastTimeSaveUtc;
+		Player.current.LogAction("city", new JObject());
+		Play("frames 30");
+		Assert.False(Player.current.shouldSave);
+		Assert.True(Player.current.lastTimeSaveUtc > saved);
+
+		_game.ReachLevel(5);
+		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5" })
+			Player.current.variables[tutorial] = true;
+		shown = Play("scene main", "frames 30");
+		Assert.Contains("spellsButton [button]", shown);
+		Assert.Contains("tavernButton [button]", shown);
+		Assert.Contains("tasksButton [button disabled]", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J9_ALevelUpAtLevelEightHandsOverItsChest()
+	{
+		_game.Enter();
+		_game.ReachLevel(7);
+		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5", "initializeTask", "tutorial6", "tutorial_academy", "tutorial_orcs", "tutorial_undead" })
+			Player.current.variables[tutorial] = true;
+		Player.current.AddXP(Tables.Levels[7].XP - Player.current.xp);
+		var gold = Player.current.gold;
+		var shown = Play("scene main", "frames 30");
+		Assert.Equal(8, Player.current.level);
+		Assert.Contains("Level \"8\"", shown);
+		shown = Play("LevelUpPopup(Clone)/Button", "frames 30");
+		Assert.Contains("Shop2ChestResultPopup", shown);
+		Assert.True(Player.current.gold > gold);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J42_ANewResolutionFromTheSettingsGoesThroughItsSceneBackToTheCity()
+	{
+		_game.Enter();
+		var popup = "SettingsDisplayPopup(Clone)/";
+		var shown = Play("main/TopBars/Settings", "SettingsPopup(Clone)/Display", popup + "Right", popup + "WindowMode");
+		Assert.Contains("Resolution \"1365×768\"", shown);
+		Play(popup + "Apply", "frames 10");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.Equal(1365, UnityEngine.Screen.width);
+		Assert.False(UnityEngine.Screen.fullScreen);
+		Assert.True(ChangeResolutionScreen.shouldConfirm);
+		Assert.Equal(1280, PlayerPrefs.GetInt("VideoOptions.PrevScreenWidth"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J43_TheVolumesAndLanguagesAreSetFromTheSettings()
+	{
+		_game.Enter();
+		var popup = "SettingsVolumePopup(Clone)/";
+		Play("main/TopBars/Settings", "SettingsPopup(Clone)/Volume", popup + "Music/Left", popup + "Music/Left", popup + "Sound/Left");
+		Assert.Equal(0.5f, PPSoundManager.current.musicVolumePersistent);
+		Assert.Equal(0.75f, PPSoundManager.current.soundVolume);
+		var shown = Play(popup + "Close", "frames 10", "SettingsPopup(Clone)/Language");
+		Assert.Contains("title \"English\"", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J44_TheSettingsShowLegalInformationCreditsAndHelp()
+	{
+		_game.Enter();
+		Assert.Contains("LegalPopup(Clone)", Play("main/TopBars/Settings", "SettingsPopup(Clone)/Legal", "LegalPopup(Clone)/_supportButton"));
+		Assert.Contains("CreditsPopup(Clone)", Play("LegalPopup(Clone)/_closeButton", "frames 10", "SettingsPopup(Clone)/Credits"));
+		Assert.Contains("ReferencePopup(Clone)", Play("CreditsPopup(Clone)/_closeButton", "frames 10", "SettingsPopup(Clone)/Help"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J46_TheEndingComicsPlayTheirFramesAndGoBackToTheCityThatEndsTheStory()
+	{
+		_game.Enter();
+		Player.current.variables["endStory"] = true;
+		var shown = Play("scene comics_final", "frames 300");
+		Assert.Contains("ChatMessageEmpty", shown);
+		for (int i = 0; i < 10 && SceneManager.GetActiveScene().name == "comics_final"; i++)
+			Play("Chat(Clone)", "frames 100");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Play("frames 30");
+		Assert.False(Player.current.variables.Bool("endStory"));
+		Assert.Empty(EngineHost.errors);
+	}
+}
