@@ -1,0 +1,260 @@
+using System;
+using System.Linq;
+using BravelandOnline;
+using BravelandOnline.Core;
+using LitJson;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+using Object = UnityEngine.Object;
+using Random = UnityEngine.Random;
+
+// The world map's jobs as a player does them, from the city: the adventure map, its shop, campaign battles, dungeons,
+// challenges, the auto battle and the squad.
+public class JobsMapTests : IDisposable
+{
+    readonly GameSession _game = new GameSession();
+
+    public void Dispose()
+    {
+        _game.Dispose();
+    }
+
+    // Runs the commands, a bare path being a tap; then what the screen shows.
+    string Play(params string[] commands)
+    {
+        foreach (var c in commands)
+            _game.Run(c.Contains(' ') ? c : "tap " + c);
+        return _game.Run("screen");
+    }
+
+    // From the city (at a level) to the adventure map, the dungeon's state as given.
+    void ToMap(int level = 1, JObject dungeon = null)
+    {
+        _game.Enter();
+        _game.ReachLevel(level);
+        Random.InitState(3);
+        if (dungeon != null)
+            Player.current.worldMapData.EnsureObject("nodes").EnsureObject("dungeon").EnsureObject("events")["Dungeon"] = dungeon;
+        Play("main/adventuresButton");
+        Assert.Equal("adventure", SceneManager.GetActiveScene().name);
+    }
+
+    JObject DungeonEvent => Player.current.worldMapData.Object("nodes").Object("dungeon").Object("events").Object("Dungeon");
+
+    // The battle played by the AI for the user after a tap on the auto button, to the end popup's OK.
+    string AutoBattle()
+    {
+        Play("BattleScene/UI/aiBattleButton");
+        for (int i = 0; i < 100 && !Object.FindObjectOfType<BattleEndPopup>(); i++)
+            _game.Run("frames 100");
+        return EndBattle();
+    }
+
+    string EndBattle()
+    {
+        var shown = Play("frames 200");
+        Play("BattleEndPopup(Clone)/OkButton", "frames 200");
+        Assert.Equal("adventure", SceneManager.GetActiveScene().name);
+        return shown;
+    }
+
+    // The user's move: a shot or blow at the first enemy when in reach, else a step towards it, else a defence.
+    string UserMove(BattleScene scene)
+    {
+        var target = scene.cpuPlayer.aliveArmy.First();
+        if (scene.map[target.tile.tileX, target.tile.tileY].type == BattleTileType.Action)
+            return "BattleScene/Right/" + target.name;
+        var tiles = scene.field.transform;
+        var step = Enumerable.Range(0, tiles.childCount).Select(i => tiles.GetChild(i).GetComponent<FieldTile>())
+            .Where(t => scene.map[t.tileX, t.tileY].type == BattleTileType.Move || scene.map[t.tileX, t.tileY].type == BattleTileType.MoveLast)
+            .OrderBy(t => scene.GetDistance(t.index, target.tile.index)).FirstOrDefault();
+        if (step == null)
+            return "BattleScene/UI/defenseButton";
+        int n = Enumerable.Range(0, tiles.childCount).First(i => tiles.GetChild(i) == step.transform);
+        return "BattleScene/Field/FieldTile(Clone)" + (n == 0 ? "" : "#" + (n + 1));
+    }
+
+    [Fact]
+    public void J10_ACoolingDungeonShowsItsTimeAndOpensForDiamonds()
+    {
+        ToMap(dungeon: new JObject { { "cleared", true }, { "unlockTime", DateTime.UtcNow.AddMinutes(60) } });
+        var shown = Play("AdventureWorldMap/Nodes/dungeon", "frames 300");
+        Assert.Contains("title \"NodeEventCooldownPopup.Wait\"", shown);
+        Assert.Contains("text \"59:", shown);
+        Assert.Contains("label \"3\"", shown);
+
+        shown = Play("NodeEventCooldownPopup(Clone)/closeButton", "frames 300");
+        Assert.DoesNotContain("NodeEventCooldownPopup(Clone)", shown);
+        Assert.Equal("1", Player.current.worldMapData.String("hero"));
+
+        Play("AdventureWorldMap/Nodes/dungeon", "frames 300", "NodeEventCooldownPopup(Clone)/button");
+        shown = Play("PromptPopup(Clone)/_yesButton", "frames 100");
+        Assert.Equal(17, Player.current.diamonds);
+        Assert.Contains("BattleStartPopup(Clone)", shown);
+        Assert.False(DungeonEvent.ContainsKey("unlockTime"));
+        Assert.Empty(EngineHost.errors);
+    }
+
+    [Fact]
+    public void J11_AnAdventureShopSellsAnArcherForGold()
+    {
+        ToMap();
+        var shown = Play("AdventureWorldMap/Nodes/1_7_1_shop", "frames 300");
+        Assert.Contains("available \"x10\"", shown);
+        Assert.Contains("count \"15/75\"", shown);
+
+        shown = Play("CreaturesShopPopup(Clone)/slots/CreaturesShopUnitSlot(Clone)#2");
+        Assert.Contains("available \"x9\"", shown);
+        Assert.Contains("count \"16/75\"", shown);
+        Assert.Equal(900, Player.current.gold);
+        Assert.Equal(16, Player.current.GetAvaliableUnit("Archer").amount);
+
+        Play("CreaturesShopPopup(Clone)/closeButton", "frames 60");
+        var sold = Player.current.worldMapData.Object("nodes").Object("1_7_1_shop").Object("events").Object("Shop").Object("creatureShopEvent").Array("array");
+        Assert.Equal(9, sold[1].Int("amount"));
+        Assert.Empty(EngineHost.errors);
+    }
+
+    [Fact]
+    public void J11_ShortOfGoldTheShopOffersGold()
+    {
+        ToMap();
+        Player.current.SpendGold(Player.current.gold);
+        var shown = Play("AdventureWorldMap/Nodes/1_7_1_shop", "frames 300", "CreaturesShopPopup(Clone)/slots/CreaturesShopUnitSlot(Clone)#2");
+        Assert.Contains("_messageLabel \"CurrencyShopPopup.NotEnoughGold2\"", shown);
+        Assert.Contains("GoldShopPopup(Clone)", Play("PromptPopup(Clone)/_yesButton"));
+        Assert.Equal(15, Player.current.GetAvaliableUnit("Archer").amount);
+        Assert.Empty(EngineHost.errors);
+    }
+
+    [Fact]
+    public void J12_TheUserFightsTheCampaignBattleTapByTapAndTheRoadOpens()
+    {
+        ToMap();
+        Play("AdventureWorldMap/Nodes/3", "frames 300");
+        Assert.Equal("1", WorldMap.current.hero.node.name);
+        var shown = Play("AdventureWorldMap/Nodes/2", "frames 300");
+        Assert.Contains("count \"<color=#ff9955>30</color>/150\"", shown);
+
+        Play("BattleStartPopup(Clone)/startButton", "frames 100");
+        var scene = BattleScene.current;
+        Assert.Equal("battle.knights.1", SceneManager.GetActiveScene().name);
+        for (int i = 0; i < 60 && !Object.FindObjectOfType<BattleEndPopup>(); i++)
+        {
+            for (int f = 0; f < 300 && !(scene.processingPlayerInput && scene.currentPlayer == scene.userPlayer) && !Object.FindObjectOfType<BattleEndPopup>(); f++)
+                _game.Run("frames 1");
+            if (!Object.FindObjectOfType<BattleEndPopup>())
+                Play(UserMove(scene));
+        }
+        Assert.Contains("Title \"BattleEnd.Victory\"", EndBattle());
+
+        var data = Player.current.worldMapData;
+        Assert.False(data.Object("nodes").Object("2").Object("events").Object("Battle").Bool("enabled", true));
+        Assert.True(data.Object("nodes").Object("3").Bool("enabled"));
+        Assert.True(Player.current.gold > 1000);
+        Play("AdventureWorldMap/Nodes/3", "frames 300");
+        Assert.Equal("battle.knights.2", Object.FindObjectOfType<BattleStartPopup>().battleConfig.scene);
+        Assert.Empty(EngineHost.errors);
+    }
+
+    [Fact]
+    public void J13_AClearedDungeonIsWonForDiamondsWithoutAFight()
+    {
+        ToMap(dungeon: new JObject { { "cleared", true } });
+        var shown = Play("AdventureWorldMap/Nodes/dungeon", "frames 300", "BattleStartPopup(Clone)/autoButton");
+        Assert.Contains("chance \"100%\"", shown);
+        int cost = int.Parse(shown.Split("AutoBattlePopup(Clone)")[1].Split("cost \"")[1].Split('"')[0]);
+
+        Play("AutoBattlePopup(Clone)/startButton", "frames 300");
+        Assert.Equal(20 - cost, Player.current.diamonds);
+        Assert.True(Player.current.gold > 1000);
+        Assert.Equal(1, DungeonEvent.Int("countWin"));
+        Assert.Equal("1", Player.current.worldMapData.String("hero"));
+        Assert.Empty(EngineHost.errors);
+    }
+
+    [Fact]
+    public void J14_ADungeonBattleWonOnAutoClearsItAndCoolsItDown()
+    {
+        ToMap();
+        var shown = Play("AdventureWorldMap/Nodes/dungeon", "frames 300");
+        Assert.Contains("autoButton [button disabled]", shown);
+        Play("BattleStartPopup(Clone)/startButton", "frames 100");
+        Assert.Equal("battle.knights.1", SceneManager.GetActiveScene().name);
+        Assert.NotEmpty(BattleScene.current.cpuPlayer.totalArmy);
+
+        Assert.Contains("Title \"BattleEnd.Victory\"", AutoBattle());
+        Assert.True(DungeonEvent.Bool("cleared"));
+        Assert.True(DungeonEvent.DateTimeUtc("unlockTime") > DateTime.UtcNow.AddMinutes(59));
+        Assert.Equal("1", Player.current.worldMapData.String("hero"));
+        Assert.Empty(EngineHost.errors);
+    }
+
+    // Each kind's own rule, from its node to the battle it starts (or the refusal).
+    [Theory]
+    [InlineData("dungeon_limited", "DungeonLimitedBattleStartPopup", "")]
+    [InlineData("dungeon_survival", "DungeonSurvivalBattleStartPopup", "Peasant,Archer")]
+    [InlineData("dungeon_random", "RandomDungeonBattleStartPopup", "Archer")]
+    [InlineData("dungeon_restricted", "RestrictedSquadDungeonBattleStartPopup", "Peasant")]
+    [InlineData("dungeon_faction", "FactionDungeonBattleStartPopup", "Peasant,Archer")]
+    public void J14_EachDungeonKindStartsItsOwnBattle(string node, string popup, string squad)
+    {
+        ToMap();
+        var shown = Play("AdventureWorldMap/Nodes/" + node, "frames 300", popup + "(Clone)/startButton", "frames 100");
+        if (squad == "")
+        {
+            Assert.Contains("_messageLabel \"DungeonLimitedBattleStartPopup.AddSpecies\"", shown);
+            Assert.Equal("adventure", SceneManager.GetActiveScene().name);
+        }
+        else
+        {
+            var scene = BattleScene.current;
+            Assert.Equal(squad, string.Join(",", scene.userPlayer.totalArmy.Select(s => s.name)));
+            if (node == "dungeon_survival")
+                Assert.Equal(2, scene.cpuPlayer.totalArmy.Count);
+        }
+        Assert.Empty(EngineHost.errors);
+    }
+
+    [Fact]
+    public void J15_TheTreasureChallengesFirstBattleWonMovesToTheNext()
+    {
+        ToMap();
+        var shown = Play("AdventureWorldMap/Nodes/challenge_treasure", "frames 300");
+        Assert.Equal(5, shown.Split("slotPrototype(Clone)").Length - 1);
+        Play("ChallengeTreasureBattleStartPopup(Clone)/startButton", "frames 100");
+        Assert.Equal(new[] { "Bandit", "Bandit", "ArcherVagabond", "ArcherVagabond" }, BattleScene.current.cpuPlayer.totalArmy.Select(s => s.name));
+
+        Assert.Contains("Title \"BattleEnd.Victory\"", AutoBattle());
+        Assert.Equal(1, Player.current.worldMapData.Object("nodes").Object("challenge_treasure").Object("events").Object("ChallengeTreasure").Int("numberBattle"));
+        Play("AdventureWorldMap/Nodes/1", "frames 300", "AdventureWorldMap/Nodes/challenge_treasure", "frames 300");
+        Assert.Equal("GoblinSling", ((ChallengeTreasureBattleConfiguration)Object.FindObjectOfType<ChallengeTreasureBattleStartPopup>().battleConfig).GetEnemySlot(1, out var slot) ? slot.creature.className : null);
+        Assert.Empty(EngineHost.errors);
+    }
+
+    // A new player's squad starts the battle; a squad emptied can't be closed or taken into a battle.
+    [Fact]
+    public void J30_TheSquadIsPickedInTheArmyScreenAndAnEmptyOneIsRefused()
+    {
+        _game.Enter();
+        _game.ReachLevel(3);
+        Play("frames 60", "main/armyButton", "Shop2Popup(Clone)/ArmySelect");
+        var shown = Play("ArmySelectPopup(Clone)/Squad0", "ArmySelectPopup(Clone)/Squad1", "ArmySelectPopup(Clone)/closeButton");
+        Assert.Contains("_messageLabel \"ArmySelectPopup.EmptyPreset\"", shown);
+        Assert.Equal(0, Player.current.GetPickedUnitCount());
+
+        shown = Play("AlertPopup(Clone)/okButton", "ArmySelectPopup(Clone)/Unit1");
+        Assert.Contains("count \"<color=#ff9955>15</color>/105\"", shown);
+        Play("ArmySelectPopup(Clone)/closeButton", "main/adventuresButton", "AdventureWorldMap/Nodes/2", "frames 300");
+        var popup = Object.FindObjectOfType<BattleStartPopup>();
+        Assert.True(popup.battleConfig.GetPlayerSlot(0, out var slot));
+        Assert.Equal("Archer", slot.creature.className);
+
+        shown = Play("BattleStartPopup(Clone)/playerPanel/BattleStartPanel5(Clone)/rightButton", "BattleStartPopup(Clone)/startButton");
+        Assert.Contains("presetPage \"2\"", shown);
+        Assert.Contains("_messageLabel \"ArmySelectPopup.EmptyPreset\"", shown);
+        Assert.Equal("adventure", SceneManager.GetActiveScene().name);
+        Assert.Empty(EngineHost.errors);
+    }
+}
