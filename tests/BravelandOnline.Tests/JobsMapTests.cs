@@ -80,7 +80,7 @@ public class JobsMapTests : IDisposable
     {
         ToMap(dungeon: new JObject { { "cleared", true }, { "unlockTime", DateTime.UtcNow.AddMinutes(60) } });
         var shown = Play("AdventureWorldMap/Nodes/dungeon", "frames 300");
-        Assert.Contains("title \"NodeEventCooldownPopup.Wait\"", shown);
+        Assert.Contains("title \"Wait\"", shown);
         Assert.Contains("text \"59:", shown);
         Assert.Contains("label \"3\"", shown);
 
@@ -255,6 +255,23 @@ public class JobsMapTests : IDisposable
         Assert.Contains("presetPage \"2\"", shown);
         Assert.Contains("_messageLabel \"ArmySelectPopup.EmptyPreset\"", shown);
         Assert.Equal("adventure", SceneManager.GetActiveScene().name);
+        Assert.Empty(EngineHost.errors);
+    }
+
+    [Fact]
+    public void J15_TheHeroChallengeIsFoughtWithTheRoguesArmyAndCleared()
+    {
+        ToMap();
+        Play("AdventureWorldMap/Nodes/challenge_hero", "frames 300", "ChallengeHeroBattleStartPopup(Clone)/startButton", "frames 100");
+        var scene = BattleScene.current;
+        Assert.Equal("battle.knights.hero", SceneManager.GetActiveScene().name);
+        Assert.Equal("Bandit,PirateGirl,ArcherBandit,ThiefKing,WulfLeader", string.Join(",", scene.userPlayer.totalArmy.Select(s => s.name)));
+        Assert.Equal(3, scene.cpuPlayer.totalArmy.Count);
+
+        Assert.Contains("Title \"BattleEnd.Victory\"", AutoBattle());
+        var e = Player.current.worldMapData.Object("nodes").Object("challenge_hero").Object("events").Object("ChallengeHero");
+        Assert.Equal(1, e.Int("countWin"));
+        Assert.True(e.Bool("cleared"));
         Assert.Empty(EngineHost.errors);
     }
 }
