@@ -274,4 +274,23 @@ public class JobsMapTests : IDisposable
         Assert.True(e.Bool("cleared"));
         Assert.Empty(EngineHost.errors);
     }
+
+    // The prison's guard speaks, asks his price and frees the prisoners for it; the hero steps back off the node.
+    [Fact]
+    public void J10_ThePrisonGuardIsPaidAndThePrisonersJoin()
+    {
+        ToMap();
+        Assert.Contains("Text \"Halt!", Play("AdventureWorldMap/Nodes/prison", "frames 300"));
+        var shown = Play("Chat(Clone)", "frames 100", "Chat(Clone)", "frames 100");
+        Assert.Contains("_messageLabel \"Pay the guard 200 gold", shown);
+
+        shown = Play("PromptPopup(Clone)/_yesButton", "frames 100");
+        Assert.Contains("Shop2ChestResultPopup(Clone)", shown);
+        Assert.Equal(800, Player.current.gold);
+        Assert.True(Player.current.chestPrison.unlockTimeUtc > DateTime.UtcNow);
+
+        Play("Shop2ChestResultPopup(Clone)/Slots/Shop2ChestResultLockedSlot(Clone)", "frames 30", "Shop2ChestResultPopup(Clone)/Ok", "frames 300");
+        Assert.Equal("1", WorldMap.current.hero.node.name);
+        Assert.Empty(EngineHost.errors);
+    }
 }
