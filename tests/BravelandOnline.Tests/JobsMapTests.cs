@@ -293,4 +293,20 @@ public class JobsMapTests : IDisposable
         Assert.Equal("1", WorldMap.current.hero.node.name);
         Assert.Empty(EngineHost.errors);
     }
+
+    // Fishing asks first, then the catch (a resource at level 1 with this seed) is the player's and the spot cools down.
+    [Fact]
+    public void J10_FishingCatchesAResourceAndTheSpotCoolsDown()
+    {
+        ToMap();
+        Assert.Contains("_messageLabel \"Rest by the water and fish?", Play("AdventureWorldMap/Nodes/fish", "frames 300"));
+        var shown = Play("PromptPopup(Clone)/_yesButton", "frames 100");
+        Assert.Contains("_title \"A catch!\"", shown);
+        Assert.Equal(1, Player.current.GetItemResource("cloth"));
+        Assert.True(((FishEvent)WorldMap.current.FindEvent("fish", "Fish")).unlockTimeUtc > DateTime.UtcNow.AddHours(5));
+
+        Play("InfoPopup(Clone)/_okButton", "frames 300");
+        Assert.Equal("1", WorldMap.current.hero.node.name);
+        Assert.Empty(EngineHost.errors);
+    }
 }
