@@ -309,4 +309,34 @@ public class JobsMapTests : IDisposable
         Assert.Equal("1", WorldMap.current.hero.node.name);
         Assert.Empty(EngineHost.errors);
     }
+
+    // At a fork the road tapped is taken and the other closes for good.
+    [Fact]
+    public void J10_AtAForkTheRoadTakenClosesTheOther()
+    {
+        ToMap();
+        Play("AdventureWorldMap/Nodes/fork", "frames 300", "AdventureWorldMap/Nodes/fork_left", "frames 300");
+        Assert.Equal("fork_left", WorldMap.current.hero.node.name);
+        Assert.False(Player.current.worldMapData.Object("nodes").Object("fork_right").Bool("enabled", true));
+
+        Play("AdventureWorldMap/Nodes/fork_right", "frames 300");
+        Assert.Equal("fork_left", WorldMap.current.hero.node.name);
+        Assert.Empty(EngineHost.errors);
+    }
+
+    // A story dialog: the peasant's talk, a tap a line, then the road to his village is open.
+    [Fact]
+    public void J10_ThePeasantsTalkOpensTheRoadToHisVillage()
+    {
+        ToMap();
+        Assert.Contains("Text \"A peasant!", Play("AdventureWorldMap/Nodes/peon", "frames 300"));
+        Assert.Contains("Text \"Where is", Play("Chat(Clone)", "frames 100"));
+        Assert.Contains("Text \"Just up", Play("Chat(Clone)", "frames 100"));
+        Assert.DoesNotContain("Chat(Clone)", Play("Chat(Clone)", "frames 100"));
+
+        Play("AdventureWorldMap/Nodes/peon_village", "frames 300");
+        Assert.Equal("peon_village", WorldMap.current.hero.node.name);
+        Assert.False(Player.current.worldMapData.Object("nodes").Object("peon").Object("events").Object("Peon").Bool("enabled", true));
+        Assert.Empty(EngineHost.errors);
+    }
 }
