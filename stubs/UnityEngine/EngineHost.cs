@@ -81,7 +81,7 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			// An object made while others are destroyed (a singleton's helper an OnDestroy reaches) goes too.
+			// Objects made while others are destroyed (a singleton's helper made again) are destroyed too.
 			GameObject[] roots;
 			while ((roots = s_GameObjects.Where(go => go.alive && go.transform.parent == null).ToArray()).Length > 0)
 				foreach (var go in roots)
