@@ -81,10 +81,11 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			// Again while the OnDestroy of those gone made objects (a singleton's helper asked for anew).
-			while (s_GameObjects.Any(go => go.alive))
-				foreach (var go in s_GameObjects.ToArray())
-					if (go.alive && go.transform.parent == null) DestroyNow(go);
+			// Objects made while others are destroyed (a singleton's helper made again) are destroyed too.
+			GameObject[] roots;
+			while ((roots = s_GameObjects.Where(go => go.alive && go.transform.parent == null).ToArray()).Length > 0)
+				foreach (var go in roots)
+					if (go.alive) DestroyNow(go);
 			s_GameObjects.Clear();
 			s_Behaviours.Clear();
 			s_Coroutines.Clear();
@@ -210,9 +211,7 @@ namespace UnityEngine
 			{
 				foreach (var child in go.transform.m_Children.ToArray()) DestroyNow(child.gameObject);
 				foreach (var c in go.m_Components.ToArray()) DestroyComponent(c);
-				// By reference: a destroyed transform no longer equals itself.
-				var t = go.transform;
-				if (!ReferenceEquals(t.m_Parent, null)) t.m_Parent.m_Children.RemoveAll(c => ReferenceEquals(c, t));
+				if (go.transform.m_Parent != null) go.transform.m_Parent.m_Children.Remove(go.transform);
 				go.m_Destroyed = true;
 				s_GameObjects.Remove(go);
 				return;
