@@ -30,6 +30,8 @@ public class JobsShopTests : IDisposable
 		EnterAt(3);
 		var player = Player.current;
 		int gold = player.gold;
+		// The chest came just now: its cooldown runs through the taps' 123 frames (2 s) to the screen.
+		player.chestFree.ReadJson(new JObject { { "count", 1 }, { "time", 0 } });
 
 		_game.Run("tap main/armyButton");
 		Assert.Contains("Count \"x1\"", _game.Run("screen"));
@@ -39,6 +41,7 @@ public class JobsShopTests : IDisposable
 		var shown = _game.Run("screen");
 		Assert.Contains("Comment \"+100\"", shown);
 		Assert.Contains("ChestFree\n    Button [button disabled]", shown);
+		Assert.Contains("Timer \"3:59:58\"", shown);
 		Assert.Equal(gold + 100, player.gold);
 		Assert.Equal(0, player.chestFree.count);
 
@@ -47,9 +50,9 @@ public class JobsShopTests : IDisposable
 		Assert.Empty(EngineHost.errors);
 	}
 
-	// The army shop a day later, when the server has put the day's creatures in its slots; the slot's path that
-	// sells the creature.
-	string OpenArmyShopNextDay(string creature)
+	// The army shop a day later, when the server has drawn the day's creatures (of those the player has) for its
+	// slots; the first slot whose creature costs gold, and the tap on it.
+	UnitRefillSlot OpenArmyShopNextDay(out string tap)
 	{
 		var refill = Player.current.unitRefill;
 		refill.ReadJson(new JObject { { "updateOn", DateTime.UtcNow.AddMinutes(-1) }, { "slots", new JObject() } });
@@ -58,9 +61,11 @@ public class JobsShopTests : IDisposable
 		for (int wait = 0; wait < 30 && !refill.slots[0].creature; wait++)
 			_game.Run("frames 10");
 		int i = 0;
-		while (refill.slots[i].creature.name != creature)
+		while (i < refill.slots.Count && !(refill.slots[i].creature && refill.slots[i].GetCurrentCost() > 0))
 			i++;
-		return "Shop2Popup(Clone)/RefillSlots/Shop2UnitRefillSlot(Clone)" + (i == 0 ? "" : "#" + (i + 1)) + "/Content";
+		Assert.True(i < refill.slots.Count);
+		tap = "tap Shop2Popup(Clone)/RefillSlots/Shop2UnitRefillSlot(Clone)" + (i == 0 ? "" : "#" + (i + 1)) + "/Content";
+		return refill.slots[i];
 	}
 
 	[Fact]
@@ -68,14 +73,17 @@ public class JobsShopTests : IDisposable
 	{
 		EnterAt(6);
 		var player = Player.current;
-		var archers = player.GetAvaliableUnit("Archer");
-		int count = archers.amount, gold = player.gold;
+		string tap;
+		var slot = OpenArmyShopNextDay(out tap);
+		var unit = player.GetAvaliableUnit(slot.creature.name);
+		int count = unit.amount, gold = player.gold, cost = slot.GetCurrentCost();
 
-		var slot = OpenArmyShopNextDay("Archer");
-		Assert.Contains("Count \"" + count + "/", _game.Run("screen"));
-		_game.Run("tap " + slot);
-		Assert.Equal(count + 1, archers.amount);
-		Assert.Equal(gold - 100, player.gold);
+		var shop = _game.Run("screen");
+		Assert.Contains("Count \"" + count + "/", shop);
+		Assert.Contains("Cost \"" + cost + "\"", shop);
+		_game.Run(tap);
+		Assert.Equal(count + 1, unit.amount);
+		Assert.Equal(gold - cost, player.gold);
 		Assert.Contains("Count \"" + (count + 1) + "/", _game.Run("screen"));
 		Assert.Empty(EngineHost.errors);
 	}
@@ -86,15 +94,18 @@ public class JobsShopTests : IDisposable
 		EnterAt(6);
 		var player = Player.current;
 		player.UpdateRemoteStatus(new JObject { { "buyingGoldDirectly", true } }, true);
-		player.SpendGold(player.gold - 40);
-		int archers = player.GetAvaliableUnit("Archer").amount, diamonds = player.diamonds;
+		string tap;
+		var slot = OpenArmyShopNextDay(out tap);
+		var unit = player.GetAvaliableUnit(slot.creature.name);
+		player.SpendGold(player.gold - (slot.GetCurrentCost() - 60));
+		int count = unit.amount, diamonds = player.diamonds;
 
-		_game.Run("tap " + OpenArmyShopNextDay("Archer"));
+		_game.Run(tap);
 		_game.Run("tap GoldBuyDirectlyPopup(Clone)/buyButton");
 		// 60 gold short at 20 + 2 a level gold a diamond.
 		Assert.Equal(diamonds - 2, player.diamonds);
 		Assert.Equal(0, player.gold);
-		Assert.Equal(archers + 1, player.GetAvaliableUnit("Archer").amount);
+		Assert.Equal(count + 1, unit.amount);
 		Assert.Empty(EngineHost.errors);
 	}
 
