@@ -33,7 +33,7 @@ namespace GameServer
         readonly Dictionary<string, Account> _sessions = new Dictionary<string, Account>();
         readonly List<Account> _accounts = new List<Account>();
         readonly Random _random = new Random();
-        int _orders;
+        int _parcels;
 
         void AddAccountHandlers()
         {
@@ -399,10 +399,9 @@ namespace GameServer
                     account.ArmedOffers.Remove(offer);
                     account.AcceptedOffers.Add(offer);
                 }
-                var order = "order-" + ++_orders;
-                account.Parcels.Add(new JsonObject
+                var order = "order-" + (_parcels + 1);
+                AddParcel(account, new JsonObject
                 {
-                    ["id"] = _orders,
                     ["type"] = 1,
                     ["amount"] = (int)bought["diamonds"] + (int)bought["bonus"],
                     ["source"] = "purchase",
@@ -411,6 +410,19 @@ namespace GameServer
                 return new JsonObject { ["success"] = true, ["finished"] = true, ["order_id"] = order, ["problem"] = 0 };
             }
             return null;
+        }
+
+        void AddParcel(Account account, JsonObject parcel)
+        {
+            parcel["id"] = ++_parcels;
+            account.Parcels.Add(parcel);
+        }
+
+        /// <summary>The operators' gift to a player: a parcel (type, itemId, amount as the game reads them) that comes with the player's next status.</summary>
+        public void Gift(int userId, JsonObject parcel)
+        {
+            lock (_lock)
+                AddParcel(Find(userId), parcel);
         }
     }
 }

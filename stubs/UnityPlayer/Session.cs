@@ -44,6 +44,9 @@ namespace UnityPlayer
 			Scenes.Register();
 		}
 
+		/// <summary>The game server stand-in of the session.</summary>
+		public GameServer.Server server { get { return _server; } }
+
 		public void Dispose()
 		{
 			EngineHost.Reset();

@@ -186,4 +186,23 @@ public class JobsShopTests : IDisposable
 		Assert.DoesNotContain("DefaultSlot", city);
 		Assert.Empty(EngineHost.errors);
 	}
+
+	[Fact]
+	public void ServersGiftOfCreaturesComesAtTheNextStartAndIsShown()
+	{
+		_game.Enter();
+		var archers = Player.current.GetAvaliableUnit("Archer").amount;
+		_game.session.server.Gift(Player.current.userId, new System.Text.Json.Nodes.JsonObject { ["type"] = 4, ["itemId"] = "Archer", ["amount"] = 10 });
+		var close = Player.current.Logout(RemoveMode.None);
+		while (close.MoveNext())
+			_game.Run("frames 1");
+
+		_game.Enter();
+		var shown = _game.Run("screen");
+		Assert.Contains("RewardPopup(Clone)\n  Text \"A gift for you: Archer x10!\"", shown);
+		Assert.Equal(archers + 10, Player.current.GetAvaliableUnit("Archer").amount);
+		_game.Run("tap RewardPopup(Clone)/Ok");
+		Assert.DoesNotContain("RewardPopup", _game.Run("screen"));
+		Assert.Empty(EngineHost.errors);
+	}
 }
