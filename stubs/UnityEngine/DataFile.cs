@@ -21,10 +21,12 @@ namespace UnityEngine
 				return doc.RootElement.Clone();
 		}
 
-		internal static GameObject Prefab(string file, string name)
+		// built, if given, learns of the prefab before its fields are set, so that prefabs may refer to each other.
+		internal static GameObject Prefab(string file, string name, Action<GameObject> built = null)
 		{
 			var fields = new List<KeyValuePair<Component, JsonElement>>();
 			var root = Build(Read(file), name, fields);
+			if (built != null) built(root);
 			foreach (var f in fields) SetFields(f.Key, f.Value, root);
 			return root;
 		}
@@ -133,8 +135,10 @@ namespace UnityEngine
 			if (type == typeof(Color)) return new Color(F(v, 0), F(v, 1), F(v, 2), v.GetArrayLength() > 3 ? F(v, 3) : 1f);
 			if (type == typeof(Color32)) return (Color32)new Color(F(v, 0) / 255f, F(v, 1) / 255f, F(v, 2) / 255f, v.GetArrayLength() > 3 ? F(v, 3) / 255f : 1f);
 			JsonElement r;
+			JsonElement c;
 			if (typeof(Object).IsAssignableFrom(type))
-				return v.TryGetProperty("ref", out r) ? Find(root, r.GetString(), type) : Resources.Load(v.GetProperty("asset").GetString(), type);
+				return v.TryGetProperty("ref", out r) ? Find(root, r.GetString(), v.TryGetProperty("component", out c) ? Type(c.GetString()) : type)
+					: Resources.Load(v.GetProperty("asset").GetString(), type);
 			if (type.IsArray)
 			{
 				var items = v.EnumerateArray().Select(e => Value(e, type.GetElementType(), root)).ToArray();

@@ -25,7 +25,8 @@
 // Field values follow the field's type: numbers, strings, booleans, enums by name or number, Vector2/3/4, Quaternion
 // (x, y, z, w), Rect (x, y, w, h) and Color (r, g, b, a) as arrays of numbers, arrays and List<> as arrays, a
 // [Serializable] class as an object of its fields, a reference as { "ref": "Child/Path" } (a GameObject or
-// component of the prefab; "" is the root) or { "asset": "Resources/Path" }, or null.
+// component of the prefab; "" is the root; "component": "Class" picks the component where the field's type is a
+// base such as Component) or { "asset": "Resources/Path" } (prefabs may refer to each other), or null.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -99,7 +100,7 @@ namespace UnityEngine
 			foreach (var ext in TextExtensions)
 				if (System.IO.File.Exists(file + ext) && (type == typeof(Object) || type == typeof(TextAsset)))
 					return new TextAsset(System.IO.File.ReadAllBytes(file + ext)) { name = name };
-			if (System.IO.File.Exists(file + ".prefab.json")) return DataFile.Prefab(file + ".prefab.json", name);
+			if (System.IO.File.Exists(file + ".prefab.json")) return DataFile.Prefab(file + ".prefab.json", name, go => s_Cache[path] = go);
 			if (System.IO.File.Exists(file + ".asset.json")) return DataFile.Asset(file + ".asset.json", name);
 			if (type == typeof(TextAsset)) return null;
 			var blank = Blank.Asset(name, type);

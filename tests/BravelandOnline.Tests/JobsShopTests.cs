@@ -109,6 +109,31 @@ public class JobsShopTests : IDisposable
 		Assert.Empty(EngineHost.errors);
 	}
 
+	// The store opens from level 10; the Knights' archers lead its lower row.
+	[Fact]
+	public void StoreOfTheArmyShopSellsACreatureForDiamonds()
+	{
+		EnterAt(10);
+		var player = Player.current;
+		var archers = player.GetAvaliableUnit("Archer");
+		int count = archers.amount;
+
+		_game.Run("tap main/armyButton");
+		_game.Run("tap Shop2Popup(Clone)/Store");
+		var store = _game.Run("screen");
+		Assert.Contains("StorePopup(Clone)", store);
+		Assert.Contains("Count \"" + count + "/", store);
+		player.AddDiamonds(100, "Test", "");
+		int diamonds = player.diamonds;
+		_game.Run("tap StorePopup(Clone)/SlotsDown/StoreUnitSlot(Clone)/Button");
+		Assert.Contains("Buy a Archer for 40 diamonds?", _game.Run("screen"));
+		_game.Run("tap PromptPopup(Clone)/_yesButton");
+		Assert.Equal(count + 1, archers.amount);
+		Assert.Equal(diamonds - 40, player.diamonds);
+		Assert.Contains("Count \"" + (count + 1) + "/", _game.Run("screen"));
+		Assert.Empty(EngineHost.errors);
+	}
+
 	[Fact]
 	public void DiamondsOfTheShopComeAsTheServersParcelOnlyWhenTheStoreHasBeenPaid()
 	{
