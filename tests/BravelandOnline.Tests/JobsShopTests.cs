@@ -50,6 +50,28 @@ public class JobsShopTests : IDisposable
 		Assert.Empty(EngineHost.errors);
 	}
 
+	[Fact]
+	public void PremiumChestIsOpenedAtTheServerForDiamonds()
+	{
+		EnterAt(3);
+		var player = Player.current;
+		player.AddDiamonds(100, "Test", "");
+		// The save the diamonds start ends before the city takes taps again.
+		_game.Run("frames 60");
+		int diamonds = player.diamonds;
+
+		_game.Run("tap main/armyButton");
+		_game.Run("tap Shop2Popup(Clone)/ChestPremium/Button");
+		Assert.Contains("Open the premium chest?", _game.Run("screen"));
+		_game.Run("tap PromptPopup(Clone)/_yesButton");
+		_game.Run("frames 60");
+		var shown = _game.Run("screen");
+		Assert.Contains("Shop2ChestResultSlot(Clone)#3", shown);
+		Assert.Contains("Tap \"Tap the cards to see what you got\"", shown);
+		Assert.Equal(diamonds - 60, player.diamonds);
+		Assert.Empty(EngineHost.errors);
+	}
+
 	// The army shop a day later, when the server has drawn the day's creatures (of those the player has) for its
 	// slots; the first slot whose creature costs gold, and the tap on it.
 	UnitRefillSlot OpenArmyShopNextDay(out string tap)
