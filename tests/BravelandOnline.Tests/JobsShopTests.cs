@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using BravelandOnline;
 using BravelandOnline.Core;
 using LitJson;
@@ -31,6 +30,8 @@ public class JobsShopTests : IDisposable
 		EnterAt(3);
 		var player = Player.current;
 		int gold = player.gold;
+		// The chest came just now: its cooldown runs through the taps' 123 frames (2 s) to the screen.
+		player.chestFree.ReadJson(new JObject { { "count", 1 }, { "time", 0 } });
 
 		_game.Run("tap main/armyButton");
 		Assert.Contains("Count \"x1\"", _game.Run("screen"));
@@ -40,6 +41,7 @@ public class JobsShopTests : IDisposable
 		var shown = _game.Run("screen");
 		Assert.Contains("Comment \"+100\"", shown);
 		Assert.Contains("ChestFree\n    Button [button disabled]", shown);
+		Assert.Contains("Timer \"3:59:58\"", shown);
 		Assert.Equal(gold + 100, player.gold);
 		Assert.Equal(0, player.chestFree.count);
 
@@ -48,24 +50,44 @@ public class JobsShopTests : IDisposable
 		Assert.Empty(EngineHost.errors);
 	}
 
-	// The army shop a day later, when the server has put the day's creatures in its slots (at random among the
-	// player's, so days go by until the creature is there); the slot's path that sells the creature.
-	string OpenArmyShopNextDay(string creature)
+	[Fact]
+	public void PremiumChestIsOpenedAtTheServerForDiamonds()
+	{
+		EnterAt(3);
+		var player = Player.current;
+		player.AddDiamonds(100, "Test", "");
+		// The save the diamonds start ends before the city takes taps again.
+		_game.Run("frames 60");
+		int diamonds = player.diamonds;
+
+		_game.Run("tap main/armyButton");
+		_game.Run("tap Shop2Popup(Clone)/ChestPremium/Button");
+		Assert.Contains("Open the premium chest?", _game.Run("screen"));
+		_game.Run("tap PromptPopup(Clone)/_yesButton");
+		_game.Run("frames 60");
+		var shown = _game.Run("screen");
+		Assert.Contains("Shop2ChestResultSlot(Clone)#3", shown);
+		Assert.Contains("Tap \"Tap the cards to see what you got\"", shown);
+		Assert.Equal(diamonds - 60, player.diamonds);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	// The army shop a day later, when the server has drawn the day's creatures (of those the player has) for its
+	// slots; the first slot whose creature costs gold, and the tap on it.
+	UnitRefillSlot OpenArmyShopNextDay(out string tap)
 	{
 		var refill = Player.current.unitRefill;
-		for (int day = 0; day < 20; day++)
-		{
-			refill.ReadJson(new JObject { { "updateOn", DateTime.UtcNow.AddMinutes(-1) }, { "slots", new JObject() } });
-			refill.Step(0, true);
-			_game.Run("tap main/armyButton");
-			for (int wait = 0; wait < 30 && !refill.slots[0].creature; wait++)
-				_game.Run("frames 10");
-			int i = refill.slots.ToList().FindIndex(s => s.creature && s.creature.name == creature);
-			if (i >= 0)
-				return "Shop2Popup(Clone)/RefillSlots/Shop2UnitRefillSlot(Clone)" + (i == 0 ? "" : "#" + (i + 1)) + "/Content";
-			_game.Run("tap Shop2Popup(Clone)/Close");
-		}
-		throw new Exception(creature + " is never in the army shop");
+		refill.ReadJson(new JObject { { "updateOn", DateTime.UtcNow.AddMinutes(-1) }, { "slots", new JObject() } });
+		refill.Step(0, true);
+		_game.Run("tap main/armyButton");
+		for (int wait = 0; wait < 30 && !refill.slots[0].creature; wait++)
+			_game.Run("frames 10");
+		int i = 0;
+		while (i < refill.slots.Count && !(refill.slots[i].creature && refill.slots[i].GetCurrentCost() > 0))
+			i++;
+		Assert.True(i < refill.slots.Count);
+		tap = "tap Shop2Popup(Clone)/RefillSlots/Shop2UnitRefillSlot(Clone)" + (i == 0 ? "" : "#" + (i + 1)) + "/Content";
+		return refill.slots[i];
 	}
 
 	[Fact]
@@ -73,14 +95,17 @@ public class JobsShopTests : IDisposable
 	{
 		EnterAt(6);
 		var player = Player.current;
-		var archers = player.GetAvaliableUnit("Archer");
-		int count = archers.amount, gold = player.gold;
+		string tap;
+		var slot = OpenArmyShopNextDay(out tap);
+		var unit = player.GetAvaliableUnit(slot.creature.name);
+		int count = unit.amount, gold = player.gold, cost = slot.GetCurrentCost();
 
-		var slot = OpenArmyShopNextDay("Archer");
-		Assert.Contains("Count \"" + count + "/", _game.Run("screen"));
-		_game.Run("tap " + slot);
-		Assert.Equal(count + 1, archers.amount);
-		Assert.Equal(gold - 100, player.gold);
+		var shop = _game.Run("screen");
+		Assert.Contains("Count \"" + count + "/", shop);
+		Assert.Contains("Cost \"" + cost + "\"", shop);
+		_game.Run(tap);
+		Assert.Equal(count + 1, unit.amount);
+		Assert.Equal(gold - cost, player.gold);
 		Assert.Contains("Count \"" + (count + 1) + "/", _game.Run("screen"));
 		Assert.Empty(EngineHost.errors);
 	}
@@ -91,15 +116,43 @@ public class JobsShopTests : IDisposable
 		EnterAt(6);
 		var player = Player.current;
 		player.UpdateRemoteStatus(new JObject { { "buyingGoldDirectly", true } }, true);
-		player.SpendGold(player.gold - 40);
-		int archers = player.GetAvaliableUnit("Archer").amount, diamonds = player.diamonds;
+		string tap;
+		var slot = OpenArmyShopNextDay(out tap);
+		var unit = player.GetAvaliableUnit(slot.creature.name);
+		player.SpendGold(player.gold - (slot.GetCurrentCost() - 60));
+		int count = unit.amount, diamonds = player.diamonds;
 
-		_game.Run("tap " + OpenArmyShopNextDay("Archer"));
+		_game.Run(tap);
 		_game.Run("tap GoldBuyDirectlyPopup(Clone)/buyButton");
 		// 60 gold short at 20 + 2 a level gold a diamond.
 		Assert.Equal(diamonds - 2, player.diamonds);
 		Assert.Equal(0, player.gold);
-		Assert.Equal(archers + 1, player.GetAvaliableUnit("Archer").amount);
+		Assert.Equal(count + 1, unit.amount);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	// The store opens from level 10; the Knights' archers lead its lower row.
+	[Fact]
+	public void StoreOfTheArmyShopSellsACreatureForDiamonds()
+	{
+		EnterAt(10);
+		var player = Player.current;
+		var archers = player.GetAvaliableUnit("Archer");
+		int count = archers.amount;
+
+		_game.Run("tap main/armyButton");
+		_game.Run("tap Shop2Popup(Clone)/Store");
+		var store = _game.Run("screen");
+		Assert.Contains("StorePopup(Clone)", store);
+		Assert.Contains("Count \"" + count + "/", store);
+		player.AddDiamonds(100, "Test", "");
+		int diamonds = player.diamonds;
+		_game.Run("tap StorePopup(Clone)/SlotsDown/StoreUnitSlot(Clone)/Button");
+		Assert.Contains("Buy a Archer for 40 diamonds?", _game.Run("screen"));
+		_game.Run("tap PromptPopup(Clone)/_yesButton");
+		Assert.Equal(count + 1, archers.amount);
+		Assert.Equal(diamonds - 40, player.diamonds);
+		Assert.Contains("Count \"" + (count + 1) + "/", _game.Run("screen"));
 		Assert.Empty(EngineHost.errors);
 	}
 
@@ -178,6 +231,25 @@ public class JobsShopTests : IDisposable
 		var city = _game.Run("screen");
 		Assert.DoesNotContain("DiamondsOfferPopup", city);
 		Assert.DoesNotContain("DefaultSlot", city);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void ServersGiftOfCreaturesComesAtTheNextStartAndIsShown()
+	{
+		_game.Enter();
+		var archers = Player.current.GetAvaliableUnit("Archer").amount;
+		_game.session.server.Gift(Player.current.userId, new System.Text.Json.Nodes.JsonObject { ["type"] = 4, ["itemId"] = "Archer", ["amount"] = 10 });
+		var close = Player.current.Logout(RemoveMode.None);
+		while (close.MoveNext())
+			_game.Run("frames 1");
+
+		_game.Enter();
+		var shown = _game.Run("screen");
+		Assert.Contains("RewardPopup(Clone)\n  Text \"A gift for you: Archer x10!\"", shown);
+		Assert.Equal(archers + 10, Player.current.GetAvaliableUnit("Archer").amount);
+		_game.Run("tap RewardPopup(Clone)/Ok");
+		Assert.DoesNotContain("RewardPopup", _game.Run("screen"));
 		Assert.Empty(EngineHost.errors);
 	}
 }
