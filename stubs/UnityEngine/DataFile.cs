@@ -21,10 +21,12 @@ namespace UnityEngine
 				return doc.RootElement.Clone();
 		}
 
-		internal static GameObject Prefab(string file, string name)
+		// built gets the prefab before its fields are set, so that prefabs may refer to each other.
+		internal static GameObject Prefab(string file, string name, Action<GameObject> built = null)
 		{
 			var fields = new List<KeyValuePair<Component, JsonElement>>();
 			var root = Build(Read(file), name, fields);
+			if (built != null) built(root);
 			foreach (var f in fields) SetFields(f.Key, f.Value, root);
 			return root;
 		}

@@ -97,7 +97,7 @@ namespace UnityEngine
 			foreach (var ext in TextExtensions)
 				if (System.IO.File.Exists(file + ext) && (type == typeof(Object) || type == typeof(TextAsset)))
 					return new TextAsset(System.IO.File.ReadAllBytes(file + ext)) { name = name };
-			if (System.IO.File.Exists(file + ".prefab.json")) return DataFile.Prefab(file + ".prefab.json", name);
+			if (System.IO.File.Exists(file + ".prefab.json")) return DataFile.Prefab(file + ".prefab.json", name, root => s_Cache[path] = root);
 			if (System.IO.File.Exists(file + ".asset.json")) return DataFile.Asset(file + ".asset.json", name);
 			if (type == typeof(TextAsset)) return null;
 			var blank = Blank.Asset(name, type);
