@@ -81,8 +81,11 @@ namespace UnityEngine
 
 		public static void Reset()
 		{
-			foreach (var go in s_GameObjects.ToArray())
-				if (go.alive && go.transform.parent == null) DestroyNow(go);
+			// Again for those made meanwhile (a singleton's helper made again from an OnDestroy), which would live on unseen.
+			GameObject[] roots;
+			while ((roots = s_GameObjects.Where(go => go.alive && go.transform.parent == null).ToArray()).Length > 0)
+				foreach (var go in roots)
+					if (go.alive) DestroyNow(go);
 			s_GameObjects.Clear();
 			s_Behaviours.Clear();
 			s_Coroutines.Clear();
