@@ -4,7 +4,8 @@ using System.Collections.Generic;
 namespace RalteNex
 {
 	/// <summary>
-	/// A list of listeners fired together. A listener added or removed while firing takes effect from the next Fire.
+	/// A list of listeners fired together. A listener added or removed while firing takes effect from the next Fire;
+	/// one whose object was destroyed is dropped.
 	/// </summary>
 	public abstract class EventBase<TListener> where TListener : Delegate
 	{
@@ -27,7 +28,11 @@ namespace RalteNex
 
 		protected TListener[] listeners
 		{
-			get { return _listeners.ToArray(); }
+			get
+			{
+				_listeners.RemoveAll(l => l.Target is UnityEngine.Object o && !o);
+				return _listeners.ToArray();
+			}
 		}
 	}
 

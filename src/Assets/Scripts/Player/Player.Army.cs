@@ -54,7 +54,10 @@ namespace BravelandOnline.Core
 			get { return _currentPreset; }
 			set
 			{
-				_currentPreset = Mathf.Clamp(value, 0, PresetCount - 1);
+				value = Mathf.Clamp(value, 0, PresetCount - 1);
+				if (value == _currentPreset)
+					return;
+				_currentPreset = value;
 				onUnitsPickedChanged.Fire(this);
 			}
 		}

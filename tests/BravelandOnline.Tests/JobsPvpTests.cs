@@ -1,0 +1,102 @@
+using System;
+using System.Diagnostics;
+using System.Threading;
+using BravelandOnline;
+using BravelandOnline.Core;
+using RalteNex;
+using UnityEngine;
+using Xunit;
+
+// The duels' and clans' jobs as a player does them, from the city.
+public class JobsPvpTests : IDisposable
+{
+	readonly GameSession _game = new GameSession();
+
+	public void Dispose()
+	{
+		_game.Dispose();
+	}
+
+	// The city at the duels' level, the player registered by e-mail (the ladder takes no guests) or not.
+	void EnterAt(int level, bool registered)
+	{
+		_game.Enter();
+		_game.ReachLevel(level);
+		if (registered)
+		{
+			var request = Remote.current.RegisterEmail("Lancelot", "lancelot@example.com", "secret1");
+			while (request.status == RemoteRequestStatus.Working)
+				_game.Run("frames 1");
+			Assert.Equal(RemoteRequestStatus.Success, request.status);
+		}
+		_game.Run("frames 10");
+	}
+
+	// Taps (or other commands) with frames after each for the server's answers; the screen after them.
+	string Play(params string[] commands)
+	{
+		foreach (var command in commands)
+		{
+			_game.Run(command.StartsWith("tap ") || command.StartsWith("frames ") ? command : "tap " + command);
+			_game.Run("frames 120");
+		}
+		return _game.Run("screen");
+	}
+
+	// Frames, with time for the duel socket's messages, until the screen shows what the player waits for.
+	string Until(Func<string, bool> done)
+	{
+		var clock = Stopwatch.StartNew();
+		string shown;
+		while (!done(shown = _game.Run("screen")) && clock.Elapsed < TimeSpan.FromSeconds(20))
+		{
+			_game.Run("frames 5");
+			Thread.Sleep(5);
+		}
+		return shown;
+	}
+
+	[Fact]
+	public void J16_ARegisteredPlayerSeesItsRankStartsADuelAndWaitsForAnEnemyTillItCancels()
+	{
+		EnterAt(6, true);
+		var shown = Play("main/duelsButton");
+		Assert.Contains("Rank \"1000\"", shown);
+		Assert.Contains("<color=#000000>Lancelot</color>", shown);
+
+		shown = Play("Duels2Popup(Clone)/Battle");
+		Assert.Contains("countLabel \"<color=#ff9955>30</color>/300\"", shown);
+		shown = Play("DuelStartPopup(Clone)/startButton");
+		Assert.Contains("PvpMatchingPopup(Clone)", shown);
+		Assert.DoesNotContain("DuelStartPopup(Clone)", shown);
+
+		_game.Run("tap PvpMatchingPopup(Clone)/CancelButton");
+		shown = Until(text => !text.Contains("PvpMatchingPopup(Clone)"));
+		Assert.DoesNotContain("PvpMatchingPopup(Clone)", shown);
+		Assert.Contains("Duels2Popup(Clone)", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J16_AGuestIsOfferedTheRegistrationInsteadOfTheDuels()
+	{
+		EnterAt(6, false);
+		var shown = Play("main/duelsButton", "frames 120");
+		Assert.Contains("_messageLabel \"" + Localization.GetMessage("Duels2Popup.RegForDuels") + "\"", shown);
+		Assert.DoesNotContain("Duels2Popup(Clone)", shown);
+
+		Play("PromptPopup(Clone)/_yesButton", "frames 120");
+		Assert.Equal("lobby", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J17_TheLadderFromTheDuelsShowsThePlayerWithItsRating()
+	{
+		EnterAt(6, true);
+		var shown = Play("main/duelsButton", "Duels2Popup(Clone)/Top");
+		Assert.Contains("Names \"<color=#000000>1. Lancelot</color>\\n\"", shown);
+		Assert.Contains("Features \"<color=#000000>1000</color>\\n\"", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+}
