@@ -22,6 +22,9 @@ public class JobsPvpTests : IDisposable
 	{
 		_game.Enter();
 		_game.ReachLevel(level);
+		// The city's tutorials of these levels, done already.
+		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5", "tutorial6", "tutorial_academy" })
+			Player.current.variables[tutorial] = true;
 		if (registered)
 		{
 			var request = Remote.current.RegisterEmail("Lancelot", "lancelot@example.com", "secret1");
@@ -32,12 +35,12 @@ public class JobsPvpTests : IDisposable
 		_game.Run("frames 10");
 	}
 
-	// Taps (or other commands) with frames after each for the server's answers; the screen after them.
+	// Commands, a bare path being a tap, with frames after each for the server's answers; the screen after them.
 	string Play(params string[] commands)
 	{
 		foreach (var command in commands)
 		{
-			_game.Run(command.StartsWith("tap ") || command.StartsWith("frames ") ? command : "tap " + command);
+			_game.Run(command.Contains(' ') ? command : "tap " + command);
 			_game.Run("frames 120");
 		}
 		return _game.Run("screen");
@@ -97,6 +100,25 @@ public class JobsPvpTests : IDisposable
 		var shown = Play("main/duelsButton", "Duels2Popup(Clone)/Top");
 		Assert.Contains("Names \"<color=#000000>1. Lancelot</color>\\n\"", shown);
 		Assert.Contains("Features \"<color=#000000>1000</color>\\n\"", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J23_APlayerCreatesAClanForItsGoldAndLeadsIt()
+	{
+		EnterAt(7, true);
+		Player.current.AddGold(10000 - Player.current.gold);
+		var create = "ClansPopupCreate(Clone)/";
+		var shown = Play("scene main", "main/clansButton", "ClansPopupClans(Clone)/Create", "type " + create + "Name Camelot",
+			create + "Create", "PromptPopup(Clone)/_yesButton");
+		Assert.Contains("_messageLabel \"" + Localization.GetMessage("ClansPopupCreate.NewClanCreated") + "\"", shown);
+		Assert.Equal(0, Player.current.gold);
+		Assert.NotEqual(0, Player.current.cache.clans.id);
+
+		shown = Play("AlertPopup(Clone)/okButton");
+		Assert.Contains("Name \"Camelot\"", shown);
+		Assert.Contains("Names \"<color=#1b8200ff>1. Lancelot</color>\"", shown);
+		Assert.Contains(Localization.GetMessage("Common.Leader"), shown);
 		Assert.Empty(EngineHost.errors);
 	}
 }
