@@ -27,7 +27,7 @@ namespace GameServer
         // Registration types as the game's RegisterType numbers them.
         const int Guest = 1, EmailRegistration = 2;
 
-        const int ResourceSend = 1, ResourceReceive = 2, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
+        const int ResourceSend = 1, ResourceReceive = 2, Chest = 7, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
 
         readonly Dictionary<string, Account> _sessions = new Dictionary<string, Account>();
         readonly List<Account> _accounts = new List<Account>();
@@ -277,6 +277,8 @@ namespace GameServer
             {
                 var reserved = account.Reserved.First(o => SameOperation(o, operation));
                 account.Reserved.Remove(reserved);
+                if ((int)reserved["type"] == Chest && reserved["results"] == null)
+                    RollChest(reserved);
                 completed.Add(reserved);
             }
             account.Save = save;
@@ -312,6 +314,21 @@ namespace GameServer
                 throw new Failure("already_reserved");
             account.Reserved.Add(operation);
             return new JsonObject { ["exchangeOperation"] = operation.DeepClone() };
+        }
+
+        // A chest the client leaves to the server (by its server id) gets its contents rolled from the config's table.
+        void RollChest(JsonObject operation)
+        {
+            var table = _config["chests"][operation["serverId"].ToString()] as JsonArray;
+            if (table == null)
+                return;
+            var result = new JsonArray();
+            foreach (var entry in table)
+            {
+                var type = (string)entry["type"];
+                result.Add(new JsonObject { ["type"] = type, [type] = _random.Next((int)entry["min"], (int)entry["max"] + 1) });
+            }
+            operation["chestResult"] = result;
         }
 
         JsonObject Profile(Account account)

@@ -104,6 +104,21 @@ public class JobsPvpTests : IDisposable
 	}
 
 	[Fact]
+	public void J18_TheMedalsOfWonDuelsOpenTheDuelChestWithItsGoldAndDiamonds()
+	{
+		EnterAt(6, true);
+		var player = Player.current;
+		int gold = player.gold, diamonds = player.diamonds;
+		player.chestDuels.ReportMedals(player.cache.vars.medalsToUnlock);
+		var shown = Play("main/duelsButton", "Duels2Popup(Clone)/Chest", "frames 120");
+		Assert.Contains("Comment \"+500\"", shown);
+		Assert.Equal(gold + 500, player.gold);
+		Assert.InRange(player.diamonds - diamonds, 4, 6);
+		Assert.Equal(0, player.chestDuels.medalsTotal);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
 	public void J23_APlayerCreatesAClanForItsGoldAndLeadsIt()
 	{
 		EnterAt(7, true);
