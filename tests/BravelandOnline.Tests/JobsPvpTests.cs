@@ -23,7 +23,7 @@ public class JobsPvpTests : IDisposable
 		_game.Enter();
 		_game.ReachLevel(level);
 		// The city's tutorials of these levels, done already.
-		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5", "tutorial6", "tutorial_academy" })
+		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5", "tutorial6", "tutorial_academy", "tutorial_orcs", "tutorial_undead" })
 			Player.current.variables[tutorial] = true;
 		if (registered)
 		{
@@ -115,6 +115,17 @@ public class JobsPvpTests : IDisposable
 		Assert.Equal(gold + 500, player.gold);
 		Assert.InRange(player.diamonds - diamonds, 4, 6);
 		Assert.Equal(0, player.chestDuels.medalsTotal);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J19_TheOnlineArenaFromTheDuelsShowsThisRoundsFirstStage()
+	{
+		EnterAt(14, true);
+		var shown = Play("main/duelsButton", "Duels2Popup(Clone)/OnlineArena");
+		Assert.Contains("toReward \"" + string.Format(Localization.GetMessage("OnlineArenaPopup.Stage"), 1) + "\"", shown);
+		Assert.Contains("startButton [button]", shown);
+		Assert.NotEqual(0, Player.current.onlineArenaId);
 		Assert.Empty(EngineHost.errors);
 	}
 
