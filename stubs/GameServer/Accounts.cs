@@ -28,7 +28,7 @@ namespace GameServer
         // Registration types as the game's RegisterType numbers them.
         const int Guest = 1, EmailRegistration = 2;
 
-        const int ResourceSend = 1, ResourceReceive = 2, EnchantItem = 3, UnitRefill = 9, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
+        const int ResourceSend = 1, ResourceReceive = 2, EnchantItem = 3, Chest = 7, UnitRefill = 9, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
 
         readonly Dictionary<string, Account> _sessions = new Dictionary<string, Account>();
         readonly List<Account> _accounts = new List<Account>();
@@ -288,6 +288,8 @@ namespace GameServer
                     reserved["success"] = _random.NextDouble() < EnchantChance((string)reserved["slot"], (int)reserved["level"]);
                 if ((int)reserved["type"] == UnitRefill)
                     reserved["refill"] = Refill(save);
+                if ((int)reserved["type"] == Chest && reserved["results"] == null)
+                    RollChest(reserved);
                 completed.Add(reserved);
             }
             account.Save = save;
@@ -345,6 +347,21 @@ namespace GameServer
                 refill.Add(creatures.Count == 0 ? "" : creatures[_random.Next(creatures.Count)]);
             }
             return new JsonArray(refill.Select(c => (JsonNode)c).ToArray());
+        }
+
+        // A chest the client leaves to the server (by its server id) gets its contents rolled from the config's table.
+        void RollChest(JsonObject operation)
+        {
+            var table = _config["chests"][operation["serverId"].ToString()] as JsonArray;
+            if (table == null)
+                return;
+            var result = new JsonArray();
+            foreach (var entry in table)
+            {
+                var type = (string)entry["type"];
+                result.Add(new JsonObject { ["type"] = type, [type] = _random.Next((int)entry["min"], (int)entry["max"] + 1) });
+            }
+            operation["chestResult"] = result;
         }
 
         JsonObject Profile(Account account)
