@@ -1,0 +1,87 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Net.Http;
+using System.Text.Json.Nodes;
+using BravelandOnline;
+using BravelandOnline.Core;
+using RalteNex;
+using UnityEngine;
+using Xunit;
+
+// The clans' jobs as a player does them, from the city, in a clan of its own.
+public class JobsClanTests : IDisposable
+{
+	readonly GameSession _game = new GameSession();
+
+	public void Dispose()
+	{
+		_game.Dispose();
+	}
+
+	// The city at the clans' level, the player registered by e-mail and leading a clan it made there.
+	void EnterClan()
+	{
+		_game.Enter();
+		_game.ReachLevel(7);
+		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5", "tutorial6", "tutorial_academy", "tutorial_orcs", "tutorial_undead" })
+			Player.current.variables[tutorial] = true;
+		var request = Remote.current.RegisterEmail("Lancelot", "lancelot@example.com", "secret1");
+		while (request.status == RemoteRequestStatus.Working)
+			_game.Run("frames 1");
+		Player.current.AddGold(10000 - Player.current.gold);
+		Play("scene main", "main/clansButton", "ClansPopupClans(Clone)/Create", "type ClansPopupCreate(Clone)/Name Camelot",
+			"ClansPopupCreate(Clone)/Create", "PromptPopup(Clone)/_yesButton", "AlertPopup(Clone)/okButton", "ClansPopupClan(Clone)/Close");
+	}
+
+	// Another player, through the server's own api: a guest registered by e-mail who joins the player's clan; its session.
+	string JoinClan(string name)
+	{
+		var session = (string)Ask(null, "login")["session"];
+		Ask(session, "email.register", "name", name, "email", name + "@example.com", "password", "secret1");
+		Ask(session, "clan.join", "id", Player.current.cache.clans.id.ToString());
+		return session;
+	}
+
+	// An action of the server's api as the other player's game would ask it; the result.
+	JsonNode Ask(string session, string action, params string[] form)
+	{
+		var fields = new Dictionary<string, string> { ["session"] = session ?? "" };
+		for (int i = 0; i < form.Length; i += 2)
+			fields[form[i]] = form[i + 1];
+		using (var http = new HttpClient())
+		{
+			var reply = JsonNode.Parse(http.PostAsync(_game.session.server.Url + "api/" + action, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result);
+			Assert.Null(reply["error"]);
+			return reply["result"];
+		}
+	}
+
+	// Commands, a bare path being a tap, with frames after each for the server's answers; the screen after them.
+	string Play(params string[] commands)
+	{
+		foreach (var command in commands)
+		{
+			_game.Run(command.Contains(' ') ? command : "tap " + command);
+			_game.Run("frames 120");
+		}
+		return _game.Run("screen");
+	}
+
+	[Fact]
+	public void J24_AMemberReadsTheClanChatFromTheCityAndPostsToIt()
+	{
+		EnterClan();
+		Ask(JoinClan("Gawain"), "clan.post", "text", "Hail, Camelot");
+		var chat = "ClansPopupChat(Clone)/";
+		var shown = Play("main/clansButton");
+		Assert.Contains(":</color> Hail, Camelot\"", shown);
+
+		shown = Play(chat + "Chat", "type " + chat + "Input/Field Hello knights", chat + "Chat");
+		Assert.Contains("Lancelot:</color> Hello knights\"", shown);
+		Assert.True(shown.IndexOf("Hello knights") < shown.IndexOf("Hail, Camelot")); // the newest on top
+		Assert.DoesNotContain("Field", shown);
+		Assert.Equal(2, Player.current.cache.clans.lastIdMessages);
+		Assert.Empty(EngineHost.errors);
+	}
+}
