@@ -172,9 +172,15 @@ namespace GameServer
                     var bits = action == "promote" ? PromoteBit : DemoteBit;
                     if (target == r.Account || !bits.TryGetValue(target.Role, out bit) || (permissions & bit) == 0)
                         throw new Failure("not_allowed");
+                    var changes = new JsonArray();
                     if (action == "promote" && target.Role == ViceLeader)
+                    {
                         r.Account.Role = ViceLeader;
+                        changes.Add(new JsonObject { ["id"] = r.Account.Id, ["role"] = ViceLeader });
+                    }
                     target.Role = action == "promote" ? Promoted[target.Role] : Demoted[target.Role];
+                    changes.Add(new JsonObject { ["id"] = target.Id, ["role"] = target.Role });
+                    return new JsonObject { ["changes"] = changes };
                 }
                 else
                     throw new Failure("unknown_action");
@@ -293,7 +299,7 @@ namespace GameServer
             var clan = OwnClan(account);
             var now = DateTime.UtcNow;
             if (now < account.AskAvailableUtc)
-                throw new Failure("cooldown");
+                throw new Failure("too_often", new JsonObject { ["currentTime"] = Time(now), ["availableTime"] = Time(account.AskAvailableUtc) });
             account.AskAvailableUtc = now.AddSeconds(ConfigInt("askCooldownSeconds"));
             var message = Post(clan, account, type, new JsonObject
             {

@@ -84,4 +84,20 @@ public class JobsClanTests : IDisposable
 		Assert.Equal(2, Player.current.cache.clans.lastIdMessages);
 		Assert.Empty(EngineHost.errors);
 	}
+
+	[Fact]
+	public void J25_TheLeaderPromotesAMemberFromTheClanPopup()
+	{
+		EnterClan();
+		JoinClan("Gawain");
+		var shown = Play("main/clansButton", "ClansPopupChat(Clone)/UpperButtons/Clan", "ClansPopupClan(Clone)/List/Settings2");
+		Assert.Contains("Name \"Gawain\"", shown);
+		Assert.Contains("Role \"" + Localization.GetMessage("Common.Member") + "\"", shown);
+
+		shown = Play("ClansPopupSetting(Clone)/Promote", "PromptPopup(Clone)/_yesButton");
+		Assert.Contains("_messageLabel \"" + string.Format(Localization.GetMessage("ClansPopupSetting.Promote"), "Gawain") + "\"", shown);
+		Assert.DoesNotContain("ClansPopupSetting(Clone)", shown);
+		Assert.Contains("Roles \"<color=#FF0000>" + Localization.GetMessage("Common.Leader") + "</color>\\n<color=#" + Tables.ClansColorRole[(int)ClanRole.Elder].ToHex() + ">" + Localization.GetMessage("Common.Elder"), shown);
+		Assert.Empty(EngineHost.errors);
+	}
 }
