@@ -100,4 +100,23 @@ public class JobsClanTests : IDisposable
 		Assert.Contains("Roles \"<color=#FF0000>" + Localization.GetMessage("Common.Leader") + "</color>\\n<color=#" + Tables.ClansColorRole[(int)ClanRole.Elder].ToHex() + ">" + Localization.GetMessage("Common.Elder"), shown);
 		Assert.Empty(EngineHost.errors);
 	}
+
+	[Fact]
+	public void J26_AMemberAsksTheClanForWoodFromTheChatButNotAgainTillItsTimeComes()
+	{
+		EnterClan();
+		// The rows and items of the ask popup stand one on another (no layout groups here): the tap finds wood, the last.
+		var wood = "ClansAskResourcesPopup(Clone)/Content/Row(Clone)#2/ClansAskResourcesItem(Clone)#2/Button";
+		var shown = Play("main/clansButton", "ClansPopupChat(Clone)/Resources", wood);
+		var title = Localization.GetMessage("ItemResources.wood.Title");
+		Assert.Contains("_messageLabel \"" + Localization.GetMessage("ClansAskResourcesItem.YouAsk") + title + "\"", shown);
+		shown = Play("AlertPopup(Clone)/okButton");
+		Assert.Contains("Description \"" + string.Format(Localization.GetMessage("ClansPopupChatMessageResources.YouAsk"), "<color=#4f4f4f>", "</color>") + "<color=#0F7F12>" + title, shown);
+		Assert.Contains("<color=#FC6621>0</color>/10", shown);
+		Assert.Contains("Time \"1 h\"", shown);
+
+		shown = Play("ClansPopupChat(Clone)/Resources", wood);
+		Assert.Contains("_messageLabel \"" + Localization.GetMessage("ClansAskResourcesPopup.AskAfter").Split('{')[0], shown);
+		Assert.Empty(EngineHost.errors);
+	}
 }
