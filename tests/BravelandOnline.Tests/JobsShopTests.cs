@@ -73,7 +73,7 @@ public class JobsShopTests : IDisposable
 	}
 
 	// The army shop a day later, when the server has drawn the day's creatures (of those the player has) for its
-	// slots; the first slot whose creature costs gold, and the tap on it.
+	// slots; the first slot whose creature is sold for gold, and the tap on it.
 	UnitRefillSlot OpenArmyShopNextDay(out string tap)
 	{
 		var refill = Player.current.unitRefill;
@@ -83,11 +83,19 @@ public class JobsShopTests : IDisposable
 		for (int wait = 0; wait < 30 && !refill.slots[0].creature; wait++)
 			_game.Run("frames 10");
 		int i = 0;
-		while (i < refill.slots.Count && !(refill.slots[i].creature && refill.slots[i].GetCurrentCost() > 0))
+		int nth = Player.current.cache.vars.everyNthCreature;
+		while (i < refill.slots.Count && !(refill.slots[i].creature && refill.slots[i].GetCurrentCost() > 0 && SoldForGold(refill.slots[i], nth)))
 			i++;
 		Assert.True(i < refill.slots.Count);
 		tap = "tap Shop2Popup(Clone)/RefillSlots/Shop2UnitRefillSlot(Clone)" + (i == 0 ? "" : "#" + (i + 1)) + "/Content";
 		return refill.slots[i];
+	}
+
+	// Below the hero's leadership, and not the every n-th creature, which the slot sells for diamonds.
+	static bool SoldForGold(UnitRefillSlot slot, int nth)
+	{
+		int amount = Player.current.GetAvaliableUnit(slot.creature.name).amount;
+		return amount < slot.creature.GetMaxCreatures() && (nth <= 0 || amount % nth != 0);
 	}
 
 	[Fact]
