@@ -14,7 +14,7 @@ namespace GameServer
         public string Session, Name, Email, Password;
         public int Registration, Rating, Prestige, ClanId, Role, Donated;
         public DateTime RegisteredUtc, NewGameUtc, LastSeenUtc, LastSaveUtc, RaidbossAvailableUtc, AskAvailableUtc;
-        public JsonObject Save;
+        public JsonObject Save, Army;
         public JsonObject Extra = new JsonObject();
         public readonly List<JsonObject> Reserved = new List<JsonObject>();
         public readonly JsonArray Parcels = new JsonArray();

@@ -1,10 +1,13 @@
 // Game server stand-in: duel matching over the websocket (ranked and friendly duels, the online arena, raid bosses),
 // the duel ladder and the online arena.
-// duel.match answers {registration, endpoint}. On the socket a client sends {c:"register", token}, gets
-// {c:"registered"} and waits for a client of the same kind (same arena event, friendly duel or raid boss message);
-// then each gets {c:"session", index, host, seed, friendly, player, enemy, army, campaignParams, complexity[, reward]}:
-// player and enemy are the two profiles with the army each brought to duel.match. From there every message goes to the
-// other client as it is; "end" is also answered with {c:"result", delta, status}, delta the rating a ranked duel brings.
+// duel.match answers {registration, endpoint}; for a ranked duel it keeps the army brought as the player's defence and,
+// unless the mode is online only, adds {enemy, timeout}: the ladder's player of the nearest rating with a defence, whom
+// the client fights offline when no one comes on the socket within timeout seconds.
+// On the socket a client sends {c:"register", token}, gets {c:"registered"} and waits for a client of the same kind
+// (same arena event, friendly duel or raid boss message); then each gets {c:"session", index, host, seed, friendly,
+// player, enemy, army, campaignParams, complexity[, reward]}: player and enemy are the two profiles with the army each
+// brought to duel.match. From there every message goes to the other client as it is; "end" is also answered with
+// {c:"result", delta, status}, delta the rating a ranked duel brings.
 // {c:"cancel"} while waiting is answered with {c:"cancel"}; a closed socket closes the other one.
 using System;
 using System.Collections.Generic;
@@ -34,6 +37,9 @@ namespace GameServer
 
     public partial class Server
     {
+        // Matching modes as the game's DuelsMatchingMode numbers them.
+        const int OnlineOnly = 0;
+
         readonly Dictionary<string, Ticket> _tickets = new Dictionary<string, Ticket>();
         readonly Dictionary<string, Seat> _waiting = new Dictionary<string, Seat>();
         readonly List<Seat> _seats = new List<Seat>();
@@ -202,12 +208,26 @@ namespace GameServer
                 key = r.Get("eventId") != null ? "arena:" + r.Get("eventId") : "duel";
             var token = NewToken();
             _tickets[token] = new Ticket { Account = account, Key = key, Session = session };
-            return new JsonObject
+            var reply = new JsonObject
             {
                 ["registration"] = token,
                 ["endpoint"] = "ws://127.0.0.1:" + Port + "/ws",
                 ["wait"] = 0,
             };
+            if (key != "duel")
+                return reply;
+            // A ranked duel: the army brought stays the player's defence; the ladder's player of the nearest rating
+            // with a defence is the enemy the client fights offline when nobody comes on the socket in the mode's time.
+            account.Army = session["player"] == null ? null : session["player"].DeepClone().AsObject();
+            var mode = r.Int("mode");
+            var enemy = _accounts.Where(a => a != account && a.Army != null && a.Registration == EmailRegistration)
+                .OrderBy(a => Math.Abs(a.Rating - account.Rating)).FirstOrDefault();
+            if (enemy != null && mode != OnlineOnly)
+            {
+                reply["enemy"] = Fighter(enemy, enemy.Army);
+                reply["timeout"] = _config["duelWaitSeconds"][mode].DeepClone();
+            }
+            return reply;
         }
 
         async Task Relay(WebSocket socket)
@@ -308,8 +328,12 @@ namespace GameServer
         // A player as the other client sees them: the profile with the army, spells and mana they brought to the match.
         JsonObject Fighter(Ticket ticket)
         {
-            var fighter = Profile(ticket.Account);
-            var army = ticket.Session["player"] as JsonObject;
+            return Fighter(ticket.Account, ticket.Session["player"] as JsonObject);
+        }
+
+        JsonObject Fighter(Account account, JsonObject army)
+        {
+            var fighter = Profile(account);
             if (army != null)
                 foreach (var pair in army)
                     fighter[pair.Key] = pair.Value == null ? null : pair.Value.DeepClone();

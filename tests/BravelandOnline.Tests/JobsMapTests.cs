@@ -60,7 +60,7 @@ public class JobsMapTests : IDisposable
     }
 
     // The user's move: a shot or blow at the first enemy when in reach, else a step towards it, else a defence.
-    string UserMove(BattleScene scene)
+    internal static string UserMove(BattleScene scene)
     {
         var target = scene.cpuPlayer.aliveArmy.First();
         if (scene.map[target.tile.tileX, target.tile.tileY].type == BattleTileType.Action)
