@@ -1,6 +1,6 @@
 // Stand-in for LitJson's typed getters. Each reads the value (or the member `key` of an object) as the asked
 // type and answers the default when the receiver is null, the member is missing or null, or of another type.
-// Numbers read as any numeric type, and as a bool (true when not zero).
+// Numbers read as any numeric type, and as a bool (true when not zero); a string of an integer reads as an int.
 using System.Collections.Generic;
 using System.Globalization;
 
@@ -21,6 +21,9 @@ namespace LitJson
 
         public static int Int(this JValue v, int defaultValue = 0)
         {
+            int parsed;
+            if (v != null && v.ValueType == JValueType.String && int.TryParse((string)v, NumberStyles.Integer, CultureInfo.InvariantCulture, out parsed))
+                return parsed;
             return v != null && v.IsNumber ? (int)v.AsLong() : defaultValue;
         }
 

@@ -112,4 +112,20 @@ public class JobsDuelTests : IDisposable
 		Assert.Equal(1020, Player.current.cache.rating);
 		Assert.Empty(EngineHost.errors);
 	}
+
+	[Fact]
+	public void J19_TheOnlineArenaStartsWhenTheSquadKeepsThisStagesRuleAndWaitsForAnOnlineEnemy()
+	{
+		EnterAt(14);
+		Play("main/duelsButton");
+		Until("Rank \"1000\"");
+		var shown = Play("Duels2Popup(Clone)/OnlineArena");
+		Assert.Contains("<color=#009000>" + Localization.GetMessage("OnlineArenaPopup.SquadTwo") + " 1-2 ", shown);
+
+		shown = Play("OnlineArenaPopup(Clone)/startButton");
+		Assert.Contains("PvpMatchingPopup(Clone)", shown);
+		Assert.DoesNotContain("OnlineArenaPopup.SquadForArena", shown);
+		Assert.True(Player.current.onlineArenaBattle);
+		Assert.Empty(EngineHost.errors);
+	}
 }
