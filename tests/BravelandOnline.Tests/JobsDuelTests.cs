@@ -79,6 +79,7 @@ public class JobsDuelTests : IDisposable
 	public void J16_ALonePlayersDuelIsFoughtOfflineAgainstTheLaddersNearestPlayerAndItsRatingReported()
 	{
 		EnterAt(6);
+		UnityEngine.Random.InitState(3);
 		// Another player of the ladder who has brought an army to a duel before: its defence.
 		var other = Call(null, "login").result.String("session");
 		Call(other, "email.register", "name", "Mordred", "email", "mordred@example.com", "password", "secret2");
@@ -105,7 +106,7 @@ public class JobsDuelTests : IDisposable
 			if (!Object.FindObjectOfType<BattleEndPopup>())
 				Play(JobsMapTests.UserMove(scene));
 		}
-		shown = Until("BattleEndDuelPopup(Clone)");
+		shown = Until("Title \"BattleEnd.Victory\"");
 		Assert.Contains("BattleEndDuelPopup(Clone)", shown);
 		Assert.Contains("Title \"BattleEnd.Victory\"", shown);
 		Assert.Equal(20, BattleResult.ratingDelta);
@@ -119,7 +120,8 @@ public class JobsDuelTests : IDisposable
 		EnterAt(14);
 		Play("main/duelsButton");
 		Until("Rank \"1000\"");
-		var shown = Play("Duels2Popup(Clone)/OnlineArena");
+		Play("Duels2Popup(Clone)/OnlineArena");
+		var shown = Until("<color=#009000>");
 		Assert.Contains("<color=#009000>" + Localization.GetMessage("OnlineArenaPopup.SquadTwo") + " 1-2 ", shown);
 
 		shown = Play("OnlineArenaPopup(Clone)/startButton");
