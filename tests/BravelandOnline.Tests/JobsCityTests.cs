@@ -225,10 +225,10 @@ public class JobsCityTests : IDisposable
 		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5", "initializeTask", "tutorial6", "tutorial_academy", "tutorial_orcs", "tutorial_undead" })
 			Player.current.variables[tutorial] = true;
 		Player.current.AddXP(Tables.Levels[7].XP - Player.current.xp);
-		var gold = Player.current.gold;
 		var shown = Play("scene main", "frames 30");
 		Assert.Equal(8, Player.current.level);
 		Assert.Contains("Level \"8\"", shown);
+		var gold = Player.current.gold;
 		shown = Play("LevelUpPopup(Clone)/Button", "frames 30");
 		Assert.Contains("Shop2ChestResultPopup", shown);
 		Assert.True(Player.current.gold > gold);
