@@ -59,4 +59,22 @@ public class GameSession : IDisposable
 		Assert.True(session.Run(command));
 		return _out.ToString();
 	}
+
+	// Commands, a bare path being a tap, each followed by the frames given (time for the server's answers); the
+	// screen after them.
+	public string Play(int frames, params string[] commands)
+	{
+		foreach (var command in commands)
+		{
+			Run(command.Contains(' ') ? command : "tap " + command);
+			if (frames > 0)
+				Run("frames " + frames);
+		}
+		return Run("screen");
+	}
+
+	public string Play(params string[] commands)
+	{
+		return Play(0, commands);
+	}
 }

@@ -18,14 +18,6 @@ public class JobsCityTests : IDisposable
 		_game.Dispose();
 	}
 
-	// Runs the commands, a bare path being a tap; then what the screen shows.
-	string Play(params string[] commands)
-	{
-		foreach (var c in commands)
-			_game.Run(c.Contains(' ') ? c : "tap " + c);
-		return _game.Run("screen");
-	}
-
 	// Whether a label shows the message, however it wraps.
 	static bool Shows(string shown, string key, params object[] args)
 	{
@@ -37,7 +29,7 @@ public class JobsCityTests : IDisposable
 	void ToLobby()
 	{
 		_game.Enter();
-		Play("main/TopBars/Settings", "SettingsPopup(Clone)/Social", "SocialPopup(Clone)/Register", "frames 10");
+		_game.Play("main/TopBars/Settings", "SettingsPopup(Clone)/Social", "SocialPopup(Clone)/Register", "frames 10");
 		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
 	}
 
@@ -78,7 +70,7 @@ public class JobsCityTests : IDisposable
 		_game.Enter();
 		Assert.Equal(gold, Player.current.gold);
 		Assert.Equal(id, Player.current.cache.userId);
-		Assert.Contains("Amount \"" + Player.current.gold + "\"", Play());
+		Assert.Contains("Amount \"" + Player.current.gold + "\"", _game.Play());
 		Assert.Empty(EngineHost.errors);
 	}
 
@@ -89,7 +81,7 @@ public class JobsCityTests : IDisposable
 		Register("Tristan", "tristan@example.com", "secret1");
 		LogInElsewhere("tristan@example.com", "secret1");
 		CloseGame();
-		Play("scene loader", "frames 60");
+		_game.Play("scene loader", "frames 60");
 		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
 		Assert.False(Player.current.isOnline);
 		Assert.Empty(EngineHost.errors);
@@ -100,11 +92,11 @@ public class JobsCityTests : IDisposable
 	{
 		ToLobby();
 		var id = Player.current.cache.userId;
-		var shown = Play("lobby/newGameButton", "frames 30");
+		var shown = _game.Play("lobby/newGameButton", "frames 30");
 		Assert.Equal("license", SceneManager.GetActiveScene().name);
 		Assert.True(Shows(shown, "NewGameScreen.NoConnect"));
 		Assert.NotEqual(id, Player.current.cache.userId);
-		Play("AlertPopup(Clone)/okButton", "frames 30");
+		_game.Play("AlertPopup(Clone)/okButton", "frames 30");
 		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
 		Assert.Empty(EngineHost.errors);
 	}
@@ -113,9 +105,9 @@ public class JobsCityTests : IDisposable
 	public void J3_LoggingInWithFacebookIsRefusedInTheLobby()
 	{
 		ToLobby();
-		var shown = Play("lobby/loginButton");
+		var shown = _game.Play("lobby/loginButton");
 		Assert.Contains("Text \"" + RegisterProvider.GetText(RegisterType.Facebook) + "\"", shown);
-		shown = Play("SelectRegTypePopup(Clone)/Center/Provider(Clone)#2", "frames 10");
+		shown = _game.Play("SelectRegTypePopup(Clone)/Center/Provider(Clone)#2", "frames 10");
 		Assert.True(Shows(shown, "LobbyScreen.Error.cant_login"));
 		Assert.Equal(RegisterType.Passive, Player.current.cache.registerType);
 		Assert.Empty(EngineHost.errors);
@@ -125,14 +117,14 @@ public class JobsCityTests : IDisposable
 	public void J4_AGuestRegistersByEmailFromTheLobby()
 	{
 		ToLobby();
-		Play("lobby/loginButton", "SelectRegTypePopup(Clone)/Center/Provider(Clone)", "AuthenticateEmailPopup(Clone)/_registerButton");
+		_game.Play("lobby/loginButton", "SelectRegTypePopup(Clone)/Center/Provider(Clone)", "AuthenticateEmailPopup(Clone)/_registerButton");
 		var popup = "_registerUserProfilePopupPrototype(Clone)/";
-		var shown = Play("type " + popup + "_nameInput Arthur", "type " + popup + "_emailInput arthur@example.com",
+		var shown = _game.Play("type " + popup + "_nameInput Arthur", "type " + popup + "_emailInput arthur@example.com",
 			"type " + popup + "_passwordInput secret1", "type " + popup + "_passwordConfirmationInput secret2", popup + "_registerButton");
 		Assert.True(Shows(shown, "RegisterEmailPopup.PasswordsNotMatch"));
-		shown = Play("type " + popup + "_passwordConfirmationInput secret1", popup + "_registerButton", "frames 10");
+		shown = _game.Play("type " + popup + "_passwordConfirmationInput secret1", popup + "_registerButton", "frames 10");
 		Assert.True(Shows(shown, "RegisterEmailPopup.RecoverConfirmationCode"));
-		Play("AlertPopup(Clone)/okButton", "frames 10");
+		_game.Play("AlertPopup(Clone)/okButton", "frames 10");
 		Assert.Equal(RegisterType.GamersChoice, Player.current.cache.registerType);
 		Assert.Equal("Arthur", Player.current.cache.name);
 		Assert.Empty(EngineHost.errors);
@@ -145,16 +137,16 @@ public class JobsCityTests : IDisposable
 		Register("Morgana", "morgana@example.com", "secret1");
 		var id = Player.current.cache.userId;
 		var popup = "AuthenticateEmailPopup(Clone)/";
-		Play("lobby/newGameButton", "frames 30", "AlertPopup(Clone)/okButton", "frames 30");
+		_game.Play("lobby/newGameButton", "frames 30", "AlertPopup(Clone)/okButton", "frames 30");
 		Assert.NotEqual(id, Player.current.cache.userId);
-		Play("lobby/loginButton", "SelectRegTypePopup(Clone)/Center/Provider(Clone)",
+		_game.Play("lobby/loginButton", "SelectRegTypePopup(Clone)/Center/Provider(Clone)",
 			"type " + popup + "_emailInput morgana@example.com", popup + "_forgotButton");
-		var shown = Play("_recoverEmailPasswordPopupPrototype(Clone)/_recoverButton", "frames 10");
+		var shown = _game.Play("_recoverEmailPasswordPopupPrototype(Clone)/_recoverButton", "frames 10");
 		Assert.True(Shows(shown, "RecoverEmailPasswordPopup.PasswordRecoverEmail"));
-		Play("AlertPopup(Clone)/okButton", "frames 10");
-		shown = Play("type " + popup + "_passwordInput wrong", popup + "_loginButton", "frames 10");
+		_game.Play("AlertPopup(Clone)/okButton", "frames 10");
+		shown = _game.Play("type " + popup + "_passwordInput wrong", popup + "_loginButton", "frames 10");
 		Assert.True(Shows(shown, "AuthenticateEmailPopup.WrongPassword"));
-		Play("AlertPopup(Clone)/okButton", "type " + popup + "_passwordInput secret1", popup + "_loginButton", "frames 30");
+		_game.Play("AlertPopup(Clone)/okButton", "type " + popup + "_passwordInput secret1", popup + "_loginButton", "frames 30");
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 		Assert.Equal(id, Player.current.cache.userId);
 		Assert.Empty(EngineHost.errors);
@@ -166,12 +158,12 @@ public class JobsCityTests : IDisposable
 		_game.Enter();
 		Register("Percival", "percival@example.com", "secret1");
 		var popup = "ChangeNicknamePopup(Clone)/";
-		var shown = Play("main/TopBars/Settings", "SettingsPopup(Clone)/Social", "SocialPopup(Clone)/ChangeNick", popup + "Change");
+		var shown = _game.Play("main/TopBars/Settings", "SettingsPopup(Clone)/Social", "SocialPopup(Clone)/ChangeNick", popup + "Change");
 		Assert.True(Shows(shown, "ChangeNicknamePopup.EnterName"));
-		shown = Play("AlertPopup(Clone)/okButton", "type " + popup + "Nickname Lancelot", popup + "Change", "frames 10");
+		shown = _game.Play("AlertPopup(Clone)/okButton", "type " + popup + "Nickname Lancelot", popup + "Change", "frames 10");
 		Assert.True(Shows(shown, "ChangeNicknamePopup.Changed"));
 		Assert.True(Player.current.variables.Bool("change_nickname"));
-		shown = Play("AlertPopup(Clone)/okButton", "SettingsPopup(Clone)/Social");
+		shown = _game.Play("AlertPopup(Clone)/okButton", "SettingsPopup(Clone)/Social");
 		Assert.DoesNotContain("ChangeNick", shown);
 		Assert.Empty(EngineHost.errors);
 	}
@@ -180,23 +172,23 @@ public class JobsCityTests : IDisposable
 	public void J7_TheCityOpensItsBuildingsByLevelAndSavesOnItsOwn()
 	{
 		_game.Enter();
-		var shown = Play("main/spellsStoneButton");
+		var shown = _game.Play("main/spellsStoneButton");
 		Assert.Contains("spellsButton [button disabled]", shown);
 		Assert.True(Shows(shown, "CityScreen.ThroughAdventure"));
-		shown = Play("AlertPopup(Clone)/okButton", "frames 10", "main/duelsButton");
+		shown = _game.Play("AlertPopup(Clone)/okButton", "frames 10", "main/duelsButton");
 		Assert.True(Shows(shown, "CityScreen.Duels", 6));
-		Play("AlertPopup(Clone)/okButton", "frames 10");
+		_game.Play("AlertPopup(Clone)/okButton", "frames 10");
 
 		var saved = Player.current.lastTimeSaveUtc;
 		Player.current.LogAction("city", new JObject());
-		Play("frames 30");
+		_game.Play("frames 30");
 		Assert.False(Player.current.shouldSave);
 		Assert.True(Player.current.lastTimeSaveUtc > saved);
 
 		_game.ReachLevel(5);
 		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5" })
 			Player.current.variables[tutorial] = true;
-		shown = Play("scene main", "frames 30");
+		shown = _game.Play("scene main", "frames 30");
 		Assert.Contains("spellsButton [button]", shown);
 		Assert.Contains("tavernButton [button]", shown);
 		Assert.Contains("tasksButton [button disabled]", shown);
@@ -210,8 +202,8 @@ public class JobsCityTests : IDisposable
 		Register("Gawain", "gawain@example.com", "secret1");
 		LogInElsewhere("gawain@example.com", "secret1");
 		Player.current.LogAction("city", new JObject());
-		Assert.True(Shows(Play("frames 30"), "LobbyScreen.AnotherDeviceEnter"));
-		Play("AlertPopup(Clone)/okButton", "frames 30");
+		Assert.True(Shows(_game.Play("frames 30"), "LobbyScreen.AnotherDeviceEnter"));
+		_game.Play("AlertPopup(Clone)/okButton", "frames 30");
 		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
 		Assert.False(Player.current.isOnline);
 		Assert.Empty(EngineHost.errors);
@@ -225,11 +217,11 @@ public class JobsCityTests : IDisposable
 		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5", "initializeTask", "tutorial6", "tutorial_academy", "tutorial_orcs", "tutorial_undead" })
 			Player.current.variables[tutorial] = true;
 		Player.current.AddXP(Tables.Levels[7].XP - Player.current.xp);
-		var shown = Play("scene main", "frames 30");
+		var shown = _game.Play("scene main", "frames 30");
 		Assert.Equal(8, Player.current.level);
 		Assert.Contains("Level \"8\"", shown);
 		var gold = Player.current.gold;
-		shown = Play("LevelUpPopup(Clone)/Button", "frames 30");
+		shown = _game.Play("LevelUpPopup(Clone)/Button", "frames 30");
 		Assert.Contains("Shop2ChestResultPopup", shown);
 		Assert.True(Player.current.gold > gold);
 		Assert.Empty(EngineHost.errors);
@@ -240,9 +232,9 @@ public class JobsCityTests : IDisposable
 	{
 		_game.Enter();
 		var popup = "SettingsDisplayPopup(Clone)/";
-		var shown = Play("main/TopBars/Settings", "SettingsPopup(Clone)/Display", popup + "Right", popup + "WindowMode");
+		var shown = _game.Play("main/TopBars/Settings", "SettingsPopup(Clone)/Display", popup + "Right", popup + "WindowMode");
 		Assert.Contains("Resolution \"1365×768\"", shown);
-		Play(popup + "Apply", "frames 10");
+		_game.Play(popup + "Apply", "frames 10");
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 		Assert.Equal(1365, UnityEngine.Screen.width);
 		Assert.False(UnityEngine.Screen.fullScreen);
@@ -256,10 +248,10 @@ public class JobsCityTests : IDisposable
 	{
 		_game.Enter();
 		var popup = "SettingsVolumePopup(Clone)/";
-		Play("main/TopBars/Settings", "SettingsPopup(Clone)/Volume", popup + "Music/Left", popup + "Music/Left", popup + "Sound/Left");
+		_game.Play("main/TopBars/Settings", "SettingsPopup(Clone)/Volume", popup + "Music/Left", popup + "Music/Left", popup + "Sound/Left");
 		Assert.Equal(0.5f, PPSoundManager.current.musicVolumePersistent);
 		Assert.Equal(0.75f, PPSoundManager.current.soundVolume);
-		var shown = Play(popup + "Close", "frames 10", "SettingsPopup(Clone)/Language");
+		var shown = _game.Play(popup + "Close", "frames 10", "SettingsPopup(Clone)/Language");
 		Assert.Contains("title \"English\"", shown);
 		Assert.Empty(EngineHost.errors);
 	}
@@ -268,9 +260,9 @@ public class JobsCityTests : IDisposable
 	public void J44_TheSettingsShowLegalInformationCreditsAndHelp()
 	{
 		_game.Enter();
-		Assert.Contains("LegalPopup(Clone)", Play("main/TopBars/Settings", "SettingsPopup(Clone)/Legal", "LegalPopup(Clone)/_supportButton"));
-		Assert.Contains("CreditsPopup(Clone)", Play("LegalPopup(Clone)/_closeButton", "frames 10", "SettingsPopup(Clone)/Credits"));
-		Assert.Contains("ReferencePopup(Clone)", Play("CreditsPopup(Clone)/_closeButton", "frames 10", "SettingsPopup(Clone)/Help"));
+		Assert.Contains("LegalPopup(Clone)", _game.Play("main/TopBars/Settings", "SettingsPopup(Clone)/Legal", "LegalPopup(Clone)/_supportButton"));
+		Assert.Contains("CreditsPopup(Clone)", _game.Play("LegalPopup(Clone)/_closeButton", "frames 10", "SettingsPopup(Clone)/Credits"));
+		Assert.Contains("ReferencePopup(Clone)", _game.Play("CreditsPopup(Clone)/_closeButton", "frames 10", "SettingsPopup(Clone)/Help"));
 		Assert.Empty(EngineHost.errors);
 	}
 
@@ -279,12 +271,12 @@ public class JobsCityTests : IDisposable
 	{
 		_game.Enter();
 		Player.current.variables["endStory"] = true;
-		var shown = Play("scene comics_final", "frames 300");
+		var shown = _game.Play("scene comics_final", "frames 300");
 		Assert.Contains("ChatMessageEmpty", shown);
 		for (int i = 0; i < 10 && SceneManager.GetActiveScene().name == "comics_final"; i++)
-			Play("Chat(Clone)", "frames 100");
+			_game.Play("Chat(Clone)", "frames 100");
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
-		Play("frames 30");
+		_game.Play("frames 30");
 		Assert.False(Player.current.variables.Bool("endStory"));
 		Assert.Empty(EngineHost.errors);
 	}
@@ -293,7 +285,7 @@ public class JobsCityTests : IDisposable
 	public void J8_WithoutASocialNetworkTheCityMenHaveNoFriendToInvite()
 	{
 		_game.Enter();
-		var shown = Play("main/Invites/Man1", "frames 10");
+		var shown = _game.Play("main/Invites/Man1", "frames 10");
 		Assert.False(CityScreen.current.invites[0].GetComponent<CityMan>().isActive);
 		Assert.DoesNotContain("Popup", shown);
 		Assert.Empty(EngineHost.errors);
@@ -303,23 +295,23 @@ public class JobsCityTests : IDisposable
 	public void J45_ADeveloperOpensTheToolsFromTheSettingsAndTurnsOnTheDevDuels()
 	{
 		_game.Enter();
-		Play("main/TopBars/Settings");
+		_game.Play("main/TopBars/Settings");
 		for (int i = 0; i < 5; i++)
-			Play("SettingsPopup(Clone)/Developer");
+			_game.Play("SettingsPopup(Clone)/Developer");
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 
 		PlayerPrefs.SetInt("Developer.Enabled", 1);
 		try
 		{
-			Play("SettingsPopup(Clone)/Close", "frames 10", "main/TopBars/Settings");
+			_game.Play("SettingsPopup(Clone)/Close", "frames 10", "main/TopBars/Settings");
 			for (int i = 0; i < 5; i++)
-				Play("SettingsPopup(Clone)/Developer");
-			var shown = Play("frames 10");
+				_game.Play("SettingsPopup(Clone)/Developer");
+			var shown = _game.Play("frames 10");
 			Assert.Equal("dev_tools", SceneManager.GetActiveScene().name);
 			Assert.Contains("ServerLabel \"Server: <color=white>" + GameConfig.serverId + "</color>\"", shown);
-			Play("dev_tools/DevPvp");
+			_game.Play("dev_tools/DevPvp");
 			Assert.True(DevToolsScreen.devPvpModeEnabled);
-			Play("dev_tools/Reset", "AlertPopup(Clone)/okButton", "frames 10");
+			_game.Play("dev_tools/Reset", "AlertPopup(Clone)/okButton", "frames 10");
 			Assert.Equal("lobby", SceneManager.GetActiveScene().name);
 			Assert.False(PlayerPrefs.HasKey("Developer.Enabled"));
 		}

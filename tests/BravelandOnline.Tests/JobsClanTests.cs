@@ -34,7 +34,7 @@ public class JobsClanTests : IDisposable
 		while (request.status == RemoteRequestStatus.Working)
 			_game.Run("frames 1");
 		Player.current.AddGold(10000 - Player.current.gold);
-		Play("scene main", "main/clansButton", "ClansPopupClans(Clone)/Create", "type ClansPopupCreate(Clone)/Name Camelot",
+		_game.Play(120, "scene main", "main/clansButton", "ClansPopupClans(Clone)/Create", "type ClansPopupCreate(Clone)/Name Camelot",
 			"ClansPopupCreate(Clone)/Create", "PromptPopup(Clone)/_yesButton", "AlertPopup(Clone)/okButton", "ClansPopupClan(Clone)/Close");
 	}
 
@@ -61,27 +61,16 @@ public class JobsClanTests : IDisposable
 		}
 	}
 
-	// Commands, a bare path being a tap, with frames after each for the server's answers; the screen after them.
-	string Play(params string[] commands)
-	{
-		foreach (var command in commands)
-		{
-			_game.Run(command.Contains(' ') ? command : "tap " + command);
-			_game.Run("frames 120");
-		}
-		return _game.Run("screen");
-	}
-
 	[Fact]
 	public void J24_AMemberReadsTheClanChatFromTheCityAndPostsToIt()
 	{
 		EnterClan();
 		Ask(JoinClan("Gawain"), "clan.post", "text", "Hail, Camelot");
 		var chat = "ClansPopupChat(Clone)/";
-		var shown = Play("main/clansButton");
+		var shown = _game.Play(120, "main/clansButton");
 		Assert.Contains(":</color> Hail, Camelot\"", shown);
 
-		shown = Play(chat + "Chat", "type " + chat + "Input/Field Hello knights", chat + "Chat");
+		shown = _game.Play(120, chat + "Chat", "type " + chat + "Input/Field Hello knights", chat + "Chat");
 		Assert.Contains("Lancelot:</color> Hello knights\"", shown);
 		Assert.True(shown.IndexOf("Hello knights") < shown.IndexOf("Hail, Camelot")); // the newest on top
 		Assert.DoesNotContain("Field", shown);
@@ -94,11 +83,11 @@ public class JobsClanTests : IDisposable
 	{
 		EnterClan();
 		JoinClan("Gawain");
-		var shown = Play("main/clansButton", "ClansPopupChat(Clone)/UpperButtons/Clan", "ClansPopupClan(Clone)/List/Settings2");
+		var shown = _game.Play(120, "main/clansButton", "ClansPopupChat(Clone)/UpperButtons/Clan", "ClansPopupClan(Clone)/List/Settings2");
 		Assert.Contains("Name \"Gawain\"", shown);
 		Assert.Contains("Role \"" + Localization.GetMessage("Common.Member") + "\"", shown);
 
-		shown = Play("ClansPopupSetting(Clone)/Promote", "PromptPopup(Clone)/_yesButton");
+		shown = _game.Play(120, "ClansPopupSetting(Clone)/Promote", "PromptPopup(Clone)/_yesButton");
 		Assert.Contains("_messageLabel \"" + string.Format(Localization.GetMessage("ClansPopupSetting.Promote"), "Gawain") + "\"", shown);
 		Assert.DoesNotContain("ClansPopupSetting(Clone)", shown);
 		Assert.Contains("Roles \"<color=#FF0000>" + Localization.GetMessage("Common.Leader") + "</color>\\n<color=#" + Tables.ClansColorRole[(int)ClanRole.Elder].ToHex() + ">" + Localization.GetMessage("Common.Elder"), shown);
@@ -111,15 +100,15 @@ public class JobsClanTests : IDisposable
 		EnterClan();
 		// The rows and items of the ask popup stand one on another (no layout groups here): the tap finds wood, the last.
 		var wood = "ClansAskResourcesPopup(Clone)/Content/Row(Clone)#2/ClansAskResourcesItem(Clone)#2/Button";
-		var shown = Play("main/clansButton", "ClansPopupChat(Clone)/Resources", wood);
+		var shown = _game.Play(120, "main/clansButton", "ClansPopupChat(Clone)/Resources", wood);
 		var title = Localization.GetMessage("ItemResources.wood.Title");
 		Assert.Contains("_messageLabel \"" + Localization.GetMessage("ClansAskResourcesItem.YouAsk") + title + "\"", shown);
-		shown = Play("AlertPopup(Clone)/okButton");
+		shown = _game.Play(120, "AlertPopup(Clone)/okButton");
 		Assert.Contains("Description \"" + string.Format(Localization.GetMessage("ClansPopupChatMessageResources.YouAsk"), "<color=#4f4f4f>", "</color>") + "<color=#0F7F12>" + title, shown);
 		Assert.Contains("<color=#FC6621>0</color>/10", shown);
 		Assert.Contains("Time \"1 h\"", shown);
 
-		shown = Play("ClansPopupChat(Clone)/Resources", wood);
+		shown = _game.Play(120, "ClansPopupChat(Clone)/Resources", wood);
 		Assert.Contains("_messageLabel \"" + Localization.GetMessage("ClansAskResourcesPopup.AskAfter").Split('{')[0], shown);
 		Assert.Empty(EngineHost.errors);
 	}
@@ -129,7 +118,7 @@ public class JobsClanTests : IDisposable
 	{
 		EnterClan();
 		var gawain = JoinClan("Gawain");
-		var shown = Play("main/clansButton", "ClansPopupChat(Clone)/Duel", "PromptPopup(Clone)/_yesButton", "DuelStartPopup(Clone)/startButton", "frames 600");
+		var shown = _game.Play(120, "main/clansButton", "ClansPopupChat(Clone)/Duel", "PromptPopup(Clone)/_yesButton", "DuelStartPopup(Clone)/startButton", "frames 600");
 		Assert.Contains("PvpMatchingPopup(Clone)", shown);
 		Assert.Contains("Author \"" + Localization.GetMessage("ClansPopupChatMessageDuel.YouAskDuel") + "\"", shown);
 

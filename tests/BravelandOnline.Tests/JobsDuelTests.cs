@@ -41,16 +41,6 @@ public class JobsDuelTests : IDisposable
 		return Done(request);
 	}
 
-	string Play(params string[] commands)
-	{
-		foreach (var command in commands)
-		{
-			_game.Run(command.Contains(' ') ? command : "tap " + command);
-			_game.Run("frames 120");
-		}
-		return _game.Run("screen");
-	}
-
 	// Frames, with time for the server's answers, until the screen shows what the player waits for.
 	string Until(string shown)
 	{
@@ -85,14 +75,14 @@ public class JobsDuelTests : IDisposable
 		Call(other, "email.register", "name", "Mordred", "email", "mordred@example.com", "password", "secret2");
 		Call(other, "duel.match", "mode", "0", "player", "{\"version\":27,\"faction\":\"Knights\",\"army\":[{\"id\":\"Peasant\",\"count\":2}]}");
 
-		Play("main/duelsButton");
+		_game.Play(120, "main/duelsButton");
 		Until("Rank \"1000\"");
-		Play("Duels2Popup(Clone)/Battle", "DuelStartPopup(Clone)/startButton");
+		_game.Play(120, "Duels2Popup(Clone)/Battle", "DuelStartPopup(Clone)/startButton");
 		Assert.NotNull(Object.FindObjectOfType<PvpMatchingPopup>());
 		for (int i = 0; i < 30 && !BattleScene.current; i++)
 			_game.Run("frames 100");
 		Assert.Equal("battle_arena", SceneManager.GetActiveScene().name);
-		var shown = Play("frames 60");
+		var shown = _game.Play(120, "frames 60");
 		Assert.Contains("duelEnemyName \"Mordred\"", shown);
 
 		// No auto battle in a duel: the user's moves against the enemy's CPU.
@@ -104,7 +94,7 @@ public class JobsDuelTests : IDisposable
 			for (int f = 0; f < 300 && !(scene.processingPlayerInput && scene.currentPlayer == scene.userPlayer) && !Object.FindObjectOfType<BattleEndPopup>(); f++)
 				_game.Run("frames 1");
 			if (!Object.FindObjectOfType<BattleEndPopup>())
-				Play(JobsMapTests.UserMove(scene));
+				_game.Play(120, JobsMapTests.UserMove(scene));
 		}
 		shown = Until("Title \"BattleEnd.Victory\"");
 		Assert.Contains("BattleEndDuelPopup(Clone)", shown);
@@ -118,13 +108,13 @@ public class JobsDuelTests : IDisposable
 	public void J19_TheOnlineArenaStartsWhenTheSquadKeepsThisStagesRuleAndWaitsForAnOnlineEnemy()
 	{
 		EnterAt(14);
-		Play("main/duelsButton");
+		_game.Play(120, "main/duelsButton");
 		Until("Rank \"1000\"");
-		Play("Duels2Popup(Clone)/OnlineArena");
+		_game.Play(120, "Duels2Popup(Clone)/OnlineArena");
 		var shown = Until("<color=#009000>");
 		Assert.Contains("<color=#009000>" + Localization.GetMessage("OnlineArenaPopup.SquadTwo") + " 1-2 ", shown);
 
-		shown = Play("OnlineArenaPopup(Clone)/startButton");
+		shown = _game.Play(120, "OnlineArenaPopup(Clone)/startButton");
 		Assert.Contains("PvpMatchingPopup(Clone)", shown);
 		Assert.DoesNotContain("OnlineArenaPopup.SquadForArena", shown);
 		Assert.True(Player.current.onlineArenaBattle);

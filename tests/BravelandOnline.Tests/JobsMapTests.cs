@@ -20,14 +20,6 @@ public class JobsMapTests : IDisposable
         _game.Dispose();
     }
 
-    // Runs the commands, a bare path being a tap; then what the screen shows.
-    string Play(params string[] commands)
-    {
-        foreach (var c in commands)
-            _game.Run(c.Contains(' ') ? c : "tap " + c);
-        return _game.Run("screen");
-    }
-
     // From the city (at a level) to the adventure map, the dungeon's state as given.
     void ToMap(int level = 1, JObject dungeon = null)
     {
@@ -36,7 +28,7 @@ public class JobsMapTests : IDisposable
         Random.InitState(3);
         if (dungeon != null)
             Player.current.worldMapData.EnsureObject("nodes").EnsureObject("dungeon").EnsureObject("events")["Dungeon"] = dungeon;
-        Play("main/adventuresButton");
+        _game.Play("main/adventuresButton");
         Assert.Equal("adventure", SceneManager.GetActiveScene().name);
     }
 
@@ -45,7 +37,7 @@ public class JobsMapTests : IDisposable
     // The battle played by the AI for the user after a tap on the auto button, to the end popup's OK.
     string AutoBattle()
     {
-        Play("BattleScene/UI/aiBattleButton");
+        _game.Play("BattleScene/UI/aiBattleButton");
         for (int i = 0; i < 100 && !Object.FindObjectOfType<BattleEndPopup>(); i++)
             _game.Run("frames 100");
         return EndBattle();
@@ -53,8 +45,8 @@ public class JobsMapTests : IDisposable
 
     string EndBattle()
     {
-        var shown = Play("frames 200");
-        Play("BattleEndPopup(Clone)/OkButton", "frames 200");
+        var shown = _game.Play("frames 200");
+        _game.Play("BattleEndPopup(Clone)/OkButton", "frames 200");
         Assert.Equal("adventure", SceneManager.GetActiveScene().name);
         return shown;
     }
@@ -79,17 +71,17 @@ public class JobsMapTests : IDisposable
     public void J10_ACoolingDungeonShowsItsTimeAndOpensForDiamonds()
     {
         ToMap(dungeon: new JObject { { "cleared", true }, { "unlockTime", DateTime.UtcNow.AddMinutes(60) } });
-        var shown = Play("AdventureWorldMap/Nodes/dungeon", "frames 300");
+        var shown = _game.Play("AdventureWorldMap/Nodes/dungeon", "frames 300");
         Assert.Contains("title \"Wait\"", shown);
         Assert.Contains("text \"59:", shown);
         Assert.Contains("label \"3\"", shown);
 
-        shown = Play("NodeEventCooldownPopup(Clone)/closeButton", "frames 300");
+        shown = _game.Play("NodeEventCooldownPopup(Clone)/closeButton", "frames 300");
         Assert.DoesNotContain("NodeEventCooldownPopup(Clone)", shown);
         Assert.Equal("1", Player.current.worldMapData.String("hero"));
 
-        Play("AdventureWorldMap/Nodes/dungeon", "frames 300", "NodeEventCooldownPopup(Clone)/button");
-        shown = Play("PromptPopup(Clone)/_yesButton", "frames 100");
+        _game.Play("AdventureWorldMap/Nodes/dungeon", "frames 300", "NodeEventCooldownPopup(Clone)/button");
+        shown = _game.Play("PromptPopup(Clone)/_yesButton", "frames 100");
         Assert.Equal(17, Player.current.diamonds);
         Assert.Contains("BattleStartPopup(Clone)", shown);
         Assert.False(DungeonEvent.ContainsKey("unlockTime"));
@@ -100,17 +92,17 @@ public class JobsMapTests : IDisposable
     public void J11_AnAdventureShopSellsAnArcherForGold()
     {
         ToMap();
-        var shown = Play("AdventureWorldMap/Nodes/1_7_1_shop", "frames 300");
+        var shown = _game.Play("AdventureWorldMap/Nodes/1_7_1_shop", "frames 300");
         Assert.Contains("available \"x10\"", shown);
         Assert.Contains("count \"15/75\"", shown);
 
-        shown = Play("CreaturesShopPopup(Clone)/slots/CreaturesShopUnitSlot(Clone)#2");
+        shown = _game.Play("CreaturesShopPopup(Clone)/slots/CreaturesShopUnitSlot(Clone)#2");
         Assert.Contains("available \"x9\"", shown);
         Assert.Contains("count \"16/75\"", shown);
         Assert.Equal(900, Player.current.gold);
         Assert.Equal(16, Player.current.GetAvaliableUnit("Archer").amount);
 
-        Play("CreaturesShopPopup(Clone)/closeButton", "frames 60");
+        _game.Play("CreaturesShopPopup(Clone)/closeButton", "frames 60");
         var sold = Player.current.worldMapData.Object("nodes").Object("1_7_1_shop").Object("events").Object("Shop").Object("creatureShopEvent").Array("array");
         Assert.Equal(9, sold[1].Int("amount"));
         Assert.Empty(EngineHost.errors);
@@ -121,9 +113,9 @@ public class JobsMapTests : IDisposable
     {
         ToMap();
         Player.current.SpendGold(Player.current.gold);
-        var shown = Play("AdventureWorldMap/Nodes/1_7_1_shop", "frames 300", "CreaturesShopPopup(Clone)/slots/CreaturesShopUnitSlot(Clone)#2");
+        var shown = _game.Play("AdventureWorldMap/Nodes/1_7_1_shop", "frames 300", "CreaturesShopPopup(Clone)/slots/CreaturesShopUnitSlot(Clone)#2");
         Assert.Contains("_messageLabel \"You don't have enough gold. Buy\\nsome?\"", shown);
-        Assert.Contains("GoldShopPopup(Clone)", Play("PromptPopup(Clone)/_yesButton"));
+        Assert.Contains("GoldShopPopup(Clone)", _game.Play("PromptPopup(Clone)/_yesButton"));
         Assert.Equal(15, Player.current.GetAvaliableUnit("Archer").amount);
         Assert.Empty(EngineHost.errors);
     }
@@ -132,12 +124,12 @@ public class JobsMapTests : IDisposable
     public void J12_TheUserFightsTheCampaignBattleTapByTapAndTheRoadOpens()
     {
         ToMap();
-        Play("AdventureWorldMap/Nodes/3", "frames 300");
+        _game.Play("AdventureWorldMap/Nodes/3", "frames 300");
         Assert.Equal("1", WorldMap.current.hero.node.name);
-        var shown = Play("AdventureWorldMap/Nodes/2", "frames 300");
+        var shown = _game.Play("AdventureWorldMap/Nodes/2", "frames 300");
         Assert.Contains("count \"<color=#ff9955>30</color>/150\"", shown);
 
-        Play("BattleStartPopup(Clone)/startButton", "frames 100");
+        _game.Play("BattleStartPopup(Clone)/startButton", "frames 100");
         var scene = BattleScene.current;
         Assert.Equal("battle.knights.1", SceneManager.GetActiveScene().name);
         for (int i = 0; i < 60 && !Object.FindObjectOfType<BattleEndPopup>(); i++)
@@ -145,7 +137,7 @@ public class JobsMapTests : IDisposable
             for (int f = 0; f < 300 && !(scene.processingPlayerInput && scene.currentPlayer == scene.userPlayer) && !Object.FindObjectOfType<BattleEndPopup>(); f++)
                 _game.Run("frames 1");
             if (!Object.FindObjectOfType<BattleEndPopup>())
-                Play(UserMove(scene));
+                _game.Play(UserMove(scene));
         }
         Assert.Contains("Title \"BattleEnd.Victory\"", EndBattle());
 
@@ -153,7 +145,7 @@ public class JobsMapTests : IDisposable
         Assert.False(data.Object("nodes").Object("2").Object("events").Object("Battle").Bool("enabled", true));
         Assert.True(data.Object("nodes").Object("3").Bool("enabled"));
         Assert.True(Player.current.gold > 1000);
-        Play("AdventureWorldMap/Nodes/3", "frames 300");
+        _game.Play("AdventureWorldMap/Nodes/3", "frames 300");
         Assert.Equal("battle.knights.2", Object.FindObjectOfType<BattleStartPopup>().battleConfig.scene);
         Assert.Empty(EngineHost.errors);
     }
@@ -162,11 +154,11 @@ public class JobsMapTests : IDisposable
     public void J13_AClearedDungeonIsWonForDiamondsWithoutAFight()
     {
         ToMap(dungeon: new JObject { { "cleared", true } });
-        var shown = Play("AdventureWorldMap/Nodes/dungeon", "frames 300", "BattleStartPopup(Clone)/autoButton");
+        var shown = _game.Play("AdventureWorldMap/Nodes/dungeon", "frames 300", "BattleStartPopup(Clone)/autoButton");
         Assert.Contains("chance \"100%\"", shown);
         int cost = int.Parse(shown.Split("AutoBattlePopup(Clone)")[1].Split("cost \"")[1].Split('"')[0]);
 
-        Play("AutoBattlePopup(Clone)/startButton", "frames 300");
+        _game.Play("AutoBattlePopup(Clone)/startButton", "frames 300");
         Assert.Equal(20 - cost, Player.current.diamonds);
         Assert.True(Player.current.gold > 1000);
         Assert.Equal(1, DungeonEvent.Int("countWin"));
@@ -178,9 +170,9 @@ public class JobsMapTests : IDisposable
     public void J14_ADungeonBattleWonOnAutoClearsItAndCoolsItDown()
     {
         ToMap();
-        var shown = Play("AdventureWorldMap/Nodes/dungeon", "frames 300");
+        var shown = _game.Play("AdventureWorldMap/Nodes/dungeon", "frames 300");
         Assert.Contains("autoButton [button disabled]", shown);
-        Play("BattleStartPopup(Clone)/startButton", "frames 100");
+        _game.Play("BattleStartPopup(Clone)/startButton", "frames 100");
         Assert.Equal("battle.knights.1", SceneManager.GetActiveScene().name);
         Assert.NotEmpty(BattleScene.current.cpuPlayer.totalArmy);
 
@@ -201,7 +193,7 @@ public class JobsMapTests : IDisposable
     public void J14_EachDungeonKindStartsItsOwnBattle(string node, string popup, string squad)
     {
         ToMap();
-        var shown = Play("AdventureWorldMap/Nodes/" + node, "frames 300", popup + "(Clone)/startButton", "frames 100");
+        var shown = _game.Play("AdventureWorldMap/Nodes/" + node, "frames 300", popup + "(Clone)/startButton", "frames 100");
         if (squad == "")
         {
             Assert.Contains("_messageLabel \"DungeonLimitedBattleStartPopup.AddSpecies\"", shown);
@@ -221,14 +213,14 @@ public class JobsMapTests : IDisposable
     public void J15_TheTreasureChallengesFirstBattleWonMovesToTheNext()
     {
         ToMap();
-        var shown = Play("AdventureWorldMap/Nodes/challenge_treasure", "frames 300");
+        var shown = _game.Play("AdventureWorldMap/Nodes/challenge_treasure", "frames 300");
         Assert.Equal(5, shown.Split("slotPrototype(Clone)").Length - 1);
-        Play("ChallengeTreasureBattleStartPopup(Clone)/startButton", "frames 100");
+        _game.Play("ChallengeTreasureBattleStartPopup(Clone)/startButton", "frames 100");
         Assert.Equal(new[] { "Bandit", "Bandit", "ArcherVagabond", "ArcherVagabond" }, BattleScene.current.cpuPlayer.totalArmy.Select(s => s.name));
 
         Assert.Contains("Title \"BattleEnd.Victory\"", AutoBattle());
         Assert.Equal(1, Player.current.worldMapData.Object("nodes").Object("challenge_treasure").Object("events").Object("ChallengeTreasure").Int("numberBattle"));
-        Play("AdventureWorldMap/Nodes/1", "frames 300", "AdventureWorldMap/Nodes/challenge_treasure", "frames 300");
+        _game.Play("AdventureWorldMap/Nodes/1", "frames 300", "AdventureWorldMap/Nodes/challenge_treasure", "frames 300");
         Assert.Equal("GoblinSling", ((ChallengeTreasureBattleConfiguration)Object.FindObjectOfType<ChallengeTreasureBattleStartPopup>().battleConfig).GetEnemySlot(1, out var slot) ? slot.creature.className : null);
         Assert.Empty(EngineHost.errors);
     }
@@ -239,19 +231,19 @@ public class JobsMapTests : IDisposable
     {
         _game.Enter();
         _game.ReachLevel(3);
-        Play("frames 60", "main/armyButton", "Shop2Popup(Clone)/ArmySelect");
-        var shown = Play("ArmySelectPopup(Clone)/Squad0", "ArmySelectPopup(Clone)/Squad1", "ArmySelectPopup(Clone)/closeButton");
+        _game.Play("frames 60", "main/armyButton", "Shop2Popup(Clone)/ArmySelect");
+        var shown = _game.Play("ArmySelectPopup(Clone)/Squad0", "ArmySelectPopup(Clone)/Squad1", "ArmySelectPopup(Clone)/closeButton");
         Assert.Contains("_messageLabel \"ArmySelectPopup.EmptyPreset\"", shown);
         Assert.Equal(0, Player.current.GetPickedUnitCount());
 
-        shown = Play("AlertPopup(Clone)/okButton", "ArmySelectPopup(Clone)/Unit1");
+        shown = _game.Play("AlertPopup(Clone)/okButton", "ArmySelectPopup(Clone)/Unit1");
         Assert.Contains("count \"<color=#ff9955>15</color>/105\"", shown);
-        Play("ArmySelectPopup(Clone)/closeButton", "main/adventuresButton", "AdventureWorldMap/Nodes/2", "frames 300");
+        _game.Play("ArmySelectPopup(Clone)/closeButton", "main/adventuresButton", "AdventureWorldMap/Nodes/2", "frames 300");
         var popup = Object.FindObjectOfType<BattleStartPopup>();
         Assert.True(popup.battleConfig.GetPlayerSlot(0, out var slot));
         Assert.Equal("Archer", slot.creature.className);
 
-        shown = Play("BattleStartPopup(Clone)/playerPanel/BattleStartPanel5(Clone)/rightButton", "BattleStartPopup(Clone)/startButton");
+        shown = _game.Play("BattleStartPopup(Clone)/playerPanel/BattleStartPanel5(Clone)/rightButton", "BattleStartPopup(Clone)/startButton");
         Assert.Contains("presetPage \"2\"", shown);
         Assert.Contains("_messageLabel \"ArmySelectPopup.EmptyPreset\"", shown);
         Assert.Equal("adventure", SceneManager.GetActiveScene().name);
@@ -262,7 +254,7 @@ public class JobsMapTests : IDisposable
     public void J15_TheHeroChallengeIsFoughtWithTheRoguesArmyAndCleared()
     {
         ToMap();
-        Play("AdventureWorldMap/Nodes/challenge_hero", "frames 300", "ChallengeHeroBattleStartPopup(Clone)/startButton", "frames 100");
+        _game.Play("AdventureWorldMap/Nodes/challenge_hero", "frames 300", "ChallengeHeroBattleStartPopup(Clone)/startButton", "frames 100");
         var scene = BattleScene.current;
         Assert.Equal("battle.knights.hero", SceneManager.GetActiveScene().name);
         Assert.Equal("Bandit,PirateGirl,ArcherBandit,ThiefKing,WulfLeader", string.Join(",", scene.userPlayer.totalArmy.Select(s => s.name)));
@@ -280,16 +272,16 @@ public class JobsMapTests : IDisposable
     public void J10_ThePrisonGuardIsPaidAndThePrisonersJoin()
     {
         ToMap();
-        Assert.Contains("Text \"Halt!", Play("AdventureWorldMap/Nodes/prison", "frames 300"));
-        var shown = Play("Chat(Clone)", "frames 100", "Chat(Clone)", "frames 100");
+        Assert.Contains("Text \"Halt!", _game.Play("AdventureWorldMap/Nodes/prison", "frames 300"));
+        var shown = _game.Play("Chat(Clone)", "frames 100", "Chat(Clone)", "frames 100");
         Assert.Contains("_messageLabel \"Pay the guard 200 gold", shown);
 
-        shown = Play("PromptPopup(Clone)/_yesButton", "frames 100");
+        shown = _game.Play("PromptPopup(Clone)/_yesButton", "frames 100");
         Assert.Contains("Shop2ChestResultPopup(Clone)", shown);
         Assert.Equal(800, Player.current.gold);
         Assert.True(Player.current.chestPrison.unlockTimeUtc > DateTime.UtcNow);
 
-        Play("Shop2ChestResultPopup(Clone)/Slots/Shop2ChestResultLockedSlot(Clone)", "frames 30", "Shop2ChestResultPopup(Clone)/Ok", "frames 300");
+        _game.Play("Shop2ChestResultPopup(Clone)/Slots/Shop2ChestResultLockedSlot(Clone)", "frames 30", "Shop2ChestResultPopup(Clone)/Ok", "frames 300");
         Assert.Equal("1", WorldMap.current.hero.node.name);
         Assert.Empty(EngineHost.errors);
     }
@@ -299,13 +291,13 @@ public class JobsMapTests : IDisposable
     public void J10_FishingCatchesAResourceAndTheSpotCoolsDown()
     {
         ToMap();
-        Assert.Contains("_messageLabel \"Rest by the water and fish?", Play("AdventureWorldMap/Nodes/fish", "frames 300"));
-        var shown = Play("PromptPopup(Clone)/_yesButton", "frames 100");
+        Assert.Contains("_messageLabel \"Rest by the water and fish?", _game.Play("AdventureWorldMap/Nodes/fish", "frames 300"));
+        var shown = _game.Play("PromptPopup(Clone)/_yesButton", "frames 100");
         Assert.Contains("_title \"A catch!\"", shown);
         Assert.Equal(1, Player.current.GetItemResource("cloth"));
         Assert.True(((FishEvent)WorldMap.current.FindEvent("fish", "Fish")).unlockTimeUtc > DateTime.UtcNow.AddHours(5));
 
-        Play("InfoPopup(Clone)/_okButton", "frames 300");
+        _game.Play("InfoPopup(Clone)/_okButton", "frames 300");
         Assert.Equal("1", WorldMap.current.hero.node.name);
         Assert.Empty(EngineHost.errors);
     }
@@ -315,11 +307,11 @@ public class JobsMapTests : IDisposable
     public void J10_AtAForkTheRoadTakenClosesTheOther()
     {
         ToMap();
-        Play("AdventureWorldMap/Nodes/fork", "frames 300", "AdventureWorldMap/Nodes/fork_left", "frames 300");
+        _game.Play("AdventureWorldMap/Nodes/fork", "frames 300", "AdventureWorldMap/Nodes/fork_left", "frames 300");
         Assert.Equal("fork_left", WorldMap.current.hero.node.name);
         Assert.False(Player.current.worldMapData.Object("nodes").Object("fork_right").Bool("enabled", true));
 
-        Play("AdventureWorldMap/Nodes/fork_right", "frames 300");
+        _game.Play("AdventureWorldMap/Nodes/fork_right", "frames 300");
         Assert.Equal("fork_left", WorldMap.current.hero.node.name);
         Assert.Empty(EngineHost.errors);
     }
@@ -329,12 +321,12 @@ public class JobsMapTests : IDisposable
     public void J10_ThePeasantsTalkOpensTheRoadToHisVillage()
     {
         ToMap();
-        Assert.Contains("Text \"A peasant!", Play("AdventureWorldMap/Nodes/peon", "frames 300"));
-        Assert.Contains("Text \"Where is", Play("Chat(Clone)", "frames 100"));
-        Assert.Contains("Text \"Just up", Play("Chat(Clone)", "frames 100"));
-        Assert.DoesNotContain("Chat(Clone)", Play("Chat(Clone)", "frames 100"));
+        Assert.Contains("Text \"A peasant!", _game.Play("AdventureWorldMap/Nodes/peon", "frames 300"));
+        Assert.Contains("Text \"Where is", _game.Play("Chat(Clone)", "frames 100"));
+        Assert.Contains("Text \"Just up", _game.Play("Chat(Clone)", "frames 100"));
+        Assert.DoesNotContain("Chat(Clone)", _game.Play("Chat(Clone)", "frames 100"));
 
-        Play("AdventureWorldMap/Nodes/peon_village", "frames 300");
+        _game.Play("AdventureWorldMap/Nodes/peon_village", "frames 300");
         Assert.Equal("peon_village", WorldMap.current.hero.node.name);
         Assert.False(Player.current.worldMapData.Object("nodes").Object("peon").Object("events").Object("Peon").Bool("enabled", true));
         Assert.Empty(EngineHost.errors);

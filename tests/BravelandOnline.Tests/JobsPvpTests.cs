@@ -35,17 +35,6 @@ public class JobsPvpTests : IDisposable
 		_game.Run("frames 10");
 	}
 
-	// Commands, a bare path being a tap, with frames after each for the server's answers; the screen after them.
-	string Play(params string[] commands)
-	{
-		foreach (var command in commands)
-		{
-			_game.Run(command.Contains(' ') ? command : "tap " + command);
-			_game.Run("frames 120");
-		}
-		return _game.Run("screen");
-	}
-
 	// Frames, with time for the duel socket's messages, until the screen shows what the player waits for.
 	string Until(Func<string, bool> done)
 	{
@@ -63,13 +52,13 @@ public class JobsPvpTests : IDisposable
 	public void J16_ARegisteredPlayerSeesItsRankStartsADuelAndWaitsForAnEnemyTillItCancels()
 	{
 		EnterAt(6, true);
-		var shown = Play("main/duelsButton");
+		var shown = _game.Play(120, "main/duelsButton");
 		Assert.Contains("Rank \"1000\"", shown);
 		Assert.Contains("<color=#0078FF>Lancelot</color>", shown);
 
-		shown = Play("Duels2Popup(Clone)/Battle");
+		shown = _game.Play(120, "Duels2Popup(Clone)/Battle");
 		Assert.Contains("countLabel \"<color=#ff9955>30</color>/300\"", shown);
-		shown = Play("DuelStartPopup(Clone)/startButton");
+		shown = _game.Play(120, "DuelStartPopup(Clone)/startButton");
 		Assert.Contains("PvpMatchingPopup(Clone)", shown);
 		Assert.DoesNotContain("DuelStartPopup(Clone)", shown);
 
@@ -84,11 +73,11 @@ public class JobsPvpTests : IDisposable
 	public void J16_AGuestIsOfferedTheRegistrationInsteadOfTheDuels()
 	{
 		EnterAt(6, false);
-		var shown = Play("main/duelsButton", "frames 120");
+		var shown = _game.Play(120, "main/duelsButton", "frames 120");
 		Assert.Contains("_messageLabel \"" + Localization.GetMessage("Duels2Popup.RegForDuels") + "\"", shown);
 		Assert.DoesNotContain("Duels2Popup(Clone)", shown);
 
-		Play("PromptPopup(Clone)/_yesButton", "frames 120");
+		_game.Play(120, "PromptPopup(Clone)/_yesButton", "frames 120");
 		Assert.Equal("lobby", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		Assert.Empty(EngineHost.errors);
 	}
@@ -97,7 +86,7 @@ public class JobsPvpTests : IDisposable
 	public void J17_TheLadderFromTheDuelsShowsThePlayerWithItsRating()
 	{
 		EnterAt(6, true);
-		var shown = Play("main/duelsButton", "Duels2Popup(Clone)/Top");
+		var shown = _game.Play(120, "main/duelsButton", "Duels2Popup(Clone)/Top");
 		Assert.Contains("Names \"<color=#1B8200>1. Lancelot</color>\\n\"", shown);
 		Assert.Contains("Features \"<color=#1B8200>1000</color>\\n\"", shown);
 		Assert.Empty(EngineHost.errors);
@@ -110,7 +99,7 @@ public class JobsPvpTests : IDisposable
 		var player = Player.current;
 		int gold = player.gold, diamonds = player.diamonds;
 		player.chestDuels.ReportMedals(player.cache.vars.medalsToUnlock);
-		var shown = Play("main/duelsButton", "Duels2Popup(Clone)/Chest", "frames 120");
+		var shown = _game.Play(120, "main/duelsButton", "Duels2Popup(Clone)/Chest", "frames 120");
 		Assert.Contains("Comment \"+500\"", shown);
 		Assert.Equal(gold + 500, player.gold);
 		Assert.InRange(player.diamonds - diamonds, 4, 6);
@@ -122,7 +111,7 @@ public class JobsPvpTests : IDisposable
 	public void J19_TheOnlineArenaFromTheDuelsShowsThisRoundsFirstStage()
 	{
 		EnterAt(14, true);
-		var shown = Play("main/duelsButton", "Duels2Popup(Clone)/OnlineArena");
+		var shown = _game.Play(120, "main/duelsButton", "Duels2Popup(Clone)/OnlineArena");
 		Assert.Contains("toReward \"" + string.Format(Localization.GetMessage("OnlineArenaPopup.Stage"), 1) + "\"", shown);
 		Assert.Contains("startButton [button]", shown);
 		Assert.NotEqual(0, Player.current.onlineArenaId);
@@ -135,13 +124,13 @@ public class JobsPvpTests : IDisposable
 		EnterAt(7, true);
 		Player.current.AddGold(10000 - Player.current.gold);
 		var create = "ClansPopupCreate(Clone)/";
-		var shown = Play("scene main", "main/clansButton", "ClansPopupClans(Clone)/Create", "type " + create + "Name Camelot",
+		var shown = _game.Play(120, "scene main", "main/clansButton", "ClansPopupClans(Clone)/Create", "type " + create + "Name Camelot",
 			create + "Create", "PromptPopup(Clone)/_yesButton");
 		Assert.Contains("_messageLabel \"" + Localization.GetMessage("ClansPopupCreate.NewClanCreated") + "\"", shown);
 		Assert.Equal(0, Player.current.gold);
 		Assert.NotEqual(0, Player.current.cache.clans.id);
 
-		shown = Play("AlertPopup(Clone)/okButton");
+		shown = _game.Play(120, "AlertPopup(Clone)/okButton");
 		Assert.Contains("Name \"Camelot\"", shown);
 		Assert.Contains("Names \"<color=#1b8200ff>1. Lancelot</color>\"", shown);
 		Assert.Contains(Localization.GetMessage("Common.Leader"), shown);
