@@ -88,13 +88,19 @@ namespace GameServer
         /// <summary>The server entry of the game's server settings that points the game at this server.</summary>
         public JsonObject ClientSettings()
         {
+            return ClientSettings(Url);
+        }
+
+        /// <summary>The same entry for a server of this kind at the address given (another program's).</summary>
+        public JsonObject ClientSettings(string url)
+        {
             return new JsonObject
             {
-                ["api"] = new JsonArray(Url + "api/"),
-                ["pays"] = new JsonArray(Url + "pays"),
+                ["api"] = new JsonArray(url + "api/"),
+                ["pays"] = new JsonArray(url + "pays"),
                 ["paysProject"] = (string)_config["paysProject"],
                 ["paysSecret"] = (string)_config["paysSecret"],
-                ["track"] = new JsonArray(Url + "track"),
+                ["track"] = new JsonArray(url + "track"),
                 ["trackProject"] = (string)_config["trackProject"],
                 ["trackSecret"] = (string)_config["trackSecret"],
             };

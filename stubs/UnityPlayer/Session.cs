@@ -1,6 +1,7 @@
 // The start (Unity's player can't be had here): the engine's part of running the game. A session starts the game
-// server stand-in on this machine, points the game's server setting (GameConfig.json in the player's data folder)
-// at it, registers the scene table, and then loads scenes and runs frames as typed commands ask:
+// server stand-in on this machine and writes its address (or plays on another session's server, at the address
+// given), points the game's server setting (GameConfig.json in the player's data folder, its other keys kept) at it,
+// registers the scene table, and then loads scenes and runs frames as typed commands ask:
 //   frames N      runs N frames; a frame waits for the answers of the requests it sent, so they come in the next one
 //   screen        the active objects as a tree: the texts labels and input fields show, and buttons as [button] or
 //                 [button disabled]; a second object of one name under one parent shows as name#2, and so on
@@ -16,6 +17,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Text.Json.Nodes;
 using System.Threading;
 using RalteNex;
 using UnityEngine;
@@ -29,28 +31,39 @@ namespace UnityPlayer
 		const int FramesAfterTap = 30;
 		static readonly TimeSpan AnswerWait = TimeSpan.FromSeconds(10);
 
-		readonly GameServer.Server _server = new GameServer.Server();
+		readonly GameServer.Server _server;
 		readonly TextWriter _out;
 		string _scene;
 
-		public Session(string dataPath, TextWriter output)
+		// Plays on the server at serverAddress (another session's), or on a server stand-in it starts when none is given.
+		public Session(string dataPath, TextWriter output, string serverAddress = null)
 		{
 			_out = output;
-			_server.Start(0);
+			if (serverAddress == null)
+			{
+				_server = new GameServer.Server();
+				_server.Start(0);
+				_out.WriteLine("server " + _server.Url);
+			}
 			Directory.CreateDirectory(dataPath);
 			EngineHost.dataPath = dataPath;
-			File.WriteAllText(Path.Combine(dataPath, "GameConfig.json"),
-				"{\"servers\":{\"main\":" + _server.ClientSettings().ToJsonString() + "}}");
+			var file = Path.Combine(dataPath, "GameConfig.json");
+			var settings = File.Exists(file) ? JsonNode.Parse(File.ReadAllText(file)).AsObject() : new JsonObject();
+			if (!(settings["servers"] is JsonObject))
+				settings["servers"] = new JsonObject();
+			settings["servers"]["main"] = (_server ?? new GameServer.Server()).ClientSettings(serverAddress ?? _server.Url);
+			File.WriteAllText(file, settings.ToJsonString());
 			Scenes.Register();
 		}
 
-		/// <summary>The game server stand-in of the session.</summary>
+		/// <summary>The game server stand-in the session started (none when it plays on another's).</summary>
 		public GameServer.Server server { get { return _server; } }
 
 		public void Dispose()
 		{
 			EngineHost.Reset();
-			_server.Stop();
+			if (_server != null)
+				_server.Stop();
 		}
 
 		// Runs one typed command; false when it ends the session.
