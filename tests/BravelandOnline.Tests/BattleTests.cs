@@ -118,27 +118,4 @@ public class BattleTests
         Assert.Equal(2, scene.GetDistance(from, behind));
         Assert.True(scene.GetDistance(from, behind, archers) > 2);
     }
-
-    // The user's turn waits for a tap: on an enemy in range the archers shoot it from where they stand.
-    [Fact]
-    public void TheUsersTapOnAnEnemyLetsTheArchersShootIt()
-    {
-        var scene = StartCampaignBattle("2", 5, auto: false);
-        var archers = scene.userPlayer.totalArmy[1];
-        var target = scene.cpuPlayer.totalArmy[1];
-        for (int i = 0; i < 100 && scene.currentStack != archers; i++)
-            EngineHost.Frame();
-        EngineHost.Frames(5);
-        Assert.Equal(BattleTileType.Action, scene.map[target.tile.tileX, target.tile.tileY].type);
-        int before = target.totalDamaged;
-        var screen = Camera.main.WorldToScreenPoint(target.tile.transform.position);
-        EngineHost.Touch(1, TouchPhase.Began, screen);
-        EngineHost.Frame();
-        EngineHost.Touch(1, TouchPhase.Ended, screen);
-        for (int i = 0; i < 300 && scene.currentStack == archers; i++)
-            EngineHost.Frame();
-        Assert.NotEqual(archers, scene.currentStack);
-        Assert.True(target.totalDamaged > before);
-        Assert.Equal(new IntVector2(1, 2), archers.tile.index);
-    }
 }

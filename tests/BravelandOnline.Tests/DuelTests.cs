@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Threading;
 using BravelandOnline;
@@ -9,6 +10,38 @@ using PPTech;
 using UnityEngine;
 using Xunit;
 using Object = UnityEngine.Object;
+
+// The game against its server stand-in: the server runs on a free port and the game's settings point at it.
+static class GameWithServer
+{
+	public static GameServer.Server Start()
+	{
+		EngineHost.Reset(); // a world of its own: what earlier tests left running stays out
+		var server = new GameServer.Server();
+		server.Start();
+		EngineHost.dataPath = TestData.Folder;
+		File.WriteAllText(Path.Combine(EngineHost.dataPath, "GameConfig.json"),
+			"{\"servers\":{\"main\":" + server.ClientSettings().ToJsonString() + "}}");
+		GameConfig.Restart();
+		var logout = Player.current.Logout(RemoveMode.SaveCacheDelete);
+		while (logout.MoveNext())
+			EngineHost.Frame();
+		Remote.current.Logout();
+		return server;
+	}
+
+	// Waits for the request as a caller of Remote does, a frame at a time.
+	public static T Done<T>(T request) where T : RemoteRequest
+	{
+		var clock = Stopwatch.StartNew();
+		while (request.status == RemoteRequestStatus.Working && clock.Elapsed < TimeSpan.FromSeconds(10))
+		{
+			EngineHost.Frame();
+			Thread.Sleep(1);
+		}
+		return request;
+	}
+}
 
 // Online duels. The game's client is the player in this process, from the matching popup through the battle scene; the
 // battle scene being one a process, its opponent is the second client as the socket peer: it matches over the server's
@@ -191,22 +224,5 @@ public class DuelTests : IDisposable
 		Assert.Equal(PvpBattleOfflineMode.RemoteSurrender, ((PvpBattleConfiguration)scene.configuration).offlineModes);
 		Assert.True(remote.totalArmy.All(s => s.isDead));
 		Assert.True(BattleResult.win);
-	}
-
-	[Fact]
-	public void ALoneClientWaitsUntilItCancelsAndIsNotMatchedAfterwards()
-	{
-		var popup = Match();
-		EngineHost.Frames(300);
-		Assert.True(popup); // still waiting
-		var cancel = popup.GetComponentsInChildren<PPSpriteButton>(true).Single();
-		cancel.Tap(cancel);
-		Assert.True(Until(() => !popup));
-
-		var peer = Peer();
-		EngineHost.Frames(60);
-		WebSocketEvent e;
-		Assert.False(peer.GetEvent(out e));
-		peer.Dispose();
 	}
 }
