@@ -1,7 +1,8 @@
 // Engine stand-in (Unity is a host that can't be had here): uGUI. Events (with the calls their prefab lays out,
 // m_PersistentCalls, before those added at run time), the event system with its input module
 // (a press and release on the same graphic clicks it, from the Input the host feeds), the graphic raycaster
-// (which graphics' rectangles hold the pointer) and the UI components keeping the values set. Nothing is drawn.
+// (which graphics' rectangles hold the pointer), the vertical layout group (its children stacked) and the UI
+// components keeping the values set. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -380,6 +381,24 @@ namespace UnityEngine.UI
 	public class LayoutElement : UIBehaviour
 	{
 		public float minHeight { get; set; } = -1f;
+	}
+
+	// Stacks its active children from its top down, each as tall as its rectangle or its LayoutElement's minHeight.
+	public class VerticalLayoutGroup : UIBehaviour
+	{
+		void LateUpdate()
+		{
+			float y = 0f;
+			foreach (Transform child in transform)
+			{
+				var rt = child as RectTransform;
+				if (rt == null || !child.gameObject.activeSelf) continue;
+				var element = child.GetComponent<LayoutElement>();
+				float height = Mathf.Max(rt.sizeDelta.y, element == null ? 0f : element.minHeight);
+				rt.anchoredPosition = new Vector2(rt.anchoredPosition.x, y - (1f - rt.pivot.y) * height);
+				y -= height;
+			}
+		}
 	}
 
 	// Which graphics under this canvas hold the pointer in their rectangle, the last drawn first.

@@ -139,4 +139,27 @@ public class JobsClanTests : IDisposable
 		}
 		Assert.Empty(EngineHost.errors);
 	}
+
+	[Fact]
+	public void J26_AMemberGivesWoodToAnothersRequestInTheChatAndTheAskerTakesWhatWasGiven()
+	{
+		EnterClan();
+		var gawain = JoinClan("Gawain");
+		Ask(gawain, "clan.request.resource", "resourceId", "wood");
+		Player.current.AddItemResource(new ItemResource("wood", 5));
+		var request = "ClansPopupChat(Clone)/Messages/List/ClansPopupChatMessageResources(Clone)";
+		var shown = _game.Play(120, "main/clansButton", request + "/Give");
+		Assert.Contains("Collected <color=#FC6621>1</color>/10", shown);
+		Assert.Equal(4, Player.current.GetItemResource("wood"));
+
+		// Lancelot's own request stands first; Gawain gives to it through the server as its game would.
+		var wood = "ClansAskResourcesPopup(Clone)/Content/Row(Clone)#2/ClansAskResourcesItem(Clone)#2/Button";
+		_game.Play(120, "AlertPopup(Clone)/okButton", "ClansPopupChat(Clone)/Resources", wood, "AlertPopup(Clone)/okButton");
+		var id = Player.current.cache.clans.lastIdMessages;
+		Ask(gawain, "exchange.reserve", "operation", "{\"type\":1,\"timestamp\":1,\"serverId\":" + id + ",\"resourceId\":\"wood\",\"resourceAmount\":1}");
+		shown = _game.Play(120, "frames 1200", request + "/Give");
+		Assert.Contains("_messageLabel \"" + string.Format(Localization.GetMessage("ClansPopupChatMessageResources.Got"), Localization.GetMessage("ItemResources.wood.Title")), shown);
+		Assert.Equal(5, Player.current.GetItemResource("wood"));
+		Assert.Empty(EngineHost.errors);
+	}
 }
