@@ -99,7 +99,12 @@ namespace GameServer
             };
             _handlers["save"] = Store;
             _handlers["exchange.reserve"] = Reserve;
-            _handlers["profile"] = r => Profile(Find(r.Int("id")));
+            // A profile shows the army the player last brought to a ranked duel, its defence.
+            _handlers["profile"] = r =>
+            {
+                var account = Find(r.Int("id"));
+                return Fighter(account, account.Army);
+            };
             _handlers["status"] = r => null;
             _handlers["ping"] = r => null;
             _handlers["item.enchantment"] = r =>

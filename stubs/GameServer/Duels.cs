@@ -137,7 +137,7 @@ namespace GameServer
         JsonArray Top(Account self, string field, Func<Account, int> value)
         {
             var top = new JsonArray();
-            foreach (var account in _accounts.OrderByDescending(value).Take(ConfigInt("ladderSize")))
+            foreach (var account in _accounts.Where(a => a.Registration == EmailRegistration).OrderByDescending(value).Take(ConfigInt("ladderSize")))
             {
                 var clan = account.ClanId == 0 ? null : _clans[account.ClanId];
                 top.Add(new JsonObject

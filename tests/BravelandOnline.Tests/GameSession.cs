@@ -20,6 +20,7 @@ public class GameSession : IDisposable
 		session = new Session(TestData.Folder, _out);
 		// The game's state of the tests before, which a new process would not have.
 		GameConfig.Restart();
+		DuelsTopPopup.ClearCache();
 		var logout = Player.current.Logout(RemoveMode.SaveCacheDelete);
 		while (logout.MoveNext())
 			EngineHost.Frame();

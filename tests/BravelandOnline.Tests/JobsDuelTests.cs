@@ -105,6 +105,26 @@ public class JobsDuelTests : IDisposable
 	}
 
 	[Fact]
+	public void J17_TheLadderLeavesOutNamelessGuestsAndAnotherPlayersProfileShowsItsXpAndItsArmy()
+	{
+		EnterAt(6);
+		Call(null, "login");
+		var other = Call(null, "login").result.String("session");
+		Call(other, "email.register", "name", "Mordred", "email", "mordred@example.com", "password", "secret2");
+		Call(other, "save", "save", "{\"level\":8}", "extra", "{\"level\":8,\"xp\":1900}");
+		Call(other, "duel.match", "mode", "0", "player", "{\"version\":27,\"faction\":\"Knights\",\"army\":[{\"id\":\"Peasant\",\"count\":2}]}");
+
+		var shown = _game.Play(120, "main/duelsButton", "Duels2Popup(Clone)/Top");
+		Assert.Contains("Names \"<color=#1B8200>1. Lancelot</color>\\n2. Mordred\\n\"", shown);
+		shown = _game.Play(120, "DuelsTopPopup(Clone)/List/Player1");
+		Assert.Contains("XP \"1900/2500\"", shown);
+		shown = _game.Play(120, "HeroProfilePopup(Clone)/Army");
+		Assert.Contains("ArmyProfilePopup(Clone)", shown);
+		Assert.Contains("Count \"2\"", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
 	public void J19_TheOnlineArenaStartsWhenTheSquadKeepsThisStagesRuleAndWaitsForAnOnlineEnemy()
 	{
 		EnterAt(14);

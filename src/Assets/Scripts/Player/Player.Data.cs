@@ -288,10 +288,10 @@ namespace BravelandOnline.Core
 				currentFaction = _factions[0];
 		}
 
-		// What the server counts apart from the save: the stars the tasks have earned and the level.
+		// What the server counts apart from the save: the stars the tasks have earned, the level and xp, and the army's strength.
 		public JObject WriteExtraJson()
 		{
-			return new JObject(2) { { "stars", tasks.GetPendingStars() }, { "level", level } };
+			return new JObject(4) { { "stars", tasks.GetPendingStars() }, { "level", level }, { "xp", xp }, { "totalArmyStrength", (int)CalculateTotalStrengthArmy() } };
 		}
 
 		public void LogAction(string action, JObject data)
