@@ -7,7 +7,8 @@
 // (same arena event, friendly duel or raid boss message); then each gets {c:"session", index, host, seed, friendly,
 // player, enemy, army, campaignParams, complexity[, reward]}: player and enemy are the two profiles with the army each
 // brought to duel.match. From there every message goes to the other client as it is; "end" is also answered with
-// {c:"result", delta, status}, delta the rating a ranked duel brings.
+// {c:"result", delta, prestigeDelta, status}, delta the rating a ranked duel brings, prestigeDelta the prestige of the
+// online arena.
 // {c:"cancel"} while waiting is answered with {c:"cancel"}; a closed socket closes the other one.
 using System;
 using System.Collections.Generic;
@@ -280,7 +281,7 @@ namespace GameServer
                 if (command == "end")
                 {
                     var delta = Rate(seat.Ticket, (bool?)message["win"] == true);
-                    var result = new JsonObject { ["c"] = "result", ["delta"] = delta, ["status"] = Status(seat.Ticket.Account) };
+                    var result = new JsonObject { ["c"] = "result", ["delta"] = delta, ["prestigeDelta"] = Prestige(seat.Ticket, (bool?)message["win"] == true), ["status"] = Status(seat.Ticket.Account) };
                     outgoing.Add(new KeyValuePair<Seat, JsonObject>(seat, result));
                 }
             }
@@ -348,6 +349,18 @@ namespace GameServer
             var account = ticket.Account;
             var delta = win ? ConfigInt("ratingWin") : -Math.Min(ConfigInt("ratingLoss"), account.Rating);
             account.Rating += delta;
+            return delta;
+        }
+
+        // The prestige an online arena battle brings its player at its end: prestigeWin for a win; a loss lowers it by
+        // the arena's loweringFactor.
+        int Prestige(Ticket ticket, bool win)
+        {
+            if (!ticket.Key.StartsWith("arena:"))
+                return 0;
+            var account = ticket.Account;
+            var delta = win ? ConfigInt("prestigeWin") : -Math.Min((int)_config["arena"]["prestige"]["loweringFactor"], account.Prestige);
+            account.Prestige += delta;
             return delta;
         }
 

@@ -104,6 +104,52 @@ public class JobsDuelTests : IDisposable
 		Assert.Empty(EngineHost.errors);
 	}
 
+	// Another registered player matched on the server's socket through the game's own connection: its session's message.
+	static JValue Peer(string name, out WebSocketConnection peer, params string[] match)
+	{
+		var session = Call(null, "login").result.String("session");
+		Call(session, "email.register", "name", name, "email", name + "@example.com", "password", "secret2");
+		var reply = Call(session, "duel.match", match.Concat(new[] { "player", "{\"version\":27,\"faction\":\"Knights\",\"army\":[{\"id\":\"Peasant\",\"count\":2}]}" }).ToArray()).result;
+		peer = new WebSocketConnection(reply.String("endpoint"));
+		peer.Connect();
+		peer.Send(new JObject { { "c", "register" }, { "token", reply.String("registration") } }, 0);
+		WebSocketEvent e = default(WebSocketEvent);
+		var clock = Stopwatch.StartNew();
+		while (!(peer.GetEvent(out e) && e.type == WebSocketEventType.Message && e.jsonValue.String("c") == "session") && clock.Elapsed < TimeSpan.FromSeconds(20))
+		{
+			EngineHost.Frame();
+			Thread.Sleep(1);
+		}
+		return e.jsonValue;
+	}
+
+	// The user's moves (the peer defending on each of its turns) till the battle's end popup.
+	void FightToTheEnd(WebSocketConnection peer)
+	{
+		var scene = BattleScene.current;
+		for (int i = 0; i < 300 && !Object.FindObjectOfType<BattleEndPopup>(); i++)
+		{
+			WebSocketEvent e;
+			while (peer.GetEvent(out e))
+			{
+			}
+			if (scene.processingPlayerInput && scene.currentPlayer == scene.userPlayer)
+				_game.Play(30, JobsMapTests.UserMove(scene));
+			else if (scene.currentPlayer != scene.userPlayer && scene.processingPlayerInput)
+			{
+				var at = scene.actionNumber;
+				peer.Send(new JObject { { "c", "ad" }, { "type", "Defend" } }, 0);
+				for (int f = 0; f < 300 && scene.actionNumber == at; f++)
+					_game.Run("frames 1");
+			}
+			else
+			{
+				_game.Run("frames 5");
+				Thread.Sleep(2);
+			}
+		}
+	}
+
 	[Fact]
 	public void J17_TheLadderLeavesOutNamelessGuestsAndAnotherPlayersProfileShowsItsXpAndItsArmy()
 	{
@@ -121,6 +167,40 @@ public class JobsDuelTests : IDisposable
 		shown = _game.Play(120, "HeroProfilePopup(Clone)/Army");
 		Assert.Contains("ArmyProfilePopup(Clone)", shown);
 		Assert.Contains("Count \"2\"", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J19_AnArenaBattleWonRaisesThePrestigeThatUnlocksTheStagesReward()
+	{
+		EnterAt(14);
+		_game.Play(120, "main/duelsButton");
+		Until("Rank \"1000\"");
+		_game.Play(120, "Duels2Popup(Clone)/OnlineArena");
+		Until("<color=#009000>");
+		_game.Play(120, "OnlineArenaPopup(Clone)/startButton");
+		for (int i = 0; i < 20; i++) // the player's game waits on the socket first
+		{
+			_game.Run("frames 5");
+			Thread.Sleep(50);
+		}
+		WebSocketConnection peer;
+		Peer("Mordred", out peer, "mode", "0", "eventId", Player.current.onlineArenaId.ToString());
+		for (int i = 0; i < 40 && !(BattleScene.current && BattleScene.current.currentRound > 0); i++)
+			_game.Run("frames 50");
+		FightToTheEnd(peer);
+		var shown = Until("Title \"BattleEnd.Victory\"");
+		Assert.Contains("Prestige\n    Text \"100\"", shown);
+		peer.Dispose();
+
+		// The first stage's reward is the player's now.
+		_game.Play(120, "BattleEndDuelPopup(Clone)/OkButton", "frames 300", "main/duelsButton");
+		Until("Rank \"1020\"");
+		_game.Play(120, "Duels2Popup(Clone)/OnlineArena");
+		Until("<color=#009000>");
+		shown = _game.Play(120, "OnlineArenaPopup(Clone)/rewardButton");
+		Assert.Contains("Shop2ChestResultPopup(Clone)\n  Title \"" + Localization.GetMessage("Shop2ChestResultPopup.Title0") + "\"", shown);
+		Assert.Equal(1, Player.current.chestToCollect);
 		Assert.Empty(EngineHost.errors);
 	}
 
