@@ -28,7 +28,7 @@ public class JobsMapTests : IDisposable
         Random.InitState(3);
         if (dungeon != null)
             Player.current.worldMapData.EnsureObject("nodes").EnsureObject("dungeon").EnsureObject("events")["Dungeon"] = dungeon;
-        _game.Play("main/adventuresButton");
+        _game.Play("frames 60", "main/adventuresButton");
         Assert.Equal("adventure", SceneManager.GetActiveScene().name);
     }
 
@@ -147,6 +147,25 @@ public class JobsMapTests : IDisposable
         Assert.True(Player.current.gold > 1000);
         _game.Play("AdventureWorldMap/Nodes/3", "frames 300");
         Assert.Equal("battle.knights.2", Object.FindObjectOfType<BattleStartPopup>().battleConfig.scene);
+        Assert.Empty(EngineHost.errors);
+    }
+
+    // From level 5 the Knights' start spell is learned: the spells button opens it and it strikes the enemy tapped.
+    [Fact]
+    public void J12_ASpellIsCastOnAnEnemyInACampaignBattle()
+    {
+        ToMap(5);
+        _game.Play("AdventureWorldMap/Nodes/2", "frames 300", "BattleStartPopup(Clone)/startButton", "frames 300");
+        var scene = BattleScene.current;
+        Assert.True(scene.processingPlayerInput && scene.currentPlayer == scene.userPlayer);
+        var shown = _game.Play("BattleScene/UI/rageButton");
+        Assert.Contains("SpellsCastNewSlot(Clone)#2 [button]", shown);
+
+        var skeletons = scene.cpuPlayer.aliveArmy.First();
+        int runes = scene.userPlayer.runes, count = skeletons.count;
+        _game.Play("SpellsCastNewPopup(Clone)/Slots/SpellsCastNewSlot(Clone)#2", "BattleScene/Right/Skeleton", "frames 200");
+        Assert.Equal(runes - 3, scene.userPlayer.runes);
+        Assert.True(skeletons.count < count);
         Assert.Empty(EngineHost.errors);
     }
 
