@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using BravelandOnline;
 using BravelandOnline.Core;
 using UnityEngine;
@@ -199,12 +200,13 @@ public class JobsHeroTests : IDisposable
 		City(5);
 		Assert.Contains("Count \"x1\"", Tap("main/spellsButton"));
 		Tap("SpellsLibraryPopup(Clone)/Free");
-		Assert.Contains("New!", Tap("Shop2ChestResultPopup(Clone)/Slots/Shop2ChestResultLockedSlot(Clone)"));
+		Tap("Shop2ChestResultPopup(Clone)/Slots/Shop2ChestResultLockedSlot(Clone)");
 		Tap("Shop2ChestResultPopup(Clone)/Ok");
 		var book = Tap("SpellsLibraryPopup(Clone)/SpellBook");
 
-		Assert.Single(Player.current.spells);
-		Assert.Contains("Slices \"<color=#E67800>1</color>/2\"", book);
+		// the scroll's slice beside the Knights' start spell, a new spell or the start spell's second slice
+		Assert.Equal(2, Player.current.spells.Sum(s => s.sliceCount));
+		Assert.Contains("Slices \"<color=#E67800>", book);
 		Assert.Equal(0, Player.current.scrollFree.count);
 		Assert.Empty(EngineHost.errors);
 	}
