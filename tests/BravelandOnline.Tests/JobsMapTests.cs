@@ -228,19 +228,55 @@ public class JobsMapTests : IDisposable
         Assert.Empty(EngineHost.errors);
     }
 
+    // From level 4 the rogues' and orcs' warriors stand in the army: the limited dungeon draws four warrior squads at
+    // random from them and is won.
     [Fact]
-    public void J15_TheTreasureChallengesFirstBattleWonMovesToTheNext()
+    public void J14_TheLimitedDungeonIsWonWithARandomSquadOfWarriors()
     {
-        ToMap();
-        var shown = _game.Play("AdventureWorldMap/Nodes/challenge_treasure", "frames 300");
-        Assert.Equal(5, shown.Split("slotPrototype(Clone)").Length - 1);
-        _game.Play("ChallengeTreasureBattleStartPopup(Clone)/startButton", "frames 100");
-        Assert.Equal(new[] { "Bandit", "Bandit", "ArcherVagabond", "ArcherVagabond" }, BattleScene.current.cpuPlayer.totalArmy.Select(s => s.name));
+        ToMap(4);
+        var shown = _game.Play("AdventureWorldMap/Nodes/dungeon_limited", "frames 300", "DungeonLimitedBattleStartPopup(Clone)/startButton", "frames 30");
+        Assert.Contains("_messageLabel \"DungeonLimitedBattleStartPopup.GenerateRandSquad\"", shown);
+        _game.Play("PromptPopup(Clone)/_yesButton", "frames 100");
+        Assert.Equal("battle.knights.limited", SceneManager.GetActiveScene().name);
+        var army = BattleScene.current.userPlayer.totalArmy;
+        Assert.Equal(4, army.Count(s => s.creature.metadata.profession == CreatureProfession.Warrior));
+        Assert.Contains(army, s => s.name == "Peon" || s.name == "Goblin");
 
         Assert.Contains("Title \"BattleEnd.Victory\"", AutoBattle());
-        Assert.Equal(1, Player.current.worldMapData.Object("nodes").Object("challenge_treasure").Object("events").Object("ChallengeTreasure").Int("numberBattle"));
-        _game.Play("AdventureWorldMap/Nodes/1", "frames 300", "AdventureWorldMap/Nodes/challenge_treasure", "frames 300");
-        Assert.Equal("GoblinSling", ((ChallengeTreasureBattleConfiguration)Object.FindObjectOfType<ChallengeTreasureBattleStartPopup>().battleConfig).GetEnemySlot(1, out var slot) ? slot.creature.className : null);
+        Assert.True(Player.current.worldMapData.Object("nodes").Object("dungeon_limited").Object("events").Object("DungeonLimited").Bool("cleared"));
+        Assert.Empty(EngineHost.errors);
+    }
+
+    // The player buys peasants and archers in the adventure shop, wins the treasure challenge's five battles (a wulf
+    // leads the first) and opens its chest.
+    [Fact]
+    public void J15_TheTreasureChallengesFiveBattlesWonOpenItsChest()
+    {
+        ToMap();
+        Player.current.AddGold(2000);
+        _game.Play("AdventureWorldMap/Nodes/1_7_1_shop", "frames 300");
+        for (int i = 0; i < 30; i++)
+            _game.Play("CreaturesShopPopup(Clone)/slots/CreaturesShopUnitSlot(Clone)" + (i < 10 ? "#2" : ""));
+        _game.Play("CreaturesShopPopup(Clone)/closeButton", "frames 300");
+        Assert.Equal(25, Player.current.GetAvaliableUnit("Archer").amount);
+        Assert.Equal(50, Player.current.GetAvaliableUnit("Peasant").amount);
+
+        var treasure = "AdventureWorldMap/Nodes/challenge_treasure";
+        var shown = _game.Play(treasure, "frames 300");
+        Assert.Equal(5, shown.Split("slotPrototype(Clone)").Length - 1);
+        var bosses = new[] { "Wulf", "GoblinYoung", "Ghost", "Smith", "Golem" };
+        for (int battle = 0; battle < 5; battle++)
+        {
+            if (battle > 0)
+                _game.Play("AdventureWorldMap/Nodes/1", "frames 300", treasure, "frames 300");
+            _game.Play("ChallengeTreasureBattleStartPopup(Clone)/startButton", "frames 100");
+            Assert.Equal(bosses[battle], BattleScene.current.cpuPlayer.totalArmy.First().name);
+            Assert.True(AutoBattle().Contains("Title \"BattleEnd.Victory\""), "battle " + battle);
+        }
+        shown = _game.Play("frames 300");
+        Assert.Contains("RewardPopup(Clone)", shown);
+        Assert.Contains("Shop2ChestResultPopup(Clone)", _game.Play("RewardPopup(Clone)/Ok", "frames 100"));
+        Assert.False(WorldMap.current.FindEvent("challenge_treasure", "ChallengeTreasure").isEnabled);
         Assert.Empty(EngineHost.errors);
     }
 
