@@ -112,7 +112,8 @@ public class JobsDuelTests : IDisposable
 		Until("Rank \"1000\"");
 		_game.Play(120, "Duels2Popup(Clone)/OnlineArena");
 		var shown = Until("<color=#009000>");
-		Assert.Contains("<color=#009000>" + Localization.GetMessage("OnlineArenaPopup.SquadTwo") + " 1-2 ", shown);
+		var count = Localization.GetMessage("OnlineArenaPopup.SquadTwo");
+		Assert.Contains("<color=#009000>" + char.ToUpperInvariant(count[0]) + count.Substring(1) + " 1-2 ", shown);
 
 		shown = _game.Play(120, "OnlineArenaPopup(Clone)/startButton");
 		Assert.Contains("PvpMatchingPopup(Clone)", shown);
