@@ -96,9 +96,9 @@ public class JobsDuelTests : IDisposable
 			if (!Object.FindObjectOfType<BattleEndPopup>())
 				_game.Play(120, JobsMapTests.UserMove(scene));
 		}
-		shown = Until("Title \"BattleEnd.Victory\"");
+		shown = Until("Title \"" + Localization.GetMessage("BattleEnd.Victory") + "\"");
 		Assert.Contains("BattleEndDuelPopup(Clone)", shown);
-		Assert.Contains("Title \"BattleEnd.Victory\"", shown);
+		Assert.Contains("Title \"" + Localization.GetMessage("BattleEnd.Victory") + "\"", shown);
 		Assert.Equal(20, BattleResult.ratingDelta);
 		Assert.Equal(1020, Player.current.cache.rating);
 		Assert.Empty(EngineHost.errors);

@@ -139,7 +139,7 @@ public class JobsMapTests : IDisposable
             if (!Object.FindObjectOfType<BattleEndPopup>())
                 _game.Play(UserMove(scene));
         }
-        Assert.Contains("Title \"BattleEnd.Victory\"", EndBattle());
+        Assert.Contains("Title \"" + RalteNex.Localization.GetMessage("BattleEnd.Victory") + "\"", EndBattle());
 
         var data = Player.current.worldMapData;
         Assert.False(data.Object("nodes").Object("2").Object("events").Object("Battle").Bool("enabled", true));
@@ -176,7 +176,7 @@ public class JobsMapTests : IDisposable
         Assert.Equal("battle.knights.1", SceneManager.GetActiveScene().name);
         Assert.NotEmpty(BattleScene.current.cpuPlayer.totalArmy);
 
-        Assert.Contains("Title \"BattleEnd.Victory\"", AutoBattle());
+        Assert.Contains("Title \"" + RalteNex.Localization.GetMessage("BattleEnd.Victory") + "\"", AutoBattle());
         Assert.True(DungeonEvent.Bool("cleared"));
         Assert.True(DungeonEvent.DateTimeUtc("unlockTime") > DateTime.UtcNow.AddMinutes(59));
         Assert.Equal("1", Player.current.worldMapData.String("hero"));
@@ -196,7 +196,7 @@ public class JobsMapTests : IDisposable
         var shown = _game.Play("AdventureWorldMap/Nodes/" + node, "frames 300", popup + "(Clone)/startButton", "frames 100");
         if (squad == "")
         {
-            Assert.Contains("_messageLabel \"DungeonLimitedBattleStartPopup.AddSpecies\"", shown);
+            Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("DungeonLimitedBattleStartPopup.AddSpecies").Split('{')[0], shown);
             Assert.Equal("adventure", SceneManager.GetActiveScene().name);
         }
         else
@@ -218,7 +218,7 @@ public class JobsMapTests : IDisposable
         _game.Play("ChallengeTreasureBattleStartPopup(Clone)/startButton", "frames 100");
         Assert.Equal(new[] { "Bandit", "Bandit", "ArcherVagabond", "ArcherVagabond" }, BattleScene.current.cpuPlayer.totalArmy.Select(s => s.name));
 
-        Assert.Contains("Title \"BattleEnd.Victory\"", AutoBattle());
+        Assert.Contains("Title \"" + RalteNex.Localization.GetMessage("BattleEnd.Victory") + "\"", AutoBattle());
         Assert.Equal(1, Player.current.worldMapData.Object("nodes").Object("challenge_treasure").Object("events").Object("ChallengeTreasure").Int("numberBattle"));
         _game.Play("AdventureWorldMap/Nodes/1", "frames 300", "AdventureWorldMap/Nodes/challenge_treasure", "frames 300");
         Assert.Equal("GoblinSling", ((ChallengeTreasureBattleConfiguration)Object.FindObjectOfType<ChallengeTreasureBattleStartPopup>().battleConfig).GetEnemySlot(1, out var slot) ? slot.creature.className : null);
@@ -233,7 +233,7 @@ public class JobsMapTests : IDisposable
         _game.ReachLevel(3);
         _game.Play("frames 60", "main/armyButton", "Shop2Popup(Clone)/ArmySelect");
         var shown = _game.Play("ArmySelectPopup(Clone)/Squad0", "ArmySelectPopup(Clone)/Squad1", "ArmySelectPopup(Clone)/closeButton");
-        Assert.Contains("_messageLabel \"ArmySelectPopup.EmptyPreset\"", shown);
+        Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("ArmySelectPopup.EmptyPreset") + "\"", shown.Replace("\\n", " "));
         Assert.Equal(0, Player.current.GetPickedUnitCount());
 
         shown = _game.Play("AlertPopup(Clone)/okButton", "ArmySelectPopup(Clone)/Unit1");
@@ -245,7 +245,7 @@ public class JobsMapTests : IDisposable
 
         shown = _game.Play("BattleStartPopup(Clone)/playerPanel/BattleStartPanel5(Clone)/rightButton", "BattleStartPopup(Clone)/startButton");
         Assert.Contains("presetPage \"2\"", shown);
-        Assert.Contains("_messageLabel \"ArmySelectPopup.EmptyPreset\"", shown);
+        Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("ArmySelectPopup.EmptyPreset") + "\"", shown.Replace("\\n", " "));
         Assert.Equal("adventure", SceneManager.GetActiveScene().name);
         Assert.Empty(EngineHost.errors);
     }
@@ -260,7 +260,7 @@ public class JobsMapTests : IDisposable
         Assert.Equal("Bandit,PirateGirl,ArcherBandit,ThiefKing,WulfLeader", string.Join(",", scene.userPlayer.totalArmy.Select(s => s.name)));
         Assert.Equal(3, scene.cpuPlayer.totalArmy.Count);
 
-        Assert.Contains("Title \"BattleEnd.Victory\"", AutoBattle());
+        Assert.Contains("Title \"" + RalteNex.Localization.GetMessage("BattleEnd.Victory") + "\"", AutoBattle());
         var e = Player.current.worldMapData.Object("nodes").Object("challenge_hero").Object("events").Object("ChallengeHero");
         Assert.Equal(1, e.Int("countWin"));
         Assert.True(e.Bool("cleared"));

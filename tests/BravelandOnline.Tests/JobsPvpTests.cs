@@ -74,7 +74,7 @@ public class JobsPvpTests : IDisposable
 	{
 		EnterAt(6, false);
 		var shown = _game.Play(120, "main/duelsButton", "frames 120");
-		Assert.Contains("_messageLabel \"" + Localization.GetMessage("Duels2Popup.RegForDuels") + "\"", shown);
+		Assert.Contains("_messageLabel \"" + Localization.GetMessage("Duels2Popup.RegForDuels") + "\"", shown.Replace("\\n", " "));
 		Assert.DoesNotContain("Duels2Popup(Clone)", shown);
 
 		_game.Play(120, "PromptPopup(Clone)/_yesButton", "frames 120");
