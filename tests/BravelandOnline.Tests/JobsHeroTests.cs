@@ -134,6 +134,23 @@ public class JobsHeroTests : IDisposable
 	}
 
 	[Fact]
+	public void AnItemWithoutATierIsUpgradedForGoldOnItsPromptOfWhatBothAttributesGain()
+	{
+		City(4);
+		Player.current.AddItem(Item.Find("WeaponSwordIron"));
+		Tap("main/TopBars/Hero");
+		Tap("HeroPopup(Clone)/Slots/Weapon/HeroPopupSlot(Clone)");
+		var prompt = Tap("HeroItemsPopup(Clone)/Items/Slot0/HeroItemsPopupItem(Clone)/Upgrade");
+		Assert.Contains("Left \"+2\"", prompt);
+		Assert.Contains("Right \"+1\"", prompt);
+		Tap("EnchantPromptPopup(Clone)/_yesButton");
+
+		Assert.Equal(1, Player.current.GetItem(Item.Find("WeaponSwordIron")).level);
+		Assert.Equal(800, Player.current.gold);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
 	public void BlessingIsRefusedShortOfDiamondsAndBoughtWithThem()
 	{
 		City(4);
