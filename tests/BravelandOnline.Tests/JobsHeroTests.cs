@@ -88,6 +88,17 @@ public class JobsHeroTests : IDisposable
 	}
 
 	[Fact]
+	public void ForgeHelpTellsHowManyAmuletsOfAKindMakeTheNextKind()
+	{
+		City(4);
+		Tap("main/heroButton");
+		Tap("CraftItemsPopup(Clone)/Tabs/Amulets");
+		Assert.Contains("of its kind: " + Tables.CountAmuletForUpgrade + " of a kind", Tap("CraftItemsPopup(Clone)/Help"));
+		Assert.DoesNotContain("InformationAmuletPopup", Tap("InformationAmuletPopup(Clone)/Close"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
 	public void HeroTakesAnItemOfItsLevelFromASlotAndShowsWhatItAdds()
 	{
 		City(4);
