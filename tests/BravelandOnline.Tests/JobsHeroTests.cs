@@ -183,9 +183,9 @@ public class JobsHeroTests : IDisposable
 	}
 
 	[Fact]
-	public void TavernHiresTheMageAndTheCityComesBackWithTheAcademy()
+	public void TavernAtLevelSevenHiresTheMageAndTheCityComesBackWithTheAcademy()
 	{
-		City(5);
+		City(7);
 		Player.current.AddDiamonds(200, "Task", "reward");
 		_game.Run("frames 10");
 		Assert.Contains("Faction \"Knight\"", Tap("main/tavernButton"));
