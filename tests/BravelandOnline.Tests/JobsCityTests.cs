@@ -228,6 +228,22 @@ public class JobsCityTests : IDisposable
 	}
 
 	[Fact]
+	public void J9_TheLevelUpToFiveAnnouncesTheSpellsAndTheLeadershipTheLevelAdds()
+	{
+		_game.Enter();
+		_game.ReachLevel(4);
+		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial6", "tutorial_academy", "tutorial_orcs" })
+			Player.current.variables[tutorial] = true;
+		var leadership = Player.current.GetAttributeValue(PlayerAttribute.LeadershipWarriors);
+		Player.current.AddXP(Tables.Levels[4].XP - Player.current.xp);
+		var shown = _game.Play("scene main", "frames 30");
+		Assert.Contains("Level \"5\"", shown);
+		Assert.True(Shows(shown, "LevelUp.Spells"));
+		Assert.True(Shows(shown, "LevelUp.Leadership", Player.current.GetAttributeValue(PlayerAttribute.LeadershipWarriors) - leadership));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
 	public void J42_ANewResolutionFromTheSettingsGoesThroughItsSceneBackToTheCity()
 	{
 		_game.Enter();

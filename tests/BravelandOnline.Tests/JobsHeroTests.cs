@@ -57,7 +57,7 @@ public class JobsHeroTests : IDisposable
 		Assert.Contains("Equip it now?", Tap("AlertPopup(Clone)/okButton"));
 		var hero = Tap("PromptPopup(Clone)/_yesButton") + _game.Run("frames 30") + _game.Run("screen");
 
-		Assert.Contains("Value \"Warriors' leadership: 490 \"", hero);
+		Assert.Contains("Value \"Warriors' leadership: 460 \"", hero);
 		Assert.Equal("WeaponSwordIron", Player.current.GetEquippedItem(PlayerItemSlot.Weapon).name);
 		Assert.Equal(900, Player.current.gold);
 		Assert.Equal(2, Player.current.GetItemResource("wood"));
@@ -80,7 +80,7 @@ public class JobsHeroTests : IDisposable
 		Assert.Contains("Equip it now?", Tap("ItemAccessoryInfoPopup(Clone)/_okButton"));
 		var hero = Tap("PromptPopup(Clone)/_yesButton");
 
-		Assert.Contains("Value \"Mages' leadership: 485 \"", hero);
+		Assert.Contains("Value \"Mages' leadership: 455 \"", hero);
 		Assert.Equal("AmuletWisdom", Player.current.GetEquippedItem(PlayerItemSlot.Amulet).name);
 		Assert.Equal(950, Player.current.gold);
 		Assert.Equal(5, Player.current.GetItemResource("wood") + Player.current.GetItemResource("iron") + Player.current.GetItemResource("leather"));
@@ -105,7 +105,7 @@ public class JobsHeroTests : IDisposable
 		Player.current.AddItem(Item.Find("WeaponSwordIron"));
 		Player.current.AddItem(Item.Find("ArmorLeather"));
 		const string item = "HeroItemsPopup(Clone)/Items/Slot0/HeroItemsPopupItem(Clone)";
-		Assert.Contains("Value \"Warriors' leadership: 480 \"", Tap("main/TopBars/Hero"));
+		Assert.Contains("Value \"Warriors' leadership: 450 \"", Tap("main/TopBars/Hero"));
 		Assert.Contains("Title \"Leather armor\"", Tap("HeroPopup(Clone)/Slots/Armor/HeroPopupSlot(Clone)"));
 		Assert.Contains("The hero needs level 5 for it.", Tap(item));
 		Tap("AlertPopup(Clone)/okButton");
@@ -118,7 +118,7 @@ public class JobsHeroTests : IDisposable
 		Tap("ItemInfoPopup(Clone)/_okButton");
 		var hero = Tap("HeroItemsPopup(Clone)/Close");
 
-		Assert.Contains("Value \"Warriors' leadership: 490 \"", hero);
+		Assert.Contains("Value \"Warriors' leadership: 460 \"", hero);
 		Assert.Equal("WeaponSwordIron", Player.current.GetEquippedItem(PlayerItemSlot.Weapon).name);
 		Assert.Empty(EngineHost.errors);
 	}

@@ -371,9 +371,9 @@ namespace BravelandOnline.Core
 		// Leadership from the level, for every profession, plus what the equipped items add.
 		public static void CalculateAttributesValues(IPlayerProvider player, int[] attributes)
 		{
-			int level = Mathf.Clamp(player.level, 1, Tables.Levels.Length);
+			int level = Mathf.Clamp(player.level, 1, Tables.Levels.Length - 1);
 			for (int i = 0; i < attributes.Length; i++)
-				attributes[i] = Tables.Levels[level - 1].Leadership;
+				attributes[i] = Tables.Levels[level].Leadership;
 			for (int s = 0; s < Tables.ItemSlots.Length; s++)
 			{
 				var data = player.GetEquippedItem(Tables.ItemSlots[s]);
