@@ -244,18 +244,24 @@ public class JobsCityTests : IDisposable
 	}
 
 	[Fact]
-	public void J42_ANewResolutionFromTheSettingsGoesThroughItsSceneBackToTheCity()
+	public void J42_ANewResolutionFromTheSettingsGoesThroughItsSceneBackToTheCityThatOffersToKeepIt()
 	{
 		_game.Enter();
 		var popup = "SettingsDisplayPopup(Clone)/";
 		var shown = _game.Play("main/TopBars/Settings", "SettingsPopup(Clone)/Display", popup + "Right", popup + "WindowMode");
 		Assert.Contains("Resolution \"1365×768\"", shown);
-		_game.Play(popup + "Apply", "frames 10");
+		shown = _game.Play(popup + "Apply", "frames 10");
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 		Assert.Equal(1365, UnityEngine.Screen.width);
 		Assert.False(UnityEngine.Screen.fullScreen);
 		Assert.True(ChangeResolutionScreen.shouldConfirm);
-		Assert.Equal(1280, PlayerPrefs.GetInt("VideoOptions.PrevScreenWidth"));
+		Assert.True(Shows(shown, "Screen.KeepDisplayMode"));
+
+		_game.Play("PromptPopup(Clone)/_noButton", "frames 10");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.Equal(1280, UnityEngine.Screen.width);
+		Assert.True(UnityEngine.Screen.fullScreen);
+		Assert.False(ChangeResolutionScreen.shouldConfirm);
 		Assert.Empty(EngineHost.errors);
 	}
 

@@ -68,6 +68,17 @@ namespace BravelandOnline
 			Screen.sleepTimeout = SleepTimeout.SystemSetting;
 
 			IapManager.current.Activate();
+
+			if (ChangeResolutionScreen.shouldConfirm)
+			{
+				PromptPopup.Create(Localization.GetMessage("Screen.KeepDisplayMode"), 1f, 1f).onResult = pop =>
+				{
+					if (pop.result == PromptPopupResult.Yes)
+						ChangeResolutionScreen.Confirm();
+					else
+						ChangeResolutionScreen.Revert();
+				};
+			}
             return null;
         }
 
