@@ -1,7 +1,8 @@
 // Engine stand-in (Unity is a host that can't be had here): uGUI. Events (with the calls their prefab lays out,
 // m_PersistentCalls, before those added at run time), the event system with its input module
 // (a press and release on the same graphic clicks it, from the Input the host feeds), the graphic raycaster
-// (which graphics' rectangles hold the pointer) and the UI components keeping the values set. Nothing is drawn.
+// (which graphics' rectangles hold the pointer), a vertical layout group and the UI components keeping the values
+// set. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -380,6 +381,25 @@ namespace UnityEngine.UI
 	public class LayoutElement : UIBehaviour
 	{
 		public float minHeight { get; set; } = -1f;
+	}
+
+	// Places its active children one under another from its own place down, spacing apart, as the layout does
+	// before a frame is drawn.
+	public class VerticalLayoutGroup : UIBehaviour
+	{
+		public float spacing { get; set; }
+
+		void LateUpdate()
+		{
+			float y = 0f;
+			foreach (Transform child in transform)
+			{
+				var rect = child as RectTransform;
+				if (rect == null || !child.gameObject.activeSelf) continue;
+				rect.localPosition = new Vector3(0f, y - (1f - rect.pivot.y) * rect.sizeDelta.y, rect.localPosition.z);
+				y -= rect.sizeDelta.y + spacing;
+			}
+		}
 	}
 
 	// Which graphics under this canvas hold the pointer in their rectangle, the last drawn first.

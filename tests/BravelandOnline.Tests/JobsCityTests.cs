@@ -314,7 +314,7 @@ public class JobsCityTests : IDisposable
 	}
 
 	[Fact]
-	public void J45_ADeveloperOpensTheToolsFromTheSettingsAndTurnsOnTheDevDuels()
+	public void J45_ADeveloperOpensTheToolsFromTheSettingsPicksAServerAndTurnsOnTheDevDuels()
 	{
 		_game.Enter();
 		_game.Play("main/TopBars/Settings");
@@ -323,6 +323,7 @@ public class JobsCityTests : IDisposable
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 
 		PlayerPrefs.SetInt("Developer.Enabled", 1);
+		GameServerConfig.SetServerKeys(GameConfig.serverId);
 		try
 		{
 			_game.Play("SettingsPopup(Clone)/Close", "frames 10", "main/TopBars/Settings");
@@ -331,16 +332,21 @@ public class JobsCityTests : IDisposable
 			var shown = _game.Play("frames 10");
 			Assert.Equal("dev_tools", SceneManager.GetActiveScene().name);
 			Assert.Contains("ServerLabel \"Server: <color=white>" + GameConfig.serverId + "</color>\"", shown);
+			_game.Play("dev_tools/Servers/ServerButton(Clone)", "AlertPopup(Clone)/okButton");
+			Assert.Equal(GameConfig.serverId, PlayerPrefs.GetString("Developer.ServerId"));
 			_game.Play("dev_tools/DevPvp");
 			Assert.True(DevToolsScreen.devPvpModeEnabled);
 			_game.Play("dev_tools/Reset", "AlertPopup(Clone)/okButton", "frames 10");
 			Assert.Equal("lobby", SceneManager.GetActiveScene().name);
 			Assert.False(PlayerPrefs.HasKey("Developer.Enabled"));
+			Assert.False(PlayerPrefs.HasKey("Developer.ServerId"));
 		}
 		finally
 		{
 			DevToolsScreen.devPvpModeEnabled = false;
 			PlayerPrefs.DeleteKey("Developer.Enabled");
+			GameServerConfig.SetServerKeys(null);
+			GameConfig.SetServer(null);
 		}
 		Assert.Empty(EngineHost.errors);
 	}
