@@ -237,7 +237,7 @@ public class JobsMapTests : IDisposable
         Assert.Equal(0, Player.current.GetPickedUnitCount());
 
         shown = _game.Play("AlertPopup(Clone)/okButton", "ArmySelectPopup(Clone)/Unit1");
-        Assert.Contains("count \"<color=#ff9955>15</color>/105\"", shown);
+        Assert.Contains("count \"<color=#ff9955>15</color>/100\"", shown);
         _game.Play("ArmySelectPopup(Clone)/closeButton", "main/adventuresButton", "AdventureWorldMap/Nodes/2", "frames 300");
         var popup = Object.FindObjectOfType<BattleStartPopup>();
         Assert.True(popup.battleConfig.GetPlayerSlot(0, out var slot));

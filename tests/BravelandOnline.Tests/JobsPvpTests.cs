@@ -57,7 +57,7 @@ public class JobsPvpTests : IDisposable
 		Assert.Contains("<color=#0078FF>Lancelot</color>", shown);
 
 		shown = _game.Play(120, "Duels2Popup(Clone)/Battle");
-		Assert.Contains("countLabel \"<color=#ff9955>30</color>/300\"", shown);
+		Assert.Contains("countLabel \"<color=#ff9955>30</color>/275\"", shown);
 		shown = _game.Play(120, "DuelStartPopup(Clone)/startButton");
 		Assert.Contains("PvpMatchingPopup(Clone)", shown);
 		Assert.DoesNotContain("DuelStartPopup(Clone)", shown);
