@@ -210,8 +210,8 @@ namespace UnityEngine
 			if (go != null)
 			{
 				foreach (var child in go.transform.m_Children.ToArray()) DestroyNow(child.gameObject);
-				foreach (var c in go.m_Components.ToArray()) DestroyComponent(c);
 				if (go.transform.m_Parent != null) go.transform.m_Parent.m_Children.Remove(go.transform);
+				foreach (var c in go.m_Components.ToArray()) DestroyComponent(c);
 				go.m_Destroyed = true;
 				s_GameObjects.Remove(go);
 				return;

@@ -158,6 +158,7 @@ public class JobsHeroTests : IDisposable
 
 		Assert.Equal(1, Player.current.GetItem(Item.Find("WeaponSwordIron")).level);
 		Assert.Equal(800, Player.current.gold);
+		Assert.Equal(2, UnityEngine.Object.FindObjectOfType<HeroItemsPopupItem>().attributeContainer.childCount);
 		Assert.Empty(EngineHost.errors);
 	}
 
