@@ -57,7 +57,7 @@ public class JobsHeroTests : IDisposable
 		Assert.Contains("Equip it now?", Tap("AlertPopup(Clone)/okButton"));
 		var hero = Tap("PromptPopup(Clone)/_yesButton") + _game.Run("frames 30") + _game.Run("screen");
 
-		Assert.Contains("Value \"Warriors' leadership: 490 \"", hero);
+		Assert.Contains("Value \"Warriors' leadership: 460 \"", hero);
 		Assert.Equal("WeaponSwordIron", Player.current.GetEquippedItem(PlayerItemSlot.Weapon).name);
 		Assert.Equal(900, Player.current.gold);
 		Assert.Equal(2, Player.current.GetItemResource("wood"));
@@ -80,10 +80,21 @@ public class JobsHeroTests : IDisposable
 		Assert.Contains("Equip it now?", Tap("ItemAccessoryInfoPopup(Clone)/_okButton"));
 		var hero = Tap("PromptPopup(Clone)/_yesButton");
 
-		Assert.Contains("Value \"Mages' leadership: 485 \"", hero);
+		Assert.Contains("Value \"Mages' leadership: 455 \"", hero);
 		Assert.Equal("AmuletWisdom", Player.current.GetEquippedItem(PlayerItemSlot.Amulet).name);
 		Assert.Equal(950, Player.current.gold);
 		Assert.Equal(5, Player.current.GetItemResource("wood") + Player.current.GetItemResource("iron") + Player.current.GetItemResource("leather"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void ForgeHelpTellsHowManyAmuletsOfAKindMakeTheNextKind()
+	{
+		City(4);
+		Tap("main/heroButton");
+		Tap("CraftItemsPopup(Clone)/Tabs/Amulets");
+		Assert.Contains("of its kind: " + Tables.CountAmuletForUpgrade + " of a kind", Tap("CraftItemsPopup(Clone)/Help"));
+		Assert.DoesNotContain("InformationAmuletPopup", Tap("InformationAmuletPopup(Clone)/Close"));
 		Assert.Empty(EngineHost.errors);
 	}
 
@@ -94,7 +105,7 @@ public class JobsHeroTests : IDisposable
 		Player.current.AddItem(Item.Find("WeaponSwordIron"));
 		Player.current.AddItem(Item.Find("ArmorLeather"));
 		const string item = "HeroItemsPopup(Clone)/Items/Slot0/HeroItemsPopupItem(Clone)";
-		Assert.Contains("Value \"Warriors' leadership: 480 \"", Tap("main/TopBars/Hero"));
+		Assert.Contains("Value \"Warriors' leadership: 450 \"", Tap("main/TopBars/Hero"));
 		Assert.Contains("Title \"Leather armor\"", Tap("HeroPopup(Clone)/Slots/Armor/HeroPopupSlot(Clone)"));
 		Assert.Contains("The hero needs level 5 for it.", Tap(item));
 		Tap("AlertPopup(Clone)/okButton");
@@ -107,7 +118,7 @@ public class JobsHeroTests : IDisposable
 		Tap("ItemInfoPopup(Clone)/_okButton");
 		var hero = Tap("HeroItemsPopup(Clone)/Close");
 
-		Assert.Contains("Value \"Warriors' leadership: 490 \"", hero);
+		Assert.Contains("Value \"Warriors' leadership: 460 \"", hero);
 		Assert.Equal("WeaponSwordIron", Player.current.GetEquippedItem(PlayerItemSlot.Weapon).name);
 		Assert.Empty(EngineHost.errors);
 	}
@@ -134,6 +145,24 @@ public class JobsHeroTests : IDisposable
 	}
 
 	[Fact]
+	public void AnItemWithoutATierIsUpgradedForGoldOnItsPromptOfWhatBothAttributesGain()
+	{
+		City(4);
+		Player.current.AddItem(Item.Find("WeaponSwordIron"));
+		Tap("main/TopBars/Hero");
+		Tap("HeroPopup(Clone)/Slots/Weapon/HeroPopupSlot(Clone)");
+		var prompt = Tap("HeroItemsPopup(Clone)/Items/Slot0/HeroItemsPopupItem(Clone)/Upgrade");
+		Assert.Contains("Left \"+2\"", prompt);
+		Assert.Contains("Right \"+1\"", prompt);
+		Tap("EnchantPromptPopup(Clone)/_yesButton");
+
+		Assert.Equal(1, Player.current.GetItem(Item.Find("WeaponSwordIron")).level);
+		Assert.Equal(800, Player.current.gold);
+		Assert.Equal(2, UnityEngine.Object.FindObjectOfType<HeroItemsPopupItem>().attributeContainer.childCount);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
 	public void BlessingIsRefusedShortOfDiamondsAndBoughtWithThem()
 	{
 		City(4);
@@ -155,9 +184,9 @@ public class JobsHeroTests : IDisposable
 	}
 
 	[Fact]
-	public void TavernHiresTheMageAndTheCityComesBackWithTheAcademy()
+	public void TavernAtLevelSevenHiresTheMageAndTheCityComesBackWithTheAcademy()
 	{
-		City(5);
+		City(7);
 		Player.current.AddDiamonds(200, "Task", "reward");
 		_game.Run("frames 10");
 		Assert.Contains("Faction \"Knight\"", Tap("main/tavernButton"));
