@@ -383,9 +383,12 @@ namespace UnityEngine.UI
 		public float minHeight { get; set; } = -1f;
 	}
 
-	// Stacks its active children from its top down, each as tall as its rectangle or its LayoutElement's minHeight.
+	// Stacks its active children from its top down, spacing apart, each as tall as its rectangle or its
+	// LayoutElement's minHeight, as the layout does before a frame is drawn.
 	public class VerticalLayoutGroup : UIBehaviour
 	{
+		public float spacing { get; set; }
+
 		void LateUpdate()
 		{
 			float y = 0f;
@@ -396,7 +399,7 @@ namespace UnityEngine.UI
 				var element = child.GetComponent<LayoutElement>();
 				float height = Mathf.Max(rt.sizeDelta.y, element == null ? 0f : element.minHeight);
 				rt.anchoredPosition = new Vector2(rt.anchoredPosition.x, y - (1f - rt.pivot.y) * height);
-				y -= height;
+				y -= height + spacing;
 			}
 		}
 	}

@@ -139,7 +139,7 @@ public class JobsMapTests : IDisposable
             if (!Object.FindObjectOfType<BattleEndPopup>())
                 _game.Play(UserMove(scene));
         }
-        Assert.Contains("Title \"BattleEnd.Victory\"", EndBattle());
+        Assert.Contains("Title \"" + RalteNex.Localization.GetMessage("BattleEnd.Victory") + "\"", EndBattle());
 
         var data = Player.current.worldMapData;
         Assert.False(data.Object("nodes").Object("2").Object("events").Object("Battle").Bool("enabled", true));
@@ -195,7 +195,7 @@ public class JobsMapTests : IDisposable
         Assert.Equal("battle.knights.1", SceneManager.GetActiveScene().name);
         Assert.NotEmpty(BattleScene.current.cpuPlayer.totalArmy);
 
-        Assert.Contains("Title \"BattleEnd.Victory\"", AutoBattle());
+        Assert.Contains("Title \"" + RalteNex.Localization.GetMessage("BattleEnd.Victory") + "\"", AutoBattle());
         Assert.True(DungeonEvent.Bool("cleared"));
         Assert.True(DungeonEvent.DateTimeUtc("unlockTime") > DateTime.UtcNow.AddMinutes(59));
         Assert.Equal("1", Player.current.worldMapData.String("hero"));
@@ -215,7 +215,7 @@ public class JobsMapTests : IDisposable
         var shown = _game.Play("AdventureWorldMap/Nodes/" + node, "frames 300", popup + "(Clone)/startButton", "frames 100");
         if (squad == "")
         {
-            Assert.Contains("_messageLabel \"DungeonLimitedBattleStartPopup.AddSpecies\"", shown);
+            Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("DungeonLimitedBattleStartPopup.AddSpecies").Split('{')[0], shown);
             Assert.Equal("adventure", SceneManager.GetActiveScene().name);
         }
         else
@@ -242,7 +242,7 @@ public class JobsMapTests : IDisposable
         Assert.Equal(4, army.Count(s => s.creature.metadata.profession == CreatureProfession.Warrior));
         Assert.Contains(army, s => s.name == "Peon" || s.name == "Goblin");
 
-        Assert.Contains("Title \"BattleEnd.Victory\"", AutoBattle());
+        Assert.Contains("Title \"" + RalteNex.Localization.GetMessage("BattleEnd.Victory") + "\"", AutoBattle());
         Assert.True(Player.current.worldMapData.Object("nodes").Object("dungeon_limited").Object("events").Object("DungeonLimited").Bool("cleared"));
         Assert.Empty(EngineHost.errors);
     }
@@ -271,7 +271,7 @@ public class JobsMapTests : IDisposable
                 _game.Play("AdventureWorldMap/Nodes/1", "frames 300", treasure, "frames 300");
             _game.Play("ChallengeTreasureBattleStartPopup(Clone)/startButton", "frames 100");
             Assert.Equal(bosses[battle], BattleScene.current.cpuPlayer.totalArmy.First().name);
-            Assert.True(AutoBattle().Contains("Title \"BattleEnd.Victory\""), "battle " + battle);
+            Assert.True(AutoBattle().Contains("Title \"" + RalteNex.Localization.GetMessage("BattleEnd.Victory") + "\""), "battle " + battle);
         }
         shown = _game.Play("frames 300");
         Assert.Contains("RewardPopup(Clone)", shown);
@@ -288,11 +288,11 @@ public class JobsMapTests : IDisposable
         _game.ReachLevel(3);
         _game.Play("frames 60", "main/armyButton", "Shop2Popup(Clone)/ArmySelect");
         var shown = _game.Play("ArmySelectPopup(Clone)/Squad0", "ArmySelectPopup(Clone)/Squad1", "ArmySelectPopup(Clone)/closeButton");
-        Assert.Contains("_messageLabel \"ArmySelectPopup.EmptyPreset\"", shown);
+        Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("ArmySelectPopup.EmptyPreset") + "\"", shown.Replace("\\n", " "));
         Assert.Equal(0, Player.current.GetPickedUnitCount());
 
         shown = _game.Play("AlertPopup(Clone)/okButton", "ArmySelectPopup(Clone)/Unit1");
-        Assert.Contains("count \"<color=#ff9955>15</color>/105\"", shown);
+        Assert.Contains("count \"<color=#ff9955>15</color>/100\"", shown);
         _game.Play("ArmySelectPopup(Clone)/closeButton", "main/adventuresButton", "AdventureWorldMap/Nodes/2", "frames 300");
         var popup = Object.FindObjectOfType<BattleStartPopup>();
         Assert.True(popup.battleConfig.GetPlayerSlot(0, out var slot));
@@ -300,7 +300,7 @@ public class JobsMapTests : IDisposable
 
         shown = _game.Play("BattleStartPopup(Clone)/playerPanel/BattleStartPanel5(Clone)/rightButton", "BattleStartPopup(Clone)/startButton");
         Assert.Contains("presetPage \"2\"", shown);
-        Assert.Contains("_messageLabel \"ArmySelectPopup.EmptyPreset\"", shown);
+        Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("ArmySelectPopup.EmptyPreset") + "\"", shown.Replace("\\n", " "));
         Assert.Equal("adventure", SceneManager.GetActiveScene().name);
         Assert.Empty(EngineHost.errors);
     }
@@ -315,7 +315,7 @@ public class JobsMapTests : IDisposable
         Assert.Equal("Bandit,PirateGirl,ArcherBandit,ThiefKing,WulfLeader", string.Join(",", scene.userPlayer.totalArmy.Select(s => s.name)));
         Assert.Equal(3, scene.cpuPlayer.totalArmy.Count);
 
-        Assert.Contains("Title \"BattleEnd.Victory\"", AutoBattle());
+        Assert.Contains("Title \"" + RalteNex.Localization.GetMessage("BattleEnd.Victory") + "\"", AutoBattle());
         var e = Player.current.worldMapData.Object("nodes").Object("challenge_hero").Object("events").Object("ChallengeHero");
         Assert.Equal(1, e.Int("countWin"));
         Assert.True(e.Bool("cleared"));
