@@ -186,8 +186,11 @@ public class JobsDuelTests : IDisposable
 		}
 		WebSocketConnection peer;
 		Peer("Mordred", out peer, "mode", "0", "eventId", Player.current.onlineArenaId.ToString());
-		for (int i = 0; i < 40 && !(BattleScene.current && BattleScene.current.currentRound > 0); i++)
-			_game.Run("frames 50");
+		for (int i = 0; i < 100 && !(BattleScene.current && BattleScene.current.currentRound > 0); i++)
+		{
+			_game.Run("frames 20");
+			Thread.Sleep(50);
+		}
 		FightToTheEnd(peer);
 		var shown = Until("Title \"" + Localization.GetMessage("BattleEnd.Victory") + "\"");
 		Assert.Contains("Prestige\n    Text \"100\"", shown);

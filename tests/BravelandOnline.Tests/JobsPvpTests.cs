@@ -111,8 +111,10 @@ public class JobsPvpTests : IDisposable
 	public void J19_TheOnlineArenaFromTheDuelsShowsThisRoundsFirstStage()
 	{
 		EnterAt(14, true);
-		var shown = _game.Play(120, "main/duelsButton", "Duels2Popup(Clone)/OnlineArena");
-		Assert.Contains("toReward \"" + string.Format(Localization.GetMessage("OnlineArenaPopup.Stage"), 1) + "\"", shown);
+		_game.Play(120, "main/duelsButton", "Duels2Popup(Clone)/OnlineArena");
+		var stage = "toReward \"" + string.Format(Localization.GetMessage("OnlineArenaPopup.Stage"), 1) + "\"";
+		var shown = Until(text => text.Contains(stage));
+		Assert.Contains(stage, shown);
 		Assert.Contains("startButton [button]", shown);
 		Assert.NotEqual(0, Player.current.onlineArenaId);
 		Assert.Empty(EngineHost.errors);

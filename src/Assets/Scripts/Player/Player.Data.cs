@@ -59,6 +59,7 @@ namespace BravelandOnline.Core
 			unitRefill.ReadJson(null);
 			duelSettings.ReadJson(null);
 			pendingDuel = null;
+			lastReadTextMessageId = reachedMaxLevel = chestToCollect = medalsReported = 0;
 			lastTimeSaveUtc = DateTime.UtcNow;
 		}
 
