@@ -8,8 +8,9 @@
 // player, enemy, army, campaignParams, complexity[, reward]}: player and enemy are the two profiles with the army each
 // brought to duel.match. From there every message goes to the other client as it is; "end" is also answered with
 // {c:"result", delta, prestigeDelta, status}, delta the rating a ranked duel brings, prestigeDelta the prestige of the
-// online arena.
-// {c:"cancel"} while waiting is answered with {c:"cancel"}; a closed socket closes the other one.
+// online arena; a clan challenge's message keeps who won. Its author can't take up its own challenge or raid.
+// {c:"cancel"} while waiting is answered with {c:"cancel"}; a closed socket closes the other one. A challenge or raid
+// whose author leaves before anyone took it up is withdrawn from the chat.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -193,7 +194,7 @@ namespace GameServer
                 else
                 {
                     var message = clan.Messages.FirstOrDefault(m => m.Id == duelId && m.Type == type);
-                    if (message == null || (bool)message.Data["isOver"])
+                    if (message == null || (bool)message.Data["isOver"] || message.Author == account.Id)
                         throw new Failure("not_found");
                     message.Data["isOver"] = true;
                     message.Data["enemy"] = account.Name;
@@ -280,8 +281,12 @@ namespace GameServer
                 outgoing.Add(new KeyValuePair<Seat, JsonObject>(seat.Peer, message));
                 if (command == "end")
                 {
-                    var delta = Rate(seat.Ticket, (bool?)message["win"] == true);
-                    var result = new JsonObject { ["c"] = "result", ["delta"] = delta, ["prestigeDelta"] = Prestige(seat.Ticket, (bool?)message["win"] == true), ["status"] = Status(seat.Ticket.Account) };
+                    var won = (bool?)message["win"] == true;
+                    var challenge = MessageOf(seat.Ticket);
+                    if (challenge != null && challenge.Type == DuelMessage)
+                        challenge.Data["win"] = challenge.Author == seat.Ticket.Account.Id ? won : !won;
+                    var delta = Rate(seat.Ticket, won);
+                    var result = new JsonObject { ["c"] = "result", ["delta"] = delta, ["prestigeDelta"] = Prestige(seat.Ticket, won), ["status"] = Status(seat.Ticket.Account) };
                     outgoing.Add(new KeyValuePair<Seat, JsonObject>(seat, result));
                 }
             }
@@ -364,12 +369,32 @@ namespace GameServer
             return delta;
         }
 
+        // A seat leaving while it waits takes its ticket back; a challenge or raid its player posted and nobody took up
+        // is withdrawn from the chat.
         void Leave(Seat seat)
         {
             Seat waiting;
             if (seat.Ticket != null && _waiting.TryGetValue(seat.Ticket.Key, out waiting) && waiting == seat)
+            {
                 _waiting.Remove(seat.Ticket.Key);
+                var message = MessageOf(seat.Ticket);
+                if (message != null && message.Author == seat.Ticket.Account.Id && !(bool)message.Data["isOver"])
+                {
+                    message.Data["isOver"] = true;
+                    message.Data["isVisible"] = false;
+                }
+            }
             _seats.Remove(seat);
+        }
+
+        // The clan chat's challenge or raid message a ticket is for, or null.
+        Message MessageOf(Ticket ticket)
+        {
+            var key = ticket.Key.Split(':');
+            long id;
+            if (key.Length != 2 || (key[0] != DuelMessage.ToString() && key[0] != RaidbossMessage.ToString()) || !long.TryParse(key[1], out id) || ticket.Account.ClanId == 0)
+                return null;
+            return _clans[ticket.Account.ClanId].Messages.FirstOrDefault(m => m.Id == id);
         }
 
         void DropSockets()

@@ -104,11 +104,17 @@ public class JobsDuelTests : IDisposable
 		Assert.Empty(EngineHost.errors);
 	}
 
-	// Another registered player matched on the server's socket through the game's own connection: its session's message.
-	static JValue Peer(string name, out WebSocketConnection peer, params string[] match)
+	// Another player, registered by e-mail: its session.
+	static string Registered(string name)
 	{
 		var session = Call(null, "login").result.String("session");
 		Call(session, "email.register", "name", name, "email", name + "@example.com", "password", "secret2");
+		return session;
+	}
+
+	// Another player's game matched on the server's socket through the game's own connection: its session's message.
+	static JValue Peer(string session, out WebSocketConnection peer, params string[] match)
+	{
 		var reply = Call(session, "duel.match", match.Concat(new[] { "player", "{\"version\":27,\"faction\":\"Knights\",\"army\":[{\"id\":\"Peasant\",\"count\":2}]}" }).ToArray()).result;
 		peer = new WebSocketConnection(reply.String("endpoint"));
 		peer.Connect();
@@ -126,6 +132,11 @@ public class JobsDuelTests : IDisposable
 	// The user's moves (the peer defending on each of its turns) till the battle's end popup.
 	void FightToTheEnd(WebSocketConnection peer)
 	{
+		for (int i = 0; i < 100 && !(BattleScene.current && BattleScene.current.currentRound > 0); i++)
+		{
+			_game.Run("frames 20");
+			Thread.Sleep(50);
+		}
 		var scene = BattleScene.current;
 		for (int i = 0; i < 300 && !Object.FindObjectOfType<BattleEndPopup>(); i++)
 		{
@@ -185,12 +196,7 @@ public class JobsDuelTests : IDisposable
 			Thread.Sleep(50);
 		}
 		WebSocketConnection peer;
-		Peer("Mordred", out peer, "mode", "0", "eventId", Player.current.onlineArenaId.ToString());
-		for (int i = 0; i < 100 && !(BattleScene.current && BattleScene.current.currentRound > 0); i++)
-		{
-			_game.Run("frames 20");
-			Thread.Sleep(50);
-		}
+		Peer(Registered("Mordred"), out peer, "mode", "0", "eventId", Player.current.onlineArenaId.ToString());
 		FightToTheEnd(peer);
 		var shown = Until("Title \"" + Localization.GetMessage("BattleEnd.Victory") + "\"");
 		Assert.Contains("Prestige\n    Text \"100\"", shown);
@@ -204,6 +210,40 @@ public class JobsDuelTests : IDisposable
 		shown = _game.Play(120, "OnlineArenaPopup(Clone)/rewardButton");
 		Assert.Contains("Shop2ChestResultPopup(Clone)\n  Title \"" + Localization.GetMessage("Shop2ChestResultPopup.Title0") + "\"", shown);
 		Assert.Equal(1, Player.current.chestToCollect);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J20_ACancelledChallengeLeavesTheChatItsAuthorCantTakeItUpAndAMemberFightsItToTheEndTheChatTells()
+	{
+		EnterAt(8);
+		var clan = Done(Remote.current.CreateClan("Camelot")).result.Int("id");
+		var gawain = Registered("Gawain");
+		Call(gawain, "clan.join", "id", clan.ToString());
+		var chat = "ClansPopupChat(Clone)/";
+		_game.Play(120, "scene main", "main/clansButton", chat + "Duel", "PromptPopup(Clone)/_yesButton", "DuelStartPopup(Clone)/startButton");
+		Assert.Contains("YouAskDuel", Until("ClansPopupChatMessageDuel(Clone)").Replace(Localization.GetMessage("ClansPopupChatMessageDuel.YouAskDuel"), "YouAskDuel"));
+		_game.Play(120, "PvpMatchingPopup(Clone)/CancelButton");
+		var shown = _game.Play(1200, "frames 1");
+		Assert.DoesNotContain("PvpMatchingPopup(Clone)", shown);
+		Assert.DoesNotContain("ClansPopupChatMessageDuel(Clone)", shown);
+
+		_game.Play(120, chat + "Duel", "PromptPopup(Clone)/_yesButton", "DuelStartPopup(Clone)/startButton");
+		Until("ClansPopupChatMessageDuel(Clone)");
+		var challenge = Player.current.cache.clans.lastIdMessages;
+		var own = Remote.current.MatchDuel(DuelsMatchingMode.OnlineOnly, null, challenge, false, null, true, null, BossComplexity.Unknown);
+		while (own.status == RemoteRequestStatus.Working)
+			EngineHost.Frame();
+		Assert.Equal("not_found", own.error.code);
+
+		WebSocketConnection peer;
+		Peer(gawain, out peer, "friendly", "1", "clanDuelId", challenge.ToString());
+		FightToTheEnd(peer);
+		Until("Title \"" + Localization.GetMessage("BattleEnd.Victory") + "\"");
+		peer.Dispose();
+		_game.Play(120, "BattleEndDuelPopup(Clone)/OkButton", "frames 300", "main/clansButton");
+		shown = Until("Body \"");
+		Assert.Contains("Body \"" + string.Format(Localization.GetMessage("ClansPopupChatMessageDuel.Win"), "Lancelot", "Gawain") + "\"", shown);
 		Assert.Empty(EngineHost.errors);
 	}
 
