@@ -8,7 +8,9 @@
 // player, enemy, army, campaignParams, complexity[, reward]}: player and enemy are the two profiles with the army each
 // brought to duel.match. From there every message goes to the other client as it is; "end" is also answered with
 // {c:"result", delta, prestigeDelta, status}, delta the rating a ranked duel brings, prestigeDelta the prestige of the
-// online arena; a clan challenge's message keeps who won. Its author can't take up its own challenge or raid.
+// online arena; a clan challenge's message keeps who won, a raid's whether the two won (battleWin). A raid's message
+// tells its author (startingPlayer), its ally once one joins (connectingPlayer, battleStart till the end), whether it
+// is a campaign battle the author asks help in (isStoryBattle) and its complexity. An author can't take up its own.
 // {c:"cancel"} while waiting is answered with {c:"cancel"}; a closed socket closes the other one. A challenge or raid
 // whose author leaves before anyone took it up is withdrawn from the chat.
 using System;
@@ -182,10 +184,16 @@ namespace GameServer
                         account.RaidbossAvailableUtc = DateTime.UtcNow.AddSeconds(ConfigInt("raidbossCooldownSeconds"));
                         session["reward"] = Config("raidbossReward");
                     }
-                    var data = new JsonObject { ["authorRank"] = account.Rating, ["isOver"] = false, ["battleStart"] = true };
+                    var data = new JsonObject { ["authorRank"] = account.Rating, ["isOver"] = false };
                     if (type == RaidbossMessage)
                     {
-                        data["level"] = session["complexity"].ToString();
+                        // A raid on a boss, or a campaign battle the author asks help in (campaignParams).
+                        var level = account.Extra["level"] ?? (account.Save == null ? null : account.Save["level"]);
+                        data["level"] = level == null ? "1" : level.ToString();
+                        data["complexity"] = session["complexity"].DeepClone();
+                        data["isStoryBattle"] = session["campaignParams"] != null;
+                        data["startingPlayer"] = account.Name;
+                        data["battleStart"] = false;
                         data["army"] = session["army"] == null ? null : session["army"].DeepClone();
                         data["campaignParams"] = session["campaignParams"] == null ? null : session["campaignParams"].DeepClone();
                     }
@@ -194,12 +202,17 @@ namespace GameServer
                 else
                 {
                     var message = clan.Messages.FirstOrDefault(m => m.Id == duelId && m.Type == type);
-                    if (message == null || (bool)message.Data["isOver"] || message.Author == account.Id)
+                    if (message == null || (bool)message.Data["isOver"] || (bool?)message.Data["battleStart"] == true || message.Author == account.Id)
                         throw new Failure("not_found");
-                    message.Data["isOver"] = true;
-                    message.Data["enemy"] = account.Name;
-                    if (type == RaidbossMessage)
+                    if (type == DuelMessage)
                     {
+                        message.Data["isOver"] = true;
+                        message.Data["enemy"] = account.Name;
+                    }
+                    else
+                    {
+                        message.Data["battleStart"] = true;
+                        message.Data["connectingPlayer"] = account.Name;
                         session["reward"] = Config("raidbossReward");
                         session["campaignParams"] = message.Data["campaignParams"] == null ? null : message.Data["campaignParams"].DeepClone();
                     }
@@ -285,6 +298,13 @@ namespace GameServer
                     var challenge = MessageOf(seat.Ticket);
                     if (challenge != null && challenge.Type == DuelMessage)
                         challenge.Data["win"] = challenge.Author == seat.Ticket.Account.Id ? won : !won;
+                    else if (challenge != null)
+                    {
+                        challenge.Data["battleStart"] = false;
+                        challenge.Data["isOver"] = true;
+                        challenge.Data["battleWin"] = won;
+                        challenge.Data["battleComplexity"] = challenge.Data["complexity"].DeepClone();
+                    }
                     var delta = Rate(seat.Ticket, won);
                     var result = new JsonObject { ["c"] = "result", ["delta"] = delta, ["prestigeDelta"] = Prestige(seat.Ticket, won), ["status"] = Status(seat.Ticket.Account) };
                     outgoing.Add(new KeyValuePair<Seat, JsonObject>(seat, result));

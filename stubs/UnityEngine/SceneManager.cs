@@ -81,8 +81,10 @@ namespace UnityEngine.SceneManagement
 			}
 		}
 
+		// A world of its own: the scene table too is the next host's to register.
 		internal static void Reset()
 		{
+			s_Table.Clear();
 			s_Pending = null;
 			s_Active = default(Scene);
 		}

@@ -129,7 +129,26 @@ public class JobsDuelTests : IDisposable
 		return e.jsonValue;
 	}
 
-	// The user's moves (the peer defending on each of its turns) till the battle's end popup.
+	// The battle's end popup closed by its OK once it has come in, the city loaded again.
+	void BackToTheCity(string popup)
+	{
+		_game.Play(120, "frames 120", popup + "(Clone)/OkButton");
+		for (int i = 0; i < 100 && SceneManager.GetActiveScene().name != "main"; i++)
+			_game.Run("frames 10");
+		_game.Run("frames 100");
+	}
+
+	// The user's move as JobsMapTests.UserMove picks it, its target named as the screen names it among the stacks of
+	// its name (the dead stay).
+	static string Move(BattleScene scene)
+	{
+		var move = JobsMapTests.UserMove(scene);
+		var target = scene.cpuPlayer.aliveArmy.First().transform;
+		var n = target.parent.Cast<Transform>().Where(t => t.name == target.name && t.gameObject.activeSelf).ToList().IndexOf(target);
+		return n > 0 && move.EndsWith("/" + target.name) ? move + "#" + (n + 1) : move;
+	}
+
+	// The user's moves (the peer's game defending on each of its turns) till the battle's end popup.
 	void FightToTheEnd(WebSocketConnection peer)
 	{
 		for (int i = 0; i < 100 && !(BattleScene.current && BattleScene.current.currentRound > 0); i++)
@@ -145,13 +164,16 @@ public class JobsDuelTests : IDisposable
 			{
 			}
 			if (scene.processingPlayerInput && scene.currentPlayer == scene.userPlayer)
-				_game.Play(30, JobsMapTests.UserMove(scene));
-			else if (scene.currentPlayer != scene.userPlayer && scene.processingPlayerInput)
+				_game.Play(30, Move(scene));
+			else if (scene.currentPlayer is PvpRemoteBattlePlayer && scene.processingPlayerInput)
 			{
 				var at = scene.actionNumber;
 				peer.Send(new JObject { { "c", "ad" }, { "type", "Defend" } }, 0);
 				for (int f = 0; f < 300 && scene.actionNumber == at; f++)
+				{
 					_game.Run("frames 1");
+					Thread.Sleep(1);
+				}
 			}
 			else
 			{
@@ -203,7 +225,8 @@ public class JobsDuelTests : IDisposable
 		peer.Dispose();
 
 		// The first stage's reward is the player's now.
-		_game.Play(120, "BattleEndDuelPopup(Clone)/OkButton", "frames 300", "main/duelsButton");
+		BackToTheCity("BattleEndDuelPopup");
+		_game.Play(120, "main/duelsButton");
 		Until("Rank \"1020\"");
 		_game.Play(120, "Duels2Popup(Clone)/OnlineArena");
 		Until("<color=#009000>");
@@ -241,9 +264,43 @@ public class JobsDuelTests : IDisposable
 		FightToTheEnd(peer);
 		Until("Title \"" + Localization.GetMessage("BattleEnd.Victory") + "\"");
 		peer.Dispose();
-		_game.Play(120, "BattleEndDuelPopup(Clone)/OkButton", "frames 300", "main/clansButton");
+		BackToTheCity("BattleEndDuelPopup");
+		_game.Play(120, "main/clansButton");
 		shown = Until("Body \"");
 		Assert.Contains("Body \"" + string.Format(Localization.GetMessage("ClansPopupChatMessageDuel.Win"), "Lancelot", "Gawain") + "\"", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J21_ARaidOnTheBossCalledFromTheChatIsFoughtWithTheAllyWhoJoinedToItsEndAndItsCooldownSet()
+	{
+		EnterAt(8);
+		var clan = Done(Remote.current.CreateClan("Camelot")).result.Int("id");
+		var gawain = Registered("Gawain");
+		Call(gawain, "clan.join", "id", clan.ToString());
+		var chat = "ClansPopupChat(Clone)/";
+		var shown = _game.Play(120, "scene main", "main/clansButton", chat + "Raidboss", "BossSelectionPopup(Clone)/Easy");
+		Assert.Equal(7, shown.Split("BattleStartUnit(Clone)").Length - 1);
+		_game.Play(120, "RaidbossBattleStartPopup(Clone)/startButton");
+		Until("ClansPopupChatMessageRaidboss(Clone)");
+
+		WebSocketConnection peer;
+		Peer(gawain, out peer, "raidboss", "1", "clanDuelId", Player.current.cache.clans.lastIdMessages.ToString());
+		FightToTheEnd(peer);
+		Assert.Equal("arena_raidboss", SceneManager.GetActiveScene().name);
+		Assert.Contains(BattleScene.current.players, p => p.location == PlayerLocation.LeftBottom && p.side == PlayerSide.Ally && p.totalArmy.Count == 1);
+		Assert.Equal(7, BattleScene.current.cpuPlayer.totalArmy.Count);
+		var victory = "Title \"" + Localization.GetMessage("BattleEnd.Victory") + "\"";
+		Assert.Contains(victory, Until(victory));
+		peer.Dispose();
+
+		BackToTheCity("BattleEndPopup");
+		_game.Play(120, "main/clansButton");
+		shown = Until("Body \"" + string.Format(Localization.GetMessage("ClansPopupChatMessageRaidboss.WinFight"), "Lancelot", "Gawain"));
+		Assert.Contains("Body \"" + string.Format(Localization.GetMessage("ClansPopupChatMessageRaidboss.WinFight"), "Lancelot", "Gawain"), shown);
+		shown = _game.Play(120, chat + "Raidboss"); // the raid's cooldown: 4 hours
+		Assert.Contains("PromptPopup(Clone)", shown);
+		Assert.Contains("3:59:", shown);
 		Assert.Empty(EngineHost.errors);
 	}
 

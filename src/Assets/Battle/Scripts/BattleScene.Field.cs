@@ -37,7 +37,7 @@ public partial class BattleScene
 
 	void CreatePlayers()
 	{
-		foreach (var location in new[] { PlayerLocation.Left, PlayerLocation.Right })
+		foreach (var location in new[] { PlayerLocation.Left, PlayerLocation.Right, PlayerLocation.LeftBottom })
 		{
 			var host = playerHosts != null && playerHosts.Length > (int)location ? playerHosts[(int)location] : null;
 			var player = configuration != null && host ? configuration.CreateBattlePlayer(location, host) : null;
