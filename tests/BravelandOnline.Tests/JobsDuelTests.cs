@@ -305,6 +305,39 @@ public class JobsDuelTests : IDisposable
 	}
 
 	[Fact]
+	public void J22_AMemberHelpsAnotherInACampaignBattleThatTheHostWinsOnItsMap()
+	{
+		EnterAt(8);
+		Player.current.variables["tutorial_spells"] = true; // the campaign's spell tutorial, done already
+		var clan = Done(Remote.current.CreateClan("Camelot")).result.Int("id");
+		var gawain = Registered("Gawain");
+		Call(gawain, "clan.join", "id", clan.ToString());
+		var shown = _game.Play(120, "scene main", "main/adventuresButton", "frames 200", "AdventureWorldMap/Nodes/2", "frames 200");
+		Assert.Contains("clanBattleButton [button]", shown);
+		_game.Play(120, "BattleStartPopup(Clone)/clanBattleButton");
+		for (int i = 0; i < 20; i++) // the player's game waits on the socket first
+		{
+			_game.Run("frames 5");
+			Thread.Sleep(50);
+		}
+		var help = Call(gawain, "clan.messages").result.Array("messages")[0];
+		Assert.True(help.Bool("isStoryBattle"));
+
+		WebSocketConnection peer;
+		Peer(gawain, out peer, "raidboss", "1", "clanDuelId", help.Int("id").ToString(), "campaignParams", "{}");
+		FightToTheEnd(peer);
+		Assert.IsType<HelpCampaignBattleConfiguration>(BattleScene.current.configuration);
+		Assert.Equal("battle.knights.1", SceneManager.GetActiveScene().name);
+		Assert.Contains(BattleScene.current.players, p => p.location == PlayerLocation.LeftBottom && p.side == PlayerSide.Ally);
+		var victory = "Title \"" + Localization.GetMessage("BattleEnd.Victory") + "\"";
+		Assert.Contains(victory, Until(victory));
+		peer.Dispose();
+		_game.Play(120, "frames 120", "BattleEndPopup(Clone)/OkButton", "frames 300");
+		Assert.False(Player.current.worldMapData.Object("nodes").Object("2").Object("events").Object("Battle").Bool("enabled", true));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
 	public void J19_TheOnlineArenaStartsWhenTheSquadKeepsThisStagesRuleAndWaitsForAnOnlineEnemy()
 	{
 		EnterAt(14);
