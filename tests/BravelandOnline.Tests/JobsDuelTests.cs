@@ -129,6 +129,36 @@ public class JobsDuelTests : IDisposable
 		return e.jsonValue;
 	}
 
+	// The player at the clans' level leading a clan of its own, which Gawain, another player, joins: Gawain's session.
+	string ClanWithGawain()
+	{
+		EnterAt(8);
+		var clan = Done(Remote.current.CreateClan("Camelot")).result.Int("id");
+		var gawain = Registered("Gawain");
+		Call(gawain, "clan.join", "id", clan.ToString());
+		return gawain;
+	}
+
+	// The online arena from the duels of the city, at its level, once the server's answer shows its rules.
+	string OpenTheArena()
+	{
+		EnterAt(14);
+		_game.Play(120, "main/duelsButton");
+		Until("Rank \"1000\"");
+		_game.Play(120, "Duels2Popup(Clone)/OnlineArena");
+		return Until("<color=#009000>");
+	}
+
+	// Frames with time for the player's game to wait on the server's socket before another comes.
+	void WaitOnTheSocket()
+	{
+		for (int i = 0; i < 20; i++)
+		{
+			_game.Run("frames 5");
+			Thread.Sleep(50);
+		}
+	}
+
 	// The battle's end popup closed by its OK once it has come in, the city loaded again.
 	void BackToTheCity(string popup)
 	{
@@ -206,17 +236,9 @@ public class JobsDuelTests : IDisposable
 	[Fact]
 	public void J19_AnArenaBattleWonRaisesThePrestigeThatUnlocksTheStagesReward()
 	{
-		EnterAt(14);
-		_game.Play(120, "main/duelsButton");
-		Until("Rank \"1000\"");
-		_game.Play(120, "Duels2Popup(Clone)/OnlineArena");
-		Until("<color=#009000>");
+		OpenTheArena();
 		_game.Play(120, "OnlineArenaPopup(Clone)/startButton");
-		for (int i = 0; i < 20; i++) // the player's game waits on the socket first
-		{
-			_game.Run("frames 5");
-			Thread.Sleep(50);
-		}
+		WaitOnTheSocket();
 		WebSocketConnection peer;
 		Peer(Registered("Mordred"), out peer, "mode", "0", "eventId", Player.current.onlineArenaId.ToString());
 		FightToTheEnd(peer);
@@ -239,10 +261,7 @@ public class JobsDuelTests : IDisposable
 	[Fact]
 	public void J20_ACancelledChallengeLeavesTheChatItsAuthorCantTakeItUpAndAMemberFightsItToTheEndTheChatTells()
 	{
-		EnterAt(8);
-		var clan = Done(Remote.current.CreateClan("Camelot")).result.Int("id");
-		var gawain = Registered("Gawain");
-		Call(gawain, "clan.join", "id", clan.ToString());
+		var gawain = ClanWithGawain();
 		var chat = "ClansPopupChat(Clone)/";
 		_game.Play(120, "scene main", "main/clansButton", chat + "Duel", "PromptPopup(Clone)/_yesButton", "DuelStartPopup(Clone)/startButton");
 		Assert.Contains("YouAskDuel", Until("ClansPopupChatMessageDuel(Clone)").Replace(Localization.GetMessage("ClansPopupChatMessageDuel.YouAskDuel"), "YouAskDuel"));
@@ -274,10 +293,7 @@ public class JobsDuelTests : IDisposable
 	[Fact]
 	public void J21_ARaidOnTheBossCalledFromTheChatIsFoughtWithTheAllyWhoJoinedToItsEndAndItsCooldownSet()
 	{
-		EnterAt(8);
-		var clan = Done(Remote.current.CreateClan("Camelot")).result.Int("id");
-		var gawain = Registered("Gawain");
-		Call(gawain, "clan.join", "id", clan.ToString());
+		var gawain = ClanWithGawain();
 		var chat = "ClansPopupChat(Clone)/";
 		var shown = _game.Play(120, "scene main", "main/clansButton", chat + "Raidboss", "BossSelectionPopup(Clone)/Easy");
 		Assert.Equal(7, shown.Split("BattleStartUnit(Clone)").Length - 1);
@@ -315,11 +331,7 @@ public class JobsDuelTests : IDisposable
 		var shown = _game.Play(120, "scene main", "main/adventuresButton", "frames 200", "AdventureWorldMap/Nodes/2", "frames 200");
 		Assert.Contains("clanBattleButton [button]", shown);
 		_game.Play(120, "BattleStartPopup(Clone)/clanBattleButton");
-		for (int i = 0; i < 20; i++) // the player's game waits on the socket first
-		{
-			_game.Run("frames 5");
-			Thread.Sleep(50);
-		}
+		WaitOnTheSocket();
 		var help = Call(gawain, "clan.messages").result.Array("messages")[0];
 		Assert.True(help.Bool("isStoryBattle"));
 
@@ -340,11 +352,7 @@ public class JobsDuelTests : IDisposable
 	[Fact]
 	public void J19_TheOnlineArenaStartsWhenTheSquadKeepsThisStagesRuleAndWaitsForAnOnlineEnemy()
 	{
-		EnterAt(14);
-		_game.Play(120, "main/duelsButton");
-		Until("Rank \"1000\"");
-		_game.Play(120, "Duels2Popup(Clone)/OnlineArena");
-		var shown = Until("<color=#009000>");
+		var shown = OpenTheArena();
 		var count = Localization.GetMessage("OnlineArenaPopup.SquadTwo");
 		Assert.Contains("<color=#009000>" + char.ToUpperInvariant(count[0]) + count.Substring(1) + " 1-2 ", shown);
 
