@@ -75,6 +75,21 @@ public class JobsCityTests : IDisposable
 	}
 
 	[Fact]
+	public void J1_ASavedPlayerStartingWithTheServerDownPlaysOnInTheCity()
+	{
+		_game.Enter();
+		Player.current.Save(true);
+		_game.Run("frames 30");
+		CloseGame();
+		_game.session.server.Stop();
+		var shown = _game.Run("scene loader") + _game.Run("frames 300");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.False(Player.current.isOnline);
+		Assert.Single(System.Text.RegularExpressions.Regex.Matches(shown, "scene main"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
 	public void J1_AStartWhoseSessionAnotherDeviceTookGoesToTheLobby()
 	{
 		_game.Enter();

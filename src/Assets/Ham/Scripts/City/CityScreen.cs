@@ -85,8 +85,9 @@ public class CityScreen : MetagameScreen {
 
     protected override void DoAwake() {
         base.DoAwake();
-        if(!Player.current.isOnline)
+        if(!Player.current.isOnline && !isStartGame)
             LoaderScreen.TryLogin();
+        isStartGame = false;
     }
 
     protected override void DoDestroy() {
