@@ -146,11 +146,18 @@ public class JobsCityTests : IDisposable
 	}
 
 	[Fact]
-	public void J5_ARegisteredPlayerRecoversThePasswordAndLogsInByEmailIntoTheCity()
+	public void J5_ARegisteredPlayerRecoversThePasswordAndLogsInByEmailIntoTheCityWithItsProgress()
 	{
-		ToLobby();
+		_game.Enter();
+		_game.ReachLevel(3);
+		var gold = Player.current.gold;
+		var save = Player.current.Save();
+		while (!save.IsCompleted)
+			_game.Run("frames 1");
+		_game.Play("frames 30", "main/TopBars/Settings", "SettingsPopup(Clone)/Social", "SocialPopup(Clone)/Register", "frames 10");
 		Register("Morgana", "morgana@example.com", "secret1");
 		var id = Player.current.cache.userId;
+		var army = Player.current.unitsAvailable.Count;
 		var popup = "AuthenticateEmailPopup(Clone)/";
 		_game.Play("lobby/newGameButton", "frames 30", "AlertPopup(Clone)/okButton", "frames 30");
 		Assert.NotEqual(id, Player.current.cache.userId);
@@ -164,6 +171,9 @@ public class JobsCityTests : IDisposable
 		_game.Play("AlertPopup(Clone)/okButton", "type " + popup + "_passwordInput secret1", popup + "_loginButton", "frames 30");
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 		Assert.Equal(id, Player.current.cache.userId);
+		Assert.Equal(3, Player.current.level);
+		Assert.Equal(gold, Player.current.gold);
+		Assert.Equal(army, Player.current.unitsAvailable.Count);
 		Assert.Empty(EngineHost.errors);
 	}
 

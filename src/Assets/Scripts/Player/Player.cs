@@ -207,9 +207,10 @@ namespace BravelandOnline.Core
 			while (!isLoaded)
 				yield return null;
 			Clear();
-			if (saveData != null && saveData.HasData)
+			var remoteSave = request != null && request.status == RemoteRequestStatus.Success ? request.result.Object("save") : null;
+			if (saveData != null && saveData.HasData || remoteSave != null)
 			{
-				var read = saveData.RecoverPlayer(this, request);
+				var read = saveData != null && saveData.HasData ? saveData.RecoverPlayer(this, request) : ReadRemoteSave(remoteSave, request.result);
 				if (read != PlayerReadResult.OK)
 				{
 					op.Result = read == PlayerReadResult.VersionTooBig ? PlayerLoginResult.UpdateRequired : PlayerLoginResult.ReadError;
@@ -228,6 +229,21 @@ namespace BravelandOnline.Core
 			while (!cacheSave.IsCompleted)
 				yield return null;
 			op.Result = PlayerLoginResult.OK;
+		}
+
+		// Continues from the account's progress as the server last saved it, when the device has no save of the account.
+		PlayerReadResult ReadRemoteSave(JObject save, JObject login)
+		{
+			var read = CheckJson(save);
+			if (read != PlayerReadResult.OK)
+				return read;
+			DateTime timeStart;
+			ReadJson(save, out timeStart);
+			var seconds = (DateTime.UtcNow - timeStart).TotalSeconds;
+			if (timeStart != DateTime.MinValue && seconds > 0)
+				Step((float)seconds, true);
+			lastTimeSaveUtc = login.DateTimeUtc("lastTimeSaveUtc", DateTime.UtcNow);
+			return PlayerReadResult.OK;
 		}
 
 		// Leaves the game: the state is dropped and, as asked, the save and the cache with it.
