@@ -177,6 +177,49 @@ public class JobsCityTests : IDisposable
 		Assert.Empty(EngineHost.errors);
 	}
 
+	// A registered player's start after another device took the session, with a local save the server hasn't had:
+	// the lobby's popup for credentials that no longer hold.
+	string ToInvalidCredentials(string name)
+	{
+		_game.Enter();
+		Register(name, name + "@example.com", "secret1");
+		var id = Player.current.cache.userId;
+		LogInElsewhere(name + "@example.com", "secret1");
+		// The settings stay open so that the city doesn't save on its own (and fail) meanwhile.
+		_game.Play("main/TopBars/Settings");
+		Player.current.LogAction("city", new JObject());
+		var save = Player.current.Save(true);
+		while (!save.IsCompleted)
+			_game.Run("frames 1");
+		CloseGame();
+		Assert.Contains("InvalidCredentialsPopup(Clone)", _game.Play("scene loader", "frames 60"));
+		return id;
+	}
+
+	[Fact]
+	public void J5_ChangePlayerAfterTheSessionEndedLogsInByEmailIntoTheCity()
+	{
+		var id = ToInvalidCredentials("Galahad");
+		var popup = "AuthenticateEmailPopup(Clone)/";
+		_game.Play("InvalidCredentialsPopup(Clone)/_changePlayerButton", "type " + popup + "_emailInput Galahad@example.com",
+			"type " + popup + "_passwordInput secret1", popup + "_loginButton", "frames 30");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.Equal(id, Player.current.cache.userId);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J5_NewGameAfterTheSessionEndedMeetsTheLicenceAsANewGuest()
+	{
+		var id = ToInvalidCredentials("Bedivere");
+		Assert.True(Shows(_game.Play("InvalidCredentialsPopup(Clone)/_newGameButton", "frames 30"), "NewGameScreen.NoConnect"));
+		Assert.Equal("license", SceneManager.GetActiveScene().name);
+		Assert.NotEqual(id, Player.current.cache.userId);
+		Assert.DoesNotContain("InvalidCredentialsPopup", _game.Play("AlertPopup(Clone)/okButton", "frames 30"));
+		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
+		Assert.Empty(EngineHost.errors);
+	}
+
 	[Fact]
 	public void J6_ARegisteredPlayerChangesTheNicknameOnce()
 	{

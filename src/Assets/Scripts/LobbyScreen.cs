@@ -26,10 +26,11 @@ namespace BravelandOnline
 		private void Start()
 		{
 			ShowError(error);
-			newGameButton.Tap = b => StartCoroutine(EnterCoroutine(true, RegisterProvider.GetRegisterProvider(RegisterType.Passive)));
+			newGameButton.Tap = b => NewGame();
 			loginButton.Tap = b => SelectProvider();
 			if (error == "not_authenticated" || error == "cant_continue")
 				Popup.Spawn(invalidCredentialsPrototype);
+			error = null;
 			if (sOfferRegistration && Player.current.isOnline)
 			{
 				sOfferRegistration = false;
@@ -37,6 +38,19 @@ namespace BravelandOnline
 				popup.onRegister = (p, r) => Loader.LoadLevel("main");
 			}
 			Loader.FinishLoading().Hide();
+		}
+
+		/// <summary>Starts a new game as a new guest, behind the licence check.</summary>
+		public void NewGame()
+		{
+			StartCoroutine(EnterCoroutine(true, RegisterProvider.GetRegisterProvider(RegisterType.Passive)));
+		}
+
+		/// <summary>Enters the game with the account an e-mail login answered.</summary>
+		public void Login(AuthenticateEmailPopup popup, RemoteRequestAuth request)
+		{
+			popup.Close();
+			StartCoroutine(EnterCoroutine(request));
 		}
 
 		/// <summary>Tries the login that failed once more.</summary>
@@ -80,11 +94,7 @@ namespace BravelandOnline
 					return;
 				}
 				var login = (AuthenticateEmailPopup)Popup.Spawn(authenticateEmailPrototype);
-				login.onLogin = (l, request) =>
-				{
-					l.Close();
-					StartCoroutine(EnterCoroutine(request));
-				};
+				login.onLogin = Login;
 			};
 		}
 

@@ -26,10 +26,15 @@ namespace BravelandOnline
             };
             _newGameButton.Tap = b =>
             {
+                var lobbyScreen = SingletonBehaviour<LobbyScreen>.current;
+                if(! lobbyScreen) return;
+                lobbyScreen.NewGame();
             };
             _changePlayerButton.Tap = b =>
             {
-                Popup.Spawn(_changeUserProfilePrototype);
+                var lobbyScreen = SingletonBehaviour<LobbyScreen>.current;
+                if(! lobbyScreen) return;
+                ((AuthenticateEmailPopup)Popup.Spawn(_changeUserProfilePrototype)).onLogin = lobbyScreen.Login;
             };
         }
     }
