@@ -19,10 +19,11 @@ namespace UnityPlayer
 			EngineHost.RegisterScene("license", typeof(LicenseGameScreen));
 			EngineHost.RegisterScene("main", typeof(CityScreen));
 			EngineHost.RegisterScene("adventure", Prefab("World/AdventureWorldMap"));
-			EngineHost.RegisterScene("battle_start", Prefab("Battle/BattleScene"));
+			EngineHost.RegisterScene("battle_start", Prefab("Battle/BattleStart"));
 			EngineHost.RegisterScene("battle*", Prefab("Battle/BattleScene"));
 			EngineHost.RegisterScene("arena*", Prefab("Battle/BattleScene"));
 			EngineHost.RegisterScene("dev_tools", typeof(DevToolsScreen));
+			EngineHost.RegisterScene("comics_start", typeof(ComicsScreenStart));
 			EngineHost.RegisterScene("comics_final", typeof(ComicsScreenFinal));
 			EngineHost.RegisterScene("change_resolution", typeof(ChangeResolutionScreen));
 		}

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using BravelandOnline;
 using BravelandOnline.Core;
@@ -113,6 +114,58 @@ public class JobsCityTests : IDisposable
 		Assert.NotEqual(id, Player.current.cache.userId);
 		_game.Play("AlertPopup(Clone)/okButton", "frames 30");
 		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	// The user's side of the new game's first battle: a tutorial message waits for a tap, an arrow for the move or
+	// the attack it points at; on the user's other turns an enemy in reach is attacked, else the stack defends.
+	void PlayStartBattle()
+	{
+		var scene = BattleScene.current;
+		var tutorial = scene.GetComponent<StartTutorial>();
+		for (int i = 0; i < 1000 && !UnityEngine.Object.FindObjectOfType<BattleEndPopup>(); i++)
+		{
+			var message = UnityEngine.Object.FindObjectsOfType<BattleTutorialMessage>().FirstOrDefault(m => m.isVisible);
+			if (message && message.name.StartsWith("TutorialMessageWait"))
+				_game.Run("tap " + message.name);
+			else if (scene.processingPlayerInput && scene.currentPlayer == scene.userPlayer)
+			{
+				var target = !message ? scene.cpuPlayer.aliveArmy.Select(s => s.tile).FirstOrDefault(t => scene.map[t.tileX, t.tileY].type == BattleTileType.Action)
+					: message.text == BattleTutorialLogic.GetMessage("Tutorial.Basics.4") ? scene.field.GetTileAtIndex(3, 3)
+					: message.text == BattleTutorialLogic.GetMessage("Tutorial.Basics.6") ? tutorial.ghost.stack.tile : tutorial.skeletonClose.stack.tile;
+				if (!target)
+					_game.Run("tap BattleScene/UI/defenseButton");
+				else
+				{
+					var screen = Camera.main.WorldToScreenPoint(target.transform.position);
+					EngineHost.Touch(1, TouchPhase.Began, screen);
+					_game.Run("frames 1");
+					EngineHost.Touch(1, TouchPhase.Ended, screen);
+				}
+			}
+			_game.Run("frames 20");
+		}
+	}
+
+	[Fact]
+	public void J2_TheNewGamesFirstBattleTeachesItsTurnsThenTheChosenHerosComicsLeadToTheCity()
+	{
+		_game.Enter();
+		UnityEngine.Random.InitState(2);
+		_game.Run("scene battle_start");
+		PlayStartBattle();
+		Assert.True(Player.current.variables.Bool("tutorial1"));
+		Assert.True(BattleResult.win);
+		var shown = _game.Play("frames 60", "BattleEndPopup(Clone)/OkButton", "frames 60");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.Contains("StartSquadPopup(Clone)", shown);
+		_game.Play("StartSquadPopup(Clone)/Northern", "frames 10");
+		Assert.Equal("comics_start", SceneManager.GetActiveScene().name);
+		Assert.Equal(CreatureFaction.Northern, Player.current.faction);
+		for (int i = 0; i < 10 && SceneManager.GetActiveScene().name == "comics_start"; i++)
+			_game.Play("frames 100", "Chat(Clone)");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.DoesNotContain("StartSquadPopup", _game.Play("frames 60"));
 		Assert.Empty(EngineHost.errors);
 	}
 

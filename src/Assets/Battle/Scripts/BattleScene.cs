@@ -111,8 +111,21 @@ public partial class BattleScene : SingletonBehaviour<BattleScene>
 			defenseEffect = gameObject.AddComponent<StandardDefenseEffect>();
 		BattleResult.Reset();
 		PrepareField();
+		// The new game's first battle (battle_start, which the licence check loads straight) holds its tutorial and
+		// no configuration; it goes on to the city.
+		var tutorialLogic = GetComponent<BattleTutorialLogic>();
+		if (configuration == null && tutorialLogic is StartTutorial)
+		{
+			configuration = new StartTutorialBattleConfiguration();
+			previousScene = null;
+		}
 		if (configuration != null)
 			configuration.AwakeBattleScene(this);
+		if (tutorial == null && tutorialLogic)
+		{
+			tutorialLogic.scene = this;
+			tutorial = new BattleTutorial(tutorialLogic);
+		}
 	}
 
 	void Start()

@@ -473,6 +473,8 @@ public class CityScreen : MetagameScreen {
 
     IEnumerator CheckTutorial() {
         var p = Player.current;
+        if(p.variables.Bool("tutorial1") && !p.variables.Bool("tutorial2"))
+            return TutorialStartSquadCoroutine("tutorial2");
         if(p.level >= 3 && !p.variables.Bool("tutorial3"))
             return TutorialBoostersCoroutine("tutorial3");
         if(p.level >= 4 && !p.variables.Bool("tutorial4"))
@@ -494,6 +496,21 @@ public class CityScreen : MetagameScreen {
             return TutorialEndStory();
 
         return null;
+    }
+
+    // After the new game's first battle: the hero's faction, then the intro comics that show it.
+    IEnumerator TutorialStartSquadCoroutine(string tutorialId) {
+        var popup = (StartSquadPopup)Popup.Spawn(startSquadPrototype);
+        popup.onFactionSelect.AddListener(faction => {
+            var p = Player.current;
+            p.AddFaction(faction, true);
+            p.ChangeFaction(faction);
+            p.variables[tutorialId] = true;
+            p.Save(false);
+            Loader.LoadLevel("comics_start");
+        });
+        while(popup)
+            yield return null;
     }
 
     IEnumerator InitializeTask(string tutorial) {
