@@ -11,7 +11,7 @@ namespace GameServer
     class Account
     {
         public int Id;
-        public string Session, Name, Email, Password;
+        public string Session, Name, Email, Password, Social;
         public int Registration, Rating, Prestige, ClanId, Role, Donated;
         public DateTime RegisteredUtc, NewGameUtc, LastSeenUtc, LastSaveUtc, RaidbossAvailableUtc, AskAvailableUtc;
         public JsonObject Save, Army;
@@ -25,7 +25,8 @@ namespace GameServer
 
     public partial class Server
     {
-        // Registration types as the game's RegisterType numbers them.
+        // Registration types as the game's RegisterType numbers them (a social network's user is registered with the
+        // network's number); a registered player, not a guest, is in the ladder and may join clans.
         const int Guest = 1, EmailRegistration = 2;
 
         const int ResourceSend = 1, ResourceReceive = 2, EnchantItem = 3, Chest = 7, UnitRefill = 9, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
@@ -68,6 +69,29 @@ namespace GameServer
                 r.Account = account;
                 return Login(account);
             });
+            // A social network's user: the account that signed in as that user before, else the session's guest (which
+            // becomes registered with the network), else a new account.
+            Open("social.login", r =>
+            {
+                if (string.IsNullOrEmpty(r.Get("id")))
+                    throw new Failure("invalid_input");
+                var social = r.Int("network") + ":" + r.Get("id");
+                var account = _accounts.FirstOrDefault(a => a.Social == social);
+                if (account == null)
+                {
+                    var guest = FindBySession(r.Get("session"));
+                    account = guest != null && guest.Registration == Guest ? guest : NewAccount();
+                    account.Social = social;
+                    account.Registration = r.Int("network");
+                    account.Name = account.Name ?? r.Get("name");
+                    account.RegisteredUtc = DateTime.UtcNow;
+                }
+                _sessions.Remove(account.Session);
+                account.Session = NewToken();
+                _sessions[account.Session] = account;
+                r.Account = account;
+                return Login(account);
+            });
             Open("email.check", r =>
             {
                 CheckRegistration(r.Get("name"), r.Get("email"), r.Get("password"), null);
@@ -96,6 +120,22 @@ namespace GameServer
                 CheckName(r.Get("name"), r.Account, "name_exists");
                 r.Account.Name = r.Get("name").Trim();
                 return null;
+            };
+            // The accounts of the social network's users named, with their ids there.
+            _handlers["social.players"] = r =>
+            {
+                var players = new JsonArray();
+                foreach (var id in (r.Get("ids") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    var account = _accounts.FirstOrDefault(a => a.Social == r.Int("network") + ":" + id);
+                    if (account == null)
+                        continue;
+                    var player = Profile(account);
+                    player["socialId"] = id;
+                    player["clanId"] = account.ClanId;
+                    players.Add(player);
+                }
+                return new JsonObject { ["players"] = players };
             };
             _handlers["save"] = Store;
             _handlers["exchange.reserve"] = Reserve;
@@ -202,7 +242,7 @@ namespace GameServer
                 ["userId"] = account.Id.ToString(),
                 ["registration"] = account.Registration,
                 ["name"] = account.Name,
-                ["isRegistered"] = account.Registration == EmailRegistration,
+                ["isRegistered"] = account.Registration != Guest,
                 ["rating"] = account.Rating,
                 ["newGameTime"] = Time(account.NewGameUtc),
                 ["clans"] = clan == null

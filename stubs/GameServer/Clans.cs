@@ -74,7 +74,7 @@ namespace GameServer
             _handlers["clan.create"] = r =>
             {
                 var name = (r.Get("name") ?? "").Trim();
-                if (r.Account.Registration != EmailRegistration)
+                if (r.Account.Registration == Guest)
                     throw new Failure("not_registered");
                 if (r.Account.ClanId != 0)
                     throw new Failure("already_in_clan");
@@ -138,7 +138,7 @@ namespace GameServer
                 var clan = FindClan(r.Int("id"));
                 if (r.Account.ClanId != 0)
                     throw new Failure("already_in_clan");
-                if (r.Account.Registration != EmailRegistration)
+                if (r.Account.Registration == Guest)
                     throw new Failure("not_registered");
                 if (r.Account.Rating < clan.MinRating)
                     throw new Failure("rating");

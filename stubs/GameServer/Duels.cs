@@ -65,9 +65,9 @@ namespace GameServer
             };
             _handlers["duel.status"] = r =>
             {
-                if (r.Account.Registration != EmailRegistration)
+                if (r.Account.Registration == Guest)
                     throw new Failure("not_in_ladder");
-                var ranked = _accounts.Where(a => a.Registration == EmailRegistration).OrderByDescending(a => a.Rating).ToList();
+                var ranked = _accounts.Where(a => a.Registration != Guest).OrderByDescending(a => a.Rating).ToList();
                 var ladder = new JsonArray();
                 for (var i = 0; i < ranked.Count; ++i)
                     if (i < ConfigInt("ladderSize") || ranked[i] == r.Account)
@@ -220,7 +220,7 @@ namespace GameServer
             // with a defence is the enemy the client fights offline when nobody comes on the socket in the mode's time.
             account.Army = session["player"] == null ? null : session["player"].DeepClone().AsObject();
             var mode = r.Int("mode");
-            var enemy = _accounts.Where(a => a != account && a.Army != null && a.Registration == EmailRegistration)
+            var enemy = _accounts.Where(a => a != account && a.Army != null && a.Registration != Guest)
                 .OrderBy(a => Math.Abs(a.Rating - account.Rating)).FirstOrDefault();
             if (enemy != null && mode != OnlineOnly)
             {

@@ -1,10 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using BravelandOnline;
 using BravelandOnline.Core;
 using LitJson;
+using RalteNex;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -16,7 +18,33 @@ public class JobsCityTests : IDisposable
 
 	public void Dispose()
 	{
+		File.Delete(SocialFile);
 		_game.Dispose();
+	}
+
+	static string SocialFile { get { return Path.Combine(Application.persistentDataPath, "SocialNetwork.json"); } }
+
+	// The social network's stand-in signs in the user the file in the player's data folder names, with the friends
+	// it lists: each "id name sex".
+	static void SignIn(string user, params string[] friends)
+	{
+		Func<string, string> json = u => { var f = u.Split(' '); return "{\"id\":\"" + f[0] + "\",\"name\":\"" + f[1] + "\",\"sex\":\"" + f[2] + "\"}"; };
+		File.WriteAllText(SocialFile, "{\"user\":" + json(user) + ",\"friends\":[" + string.Join(",", friends.Select(json)) + "]}");
+	}
+
+	// A friend plays: another device signed in at the server as the network's user of that id.
+	static void FriendPlays(string id, string name)
+	{
+		var form = new Dictionary<string, string> { { "network", RegisterType.Facebook.ToString() }, { "id", id }, { "name", name } };
+		using (var device = new HttpClient())
+			device.PostAsync(GameConfig.server.GetApiServers()[0] + "social.login", new FormUrlEncodedContent(form)).Result.EnsureSuccessStatusCode();
+	}
+
+	// From the lobby into the city with the social network's user.
+	void SocialLogin()
+	{
+		_game.Play("lobby/loginButton", "SelectRegTypePopup(Clone)/Center/Provider(Clone)#2", "frames 10");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
 	}
 
 	// Whether a label shows the message, however it wraps.
@@ -178,6 +206,31 @@ public class JobsCityTests : IDisposable
 		shown = _game.Play("SelectRegTypePopup(Clone)/Center/Provider(Clone)#2", "frames 10");
 		Assert.True(Shows(shown, "LobbyScreen.Error.cant_login"));
 		Assert.Equal(RegisterType.Passive, Player.current.cache.registerType);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J3_AGuestLogsInAsTheSocialNetworksUserAndSeesItsNameAndGroupPages()
+	{
+		SignIn("100 Arthur male");
+		ToLobby();
+		var id = Player.current.cache.userId;
+		SocialLogin();
+		Assert.Equal(RegisterType.Facebook, Player.current.cache.registerType);
+		Assert.Equal(id, Player.current.cache.userId);
+		Assert.Contains("Name \"Arthur\"", _game.Play("main/TopBars/Settings", "SettingsPopup(Clone)/Social", "frames 10"));
+		var console = Console.Out;
+		var log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			_game.Play("SocialPopup(Clone)/BravelandGroup");
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		Assert.Contains("OpenUrl " + GameConfig.gameGroupUrl, log.ToString());
 		Assert.Empty(EngineHost.errors);
 	}
 
@@ -403,12 +456,38 @@ public class JobsCityTests : IDisposable
 	}
 
 	[Fact]
-	public void J8_WithoutASocialNetworkTheCityMenHaveNoFriendToInvite()
+	public void J8_TheCityMenInviteTheSignedInUsersFriendsWhoDontPlay()
 	{
-		_game.Enter();
-		var shown = _game.Play("main/Invites/Man1", "frames 10");
-		Assert.False(CityScreen.current.invites[0].GetComponent<CityMan>().isActive);
-		Assert.DoesNotContain("Popup", shown);
+		SignIn("100 Arthur male", "101 Guinevere female", "102 Lancelot male");
+		ToLobby();
+		FriendPlays("101", "Guinevere");
+		SocialLogin();
+		_game.Play("frames 30");
+		var men = CityScreen.current.invites.Select(b => b.GetComponent<CityMan>()).ToList();
+		Assert.True(men[0].isActive);
+		Assert.Equal("Lancelot", men[0].invName);
+		Assert.False(men[1].isActive);
+		Assert.Contains("BubbleVK(Clone)", _game.Play("main/Invites/Man1", "frames 10"));
+		Assert.Contains("\"invites\":[\"102\"]", File.ReadAllText(SocialFile));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J17_TheDuelsFriendsAreTheSignedInUsersFriendsWhoPlay()
+	{
+		SignIn("100 Arthur male", "101 Guinevere female", "102 Lancelot male");
+		ToLobby();
+		FriendPlays("101", "Guinevere");
+		SocialLogin();
+		_game.ReachLevel(6);
+		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5", "tutorial6", "tutorial_academy", "tutorial_orcs", "tutorial_undead" })
+			Player.current.variables[tutorial] = true;
+		var names = _game.Play("scene main", "frames 30", "main/duelsButton", "frames 120", "Duels2Popup(Clone)/Friends", "frames 60")
+			.Split('\n').Single(line => line.Contains("Names"));
+		Assert.Matches(@"\d\. Guinevere", names);
+		Assert.Matches("<color=#" + CommonUI.current.playerFieldColor.ToHex() + @">\d\. Arthur", names);
+		Assert.DoesNotContain("Lancelot", names);
+		Assert.Contains("HeroProfilePopup(Clone)", _game.Play("DuelsFriendsPopup(Clone)/List/Player0", "frames 30"));
 		Assert.Empty(EngineHost.errors);
 	}
 

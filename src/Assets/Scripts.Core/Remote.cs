@@ -55,6 +55,20 @@ namespace BravelandOnline.Core
             return Authenticate("email.login", Form("email", email, "password", password, "session", sessionToken));
         }
 
+        /// <summary>
+        /// Logs in with the account of a social network's user, which the session's guest becomes the first time.
+        /// </summary>
+        public RemoteRequestAuth SocialLogin(int network, string id, string name, string sessionToken)
+        {
+            return Authenticate("social.login", Form("network", network, "id", id, "name", name, "session", sessionToken));
+        }
+
+        /// <summary>The players among a social network's users: their ids there and their accounts.</summary>
+        public RemoteRequestSecure GetSocialPlayers(int network, IEnumerable<string> ids)
+        {
+            return Secure("social.players", Form("network", network, "ids", string.Join(",", ids)));
+        }
+
         public RemoteRequestUnsecure CheckEmail(string email, string name, string password)
         {
             return Track(new RemoteRequestUnsecure(hosts, "email.check", Form("email", email, "name", name, "password", password)));

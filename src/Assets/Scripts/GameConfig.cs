@@ -91,6 +91,10 @@ namespace BravelandOnline
 
 		public static string supportUrl { get { return Value("supportUrl").String("supportUrl"); } }
 
+		public static string gameGroupUrl { get { return Value("gameGroupUrl").String("gameGroupUrl"); } }
+
+		public static string platformGroupUrl { get { return Value("platformGroupUrl").String("platformGroupUrl"); } }
+
 		public static string installationId
 		{
 			get

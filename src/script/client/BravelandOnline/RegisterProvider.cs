@@ -137,12 +137,16 @@ namespace BravelandOnline
 		{
 		}
 
+		/// <summary>Opens the game's group page that the config names.</summary>
 		public virtual void JoinGameGroup()
 		{
+			PlatformUtilities.OpenUrl(GameConfig.gameGroupUrl);
 		}
 
+		/// <summary>Opens the page of the group of the maker's games that the config names.</summary>
 		public virtual void JoinPlatformGroup()
 		{
+			PlatformUtilities.OpenUrl(GameConfig.platformGroupUrl);
 		}
 
 		/// <summary>Told when the server changes the player's registration.</summary>
