@@ -176,10 +176,12 @@ public class JobsMapTests : IDisposable
         var shown = _game.Play("AdventureWorldMap/Nodes/dungeon", "frames 300", "BattleStartPopup(Clone)/autoButton");
         Assert.Contains("chance \"100%\"", shown);
         int cost = int.Parse(shown.Split("AutoBattlePopup(Clone)")[1].Split("cost \"")[1].Split('"')[0]);
+        Assert.Contains("cost \"" + cost + "\"", shown.Split("AutoBattlePopup(Clone)")[0]);
 
-        _game.Play("AutoBattlePopup(Clone)/startButton", "frames 300");
+        shown = _game.Play("AutoBattlePopup(Clone)/startButton", "frames 300");
         Assert.Equal(20 - cost, Player.current.diamonds);
         Assert.True(Player.current.gold > 1000);
+        Assert.Contains("\\n+" + (Player.current.gold - 1000) + " gold\\n", shown.Split("AlertPopup(Clone)")[1]);
         Assert.Equal(1, DungeonEvent.Int("countWin"));
         Assert.Equal("1", Player.current.worldMapData.String("hero"));
         Assert.Empty(EngineHost.errors);

@@ -1,6 +1,7 @@
 using System;
 using BravelandOnline.Core;
 using LitJson;
+using RalteNex;
 using UnityEngine;
 
 namespace BravelandOnline
@@ -55,6 +56,19 @@ namespace BravelandOnline
 			Close();
 			if (onAutoBattle != null)
 				onAutoBattle(victory);
+			ShowResult(victory, reward);
+		}
+
+		// The outcome as the battle's end tells it: won or lost, and what a win brought.
+		static void ShowResult(bool victory, AutoBattleReward reward)
+		{
+			string text = Localization.GetMessage(victory ? "BattleEnd.Victory" : "BattleEnd.Defeat");
+			if (victory)
+				text += "\n+" + new GameCost(GameCurrency.Gold, reward.gold) + "\n" + string.Format(Localization.GetMessage("BattleEnd.XP"), reward.xp);
+			if (reward.itemResources != null)
+				foreach (ItemResource resource in reward.itemResources)
+					text += "\n+" + resource.amount + " " + Tables.ItemResources[Tables.FindItemResourceIndex(resource.id)].GetTitle();
+			AlertPopup.Create(text);
 		}
 	}
 }

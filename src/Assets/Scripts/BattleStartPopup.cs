@@ -159,6 +159,9 @@ namespace BravelandOnline
 			if (autoButton)
 			{
 				autoButton.IsEnabled = battleConfig.isAutoBattleAllowed;
+				AutoBattleConfiguration autoConfig;
+				if (autoBattleCost && battleConfig.GetAutoBattleConfiguration(out autoConfig))
+					autoBattleCost.text = autoConfig.cost.ToString();
 
 				autoButton.Tap = (PPButtonBase b) =>
 				{
