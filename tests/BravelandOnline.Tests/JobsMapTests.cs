@@ -324,6 +324,21 @@ public class JobsMapTests : IDisposable
         Assert.Empty(EngineHost.errors);
     }
 
+    // The map's city button leads back to the city, and the map opens again where the hero stood.
+    [Fact]
+    public void J10_TheMapLeadsBackToTheCity()
+    {
+        ToMap();
+        _game.Play("AdventureWorldMap/Nodes/fork", "frames 300", "AdventureWorldMap/Nodes/fork_left", "frames 300");
+        _game.Play("tap AdventureWorldMap/Main Camera/CityButton", "frames 60");
+        Assert.Equal("main", SceneManager.GetActiveScene().name);
+
+        _game.Play("main/adventuresButton");
+        Assert.Equal("adventure", SceneManager.GetActiveScene().name);
+        Assert.Equal("fork_left", WorldMap.current.hero.node.name);
+        Assert.Empty(EngineHost.errors);
+    }
+
     // The prison's guard speaks, asks his price and frees the prisoners for it; the hero steps back off the node.
     [Fact]
     public void J10_ThePrisonGuardIsPaidAndThePrisonersJoin()

@@ -31,6 +31,7 @@ namespace BravelandOnline
         public GameObject roadDotPrototype;
         public float roadDotSpacing = 30;
         public float roadDotPadding = 40;
+        public PPButtonBase cityButton;
 
         private Node[] _nodes;
         private Node _heroFrom;
@@ -184,6 +185,8 @@ namespace BravelandOnline
                 if (node.button)
                     node.button.Tap = b => TapNode(tapped, true);
             }
+            if (cityButton)
+                cityButton.Tap = b => { if (!_busy) Loader.LoadLevel(CityScreen.sceneName); };
 
             foreach (Road road in GetComponentsInChildren<Road>(true))
             {
