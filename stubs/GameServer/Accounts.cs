@@ -206,7 +206,7 @@ namespace GameServer
                 ["rating"] = account.Rating,
                 ["newGameTime"] = Time(account.NewGameUtc),
                 ["clans"] = clan == null
-                    ? new JsonObject { ["id"] = 0, ["name"] = "", ["role"] = 0, ["permissions"] = 0 }
+                    ? new JsonObject { ["id"] = 0, ["name"] = "", ["role"] = 0, ["permissions"] = 0, ["maxSize"] = ConfigInt("clanMaxSize") }
                     : new JsonObject
                     {
                         ["id"] = clan.Id,

@@ -162,4 +162,31 @@ public class JobsClanTests : IDisposable
 		Assert.Equal(5, Player.current.GetItemResource("wood"));
 		Assert.Empty(EngineHost.errors);
 	}
+
+	[Fact]
+	public void J23_APlayerFindsAnothersClanInTheClansTopAndJoinsIt()
+	{
+		_game.Enter();
+		_game.ReachLevel(7);
+		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5", "tutorial6", "tutorial_academy", "tutorial_orcs", "tutorial_undead" })
+			Player.current.variables[tutorial] = true;
+		var request = Remote.current.RegisterEmail("Lancelot", "lancelot@example.com", "secret1");
+		while (request.status == RemoteRequestStatus.Working)
+			_game.Run("frames 1");
+		var arthur = (string)Ask(null, "login")["session"];
+		Ask(arthur, "email.register", "name", "Arthur", "email", "arthur@example.com", "password", "secret1");
+		Ask(arthur, "clan.create", "name", "Logres");
+		var shown = _game.Play(120, "scene main", "main/clansButton");
+		Assert.Contains("Sizes \"1/30\"", shown);
+		shown = _game.Play(120, "ClansPopupClans(Clone)/Top");
+		Assert.Contains("Names \"1. Logres\"", shown);
+		Assert.Contains("Members \"1\"", shown);
+
+		shown = _game.Play(120, "ClansPopupTop(Clone)/List/Clan0", "ClansPopupClan(Clone)/Join", "PromptPopup(Clone)/_yesButton");
+		Assert.Contains("_messageLabel \"" + string.Format(Localization.GetMessage("ClansPopupClan.JoiningClan2"), "Logres"), shown);
+		shown = _game.Play(120, "AlertPopup(Clone)/okButton");
+		Assert.Equal("Logres", Player.current.cache.clans.name);
+		Assert.Contains("Names \"1. Arthur\\n<color=#1b8200ff>2. Lancelot</color>\"", shown);
+		Assert.Empty(EngineHost.errors);
+	}
 }
