@@ -115,7 +115,14 @@ namespace UnityEngine.EventSystems
 
 		public GameObject currentSelectedGameObject { get; private set; }
 
-		public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
+		// The input field that loses the selection ends its edit.
+		public void SetSelectedGameObject(GameObject selected)
+		{
+			var previous = currentSelectedGameObject;
+			currentSelectedGameObject = selected;
+			var field = previous == null || previous == selected ? null : previous.GetComponent<UI.InputField>();
+			if (field != null) field.DeactivateInputField();
+		}
 
 		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
 		{
@@ -313,9 +320,12 @@ namespace UnityEngine.UI
 	{
 		[Serializable]
 		public class OnChangeEvent : Events.UnityEvent<string> { }
+		[Serializable]
+		public class SubmitEvent : Events.UnityEvent<string> { }
 
 		string m_Text = "";
 		public OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+		public SubmitEvent m_OnEndEdit = new SubmitEvent();
 
 		public Text textComponent { get; set; }
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
@@ -335,7 +345,17 @@ namespace UnityEngine.UI
 
 		public void ActivateInputField()
 		{
-			if (isActiveAndEnabled && IsInteractable()) isFocused = true;
+			if (!isActiveAndEnabled || !IsInteractable()) return;
+			isFocused = true;
+			if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
+		}
+
+		// Ends the edit that ActivateInputField began: the end-edit event gets the text.
+		public void DeactivateInputField()
+		{
+			if (!isFocused) return;
+			isFocused = false;
+			m_OnEndEdit.Invoke(m_Text);
 		}
 
 		public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }

@@ -189,4 +189,28 @@ public class JobsClanTests : IDisposable
 		Assert.Contains("Names \"1. Arthur\\n<color=#1b8200ff>2. Lancelot</color>\"", shown);
 		Assert.Empty(EngineHost.errors);
 	}
+
+	[Fact]
+	public void J25_TheLeaderSetsTheClansPolicyAndDescriptionFromTheClanPopup()
+	{
+		EnterClan();
+		var gawain = JoinClan("Gawain");
+		var clan = "ClansPopupClan(Clone)/";
+		var shown = _game.Play(120, "main/clansButton", "ClansPopupChat(Clone)/UpperButtons/Clan", clan + "Info", "ClansPopupInfo(Clone)/Rating/Right",
+			"ClansPopupInfo(Clone)/Save", "PromptPopup(Clone)/_yesButton");
+		Assert.Contains("_messageLabel \"" + Localization.GetMessage("ClansPopupInfo.PolicySaved") + "\"", shown);
+
+		// The description is edited in place: the field loses the selection when the player taps elsewhere.
+		shown = _game.Play(120, "AlertPopup(Clone)/okButton", "ClansPopupInfo(Clone)/Close", clan + "Settings0", "type " + clan + "InfoClan Knights of the Round Table",
+			clan + "Name", "PromptPopup(Clone)/_yesButton");
+		Assert.Contains("_messageLabel \"" + Localization.GetMessage("ClansPopupClan.ClanInfoChanged") + "\"", shown);
+		var info = Ask(gawain, "clan.get", "id", "0");
+		Assert.Equal("Knights of the Round Table", (string)info["info"]);
+		Assert.Equal(100, (int)info["minRating"]);
+
+		// Settings0 with nothing typed leaves the other buttons answering.
+		shown = _game.Play(120, "AlertPopup(Clone)/okButton", clan + "Settings0", clan + "List/Settings1");
+		Assert.Contains("_messageLabel \"" + string.Format(Localization.GetMessage("ClansPopupClan.ReallyLeave"), "Camelot") + "\"", shown);
+		Assert.Empty(EngineHost.errors);
+	}
 }
