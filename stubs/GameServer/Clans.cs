@@ -202,7 +202,7 @@ namespace GameServer
                 return Messages(r.Account, clan, clan.Messages.Where(m => m.Id > r.Long("maxId")));
             };
             _handlers["clan.request.items"] = r => new JsonObject { ["items"] = Config("requestItems"), ["donation"] = r.Account.Donated };
-            _handlers["clan.request.creatures"] = r => new JsonObject { ["data"] = Config("requestCreatures"), ["extra"] = new JsonObject() };
+            _handlers["clan.request.creatures"] = r => new JsonObject { ["data"] = Config("requestCreatures"), ["extra"] = new JsonObject { ["donation"] = r.Account.Donated } };
             _handlers["clan.request.resource"] = r =>
             {
                 var item = _config["requestItems"].AsArray().FirstOrDefault(i => (string)i["resId"] == r.Get("resourceId") || (string)i["id"] == r.Get("resourceId"));
@@ -210,7 +210,15 @@ namespace GameServer
                     throw new Failure("invalid_input");
                 return Ask(r.Account, ResourceMessage, (string)item["resId"], (int)item["amount"]);
             };
-            _handlers["clan.request.creature"] = r => Ask(r.Account, CreatureMessage, r.Get("creature"), r.Int("cost"));
+            // A creature is asked for one at a time, paid with the points the asker's donations earned.
+            _handlers["clan.request.creature"] = r =>
+            {
+                if (r.Int("cost") <= 0 || r.Int("cost") > r.Account.Donated)
+                    throw new Failure("invalid_input");
+                var asked = Ask(r.Account, CreatureMessage, r.Get("creature"), 1);
+                r.Account.Donated -= r.Int("cost");
+                return asked;
+            };
             _handlers["clan.ladder"] = r =>
             {
                 var ladder = new JsonArray();
@@ -332,7 +340,7 @@ namespace GameServer
                 throw new Failure("not_available");
             message.Data["currentAmount"] = current + amount;
             message.Data["maxDonated"] = current + amount == total;
-            account.Donated += amount;
+            account.Donated += amount * ConfigInt("donationPoints");
         }
 
         void Collect(Account account, JsonObject operation, string amountKey)

@@ -1,7 +1,7 @@
 // Engine stand-in (Unity is a host that can't be had here): uGUI. Events (with the calls their prefab lays out,
 // m_PersistentCalls, before those added at run time), the event system with its input module
 // (a press and release on the same graphic clicks it, from the Input the host feeds), the graphic raycaster
-// (which graphics' rectangles hold the pointer), the vertical layout group (its children stacked) and the UI
+// (which graphics' rectangles hold the pointer), the layout groups (their children in a column or a row) and the UI
 // components keeping the values set. Nothing is drawn.
 using System;
 using System.Collections.Generic;
@@ -403,22 +403,38 @@ namespace UnityEngine.UI
 		public float minHeight { get; set; } = -1f;
 	}
 
-	// Stacks its active children from its top down, each as tall as its rectangle or its LayoutElement's minHeight.
-	public class VerticalLayoutGroup : UIBehaviour
+	// Lays its active children out from its top down (vertical) or from its left on (horizontal), each as tall or as
+	// wide as its rectangle, or its LayoutElement's minimum height.
+	public abstract class HorizontalOrVerticalLayoutGroup : UIBehaviour
 	{
+		protected abstract bool vertical { get; }
+
 		void LateUpdate()
 		{
-			float y = 0f;
+			float at = 0f;
 			foreach (Transform child in transform)
 			{
 				var rt = child as RectTransform;
 				if (rt == null || !child.gameObject.activeSelf) continue;
 				var element = child.GetComponent<LayoutElement>();
-				float height = Mathf.Max(rt.sizeDelta.y, element == null ? 0f : element.minHeight);
-				rt.anchoredPosition = new Vector2(rt.anchoredPosition.x, y - (1f - rt.pivot.y) * height);
-				y -= height;
+				float size = vertical ? Mathf.Max(rt.sizeDelta.y, element == null ? 0f : element.minHeight) : rt.sizeDelta.x;
+				var p = rt.anchoredPosition;
+				if (vertical) p.y = at - (1f - rt.pivot.y) * size;
+				else p.x = at + rt.pivot.x * size;
+				rt.anchoredPosition = p;
+				at += vertical ? -size : size;
 			}
 		}
+	}
+
+	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+	{
+		protected override bool vertical { get { return true; } }
+	}
+
+	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+	{
+		protected override bool vertical { get { return false; } }
 	}
 
 	// Which graphics under this canvas hold the pointer in their rectangle, the last drawn first.

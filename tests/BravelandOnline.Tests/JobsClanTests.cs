@@ -98,7 +98,6 @@ public class JobsClanTests : IDisposable
 	public void J26_AMemberAsksTheClanForWoodFromTheChatButNotAgainTillItsTimeComes()
 	{
 		EnterClan();
-		// The rows and items of the ask popup stand one on another (no layout groups here): the tap finds wood, the last.
 		var wood = "ClansAskResourcesPopup(Clone)/Content/Row(Clone)#2/ClansAskResourcesItem(Clone)#2/Button";
 		var shown = _game.Play(120, "main/clansButton", "ClansPopupChat(Clone)/Resources", wood);
 		var title = Localization.GetMessage("ItemResources.wood.Title");
@@ -211,6 +210,30 @@ public class JobsClanTests : IDisposable
 		// Settings0 with nothing typed leaves the other buttons answering.
 		shown = _game.Play(120, "AlertPopup(Clone)/okButton", clan + "Settings0", clan + "List/Settings1");
 		Assert.Contains("_messageLabel \"" + string.Format(Localization.GetMessage("ClansPopupClan.ReallyLeave"), "Camelot") + "\"", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J26_AMemberEarnsACreatureRequestByGivingAsksForAPeasantAndTakesTheOneGiven()
+	{
+		EnterClan();
+		var gawain = JoinClan("Gawain");
+		Ask(gawain, "clan.request.resource", "resourceId", "wood");
+		Player.current.AddItemResource(new ItemResource("wood", 10));
+		var chat = "ClansPopupChat(Clone)/";
+		_game.Play(120, "main/clansButton");
+		for (int i = 0; i < 10; i++)
+			_game.Play(120, chat + "Messages/List/ClansPopupChatMessageResources(Clone)/Give", "AlertPopup(Clone)/okButton");
+		var shown = _game.Play(120, chat + "Resources", "ClansAskResourcesPopup(Clone)/Content/Row(Clone)#3/ClansAskResourcesCreature(Clone)/Button");
+		Assert.Contains("Donation \"100\"", shown);
+		shown = _game.Play(120, "ClansAskCreaturesPopup(Clone)/Content/Row(Clone)/ClansAskCreaturesItem(Clone)/Button");
+		Assert.Contains("Creatures.Peasant.Title</color>\\n" + string.Format(Localization.GetMessage("ClansPopupChatMessageResources.Collected3"), "<color=#FC6621>0</color>/1", "8:00:00"), shown);
+
+		// Gawain gives a peasant through the server as its game would; the asker takes it.
+		var peasants = Player.current.GetAvaliableUnit("Peasant").amount;
+		Ask(gawain, "exchange.reserve", "operation", "{\"type\":12,\"timestamp\":1,\"serverId\":" + Player.current.cache.clans.lastIdMessages + ",\"creature\":\"Peasant\",\"amount\":1}");
+		_game.Play(120, "AlertPopup(Clone)/okButton", "frames 1200", chat + "Messages/List/ClansPopupChatMessageCreature(Clone)/Give");
+		Assert.Equal(peasants + 1, Player.current.GetAvaliableUnit("Peasant").amount);
 		Assert.Empty(EngineHost.errors);
 	}
 }
