@@ -28,7 +28,7 @@ namespace GameServer
         // Registration types as the game's RegisterType numbers them.
         const int Guest = 1, EmailRegistration = 2;
 
-        const int ResourceSend = 1, ResourceReceive = 2, EnchantItem = 3, Chest = 7, UnitRefill = 9, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
+        const int ResourceSend = 1, ResourceReceive = 2, EnchantItem = 3, Chest = 7, UnitRefill = 9, ClanChest = 10, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
 
         readonly Dictionary<string, Account> _sessions = new Dictionary<string, Account>();
         readonly List<Account> _accounts = new List<Account>();
@@ -296,7 +296,10 @@ namespace GameServer
             account.LastSaveUtc = DateTime.UtcNow;
             var extra = r.Json("extra") as JsonObject;
             if (extra != null)
+            {
                 account.Extra = extra;
+                Contribute(account, extra);
+            }
             var consumed = r.Json("consumedParcels") as JsonArray;
             foreach (var id in consumed ?? new JsonArray())
             {
@@ -329,6 +332,8 @@ namespace GameServer
                 Donate(account, operation, type == ResourceSend ? "resourceAmount" : "amount");
             else if (type == ResourceReceive || type == CreatureReceive)
                 Collect(account, operation, type == ResourceReceive ? "resourceAmount" : "amount");
+            else if (type == ClanChest)
+                RollClanChest(account, operation);
             if (account.Reserved.Any(o => SameOperation(o, operation)))
                 throw new Failure("already_reserved");
             account.Reserved.Add(operation);

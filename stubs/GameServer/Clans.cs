@@ -1,4 +1,5 @@
-// Game server stand-in: clans with their members, roles and chat, resource and creature requests, the clan ladder.
+// Game server stand-in: clans with their members, roles and chat, resource and creature requests, the clan ladder,
+// the clan events of the config with the stars the members' games report and the chests they earn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -38,6 +39,13 @@ namespace GameServer
         readonly Dictionary<int, Clan> _clans = new Dictionary<int, Clan>();
         long _messages;
 
+        // The clan events of the config, one after another from the server's start, numbered from 1 (the one now, and when
+        // it began); the stars each player's game reported in each; the events whose chest each player has opened.
+        int _eventId = 1;
+        DateTime _eventStartUtc = DateTime.UtcNow;
+        readonly Dictionary<Account, Dictionary<int, int>> _eventStars = new Dictionary<Account, Dictionary<int, int>>();
+        readonly HashSet<Tuple<Account, int>> _clanChests = new HashSet<Tuple<Account, int>>();
+
         IEnumerable<Account> MembersOf(Clan clan)
         {
             return clan.Members.Select(id => _accounts.First(a => a.Id == id));
@@ -48,9 +56,9 @@ namespace GameServer
             return MembersOf(clan).Sum(a => a.Rating);
         }
 
-        int StarsOf(Clan clan)
+        int StarsOf(Clan clan, int eventId = 0)
         {
-            return MembersOf(clan).Sum(a => StarsOf(a));
+            return MembersOf(clan).Sum(a => StarsOf(a, eventId == 0 ? EventNow() : eventId));
         }
 
         int Permissions(int role)
@@ -91,6 +99,7 @@ namespace GameServer
             {
                 var clan = r.Int("id") == 0 ? OwnClan(r.Account) : FindClan(r.Int("id"));
                 var member = r.Account.ClanId == clan.Id;
+                var now = EventNow();
                 var participants = new JsonArray();
                 foreach (var account in MembersOf(clan))
                     participants.Add(new JsonObject
@@ -98,7 +107,8 @@ namespace GameServer
                         ["id"] = account.Id,
                         ["name"] = account.Name,
                         ["rating"] = account.Rating,
-                        ["stars"] = StarsOf(account),
+                        ["stars"] = StarsOf(account, now),
+                        ["prevEventStarsValue"] = StarsOf(account, now - 1),
                         ["role"] = account.Role,
                         ["isOnline"] = DateTime.UtcNow - account.LastSeenUtc < TimeSpan.FromMinutes(5),
                         ["timeLapse"] = (int)(DateTime.UtcNow - account.LastSeenUtc).TotalSeconds,
@@ -111,7 +121,14 @@ namespace GameServer
                     ["minRating"] = clan.MinRating,
                     ["entry"] = clan.Entry,
                     ["rating"] = RatingOf(clan),
-                    ["stars"] = StarsOf(clan),
+                    ["stars"] = StarsOf(clan, now),
+                    ["prevStars"] = StarsOf(clan, now - 1),
+                    ["timeNow"] = Time(DateTime.UtcNow),
+                    ["currentEvent"] = ClanEvent(now),
+                    ["previousEvent"] = ClanEvent(now - 1),
+                    ["upcomingEvent"] = ClanEvent(now + 1),
+                    ["topPlayersCount"] = _config["clanEvent"]["topPlayersCount"].DeepClone(),
+                    ["rewardedPlayersCount"] = _config["clanEvent"]["rewardedPlayersCount"].DeepClone(),
                     ["language"] = clan.Language,
                     ["permissions"] = member ? Permissions(r.Account.Role) : 0,
                     ["countUnreadMessages"] = member ? clan.Messages.Count(m => m.Id > r.Long("lastMessageId")) : 0,
@@ -145,7 +162,7 @@ namespace GameServer
                 if (clan.Members.Count >= ConfigInt("clanMaxSize"))
                     throw new Failure("max_players");
                 Enter(r.Account, clan, clan.Entry == 0 ? Member : Candidate);
-                return new JsonObject { ["timeCurrent"] = Time(DateTime.UtcNow), ["isFirstClan"] = true };
+                return new JsonObject { ["timeCurrent"] = Time(DateTime.UtcNow), ["isFirstClan"] = true, ["currentEvent"] = ClanEvent(EventNow()) };
             };
             _handlers["clan.member"] = r =>
             {
@@ -255,10 +272,95 @@ namespace GameServer
             return _clans[account.ClanId];
         }
 
-        static int StarsOf(Account account)
+        // All the stars the player's game reported, or those of one event.
+        int StarsOf(Account account)
         {
-            var stars = account.Extra["stars"];
-            return stars == null ? 0 : (int)stars;
+            Dictionary<int, int> stars;
+            return _eventStars.TryGetValue(account, out stars) ? stars.Values.Sum() : 0;
+        }
+
+        int StarsOf(Account account, int eventId)
+        {
+            Dictionary<int, int> stars;
+            int count;
+            return _eventStars.TryGetValue(account, out stars) && stars.TryGetValue(eventId, out count) ? count : 0;
+        }
+
+        // The stars a save's extra reports, those the player earned since its last save, count in the event now.
+        void Contribute(Account account, JsonObject extra)
+        {
+            var stars = extra["stars"] == null ? 0 : (int)extra["stars"];
+            if (stars <= 0)
+                return;
+            if (!_eventStars.ContainsKey(account))
+                _eventStars[account] = new Dictionary<int, int>();
+            _eventStars[account][EventNow()] = StarsOf(account, EventNow()) + stars;
+        }
+
+        int EventNow()
+        {
+            var seconds = (int)_config["clanEvent"]["seconds"];
+            for (; DateTime.UtcNow >= _eventStartUtc.AddSeconds(seconds); _eventId++)
+                _eventStartUtc = _eventStartUtc.AddSeconds(seconds);
+            return _eventId;
+        }
+
+        /// <summary>The operators end the clan event now, and the next one begins (as a week's wait would bring it).</summary>
+        public void NextClanEvent()
+        {
+            lock (_lock)
+            {
+                _eventId = EventNow() + 1;
+                _eventStartUtc = DateTime.UtcNow;
+            }
+        }
+
+        JsonObject ClanEvent(int id)
+        {
+            if (id < 1)
+                return null;
+            var seconds = (int)_config["clanEvent"]["seconds"];
+            var from = _eventStartUtc.AddSeconds((double)(id - EventNow()) * seconds);
+            return new JsonObject
+            {
+                ["id"] = id,
+                ["type"] = _config["clanEvent"]["type"].DeepClone(),
+                ["activeFrom"] = Time(from),
+                ["activeTo"] = Time(from.AddSeconds(seconds)),
+                ["data"] = _config["clanEvent"]["data"].DeepClone(),
+            };
+        }
+
+        // The chest of the event just ended for a player of the clan who brought stars to it, once: the level the clan's
+        // stars reached in the event's table (the first contributor's two higher and the next ones' one, when enough took
+        // part), rolled from it: gold, then for each slot a creature of the rareness its weights roll.
+        void RollClanChest(Account account, JsonObject operation)
+        {
+            var clan = OwnClan(account);
+            var id = (int)operation["serverId"];
+            var data = _config["clanEvent"]["data"];
+            var level = data["chestTable"].AsArray().Count(stars => (int)stars <= StarsOf(clan, id)) - 1;
+            if (id != EventNow() - 1 || level < 0 || StarsOf(account, id) == 0 || !_clanChests.Add(Tuple.Create(account, id)))
+                throw new Failure("not_available");
+            var contributors = MembersOf(clan).Where(a => StarsOf(a, id) > 0).OrderByDescending(a => StarsOf(a, id)).ToList();
+            var place = contributors.IndexOf(account);
+            if (contributors.Count >= (int)_config["clanEvent"]["topPlayersCount"])
+                level += place == 0 ? 2 : place < (int)_config["clanEvent"]["rewardedPlayersCount"] ? 1 : 0;
+            var slots = data["numSlots"].AsArray();
+            level = Math.Min(level, slots.Count - 1);
+            var result = new JsonArray { new JsonObject { ["type"] = "gold", ["gold"] = (level + 1) * 500 } };
+            for (var i = 1; i < slots[level].AsArray().Count; i++)
+            {
+                var weights = data["weightSlots"][(int)slots[level][i]].AsArray().Select(w => (int)w).ToList();
+                var roll = _random.Next(weights.Sum());
+                var rareness = 0;
+                while (roll >= weights[rareness])
+                    roll -= weights[rareness++];
+                var creatures = _config["clanEvent"]["creatures"][new[] { "Common", "Rare", "Elite", "Legend" }[rareness]].AsArray();
+                var unit = new JsonObject { ["id"] = creatures[_random.Next(creatures.Count)].DeepClone(), ["count"] = data["amountUnit"][level][i].DeepClone() };
+                result.Add(new JsonObject { ["type"] = "unit", ["unit"] = unit });
+            }
+            operation["chestResult"] = result;
         }
 
         void Enter(Account account, Clan clan, int role)

@@ -236,4 +236,27 @@ public class JobsClanTests : IDisposable
 		Assert.Equal(peasants + 1, Player.current.GetAvaliableUnit("Peasant").amount);
 		Assert.Empty(EngineHost.errors);
 	}
+
+	[Fact]
+	public void J27_AMemberWhoBroughtStarsToTheClanEventOpensTheClanChestWhenItEnds()
+	{
+		EnterClan();
+		var gawain = JoinClan("Gawain");
+		// A task's reward in a clan brings the member stars; the game's next save reports them to the clan's event.
+		Player.current.tasks.AddStars(3);
+		Player.current.Save(false);
+		_game.Run("frames 10");
+		Assert.Equal(3, (int)Ask(gawain, "clan.get", "id", "0")["stars"]);
+		_game.session.server.NextClanEvent();
+
+		var gold = Player.current.gold;
+		var shown = _game.Play(120, "main/clansButton", "ClansPopupChat(Clone)/UpperButtons/Clan", "ClansPopupClan(Clone)/Apply/Button");
+		Assert.Contains("Names \"<color=#1b8200ff>1. Lancelot</color>\\n<color=#666666ff>2. Gawain</color>\"", shown);
+		Assert.Contains("Stars \"3\\n0\"", shown);
+		shown = _game.Play(120, "ClansPopupChest(Clone)/Apply");
+		Assert.Contains("Shop2ChestResultPopup(Clone)", shown);
+		Assert.Equal(gold + 500, Player.current.gold);
+		Assert.True(Player.current.chestClan.isCollected);
+		Assert.Empty(EngineHost.errors);
+	}
 }

@@ -75,8 +75,6 @@ namespace BravelandOnline.Core
 
 		public override void ReadJson(JObject data)
 		{
-			if (data == null)
-				return;
 			currentId = data.Int("currentId", -1);
 			collectedId = data.Int("collectedId", -1);
 			_isBeginner = data.Bool("isBeginner", false);
