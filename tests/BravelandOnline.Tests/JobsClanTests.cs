@@ -23,8 +23,8 @@ public class JobsClanTests : IDisposable
 		_game.Dispose();
 	}
 
-	// The city at the clans' level, the player registered by e-mail and leading a clan it made there.
-	void EnterClan()
+	// The city at the clans' level, the player registered by e-mail.
+	void Register()
 	{
 		_game.Enter();
 		_game.ReachLevel(7);
@@ -33,6 +33,12 @@ public class JobsClanTests : IDisposable
 		var request = Remote.current.RegisterEmail("Lancelot", "lancelot@example.com", "secret1");
 		while (request.status == RemoteRequestStatus.Working)
 			_game.Run("frames 1");
+	}
+
+	// The registered player leading a clan it made in the city.
+	void EnterClan()
+	{
+		Register();
 		Player.current.AddGold(10000 - Player.current.gold);
 		_game.Play(120, "scene main", "main/clansButton", "ClansPopupClans(Clone)/Create", "type ClansPopupCreate(Clone)/Name Camelot",
 			"ClansPopupCreate(Clone)/Create", "PromptPopup(Clone)/_yesButton", "AlertPopup(Clone)/okButton", "ClansPopupClan(Clone)/Close");
@@ -165,13 +171,7 @@ public class JobsClanTests : IDisposable
 	[Fact]
 	public void J23_APlayerFindsAnothersClanInTheClansTopAndJoinsIt()
 	{
-		_game.Enter();
-		_game.ReachLevel(7);
-		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5", "tutorial6", "tutorial_academy", "tutorial_orcs", "tutorial_undead" })
-			Player.current.variables[tutorial] = true;
-		var request = Remote.current.RegisterEmail("Lancelot", "lancelot@example.com", "secret1");
-		while (request.status == RemoteRequestStatus.Working)
-			_game.Run("frames 1");
+		Register();
 		var arthur = (string)Ask(null, "login")["session"];
 		Ask(arthur, "email.register", "name", "Arthur", "email", "arthur@example.com", "password", "secret1");
 		Ask(arthur, "clan.create", "name", "Logres");
