@@ -1,8 +1,8 @@
 // Engine stand-in (Unity is a host that can't be had here): uGUI. Events (with the calls their prefab lays out,
 // m_PersistentCalls, before those added at run time), the event system with its input module
 // (a press and release on the same graphic clicks it, from the Input the host feeds), the graphic raycaster
-// (which graphics' rectangles hold the pointer), a vertical layout group and the UI components keeping the values
-// set. Nothing is drawn.
+// (which graphics' rectangles hold the pointer), the layout groups (their children in a column or a row) and the UI
+// components keeping the values set. Nothing is drawn.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -115,7 +115,14 @@ namespace UnityEngine.EventSystems
 
 		public GameObject currentSelectedGameObject { get; private set; }
 
-		public void SetSelectedGameObject(GameObject selected) { currentSelectedGameObject = selected; }
+		// The input field that loses the selection ends its edit.
+		public void SetSelectedGameObject(GameObject selected)
+		{
+			var previous = currentSelectedGameObject;
+			currentSelectedGameObject = selected;
+			var field = previous == null || previous == selected ? null : previous.GetComponent<UI.InputField>();
+			if (field != null) field.DeactivateInputField();
+		}
 
 		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
 		{
@@ -313,9 +320,12 @@ namespace UnityEngine.UI
 	{
 		[Serializable]
 		public class OnChangeEvent : Events.UnityEvent<string> { }
+		[Serializable]
+		public class SubmitEvent : Events.UnityEvent<string> { }
 
 		string m_Text = "";
 		public OnChangeEvent m_OnValueChanged = new OnChangeEvent();
+		public SubmitEvent m_OnEndEdit = new SubmitEvent();
 
 		public Text textComponent { get; set; }
 		public OnChangeEvent onValueChanged { get { return m_OnValueChanged; } set { m_OnValueChanged = value; } }
@@ -335,7 +345,17 @@ namespace UnityEngine.UI
 
 		public void ActivateInputField()
 		{
-			if (isActiveAndEnabled && IsInteractable()) isFocused = true;
+			if (!isActiveAndEnabled || !IsInteractable()) return;
+			isFocused = true;
+			if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(gameObject);
+		}
+
+		// Ends the edit that ActivateInputField began: the end-edit event gets the text.
+		public void DeactivateInputField()
+		{
+			if (!isFocused) return;
+			isFocused = false;
+			m_OnEndEdit.Invoke(m_Text);
 		}
 
 		public virtual void OnPointerClick(PointerEventData eventData) { ActivateInputField(); }
@@ -383,23 +403,40 @@ namespace UnityEngine.UI
 		public float minHeight { get; set; } = -1f;
 	}
 
-	// Places its active children one under another from its own place down, spacing apart, as the layout does
-	// before a frame is drawn.
-	public class VerticalLayoutGroup : UIBehaviour
+	// Lays its active children out from its top down (vertical) or from its left on (horizontal), spacing apart, each as
+	// tall or as wide as its rectangle, or its LayoutElement's minimum height, as the layout does before a frame is drawn.
+	public abstract class HorizontalOrVerticalLayoutGroup : UIBehaviour
 	{
+		protected abstract bool vertical { get; }
+
 		public float spacing { get; set; }
 
 		void LateUpdate()
 		{
-			float y = 0f;
+			float at = 0f;
 			foreach (Transform child in transform)
 			{
-				var rect = child as RectTransform;
-				if (rect == null || !child.gameObject.activeSelf) continue;
-				rect.localPosition = new Vector3(0f, y - (1f - rect.pivot.y) * rect.sizeDelta.y, rect.localPosition.z);
-				y -= rect.sizeDelta.y + spacing;
+				var rt = child as RectTransform;
+				if (rt == null || !child.gameObject.activeSelf) continue;
+				var element = child.GetComponent<LayoutElement>();
+				float size = vertical ? Mathf.Max(rt.sizeDelta.y, element == null ? 0f : element.minHeight) : rt.sizeDelta.x;
+				var p = rt.anchoredPosition;
+				if (vertical) p.y = at - (1f - rt.pivot.y) * size;
+				else p.x = at + rt.pivot.x * size;
+				rt.anchoredPosition = p;
+				at += vertical ? -(size + spacing) : size + spacing;
 			}
 		}
+	}
+
+	public class VerticalLayoutGroup : HorizontalOrVerticalLayoutGroup
+	{
+		protected override bool vertical { get { return true; } }
+	}
+
+	public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
+	{
+		protected override bool vertical { get { return false; } }
 	}
 
 	// Which graphics under this canvas hold the pointer in their rectangle, the last drawn first.
