@@ -223,6 +223,8 @@ namespace GameServer
             };
             foreach (var value in _config["status"].AsObject())
                 status[value.Key] = value.Value.DeepClone();
+            // Players short of gold are offered the gold shop below the config's level, and pay what they lack in diamonds from it.
+            status["buyingGoldDirectly"] = ((int?)account.Save?["level"] ?? 1) >= ConfigInt("buyingGoldDirectlyLevel");
             var offers = new JsonArray();
             foreach (var offer in _config["offers"].AsObject())
                 offers.Add(new JsonObject { ["id"] = int.Parse(offer.Key), ["type"] = offer.Value["type"].DeepClone(), ["product"] = offer.Value["product"]?.DeepClone() });
@@ -442,6 +444,21 @@ namespace GameServer
         {
             parcel["id"] = ++_parcels;
             account.Parcels.Add(parcel);
+        }
+
+        // An operator's gift sent to the running server: a POST to /gift with the player's userId and the parcel (JSON) as form fields.
+        JsonObject Gift(Dictionary<string, string> form)
+        {
+            string userId, parcel;
+            form.TryGetValue("userId", out userId);
+            form.TryGetValue("parcel", out parcel);
+            int id;
+            var account = int.TryParse(userId, out id) ? _accounts.FirstOrDefault(a => a.Id == id) : null;
+            var gift = string.IsNullOrEmpty(parcel) ? null : JsonNode.Parse(parcel) as JsonObject;
+            if (account == null || gift == null)
+                return new JsonObject { ["success"] = false };
+            AddParcel(account, gift);
+            return new JsonObject { ["success"] = true, ["id"] = gift["id"].DeepClone() };
         }
 
         /// <summary>The operators' gift to a player: a parcel (type, itemId, amount as the game reads them) that comes with the player's next status.</summary>

@@ -1,5 +1,5 @@
 // Game server stand-in: a plain HTTP and websocket server on 127.0.0.1 that answers the game's requests
-// (api/<action>, pays, track, ws) from the state its clients build while it runs.
+// (api/<action>, pays, track, ws, and an operator's gift) from the state its clients build while it runs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -181,6 +181,8 @@ namespace GameServer
                     reply = Signed(form, "pays") ? Pay(form) : new JsonObject { ["error_code"] = "sig", ["success"] = false };
                 else if (path == "track")
                     reply = new JsonObject { ["success"] = Signed(form, "track") };
+                else if (path == "gift")
+                    reply = Gift(form);
                 else
                     reply = null;
             }

@@ -123,7 +123,6 @@ public class JobsShopTests : IDisposable
 	{
 		EnterAt(6);
 		var player = Player.current;
-		player.UpdateRemoteStatus(new JObject { { "buyingGoldDirectly", true } }, true);
 		string tap;
 		var slot = OpenArmyShopNextDay(out tap);
 		var unit = player.GetAvaliableUnit(slot.creature.name);
@@ -131,7 +130,7 @@ public class JobsShopTests : IDisposable
 		int count = unit.amount, diamonds = player.diamonds;
 
 		_game.Run(tap);
-		_game.Run("tap GoldBuyDirectlyPopup(Clone)/buyButton");
+		_game.Run("tap GoldBuyDirectlyPopup(Clone)/Buy");
 		// 60 gold short at 20 + 2 a level gold a diamond.
 		Assert.Equal(diamonds - 2, player.diamonds);
 		Assert.Equal(0, player.gold);
@@ -161,6 +160,22 @@ public class JobsShopTests : IDisposable
 		Assert.Equal(count + 1, archers.amount);
 		Assert.Equal(diamonds - 40, player.diamonds);
 		Assert.Contains("Count \"" + (count + 1) + "/", _game.Run("screen"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	// A full squad of archers: the store sends the player to make or upgrade an item of leadership.
+	[Fact]
+	public void StoreSendsThePlayerWhoseSquadIsFullToTheForge()
+	{
+		EnterAt(10);
+		var archers = CreatureMetadata.Find("Archer");
+		Player.current.AddUnits(archers, archers.GetMaxCreatures() - Player.current.GetAvaliableUnit("Archer").amount);
+
+		_game.Play("tap main/armyButton", "tap Shop2Popup(Clone)/Store");
+		var shown = _game.Play("tap StorePopup(Clone)/SlotsDown/StoreUnitSlot(Clone)/Button");
+		Assert.Contains("NotEnoughLeadershipPopup(Clone)\n  Close [button]\n  Title \"Not enough leadership\"", shown);
+		Assert.DoesNotContain("PromptPopup", shown);
+		Assert.Contains("CraftItemsPopup(Clone)", _game.Play("tap NotEnoughLeadershipPopup(Clone)/Create"));
 		Assert.Empty(EngineHost.errors);
 	}
 
