@@ -8,6 +8,7 @@ public abstract class PPOpaqueBehaviour : MonoBehaviour, IPPOpaque, IPPOpacityCo
 
 	float? _opacity;
 	float _parentOpacity = 1f;
+	[SerializeField]
 	PPOpacityController _opacityController;
 
 	public float opacity

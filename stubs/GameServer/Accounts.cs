@@ -21,6 +21,7 @@ namespace GameServer
         public readonly JsonArray Defenses = new JsonArray();
         public readonly HashSet<int> ArmedOffers = new HashSet<int>();
         public readonly HashSet<int> AcceptedOffers = new HashSet<int>();
+        public readonly Dictionary<int, int> Presents = new Dictionary<int, int>();
     }
 
     public partial class Server
@@ -28,7 +29,10 @@ namespace GameServer
         // Registration types as the game's RegisterType numbers them.
         const int Guest = 1, EmailRegistration = 2;
 
-        const int ResourceSend = 1, ResourceReceive = 2, EnchantItem = 3, Chest = 7, UnitRefill = 9, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
+        const int ResourceSend = 1, ResourceReceive = 2, EnchantItem = 3, CreatureChest = 6, Chest = 7, UnitRefill = 9, ClanChest = 10, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
+
+        // The parcel item types by the game's ParcelItemType numbers, named as an offer's contents name them.
+        static readonly string[] ParcelTypes = { "none", "diamonds", "gold", "chest", "creature", "creaturePercent", "scroll", "item", "resource", "spell", "itemAmulet", "suitableItem", "blessing", "skin", "chestResources", "chestRandom", "creaturePlayer" };
 
         readonly Dictionary<string, Account> _sessions = new Dictionary<string, Account>();
         readonly List<Account> _accounts = new List<Account>();
@@ -119,7 +123,13 @@ namespace GameServer
                 return result;
             };
             _handlers["offer.describe"] = r => Offer(r.Int("id"));
-            _handlers["offer.refresh"] = r => Offer(r.Int("id"));
+            _handlers["offer.refresh"] = r =>
+            {
+                var offer = Offer(r.Int("id"));
+                int given;
+                offer["amount"] = r.Account.Presents.TryGetValue(r.Int("id"), out given) ? given : 0;
+                return offer;
+            };
             _handlers["offer.arm"] = r =>
             {
                 var id = r.Int("id");
@@ -130,12 +140,16 @@ namespace GameServer
                     throw new Failure("already_accepted");
                 return new JsonObject { ["success"] = true };
             };
+            // How many of each item of a complex bundle the player has bought.
             _handlers["offer.items"] = r =>
             {
-                var items = new JsonArray();
+                var items = new JsonObject();
                 foreach (var id in r.Get("ids").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                    items.Add(Offer(int.Parse(id)));
-                return new JsonObject { ["items"] = items };
+                {
+                    Offer(int.Parse(id));
+                    items[id] = r.Account.AcceptedOffers.Contains(int.Parse(id)) ? 1 : 0;
+                }
+                return items;
             };
         }
 
@@ -227,7 +241,12 @@ namespace GameServer
             status["buyingGoldDirectly"] = ((int?)account.Save?["level"] ?? 1) >= ConfigInt("buyingGoldDirectlyLevel");
             var offers = new JsonArray();
             foreach (var offer in _config["offers"].AsObject())
-                offers.Add(new JsonObject { ["id"] = int.Parse(offer.Key), ["type"] = offer.Value["type"].DeepClone(), ["product"] = offer.Value["product"]?.DeepClone() });
+            {
+                var available = new JsonObject { ["id"] = int.Parse(offer.Key) };
+                foreach (var key in new[] { "type", "product", "priority", "parentId", "force" })
+                    available[key] = offer.Value[key]?.DeepClone();
+                offers.Add(available);
+            }
             status["offers"] = new JsonObject { ["available"] = offers, ["accepted"] = new JsonArray(account.AcceptedOffers.Select(id => (JsonNode)id).ToArray()) };
             if (account.RegisteredUtc != DateTime.MinValue)
                 status["registrationTime"] = Time(account.RegisteredUtc);
@@ -290,8 +309,10 @@ namespace GameServer
                     reserved["success"] = _random.NextDouble() < EnchantChance((string)reserved["slot"], (int)reserved["level"]);
                 if ((int)reserved["type"] == UnitRefill)
                     reserved["refill"] = Refill(save);
-                if ((int)reserved["type"] == Chest && reserved["results"] == null)
-                    RollChest(reserved);
+                if (((int)reserved["type"] == Chest || (int)reserved["type"] == ClanChest) && reserved["results"] == null)
+                    reserved["chestResult"] = RollChest(_config["chests"][reserved["chestType"].ToString()] as JsonArray);
+                if ((int)reserved["type"] == CreatureChest)
+                    OpenCreatureChest(reserved);
                 completed.Add(reserved);
             }
             account.Save = save;
@@ -351,19 +372,36 @@ namespace GameServer
             return new JsonArray(refill.Select(c => (JsonNode)c).ToArray());
         }
 
-        // A chest the client leaves to the server (by its server id) gets its contents rolled from the config's table.
-        void RollChest(JsonObject operation)
+        // A chest the client leaves to the server (by its chest type) gets its contents rolled from the config's table: an
+        // entry gives its type's amount, or, where it lists ids under a key (unit, resource), one of them with its count.
+        JsonArray RollChest(JsonArray table)
         {
-            var table = _config["chests"][operation["serverId"].ToString()] as JsonArray;
             if (table == null)
-                return;
+                return null;
             var result = new JsonArray();
             foreach (var entry in table)
             {
                 var type = (string)entry["type"];
-                result.Add(new JsonObject { ["type"] = type, [type] = _random.Next((int)entry["min"], (int)entry["max"] + 1) });
+                var count = _random.Next((int)entry["min"], (int)entry["max"] + 1);
+                var ids = entry.AsObject().FirstOrDefault(p => p.Value is JsonArray);
+                var item = new JsonObject { ["type"] = type };
+                if (ids.Value == null)
+                    item[type] = count;
+                else
+                    item[ids.Key] = new JsonObject { ["id"] = ids.Value[_random.Next(ids.Value.AsArray().Count)].DeepClone(), ["count"] = count };
+                result.Add(item);
             }
-            operation["chestResult"] = result;
+            return result;
+        }
+
+        // A creature chest offer's chest: its table's creatures, and whether the offer's creature joins them, by the
+        // chance of a player without it or with it.
+        void OpenCreatureChest(JsonObject operation)
+        {
+            var offer = Offer((int)operation["serverId"]);
+            operation["chestResult"] = RollChest(offer["chest"] as JsonArray);
+            var chance = (double)offer["data"][(bool)operation["initialProbability"] ? "primaryProbability" : "secondaryProbability"];
+            operation["success"] = _random.NextDouble() < chance;
         }
 
         JsonObject Profile(Account account)
@@ -421,23 +459,49 @@ namespace GameServer
                 var bought = products.FirstOrDefault(p => (string)p["store"] == product);
                 if (account == null || bought == null || string.IsNullOrEmpty(purchase))
                     return new JsonObject { ["success"] = false, ["finished"] = false, ["problem"] = 1 };
-                // The offer armed for this product is accepted with its purchase.
+                // The offer armed for this product is accepted with its purchase, and a bundle gives its contents.
+                JsonArray contents = null;
                 foreach (var offer in account.ArmedOffers.Where(o => (string)_config["offers"][o.ToString()]["product"] == (string)bought["id"]).ToList())
                 {
                     account.ArmedOffers.Remove(offer);
                     account.AcceptedOffers.Add(offer);
+                    contents = _config["offers"][offer.ToString()]["data"]?["items"] as JsonArray ?? contents;
                 }
                 var order = "order-" + (_parcels + 1);
-                AddParcel(account, new JsonObject
+                var diamonds = (int)bought["diamonds"] + (int)bought["bonus"];
+                AddParcel(account, Contents(contents ?? new JsonArray(new JsonObject { ["type"] = "diamonds", ["amount"] = diamonds }), order));
+                // A present bundle gives its gift with each purchase of its least diamonds, as many times as it says.
+                foreach (var present in _config["offers"].AsObject().Where(o => (string)o.Value["type"] == "presentBundle"))
                 {
-                    ["type"] = 1,
-                    ["amount"] = (int)bought["diamonds"] + (int)bought["bonus"],
-                    ["source"] = "purchase",
-                    ["extra"] = new JsonObject { ["orderId"] = order },
-                });
+                    int given;
+                    account.Presents.TryGetValue(int.Parse(present.Key), out given);
+                    if (diamonds >= (int)present.Value["data"]["minDiamonds"] && given < (int)present.Value["maxAmount"])
+                    {
+                        account.Presents[int.Parse(present.Key)] = given + 1;
+                        AddParcel(account, Contents(present.Value["data"]["items"].AsArray(), order));
+                    }
+                }
                 return new JsonObject { ["success"] = true, ["finished"] = true, ["order_id"] = order, ["problem"] = 0 };
             }
             return null;
+        }
+
+        // A purchase's parcel: the first of the contents (named as an offer names them), the others its extra items.
+        static JsonObject Contents(JsonArray contents, string order)
+        {
+            var items = contents.Select(c => new JsonObject
+            {
+                ["type"] = Array.IndexOf(ParcelTypes, (string)c["type"]),
+                ["itemId"] = c["itemId"]?.DeepClone(),
+                ["itemLevel"] = c["itemLevel"]?.DeepClone(),
+                ["amount"] = c["amount"]?.DeepClone(),
+            }).ToList();
+            var parcel = items[0];
+            parcel["source"] = "purchase";
+            parcel["extra"] = new JsonObject { ["orderId"] = order };
+            if (items.Count > 1)
+                parcel["extraItems"] = new JsonArray(items.Skip(1).ToArray());
+            return parcel;
         }
 
         void AddParcel(Account account, JsonObject parcel)

@@ -209,9 +209,10 @@ namespace UnityEngine
 			var go = obj as GameObject;
 			if (go != null)
 			{
-				foreach (var child in go.transform.m_Children.ToArray()) DestroyNow(child.gameObject);
+				var t = go.transform;
+				foreach (var child in t.m_Children.ToArray()) DestroyNow(child.gameObject);
 				foreach (var c in go.m_Components.ToArray()) DestroyComponent(c);
-				if (go.transform.m_Parent != null) go.transform.m_Parent.m_Children.Remove(go.transform);
+				if ((object)t.m_Parent != null) t.m_Parent.m_Children.RemoveAll(x => ReferenceEquals(x, t));
 				go.m_Destroyed = true;
 				s_GameObjects.Remove(go);
 				return;
