@@ -209,10 +209,9 @@ namespace UnityEngine
 			var go = obj as GameObject;
 			if (go != null)
 			{
-				var t = go.transform;
-				foreach (var child in t.m_Children.ToArray()) DestroyNow(child.gameObject);
+				foreach (var child in go.transform.m_Children.ToArray()) DestroyNow(child.gameObject);
+				if (go.transform.m_Parent != null) go.transform.m_Parent.m_Children.Remove(go.transform);
 				foreach (var c in go.m_Components.ToArray()) DestroyComponent(c);
-				if ((object)t.m_Parent != null) t.m_Parent.m_Children.RemoveAll(x => ReferenceEquals(x, t));
 				go.m_Destroyed = true;
 				s_GameObjects.Remove(go);
 				return;

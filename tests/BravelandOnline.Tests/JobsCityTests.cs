@@ -228,18 +228,40 @@ public class JobsCityTests : IDisposable
 	}
 
 	[Fact]
-	public void J42_ANewResolutionFromTheSettingsGoesThroughItsSceneBackToTheCity()
+	public void J9_TheLevelUpToFiveAnnouncesTheSpellsAndTheLeadershipTheLevelAdds()
+	{
+		_game.Enter();
+		_game.ReachLevel(4);
+		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial6", "tutorial_academy", "tutorial_orcs" })
+			Player.current.variables[tutorial] = true;
+		var leadership = Player.current.GetAttributeValue(PlayerAttribute.LeadershipWarriors);
+		Player.current.AddXP(Tables.Levels[4].XP - Player.current.xp);
+		var shown = _game.Play("scene main", "frames 30");
+		Assert.Contains("Level \"5\"", shown);
+		Assert.True(Shows(shown, "LevelUp.Spells"));
+		Assert.True(Shows(shown, "LevelUp.Leadership", Player.current.GetAttributeValue(PlayerAttribute.LeadershipWarriors) - leadership));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J42_ANewResolutionFromTheSettingsGoesThroughItsSceneBackToTheCityThatOffersToKeepIt()
 	{
 		_game.Enter();
 		var popup = "SettingsDisplayPopup(Clone)/";
 		var shown = _game.Play("main/TopBars/Settings", "SettingsPopup(Clone)/Display", popup + "Right", popup + "WindowMode");
 		Assert.Contains("Resolution \"1365×768\"", shown);
-		_game.Play(popup + "Apply", "frames 10");
+		shown = _game.Play(popup + "Apply", "frames 10");
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 		Assert.Equal(1365, UnityEngine.Screen.width);
 		Assert.False(UnityEngine.Screen.fullScreen);
 		Assert.True(ChangeResolutionScreen.shouldConfirm);
-		Assert.Equal(1280, PlayerPrefs.GetInt("VideoOptions.PrevScreenWidth"));
+		Assert.True(Shows(shown, "Screen.KeepDisplayMode"));
+
+		_game.Play("PromptPopup(Clone)/_noButton", "frames 10");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.Equal(1280, UnityEngine.Screen.width);
+		Assert.True(UnityEngine.Screen.fullScreen);
+		Assert.False(ChangeResolutionScreen.shouldConfirm);
 		Assert.Empty(EngineHost.errors);
 	}
 
@@ -292,7 +314,7 @@ public class JobsCityTests : IDisposable
 	}
 
 	[Fact]
-	public void J45_ADeveloperOpensTheToolsFromTheSettingsAndTurnsOnTheDevDuels()
+	public void J45_ADeveloperOpensTheToolsFromTheSettingsPicksAServerAndTurnsOnTheDevDuels()
 	{
 		_game.Enter();
 		_game.Play("main/TopBars/Settings");
@@ -301,6 +323,7 @@ public class JobsCityTests : IDisposable
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 
 		PlayerPrefs.SetInt("Developer.Enabled", 1);
+		GameServerConfig.SetServerKeys(GameConfig.serverId);
 		try
 		{
 			_game.Play("SettingsPopup(Clone)/Close", "frames 10", "main/TopBars/Settings");
@@ -309,16 +332,21 @@ public class JobsCityTests : IDisposable
 			var shown = _game.Play("frames 10");
 			Assert.Equal("dev_tools", SceneManager.GetActiveScene().name);
 			Assert.Contains("ServerLabel \"Server: <color=white>" + GameConfig.serverId + "</color>\"", shown);
+			_game.Play("dev_tools/Servers/ServerButton(Clone)", "AlertPopup(Clone)/okButton");
+			Assert.Equal(GameConfig.serverId, PlayerPrefs.GetString("Developer.ServerId"));
 			_game.Play("dev_tools/DevPvp");
 			Assert.True(DevToolsScreen.devPvpModeEnabled);
 			_game.Play("dev_tools/Reset", "AlertPopup(Clone)/okButton", "frames 10");
 			Assert.Equal("lobby", SceneManager.GetActiveScene().name);
 			Assert.False(PlayerPrefs.HasKey("Developer.Enabled"));
+			Assert.False(PlayerPrefs.HasKey("Developer.ServerId"));
 		}
 		finally
 		{
 			DevToolsScreen.devPvpModeEnabled = false;
 			PlayerPrefs.DeleteKey("Developer.Enabled");
+			GameServerConfig.SetServerKeys(null);
+			GameConfig.SetServer(null);
 		}
 		Assert.Empty(EngineHost.errors);
 	}
