@@ -251,9 +251,119 @@ public class JobsShopTests : IDisposable
 		Assert.Equal(diamonds + 300, player.diamonds);
 		_game.Run("tap LoadingPopup(Clone)/_finishButton");
 		_game.Run("frames 30");
-		var city = _game.Run("screen");
-		Assert.DoesNotContain("DiamondsOfferPopup", city);
-		Assert.DoesNotContain("DefaultSlot", city);
+		Assert.DoesNotContain("DiamondsOfferPopup", _game.Run("screen"));
+		Assert.DoesNotContain(player.offers.activeOffers, o => o is DiamondsOffer);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	// The city's offer bar shows the server's offers three a page: the diamonds, the bundle and the present bundle,
+	// then the creature, the creature chest and the complex bundle. The offer's popup as a tap on its slot opens it.
+	string OpenOffer(int page, int slot)
+	{
+		if (page == 2)
+			_game.Run("tap main/OfferBar/Scroller");
+		return _game.Play(60, "main/OfferBar/DefaultSlot(Clone)" + (slot == 1 ? "" : "#" + slot) + "/Button");
+	}
+
+	static void Pay(string product)
+	{
+		GooglePlayBillingManager.current.SetPurchase(new GooglePlayBillingPurchase { ProductId = product, PurchaseData = "order", PurchaseSignature = "signature" });
+	}
+
+	[Fact]
+	public void BundleOfferShowsItsContentsAndItsPurchaseBringsThemWithItsChestOpened()
+	{
+		EnterAt(1);
+		var player = Player.current;
+		int gold = player.gold, diamonds = player.diamonds;
+		var shown = OpenOffer(1, 2);
+		Assert.Contains("Bottom \"5000\"", shown);
+		Assert.Contains("Bottom \"50\"", shown);
+		_game.Play(120, "BundleOfferPopup(Clone)/Content/Buy");
+		Assert.Equal(gold, player.gold);
+
+		Pay("offer_bundle");
+		shown = _game.Play(200, "BundleOfferPopup(Clone)/Content/Buy");
+		Assert.Equal(gold + 5000, player.gold);
+		Assert.Equal(diamonds + 50, player.diamonds);
+		Assert.Contains("Shop2ChestResultSlot(Clone)#3", shown);
+		Assert.DoesNotContain(player.offers.activeOffers, o => o is BundleOffer);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void ComplexBundleSellsItsGoldForDiamondsAndEnds()
+	{
+		EnterAt(1);
+		var player = Player.current;
+		int gold = player.gold, diamonds = player.diamonds;
+		player.AddDiamonds(40, "Test", "");
+		Assert.Contains("Count \"10000\"", OpenOffer(2, 3));
+		_game.Play("ComplexBundleOfferPopup(Clone)/Slots/ComplexBundleOfferPopupSlot(Clone)/Buy");
+		_game.Play(60, "PromptPopup(Clone)/_yesButton");
+		Assert.Equal(gold + 10000, player.gold);
+		Assert.Equal(diamonds, player.diamonds);
+		Assert.DoesNotContain(player.offers.activeOffers, o => o is ComplexBundleOffer || o is ComplexItemOffer);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void PresentBundleSendsToTheDiamondShopAndComesWithTheDiamondsBought()
+	{
+		EnterAt(1);
+		var player = Player.current;
+		int gold = player.gold, diamonds = player.diamonds;
+		Assert.Contains("Count \"2000\"", OpenOffer(1, 3));
+		Assert.Contains("DiamondShopPopup(Clone)", _game.Play("PresentBundleOfferPopup(Clone)/Slots/PresentBundleOfferPopupSlot(Clone)"));
+
+		Pay("diamonds_small");
+		_game.Play(200, "DiamondShopPopup(Clone)/Slots/DiamondShopSlot(Clone)/Buy");
+		Assert.Equal(diamonds + 100, player.diamonds);
+		Assert.Equal(gold + 2000, player.gold);
+		Assert.Contains("Shop2ChestResultSlot(Clone)#3", _game.Run("screen"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void CreatureOfferSellsItsSquadForDiamonds()
+	{
+		EnterAt(1);
+		var player = Player.current;
+		player.AddDiamonds(20, "Test", "");
+		Assert.Contains("Title \"Cook\"", OpenOffer(2, 1));
+		Assert.Contains("Buy the squad for 35 diamonds?", _game.Play("CreatureOfferPopup(Clone)/Buy"));
+		_game.Play("PromptPopup(Clone)/_yesButton");
+		Assert.True(player.GetAvaliableUnit("Cook").amount > 0);
+		Assert.Equal(5, player.diamonds);
+		Assert.DoesNotContain("CreatureOfferPopup", _game.Run("screen"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void CreatureChestOfferOpensItsChestForGold()
+	{
+		EnterAt(1);
+		var player = Player.current;
+		OpenOffer(2, 2);
+		Assert.Contains("Cost \"1000\"", _game.Play("CreatureChestOfferPopup(Clone)/Apply"));
+		_game.Play("BuyCreatureChestOfferPopup(Clone)/Gold");
+		var shown = _game.Play(120, "PromptPopup(Clone)/_yesButton");
+		Assert.Equal(0, player.gold);
+		Assert.Contains("Shop2ChestResultSlot(Clone)#3", shown);
+		Assert.Contains("Cost \"1500\"", shown);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void OperatorsGiftOfAChestIsOpenedAtTheServerAndShownOnce()
+	{
+		EnterAt(1);
+		_game.session.server.Gift(Player.current.userId, new System.Text.Json.Nodes.JsonObject { ["type"] = 3, ["itemId"] = "premium" });
+		Player.current.AddDiamonds(1, "Test", "");
+		_game.Run("frames 200");
+		var shown = _game.Run("screen");
+		Assert.Contains("Shop2ChestResultSlot(Clone)#5", shown);
+		Assert.DoesNotContain("Shop2ChestResultPopup(Clone)#2", shown);
 		Assert.Empty(EngineHost.errors);
 	}
 

@@ -504,12 +504,13 @@ namespace BravelandOnline.Core
 			{
 				var parcel = _parcels[0];
 				_parcels.RemoveAt(0);
+				// Taken before its items, whose saves bring the status that would else give it again.
+				_consumedParcels.Add(parcel.id);
 				var log = new JObject { { "id", parcel.id } };
 				yield return hostBehaviour.StartCoroutine(parcel.item.Consume(parcel, this, log, results));
 				if (parcel.extraItems != null)
 					foreach (var extra in parcel.extraItems)
 						yield return hostBehaviour.StartCoroutine(extra.Consume(parcel, this, log, results));
-				_consumedParcels.Add(parcel.id);
 				_isImportant = true;
 				LogAction("parcel", log);
 				if (checker != null && parcel.extra.String("orderId") == checker.orderId)
