@@ -1,5 +1,5 @@
 // Game server stand-in: a plain HTTP and websocket server on 127.0.0.1 that answers the game's requests
-// (api/<action>, pays, track, ws) from the state its clients build while it runs.
+// (api/<action>, pays, track, ws, and an operator's gift) from the state its clients build while it runs.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -88,13 +88,19 @@ namespace GameServer
         /// <summary>The server entry of the game's server settings that points the game at this server.</summary>
         public JsonObject ClientSettings()
         {
+            return ClientSettings(Url);
+        }
+
+        /// <summary>The same entry for a server of this kind at the address given (another program's).</summary>
+        public JsonObject ClientSettings(string url)
+        {
             return new JsonObject
             {
-                ["api"] = new JsonArray(Url + "api/"),
-                ["pays"] = new JsonArray(Url + "pays"),
+                ["api"] = new JsonArray(url + "api/"),
+                ["pays"] = new JsonArray(url + "pays"),
                 ["paysProject"] = (string)_config["paysProject"],
                 ["paysSecret"] = (string)_config["paysSecret"],
-                ["track"] = new JsonArray(Url + "track"),
+                ["track"] = new JsonArray(url + "track"),
                 ["trackProject"] = (string)_config["trackProject"],
                 ["trackSecret"] = (string)_config["trackSecret"],
             };
@@ -181,6 +187,8 @@ namespace GameServer
                     reply = Signed(form, "pays") ? Pay(form) : new JsonObject { ["error_code"] = "sig", ["success"] = false };
                 else if (path == "track")
                     reply = new JsonObject { ["success"] = Signed(form, "track") };
+                else if (path == "gift")
+                    reply = Gift(form);
                 else
                     reply = null;
             }

@@ -28,7 +28,7 @@ public class JobsMapTests : IDisposable
         Random.InitState(3);
         if (dungeon != null)
             Player.current.worldMapData.EnsureObject("nodes").EnsureObject("dungeon").EnsureObject("events")["Dungeon"] = dungeon;
-        _game.Play("main/adventuresButton");
+        _game.Play("frames 60", "main/adventuresButton");
         Assert.Equal("adventure", SceneManager.GetActiveScene().name);
     }
 
@@ -139,7 +139,7 @@ public class JobsMapTests : IDisposable
             if (!Object.FindObjectOfType<BattleEndPopup>())
                 _game.Play(UserMove(scene));
         }
-        Assert.Contains("Title \"BattleEnd.Victory\"", EndBattle());
+        Assert.Contains("Title \"" + RalteNex.Localization.GetMessage("BattleEnd.Victory") + "\"", EndBattle());
 
         var data = Player.current.worldMapData;
         Assert.False(data.Object("nodes").Object("2").Object("events").Object("Battle").Bool("enabled", true));
@@ -150,6 +150,25 @@ public class JobsMapTests : IDisposable
         Assert.Empty(EngineHost.errors);
     }
 
+    // From level 5 the Knights' start spell is learned: the spells button opens it and it strikes the enemy tapped.
+    [Fact]
+    public void J12_ASpellIsCastOnAnEnemyInACampaignBattle()
+    {
+        ToMap(5);
+        _game.Play("AdventureWorldMap/Nodes/2", "frames 300", "BattleStartPopup(Clone)/startButton", "frames 300");
+        var scene = BattleScene.current;
+        Assert.True(scene.processingPlayerInput && scene.currentPlayer == scene.userPlayer);
+        var shown = _game.Play("BattleScene/UI/rageButton");
+        Assert.Contains("SpellsCastNewSlot(Clone)#2 [button]", shown);
+
+        var skeletons = scene.cpuPlayer.aliveArmy.First();
+        int runes = scene.userPlayer.runes, count = skeletons.count;
+        _game.Play("SpellsCastNewPopup(Clone)/Slots/SpellsCastNewSlot(Clone)#2", "BattleScene/Right/Skeleton", "frames 200");
+        Assert.Equal(runes - 3, scene.userPlayer.runes);
+        Assert.True(skeletons.count < count);
+        Assert.Empty(EngineHost.errors);
+    }
+
     [Fact]
     public void J13_AClearedDungeonIsWonForDiamondsWithoutAFight()
     {
@@ -157,10 +176,12 @@ public class JobsMapTests : IDisposable
         var shown = _game.Play("AdventureWorldMap/Nodes/dungeon", "frames 300", "BattleStartPopup(Clone)/autoButton");
         Assert.Contains("chance \"100%\"", shown);
         int cost = int.Parse(shown.Split("AutoBattlePopup(Clone)")[1].Split("cost \"")[1].Split('"')[0]);
+        Assert.Contains("cost \"" + cost + "\"", shown.Split("AutoBattlePopup(Clone)")[0]);
 
-        _game.Play("AutoBattlePopup(Clone)/startButton", "frames 300");
+        shown = _game.Play("AutoBattlePopup(Clone)/startButton", "frames 300");
         Assert.Equal(20 - cost, Player.current.diamonds);
         Assert.True(Player.current.gold > 1000);
+        Assert.Contains("\\n+" + (Player.current.gold - 1000) + " gold\\n", shown.Split("AlertPopup(Clone)")[1]);
         Assert.Equal(1, DungeonEvent.Int("countWin"));
         Assert.Equal("1", Player.current.worldMapData.String("hero"));
         Assert.Empty(EngineHost.errors);
@@ -176,7 +197,7 @@ public class JobsMapTests : IDisposable
         Assert.Equal("battle.knights.1", SceneManager.GetActiveScene().name);
         Assert.NotEmpty(BattleScene.current.cpuPlayer.totalArmy);
 
-        Assert.Contains("Title \"BattleEnd.Victory\"", AutoBattle());
+        Assert.Contains("Title \"" + RalteNex.Localization.GetMessage("BattleEnd.Victory") + "\"", AutoBattle());
         Assert.True(DungeonEvent.Bool("cleared"));
         Assert.True(DungeonEvent.DateTimeUtc("unlockTime") > DateTime.UtcNow.AddMinutes(59));
         Assert.Equal("1", Player.current.worldMapData.String("hero"));
@@ -196,7 +217,7 @@ public class JobsMapTests : IDisposable
         var shown = _game.Play("AdventureWorldMap/Nodes/" + node, "frames 300", popup + "(Clone)/startButton", "frames 100");
         if (squad == "")
         {
-            Assert.Contains("_messageLabel \"DungeonLimitedBattleStartPopup.AddSpecies\"", shown);
+            Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("DungeonLimitedBattleStartPopup.AddSpecies").Split('{')[0], shown);
             Assert.Equal("adventure", SceneManager.GetActiveScene().name);
         }
         else
@@ -209,19 +230,55 @@ public class JobsMapTests : IDisposable
         Assert.Empty(EngineHost.errors);
     }
 
+    // From level 4 the rogues' and orcs' warriors stand in the army: the limited dungeon draws four warrior squads at
+    // random from them and is won.
     [Fact]
-    public void J15_TheTreasureChallengesFirstBattleWonMovesToTheNext()
+    public void J14_TheLimitedDungeonIsWonWithARandomSquadOfWarriors()
+    {
+        ToMap(4);
+        var shown = _game.Play("AdventureWorldMap/Nodes/dungeon_limited", "frames 300", "DungeonLimitedBattleStartPopup(Clone)/startButton", "frames 30");
+        Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("DungeonLimitedBattleStartPopup.GenerateRandSquad").Substring(0, 20), shown);
+        _game.Play("PromptPopup(Clone)/_yesButton", "frames 100");
+        Assert.Equal("battle.knights.limited", SceneManager.GetActiveScene().name);
+        var army = BattleScene.current.userPlayer.totalArmy;
+        Assert.Equal(4, army.Count(s => s.creature.metadata.profession == CreatureProfession.Warrior));
+        Assert.Contains(army, s => s.name == "Peon" || s.name == "Goblin");
+
+        Assert.Contains("Title \"" + RalteNex.Localization.GetMessage("BattleEnd.Victory") + "\"", AutoBattle());
+        Assert.True(Player.current.worldMapData.Object("nodes").Object("dungeon_limited").Object("events").Object("DungeonLimited").Bool("cleared"));
+        Assert.Empty(EngineHost.errors);
+    }
+
+    // The player buys peasants and archers in the adventure shop, wins the treasure challenge's five battles (a wulf
+    // leads the first) and opens its chest.
+    [Fact]
+    public void J15_TheTreasureChallengesFiveBattlesWonOpenItsChest()
     {
         ToMap();
-        var shown = _game.Play("AdventureWorldMap/Nodes/challenge_treasure", "frames 300");
-        Assert.Equal(5, shown.Split("slotPrototype(Clone)").Length - 1);
-        _game.Play("ChallengeTreasureBattleStartPopup(Clone)/startButton", "frames 100");
-        Assert.Equal(new[] { "Bandit", "Bandit", "ArcherVagabond", "ArcherVagabond" }, BattleScene.current.cpuPlayer.totalArmy.Select(s => s.name));
+        Player.current.AddGold(2000);
+        _game.Play("AdventureWorldMap/Nodes/1_7_1_shop", "frames 300");
+        for (int i = 0; i < 30; i++)
+            _game.Play("CreaturesShopPopup(Clone)/slots/CreaturesShopUnitSlot(Clone)" + (i < 10 ? "#2" : ""));
+        _game.Play("CreaturesShopPopup(Clone)/closeButton", "frames 300");
+        Assert.Equal(25, Player.current.GetAvaliableUnit("Archer").amount);
+        Assert.Equal(50, Player.current.GetAvaliableUnit("Peasant").amount);
 
-        Assert.Contains("Title \"BattleEnd.Victory\"", AutoBattle());
-        Assert.Equal(1, Player.current.worldMapData.Object("nodes").Object("challenge_treasure").Object("events").Object("ChallengeTreasure").Int("numberBattle"));
-        _game.Play("AdventureWorldMap/Nodes/1", "frames 300", "AdventureWorldMap/Nodes/challenge_treasure", "frames 300");
-        Assert.Equal("GoblinSling", ((ChallengeTreasureBattleConfiguration)Object.FindObjectOfType<ChallengeTreasureBattleStartPopup>().battleConfig).GetEnemySlot(1, out var slot) ? slot.creature.className : null);
+        var treasure = "AdventureWorldMap/Nodes/challenge_treasure";
+        var shown = _game.Play(treasure, "frames 300");
+        Assert.Equal(5, shown.Split("slotPrototype(Clone)").Length - 1);
+        var bosses = new[] { "Wulf", "GoblinYoung", "Ghost", "Smith", "Golem" };
+        for (int battle = 0; battle < 5; battle++)
+        {
+            if (battle > 0)
+                _game.Play("AdventureWorldMap/Nodes/1", "frames 300", treasure, "frames 300");
+            _game.Play("ChallengeTreasureBattleStartPopup(Clone)/startButton", "frames 100");
+            Assert.Equal(bosses[battle], BattleScene.current.cpuPlayer.totalArmy.First().name);
+            Assert.True(AutoBattle().Contains("Title \"" + RalteNex.Localization.GetMessage("BattleEnd.Victory") + "\""), "battle " + battle);
+        }
+        shown = _game.Play("frames 300");
+        Assert.Contains("RewardPopup(Clone)", shown);
+        Assert.Contains("Shop2ChestResultPopup(Clone)", _game.Play("RewardPopup(Clone)/Ok", "frames 100"));
+        Assert.False(WorldMap.current.FindEvent("challenge_treasure", "ChallengeTreasure").isEnabled);
         Assert.Empty(EngineHost.errors);
     }
 
@@ -233,11 +290,11 @@ public class JobsMapTests : IDisposable
         _game.ReachLevel(3);
         _game.Play("frames 60", "main/armyButton", "Shop2Popup(Clone)/ArmySelect");
         var shown = _game.Play("ArmySelectPopup(Clone)/Squad0", "ArmySelectPopup(Clone)/Squad1", "ArmySelectPopup(Clone)/closeButton");
-        Assert.Contains("_messageLabel \"ArmySelectPopup.EmptyPreset\"", shown);
+        Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("ArmySelectPopup.EmptyPreset") + "\"", shown.Replace("\\n", " "));
         Assert.Equal(0, Player.current.GetPickedUnitCount());
 
         shown = _game.Play("AlertPopup(Clone)/okButton", "ArmySelectPopup(Clone)/Unit1");
-        Assert.Contains("count \"<color=#ff9955>15</color>/105\"", shown);
+        Assert.Contains("count \"<color=#ff9955>15</color>/100\"", shown);
         _game.Play("ArmySelectPopup(Clone)/closeButton", "main/adventuresButton", "AdventureWorldMap/Nodes/2", "frames 300");
         var popup = Object.FindObjectOfType<BattleStartPopup>();
         Assert.True(popup.battleConfig.GetPlayerSlot(0, out var slot));
@@ -245,7 +302,7 @@ public class JobsMapTests : IDisposable
 
         shown = _game.Play("BattleStartPopup(Clone)/playerPanel/BattleStartPanel5(Clone)/rightButton", "BattleStartPopup(Clone)/startButton");
         Assert.Contains("presetPage \"2\"", shown);
-        Assert.Contains("_messageLabel \"ArmySelectPopup.EmptyPreset\"", shown);
+        Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("ArmySelectPopup.EmptyPreset") + "\"", shown.Replace("\\n", " "));
         Assert.Equal("adventure", SceneManager.GetActiveScene().name);
         Assert.Empty(EngineHost.errors);
     }
@@ -260,10 +317,25 @@ public class JobsMapTests : IDisposable
         Assert.Equal("Bandit,PirateGirl,ArcherBandit,ThiefKing,WulfLeader", string.Join(",", scene.userPlayer.totalArmy.Select(s => s.name)));
         Assert.Equal(3, scene.cpuPlayer.totalArmy.Count);
 
-        Assert.Contains("Title \"BattleEnd.Victory\"", AutoBattle());
+        Assert.Contains("Title \"" + RalteNex.Localization.GetMessage("BattleEnd.Victory") + "\"", AutoBattle());
         var e = Player.current.worldMapData.Object("nodes").Object("challenge_hero").Object("events").Object("ChallengeHero");
         Assert.Equal(1, e.Int("countWin"));
         Assert.True(e.Bool("cleared"));
+        Assert.Empty(EngineHost.errors);
+    }
+
+    // The map's city button leads back to the city, and the map opens again where the hero stood.
+    [Fact]
+    public void J10_TheMapLeadsBackToTheCity()
+    {
+        ToMap();
+        _game.Play("AdventureWorldMap/Nodes/fork", "frames 300", "AdventureWorldMap/Nodes/fork_left", "frames 300");
+        _game.Play("tap AdventureWorldMap/Main Camera/CityButton", "frames 60");
+        Assert.Equal("main", SceneManager.GetActiveScene().name);
+
+        _game.Play("main/adventuresButton");
+        Assert.Equal("adventure", SceneManager.GetActiveScene().name);
+        Assert.Equal("fork_left", WorldMap.current.hero.node.name);
         Assert.Empty(EngineHost.errors);
     }
 
