@@ -11,7 +11,7 @@ namespace GameServer
     class Account
     {
         public int Id;
-        public string Session, Name, Email, Password;
+        public string Session, Name, Email, Password, Social;
         public int Registration, Rating, Prestige, ClanId, Role, Donated;
         public DateTime RegisteredUtc, NewGameUtc, LastSeenUtc, LastSaveUtc, RaidbossAvailableUtc, AskAvailableUtc;
         public JsonObject Save, Army;
@@ -21,14 +21,19 @@ namespace GameServer
         public readonly JsonArray Defenses = new JsonArray();
         public readonly HashSet<int> ArmedOffers = new HashSet<int>();
         public readonly HashSet<int> AcceptedOffers = new HashSet<int>();
+        public readonly Dictionary<int, int> Presents = new Dictionary<int, int>();
     }
 
     public partial class Server
     {
-        // Registration types as the game's RegisterType numbers them.
+        // Registration types as the game's RegisterType numbers them (a social network's user is registered with the
+        // network's number); a registered player, not a guest, is in the ladder and may join clans.
         const int Guest = 1, EmailRegistration = 2;
 
-        const int ResourceSend = 1, ResourceReceive = 2, EnchantItem = 3, Chest = 7, UnitRefill = 9, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
+        const int ResourceSend = 1, ResourceReceive = 2, EnchantItem = 3, CreatureChest = 6, Chest = 7, UnitRefill = 9, ClanChest = 10, RaidbossCooldown = 11, CreatureSend = 12, CreatureReceive = 13;
+
+        // The parcel item types by the game's ParcelItemType numbers, named as an offer's contents name them.
+        static readonly string[] ParcelTypes = { "none", "diamonds", "gold", "chest", "creature", "creaturePercent", "scroll", "item", "resource", "spell", "itemAmulet", "suitableItem", "blessing", "skin", "chestResources", "chestRandom", "creaturePlayer" };
 
         readonly Dictionary<string, Account> _sessions = new Dictionary<string, Account>();
         readonly List<Account> _accounts = new List<Account>();
@@ -68,6 +73,29 @@ namespace GameServer
                 r.Account = account;
                 return Login(account);
             });
+            // A social network's user: the account that signed in as that user before, else the session's guest (which
+            // becomes registered with the network), else a new account.
+            Open("social.login", r =>
+            {
+                if (string.IsNullOrEmpty(r.Get("id")))
+                    throw new Failure("invalid_input");
+                var social = r.Int("network") + ":" + r.Get("id");
+                var account = _accounts.FirstOrDefault(a => a.Social == social);
+                if (account == null)
+                {
+                    var guest = FindBySession(r.Get("session"));
+                    account = guest != null && guest.Registration == Guest ? guest : NewAccount();
+                    account.Social = social;
+                    account.Registration = r.Int("network");
+                    account.Name = account.Name ?? r.Get("name");
+                    account.RegisteredUtc = DateTime.UtcNow;
+                }
+                _sessions.Remove(account.Session);
+                account.Session = NewToken();
+                _sessions[account.Session] = account;
+                r.Account = account;
+                return Login(account);
+            });
             Open("email.check", r =>
             {
                 CheckRegistration(r.Get("name"), r.Get("email"), r.Get("password"), null);
@@ -97,6 +125,22 @@ namespace GameServer
                 r.Account.Name = r.Get("name").Trim();
                 return null;
             };
+            // The accounts of the social network's users named, with their ids there.
+            _handlers["social.players"] = r =>
+            {
+                var players = new JsonArray();
+                foreach (var id in (r.Get("ids") ?? "").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
+                {
+                    var account = _accounts.FirstOrDefault(a => a.Social == r.Int("network") + ":" + id);
+                    if (account == null)
+                        continue;
+                    var player = Profile(account);
+                    player["socialId"] = id;
+                    player["clanId"] = account.ClanId;
+                    players.Add(player);
+                }
+                return new JsonObject { ["players"] = players };
+            };
             _handlers["save"] = Store;
             _handlers["exchange.reserve"] = Reserve;
             // A profile shows the army the player last brought to a ranked duel, its defence.
@@ -124,7 +168,13 @@ namespace GameServer
                 return result;
             };
             _handlers["offer.describe"] = r => Offer(r.Int("id"));
-            _handlers["offer.refresh"] = r => Offer(r.Int("id"));
+            _handlers["offer.refresh"] = r =>
+            {
+                var offer = Offer(r.Int("id"));
+                int given;
+                offer["amount"] = r.Account.Presents.TryGetValue(r.Int("id"), out given) ? given : 0;
+                return offer;
+            };
             _handlers["offer.arm"] = r =>
             {
                 var id = r.Int("id");
@@ -135,12 +185,16 @@ namespace GameServer
                     throw new Failure("already_accepted");
                 return new JsonObject { ["success"] = true };
             };
+            // How many of each item of a complex bundle the player has bought.
             _handlers["offer.items"] = r =>
             {
-                var items = new JsonArray();
+                var items = new JsonObject();
                 foreach (var id in r.Get("ids").Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries))
-                    items.Add(Offer(int.Parse(id)));
-                return new JsonObject { ["items"] = items };
+                {
+                    Offer(int.Parse(id));
+                    items[id] = r.Account.AcceptedOffers.Contains(int.Parse(id)) ? 1 : 0;
+                }
+                return items;
             };
         }
 
@@ -207,11 +261,11 @@ namespace GameServer
                 ["userId"] = account.Id.ToString(),
                 ["registration"] = account.Registration,
                 ["name"] = account.Name,
-                ["isRegistered"] = account.Registration == EmailRegistration,
+                ["isRegistered"] = account.Registration != Guest,
                 ["rating"] = account.Rating,
                 ["newGameTime"] = Time(account.NewGameUtc),
                 ["clans"] = clan == null
-                    ? new JsonObject { ["id"] = 0, ["name"] = "", ["role"] = 0, ["permissions"] = 0 }
+                    ? new JsonObject { ["id"] = 0, ["name"] = "", ["role"] = 0, ["permissions"] = 0, ["maxSize"] = ConfigInt("clanMaxSize") }
                     : new JsonObject
                     {
                         ["id"] = clan.Id,
@@ -228,9 +282,16 @@ namespace GameServer
             };
             foreach (var value in _config["status"].AsObject())
                 status[value.Key] = value.Value.DeepClone();
+            // Players short of gold are offered the gold shop below the config's level, and pay what they lack in diamonds from it.
+            status["buyingGoldDirectly"] = ((int?)account.Save?["level"] ?? 1) >= ConfigInt("buyingGoldDirectlyLevel");
             var offers = new JsonArray();
             foreach (var offer in _config["offers"].AsObject())
-                offers.Add(new JsonObject { ["id"] = int.Parse(offer.Key), ["type"] = offer.Value["type"].DeepClone(), ["product"] = offer.Value["product"]?.DeepClone() });
+            {
+                var available = new JsonObject { ["id"] = int.Parse(offer.Key) };
+                foreach (var key in new[] { "type", "product", "priority", "parentId", "force" })
+                    available[key] = offer.Value[key]?.DeepClone();
+                offers.Add(available);
+            }
             status["offers"] = new JsonObject { ["available"] = offers, ["accepted"] = new JsonArray(account.AcceptedOffers.Select(id => (JsonNode)id).ToArray()) };
             if (account.RegisteredUtc != DateTime.MinValue)
                 status["registrationTime"] = Time(account.RegisteredUtc);
@@ -294,14 +355,19 @@ namespace GameServer
                 if ((int)reserved["type"] == UnitRefill)
                     reserved["refill"] = Refill(save);
                 if ((int)reserved["type"] == Chest && reserved["results"] == null)
-                    RollChest(reserved);
+                    reserved["chestResult"] = RollChest(_config["chests"][reserved["chestType"].ToString()] as JsonArray);
+                if ((int)reserved["type"] == CreatureChest)
+                    OpenCreatureChest(reserved);
                 completed.Add(reserved);
             }
             account.Save = save;
             account.LastSaveUtc = DateTime.UtcNow;
             var extra = r.Json("extra") as JsonObject;
             if (extra != null)
+            {
                 account.Extra = extra;
+                Contribute(account, extra);
+            }
             var consumed = r.Json("consumedParcels") as JsonArray;
             foreach (var id in consumed ?? new JsonArray())
             {
@@ -334,6 +400,8 @@ namespace GameServer
                 Donate(account, operation, type == ResourceSend ? "resourceAmount" : "amount");
             else if (type == ResourceReceive || type == CreatureReceive)
                 Collect(account, operation, type == ResourceReceive ? "resourceAmount" : "amount");
+            else if (type == ClanChest)
+                RollClanChest(account, operation);
             if (account.Reserved.Any(o => SameOperation(o, operation)))
                 throw new Failure("already_reserved");
             account.Reserved.Add(operation);
@@ -354,19 +422,36 @@ namespace GameServer
             return new JsonArray(refill.Select(c => (JsonNode)c).ToArray());
         }
 
-        // A chest the client leaves to the server (by its server id) gets its contents rolled from the config's table.
-        void RollChest(JsonObject operation)
+        // A chest the client leaves to the server (by its chest type) gets its contents rolled from the config's table: an
+        // entry gives its type's amount, or, where it lists ids under a key (unit, resource), one of them with its count.
+        JsonArray RollChest(JsonArray table)
         {
-            var table = _config["chests"][operation["serverId"].ToString()] as JsonArray;
             if (table == null)
-                return;
+                return null;
             var result = new JsonArray();
             foreach (var entry in table)
             {
                 var type = (string)entry["type"];
-                result.Add(new JsonObject { ["type"] = type, [type] = _random.Next((int)entry["min"], (int)entry["max"] + 1) });
+                var count = _random.Next((int)entry["min"], (int)entry["max"] + 1);
+                var ids = entry.AsObject().FirstOrDefault(p => p.Value is JsonArray);
+                var item = new JsonObject { ["type"] = type };
+                if (ids.Value == null)
+                    item[type] = count;
+                else
+                    item[ids.Key] = new JsonObject { ["id"] = ids.Value[_random.Next(ids.Value.AsArray().Count)].DeepClone(), ["count"] = count };
+                result.Add(item);
             }
-            operation["chestResult"] = result;
+            return result;
+        }
+
+        // A creature chest offer's chest: its table's creatures, and whether the offer's creature joins them, by the
+        // chance of a player without it or with it.
+        void OpenCreatureChest(JsonObject operation)
+        {
+            var offer = Offer((int)operation["serverId"]);
+            operation["chestResult"] = RollChest(offer["chest"] as JsonArray);
+            var chance = (double)offer["data"][(bool)operation["initialProbability"] ? "primaryProbability" : "secondaryProbability"];
+            operation["success"] = _random.NextDouble() < chance;
         }
 
         JsonObject Profile(Account account)
@@ -424,29 +509,70 @@ namespace GameServer
                 var bought = products.FirstOrDefault(p => (string)p["store"] == product);
                 if (account == null || bought == null || string.IsNullOrEmpty(purchase))
                     return new JsonObject { ["success"] = false, ["finished"] = false, ["problem"] = 1 };
-                // The offer armed for this product is accepted with its purchase.
+                // The offer armed for this product is accepted with its purchase, and a bundle gives its contents.
+                JsonArray contents = null;
                 foreach (var offer in account.ArmedOffers.Where(o => (string)_config["offers"][o.ToString()]["product"] == (string)bought["id"]).ToList())
                 {
                     account.ArmedOffers.Remove(offer);
                     account.AcceptedOffers.Add(offer);
+                    contents = _config["offers"][offer.ToString()]["data"]?["items"] as JsonArray ?? contents;
                 }
                 var order = "order-" + (_parcels + 1);
-                AddParcel(account, new JsonObject
+                var diamonds = (int)bought["diamonds"] + (int)bought["bonus"];
+                AddParcel(account, Contents(contents ?? new JsonArray(new JsonObject { ["type"] = "diamonds", ["amount"] = diamonds }), order));
+                // A present bundle gives its gift with each purchase of its least diamonds, as many times as it says.
+                foreach (var present in _config["offers"].AsObject().Where(o => (string)o.Value["type"] == "presentBundle"))
                 {
-                    ["type"] = 1,
-                    ["amount"] = (int)bought["diamonds"] + (int)bought["bonus"],
-                    ["source"] = "purchase",
-                    ["extra"] = new JsonObject { ["orderId"] = order },
-                });
+                    int given;
+                    account.Presents.TryGetValue(int.Parse(present.Key), out given);
+                    if (diamonds >= (int)present.Value["data"]["minDiamonds"] && given < (int)present.Value["maxAmount"])
+                    {
+                        account.Presents[int.Parse(present.Key)] = given + 1;
+                        AddParcel(account, Contents(present.Value["data"]["items"].AsArray(), order));
+                    }
+                }
                 return new JsonObject { ["success"] = true, ["finished"] = true, ["order_id"] = order, ["problem"] = 0 };
             }
             return null;
+        }
+
+        // A purchase's parcel: the first of the contents (named as an offer names them), the others its extra items.
+        static JsonObject Contents(JsonArray contents, string order)
+        {
+            var items = contents.Select(c => new JsonObject
+            {
+                ["type"] = Array.IndexOf(ParcelTypes, (string)c["type"]),
+                ["itemId"] = c["itemId"]?.DeepClone(),
+                ["itemLevel"] = c["itemLevel"]?.DeepClone(),
+                ["amount"] = c["amount"]?.DeepClone(),
+            }).ToList();
+            var parcel = items[0];
+            parcel["source"] = "purchase";
+            parcel["extra"] = new JsonObject { ["orderId"] = order };
+            if (items.Count > 1)
+                parcel["extraItems"] = new JsonArray(items.Skip(1).ToArray());
+            return parcel;
         }
 
         void AddParcel(Account account, JsonObject parcel)
         {
             parcel["id"] = ++_parcels;
             account.Parcels.Add(parcel);
+        }
+
+        // An operator's gift sent to the running server: a POST to /gift with the player's userId and the parcel (JSON) as form fields.
+        JsonObject Gift(Dictionary<string, string> form)
+        {
+            string userId, parcel;
+            form.TryGetValue("userId", out userId);
+            form.TryGetValue("parcel", out parcel);
+            int id;
+            var account = int.TryParse(userId, out id) ? _accounts.FirstOrDefault(a => a.Id == id) : null;
+            var gift = string.IsNullOrEmpty(parcel) ? null : JsonNode.Parse(parcel) as JsonObject;
+            if (account == null || gift == null)
+                return new JsonObject { ["success"] = false };
+            AddParcel(account, gift);
+            return new JsonObject { ["success"] = true, ["id"] = gift["id"].DeepClone() };
         }
 
         /// <summary>The operators' gift to a player: a parcel (type, itemId, amount as the game reads them) that comes with the player's next status.</summary>

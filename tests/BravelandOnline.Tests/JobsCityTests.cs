@@ -1,9 +1,12 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
 using System.Net.Http;
 using BravelandOnline;
 using BravelandOnline.Core;
 using LitJson;
+using RalteNex;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using Xunit;
@@ -15,7 +18,33 @@ public class JobsCityTests : IDisposable
 
 	public void Dispose()
 	{
+		File.Delete(SocialFile);
 		_game.Dispose();
+	}
+
+	static string SocialFile { get { return Path.Combine(Application.persistentDataPath, "SocialNetwork.json"); } }
+
+	// The social network's stand-in signs in the user the file in the player's data folder names, with the friends
+	// it lists: each "id name sex".
+	static void SignIn(string user, params string[] friends)
+	{
+		Func<string, string> json = u => { var f = u.Split(' '); return "{\"id\":\"" + f[0] + "\",\"name\":\"" + f[1] + "\",\"sex\":\"" + f[2] + "\"}"; };
+		File.WriteAllText(SocialFile, "{\"user\":" + json(user) + ",\"friends\":[" + string.Join(",", friends.Select(json)) + "]}");
+	}
+
+	// A friend plays: another device signed in at the server as the network's user of that id.
+	static void FriendPlays(string id, string name)
+	{
+		var form = new Dictionary<string, string> { { "network", RegisterType.Facebook.ToString() }, { "id", id }, { "name", name } };
+		using (var device = new HttpClient())
+			device.PostAsync(GameConfig.server.GetApiServers()[0] + "social.login", new FormUrlEncodedContent(form)).Result.EnsureSuccessStatusCode();
+	}
+
+	// From the lobby into the city with the social network's user.
+	void SocialLogin()
+	{
+		_game.Play("lobby/loginButton", "SelectRegTypePopup(Clone)/Center/Provider(Clone)#2", "frames 10");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
 	}
 
 	// Whether a label shows the message, however it wraps.
@@ -75,6 +104,21 @@ public class JobsCityTests : IDisposable
 	}
 
 	[Fact]
+	public void J1_ASavedPlayerStartingWithTheServerDownPlaysOnInTheCity()
+	{
+		_game.Enter();
+		Player.current.Save(true);
+		_game.Run("frames 30");
+		CloseGame();
+		_game.session.server.Stop();
+		var shown = _game.Run("scene loader") + _game.Run("frames 300");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.False(Player.current.isOnline);
+		Assert.Single(System.Text.RegularExpressions.Regex.Matches(shown, "scene main"));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
 	public void J1_AStartWhoseSessionAnotherDeviceTookGoesToTheLobby()
 	{
 		_game.Enter();
@@ -101,6 +145,58 @@ public class JobsCityTests : IDisposable
 		Assert.Empty(EngineHost.errors);
 	}
 
+	// The user's side of the new game's first battle: a tutorial message waits for a tap, an arrow for the move or
+	// the attack it points at; on the user's other turns an enemy in reach is attacked, else the stack defends.
+	void PlayStartBattle()
+	{
+		var scene = BattleScene.current;
+		var tutorial = scene.GetComponent<StartTutorial>();
+		for (int i = 0; i < 1000 && !UnityEngine.Object.FindObjectOfType<BattleEndPopup>(); i++)
+		{
+			var message = UnityEngine.Object.FindObjectsOfType<BattleTutorialMessage>().FirstOrDefault(m => m.isVisible);
+			if (message && message.name.StartsWith("TutorialMessageWait"))
+				_game.Run("tap " + message.name);
+			else if (scene.processingPlayerInput && scene.currentPlayer == scene.userPlayer)
+			{
+				var target = !message ? scene.cpuPlayer.aliveArmy.Select(s => s.tile).FirstOrDefault(t => scene.map[t.tileX, t.tileY].type == BattleTileType.Action)
+					: message.text == BattleTutorialLogic.GetMessage("Tutorial.Basics.4") ? scene.field.GetTileAtIndex(3, 3)
+					: message.text == BattleTutorialLogic.GetMessage("Tutorial.Basics.6") ? tutorial.ghost.stack.tile : tutorial.skeletonClose.stack.tile;
+				if (!target)
+					_game.Run("tap BattleScene/UI/defenseButton");
+				else
+				{
+					var screen = Camera.main.WorldToScreenPoint(target.transform.position);
+					EngineHost.Touch(1, TouchPhase.Began, screen);
+					_game.Run("frames 1");
+					EngineHost.Touch(1, TouchPhase.Ended, screen);
+				}
+			}
+			_game.Run("frames 20");
+		}
+	}
+
+	[Fact]
+	public void J2_TheNewGamesFirstBattleTeachesItsTurnsThenTheChosenHerosComicsLeadToTheCity()
+	{
+		_game.Enter();
+		UnityEngine.Random.InitState(2);
+		_game.Run("scene battle_start");
+		PlayStartBattle();
+		Assert.True(Player.current.variables.Bool("tutorial1"));
+		Assert.True(BattleResult.win);
+		var shown = _game.Play("frames 60", "BattleEndPopup(Clone)/OkButton", "frames 60");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.Contains("StartSquadPopup(Clone)", shown);
+		_game.Play("StartSquadPopup(Clone)/Northern", "frames 10");
+		Assert.Equal("comics_start", SceneManager.GetActiveScene().name);
+		Assert.Equal(CreatureFaction.Northern, Player.current.faction);
+		for (int i = 0; i < 10 && SceneManager.GetActiveScene().name == "comics_start"; i++)
+			_game.Play("frames 100", "Chat(Clone)");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.DoesNotContain("StartSquadPopup", _game.Play("frames 60"));
+		Assert.Empty(EngineHost.errors);
+	}
+
 	[Fact]
 	public void J3_LoggingInWithFacebookIsRefusedInTheLobby()
 	{
@@ -110,6 +206,31 @@ public class JobsCityTests : IDisposable
 		shown = _game.Play("SelectRegTypePopup(Clone)/Center/Provider(Clone)#2", "frames 10");
 		Assert.True(Shows(shown, "LobbyScreen.Error.cant_login"));
 		Assert.Equal(RegisterType.Passive, Player.current.cache.registerType);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J3_AGuestLogsInAsTheSocialNetworksUserAndSeesItsNameAndGroupPages()
+	{
+		SignIn("100 Arthur male");
+		ToLobby();
+		var id = Player.current.cache.userId;
+		SocialLogin();
+		Assert.Equal(RegisterType.Facebook, Player.current.cache.registerType);
+		Assert.Equal(id, Player.current.cache.userId);
+		Assert.Contains("Name \"Arthur\"", _game.Play("main/TopBars/Settings", "SettingsPopup(Clone)/Social", "frames 10"));
+		var console = Console.Out;
+		var log = new StringWriter();
+		Console.SetOut(log);
+		try
+		{
+			_game.Play("SocialPopup(Clone)/BravelandGroup");
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		Assert.Contains("OpenUrl " + GameConfig.gameGroupUrl, log.ToString());
 		Assert.Empty(EngineHost.errors);
 	}
 
@@ -131,11 +252,18 @@ public class JobsCityTests : IDisposable
 	}
 
 	[Fact]
-	public void J5_ARegisteredPlayerRecoversThePasswordAndLogsInByEmailIntoTheCity()
+	public void J5_ARegisteredPlayerRecoversThePasswordAndLogsInByEmailIntoTheCityWithItsProgress()
 	{
-		ToLobby();
+		_game.Enter();
+		_game.ReachLevel(3);
+		var gold = Player.current.gold;
+		var save = Player.current.Save();
+		while (!save.IsCompleted)
+			_game.Run("frames 1");
+		_game.Play("frames 30", "main/TopBars/Settings", "SettingsPopup(Clone)/Social", "SocialPopup(Clone)/Register", "frames 10");
 		Register("Morgana", "morgana@example.com", "secret1");
 		var id = Player.current.cache.userId;
+		var army = Player.current.unitsAvailable.Count;
 		var popup = "AuthenticateEmailPopup(Clone)/";
 		_game.Play("lobby/newGameButton", "frames 30", "AlertPopup(Clone)/okButton", "frames 30");
 		Assert.NotEqual(id, Player.current.cache.userId);
@@ -149,6 +277,52 @@ public class JobsCityTests : IDisposable
 		_game.Play("AlertPopup(Clone)/okButton", "type " + popup + "_passwordInput secret1", popup + "_loginButton", "frames 30");
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 		Assert.Equal(id, Player.current.cache.userId);
+		Assert.Equal(3, Player.current.level);
+		Assert.Equal(gold, Player.current.gold);
+		Assert.Equal(army, Player.current.unitsAvailable.Count);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	// A registered player's start after another device took the session, with a local save the server hasn't had:
+	// the lobby's popup for credentials that no longer hold.
+	string ToInvalidCredentials(string name)
+	{
+		_game.Enter();
+		Register(name, name + "@example.com", "secret1");
+		var id = Player.current.cache.userId;
+		LogInElsewhere(name + "@example.com", "secret1");
+		// The settings stay open so that the city doesn't save on its own (and fail) meanwhile.
+		_game.Play("main/TopBars/Settings");
+		Player.current.LogAction("city", new JObject());
+		var save = Player.current.Save(true);
+		while (!save.IsCompleted)
+			_game.Run("frames 1");
+		CloseGame();
+		Assert.Contains("InvalidCredentialsPopup(Clone)", _game.Play("scene loader", "frames 60"));
+		return id;
+	}
+
+	[Fact]
+	public void J5_ChangePlayerAfterTheSessionEndedLogsInByEmailIntoTheCity()
+	{
+		var id = ToInvalidCredentials("Galahad");
+		var popup = "AuthenticateEmailPopup(Clone)/";
+		_game.Play("InvalidCredentialsPopup(Clone)/_changePlayerButton", "type " + popup + "_emailInput Galahad@example.com",
+			"type " + popup + "_passwordInput secret1", popup + "_loginButton", "frames 30");
+		Assert.Equal("main", SceneManager.GetActiveScene().name);
+		Assert.Equal(id, Player.current.cache.userId);
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J5_NewGameAfterTheSessionEndedMeetsTheLicenceAsANewGuest()
+	{
+		var id = ToInvalidCredentials("Bedivere");
+		Assert.True(Shows(_game.Play("InvalidCredentialsPopup(Clone)/_newGameButton", "frames 30"), "NewGameScreen.NoConnect"));
+		Assert.Equal("license", SceneManager.GetActiveScene().name);
+		Assert.NotEqual(id, Player.current.cache.userId);
+		Assert.DoesNotContain("InvalidCredentialsPopup", _game.Play("AlertPopup(Clone)/okButton", "frames 30"));
+		Assert.Equal("lobby", SceneManager.GetActiveScene().name);
 		Assert.Empty(EngineHost.errors);
 	}
 
@@ -304,12 +478,38 @@ public class JobsCityTests : IDisposable
 	}
 
 	[Fact]
-	public void J8_WithoutASocialNetworkTheCityMenHaveNoFriendToInvite()
+	public void J8_TheCityMenInviteTheSignedInUsersFriendsWhoDontPlay()
 	{
-		_game.Enter();
-		var shown = _game.Play("main/Invites/Man1", "frames 10");
-		Assert.False(CityScreen.current.invites[0].GetComponent<CityMan>().isActive);
-		Assert.DoesNotContain("Popup", shown);
+		SignIn("100 Arthur male", "101 Guinevere female", "102 Lancelot male");
+		ToLobby();
+		FriendPlays("101", "Guinevere");
+		SocialLogin();
+		_game.Play("frames 30");
+		var men = CityScreen.current.invites.Select(b => b.GetComponent<CityMan>()).ToList();
+		Assert.True(men[0].isActive);
+		Assert.Equal("Lancelot", men[0].invName);
+		Assert.False(men[1].isActive);
+		Assert.Contains("BubbleVK(Clone)", _game.Play("main/Invites/Man1", "frames 10"));
+		Assert.Contains("\"invites\":[\"102\"]", File.ReadAllText(SocialFile));
+		Assert.Empty(EngineHost.errors);
+	}
+
+	[Fact]
+	public void J17_TheDuelsFriendsAreTheSignedInUsersFriendsWhoPlay()
+	{
+		SignIn("100 Arthur male", "101 Guinevere female", "102 Lancelot male");
+		ToLobby();
+		FriendPlays("101", "Guinevere");
+		SocialLogin();
+		_game.ReachLevel(6);
+		foreach (var tutorial in new[] { "tutorial3", "tutorial4", "tutorial5", "tutorial6", "tutorial_academy", "tutorial_orcs", "tutorial_undead" })
+			Player.current.variables[tutorial] = true;
+		var names = _game.Play("scene main", "frames 30", "main/duelsButton", "frames 120", "Duels2Popup(Clone)/Friends", "frames 60")
+			.Split('\n').Single(line => line.Contains("Names"));
+		Assert.Matches(@"\d\. Guinevere", names);
+		Assert.Matches("<color=#" + CommonUI.current.playerFieldColor.ToHex() + @">\d\. Arthur", names);
+		Assert.DoesNotContain("Lancelot", names);
+		Assert.Contains("HeroProfilePopup(Clone)", _game.Play("DuelsFriendsPopup(Clone)/List/Player0", "frames 30"));
 		Assert.Empty(EngineHost.errors);
 	}
 

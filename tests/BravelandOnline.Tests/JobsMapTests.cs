@@ -176,10 +176,12 @@ public class JobsMapTests : IDisposable
         var shown = _game.Play("AdventureWorldMap/Nodes/dungeon", "frames 300", "BattleStartPopup(Clone)/autoButton");
         Assert.Contains("chance \"100%\"", shown);
         int cost = int.Parse(shown.Split("AutoBattlePopup(Clone)")[1].Split("cost \"")[1].Split('"')[0]);
+        Assert.Contains("cost \"" + cost + "\"", shown.Split("AutoBattlePopup(Clone)")[0]);
 
-        _game.Play("AutoBattlePopup(Clone)/startButton", "frames 300");
+        shown = _game.Play("AutoBattlePopup(Clone)/startButton", "frames 300");
         Assert.Equal(20 - cost, Player.current.diamonds);
         Assert.True(Player.current.gold > 1000);
+        Assert.Contains("\\n+" + (Player.current.gold - 1000) + " gold\\n", shown.Split("AlertPopup(Clone)")[1]);
         Assert.Equal(1, DungeonEvent.Int("countWin"));
         Assert.Equal("1", Player.current.worldMapData.String("hero"));
         Assert.Empty(EngineHost.errors);
@@ -235,7 +237,7 @@ public class JobsMapTests : IDisposable
     {
         ToMap(4);
         var shown = _game.Play("AdventureWorldMap/Nodes/dungeon_limited", "frames 300", "DungeonLimitedBattleStartPopup(Clone)/startButton", "frames 30");
-        Assert.Contains("_messageLabel \"DungeonLimitedBattleStartPopup.GenerateRandSquad\"", shown);
+        Assert.Contains("_messageLabel \"" + RalteNex.Localization.GetMessage("DungeonLimitedBattleStartPopup.GenerateRandSquad").Substring(0, 20), shown);
         _game.Play("PromptPopup(Clone)/_yesButton", "frames 100");
         Assert.Equal("battle.knights.limited", SceneManager.GetActiveScene().name);
         var army = BattleScene.current.userPlayer.totalArmy;
@@ -319,6 +321,21 @@ public class JobsMapTests : IDisposable
         var e = Player.current.worldMapData.Object("nodes").Object("challenge_hero").Object("events").Object("ChallengeHero");
         Assert.Equal(1, e.Int("countWin"));
         Assert.True(e.Bool("cleared"));
+        Assert.Empty(EngineHost.errors);
+    }
+
+    // The map's city button leads back to the city, and the map opens again where the hero stood.
+    [Fact]
+    public void J10_TheMapLeadsBackToTheCity()
+    {
+        ToMap();
+        _game.Play("AdventureWorldMap/Nodes/fork", "frames 300", "AdventureWorldMap/Nodes/fork_left", "frames 300");
+        _game.Play("tap AdventureWorldMap/Main Camera/CityButton", "frames 60");
+        Assert.Equal("main", SceneManager.GetActiveScene().name);
+
+        _game.Play("main/adventuresButton");
+        Assert.Equal("adventure", SceneManager.GetActiveScene().name);
+        Assert.Equal("fork_left", WorldMap.current.hero.node.name);
         Assert.Empty(EngineHost.errors);
     }
 
