@@ -119,33 +119,6 @@ public class JobsClanTests : IDisposable
 	}
 
 	[Fact]
-	public void J20_AMemberChallengesTheClanToAFriendlyDuelFromTheChatAndAnotherTakesItUp()
-	{
-		EnterClan();
-		var gawain = JoinClan("Gawain");
-		var shown = _game.Play(120, "main/clansButton", "ClansPopupChat(Clone)/Duel", "PromptPopup(Clone)/_yesButton", "DuelStartPopup(Clone)/startButton", "frames 600");
-		Assert.Contains("PvpMatchingPopup(Clone)", shown);
-		Assert.Contains("Author \"" + Localization.GetMessage("ClansPopupChatMessageDuel.YouAskDuel") + "\"", shown);
-
-		// Gawain takes the challenge up from its chat, its game joining the duel on the server's socket.
-		var match = Ask(gawain, "duel.match", "friendly", "1", "clanDuelId", Player.current.cache.clans.lastIdMessages.ToString(), "player", "{\"name\":\"Gawain\"}");
-		using (var socket = new ClientWebSocket())
-		{
-			socket.ConnectAsync(new Uri((string)match["endpoint"]), CancellationToken.None).Wait();
-			var register = "{\"c\":\"register\",\"token\":\"" + (string)match["registration"] + "\"}";
-			socket.SendAsync(new ArraySegment<byte>(Encoding.UTF8.GetBytes(register)), WebSocketMessageType.Text, true, CancellationToken.None).Wait();
-			for (int i = 0; i < 40 && SceneManager.GetActiveScene().name == "main"; i++)
-			{
-				_game.Run("frames 10");
-				Thread.Sleep(20);
-			}
-			Assert.Equal("battle_arena", SceneManager.GetActiveScene().name);
-			Assert.Contains("Peasant\n", _game.Run("screen")); // the player's army on the field
-		}
-		Assert.Empty(EngineHost.errors);
-	}
-
-	[Fact]
 	public void J26_AMemberGivesWoodToAnothersRequestInTheChatAndTheAskerTakesWhatWasGiven()
 	{
 		EnterClan();

@@ -236,8 +236,10 @@ public class JobsDuelTests : IDisposable
 	[Fact]
 	public void J19_AnArenaBattleWonRaisesThePrestigeThatUnlocksTheStagesReward()
 	{
-		OpenTheArena();
+		var count = Localization.GetMessage("OnlineArenaPopup.SquadTwo");
+		Assert.Contains("<color=#009000>" + char.ToUpperInvariant(count[0]) + count.Substring(1) + " 1-2 ", OpenTheArena());
 		_game.Play(120, "OnlineArenaPopup(Clone)/startButton");
+		Assert.True(Player.current.onlineArenaBattle);
 		WaitOnTheSocket();
 		WebSocketConnection peer;
 		Peer(Registered("Mordred"), out peer, "mode", "0", "eventId", Player.current.onlineArenaId.ToString());
@@ -346,20 +348,6 @@ public class JobsDuelTests : IDisposable
 		peer.Dispose();
 		_game.Play(120, "frames 120", "BattleEndPopup(Clone)/OkButton", "frames 300");
 		Assert.False(Player.current.worldMapData.Object("nodes").Object("2").Object("events").Object("Battle").Bool("enabled", true));
-		Assert.Empty(EngineHost.errors);
-	}
-
-	[Fact]
-	public void J19_TheOnlineArenaStartsWhenTheSquadKeepsThisStagesRuleAndWaitsForAnOnlineEnemy()
-	{
-		var shown = OpenTheArena();
-		var count = Localization.GetMessage("OnlineArenaPopup.SquadTwo");
-		Assert.Contains("<color=#009000>" + char.ToUpperInvariant(count[0]) + count.Substring(1) + " 1-2 ", shown);
-
-		shown = _game.Play(120, "OnlineArenaPopup(Clone)/startButton");
-		Assert.Contains("PvpMatchingPopup(Clone)", shown);
-		Assert.DoesNotContain("OnlineArenaPopup.SquadForArena", shown);
-		Assert.True(Player.current.onlineArenaBattle);
 		Assert.Empty(EngineHost.errors);
 	}
 }

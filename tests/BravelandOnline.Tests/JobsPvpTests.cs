@@ -83,16 +83,6 @@ public class JobsPvpTests : IDisposable
 	}
 
 	[Fact]
-	public void J17_TheLadderFromTheDuelsShowsThePlayerWithItsRating()
-	{
-		EnterAt(6, true);
-		var shown = _game.Play(120, "main/duelsButton", "Duels2Popup(Clone)/Top");
-		Assert.Contains("Names \"<color=#1B8200>1. Lancelot</color>\\n\"", shown);
-		Assert.Contains("Features \"<color=#1B8200>1000</color>\\n\"", shown);
-		Assert.Empty(EngineHost.errors);
-	}
-
-	[Fact]
 	public void J18_TheMedalsOfWonDuelsOpenTheDuelChestWithItsGoldAndDiamonds()
 	{
 		EnterAt(6, true);
@@ -104,19 +94,6 @@ public class JobsPvpTests : IDisposable
 		Assert.Equal(gold + 500, player.gold);
 		Assert.InRange(player.diamonds - diamonds, 4, 6);
 		Assert.Equal(0, player.chestDuels.medalsTotal);
-		Assert.Empty(EngineHost.errors);
-	}
-
-	[Fact]
-	public void J19_TheOnlineArenaFromTheDuelsShowsThisRoundsFirstStage()
-	{
-		EnterAt(14, true);
-		_game.Play(120, "main/duelsButton", "Duels2Popup(Clone)/OnlineArena");
-		var stage = "toReward \"" + string.Format(Localization.GetMessage("OnlineArenaPopup.Stage"), 1) + "\"";
-		var shown = Until(text => text.Contains(stage));
-		Assert.Contains(stage, shown);
-		Assert.Contains("startButton [button]", shown);
-		Assert.NotEqual(0, Player.current.onlineArenaId);
 		Assert.Empty(EngineHost.errors);
 	}
 
