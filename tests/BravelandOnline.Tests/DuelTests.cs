@@ -196,6 +196,46 @@ public class DuelTests : IDisposable
 	}
 
 	[Fact]
+	public void AUsersTapInTheOnlineBattleGoesToThePeerAsItsDecisionAndBothClientsRollItAlike()
+	{
+		DevToolsScreen.devPvpModeEnabled = false; // the user decides by taps, as on each of two clients
+		WebSocketConnection peer;
+		var scene = Duel(out peer);
+		var remote = RemoteOf(scene);
+		int sentAt = -1;
+		while (Until(() => scene.processingPlayerInput && scene.actionNumber != sentAt) && scene.currentPlayer == remote)
+		{
+			sentAt = scene.actionNumber;
+			peer.Send(new JObject { { "c", "ad" }, { "type", "Defend" } }, 0);
+		}
+		var archer = scene.currentStack;
+		Assert.Equal("Archer", archer.name);
+		var target = remote.aliveArmy.First(s => s.name == "Peasant");
+
+		// The user's tap on the peer's peasants, where the screen shows them.
+		var at = (Vector2)scene.touchLayer.camera.WorldToScreenPoint(target.tile.transform.position);
+		EngineHost.Touch(1, TouchPhase.Began, at);
+		EngineHost.Frame();
+		EngineHost.Touch(1, TouchPhase.Ended, at);
+		WebSocketEvent e = default(WebSocketEvent);
+		Assert.True(Until(() => peer.GetEvent(out e) && e.jsonValue.String("c") == "ad"));
+		Assert.Equal("DefaultAction", e.jsonValue.String("type"));
+		Assert.Equal(target.tile.tileX, e.jsonValue.Int("x"));
+		Assert.True(Until(() => target.count < 20));
+
+		// The peer's client rolls this shot as this client rolls the same shot of the peer's archers.
+		var peerArcher = remote.aliveArmy.First(s => s.name == "Archer");
+		var peasant = scene.userPlayer.aliveArmy.First(s => s.name == "Peasant");
+		Assert.Equal(Critical(archer, target), Critical(peerArcher, peasant));
+	}
+
+	static int Critical(CreatureStack attacker, CreatureStack target)
+	{
+		var action = attacker.creature.defaultAction;
+		return CreatureStack.CalculateDamageDataWithEffects(target, attacker, attacker.count, action, action.GetDamageInput(target.tile)).criticalPercent;
+	}
+
+	[Fact]
 	public void APeerThatLeavesIsPlayedOnByTheAiAndTheDuelIsReportedToTheServer()
 	{
 		WebSocketConnection peer;

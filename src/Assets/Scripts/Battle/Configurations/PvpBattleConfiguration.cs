@@ -221,6 +221,9 @@ namespace BravelandOnline
 		public override void AwakeBattleScene(BattleScene scene)
 		{
 			base.AwakeBattleScene(scene);
+			// Both clients play out the same battle from the session, which doesn't hold the morale that the default
+			// script reads from this player's own squad: no side gets it.
+			UnityEngine.Object.DestroyImmediate(scene.GetComponent<MoraleBattleScript>());
 			script = CreateBattleScript(scene);
 			script.config = this;
 			script.enemyId = _players[_enemyIndex].id;
