@@ -48,7 +48,7 @@ public class JobsCityTests : IDisposable
 	}
 
 	// Whether a label shows the message, however it wraps.
-	static bool Shows(string shown, string key, params object[] args)
+	internal static bool Shows(string shown, string key, params object[] args)
 	{
 		Func<string, string> bare = text => text.Replace("\\n", "").Replace("\n", "").Replace(" ", "");
 		return bare(shown).Contains(bare(string.Format(RalteNex.Localization.GetMessage(key), args)));

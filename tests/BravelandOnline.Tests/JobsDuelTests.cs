@@ -341,6 +341,9 @@ public class JobsDuelTests : IDisposable
 		Peer(gawain, out peer, "raidboss", "1", "clanDuelId", help.Int("id").ToString(), "campaignParams", "{}");
 		FightToTheEnd(peer);
 		Assert.IsType<HelpCampaignBattleConfiguration>(BattleScene.current.configuration);
+		BattleSlotConfiguration skeletons; // the campaign battle's 8 skeletons
+		Assert.True(BattleScene.current.configuration.GetEnemySlot(Tables.UnitPlacement[0][0], out skeletons));
+		Assert.Equal(8, skeletons.count);
 		Assert.Equal("battle.knights.1", SceneManager.GetActiveScene().name);
 		Assert.Contains(BattleScene.current.players, p => p.location == PlayerLocation.LeftBottom && p.side == PlayerSide.Ally);
 		var victory = "Title \"" + Localization.GetMessage("BattleEnd.Victory") + "\"";

@@ -150,7 +150,8 @@ public class JobsMapTests : IDisposable
         Assert.Empty(EngineHost.errors);
     }
 
-    // From level 5 the Knights' start spell is learned: the spells button opens it and it strikes the enemy tapped.
+    // From level 5 the Knights' start spell is learned: the first campaign battle's spell tutorial shows the spells
+    // button, the spell and the enemy to tap, and the spell strikes it.
     [Fact]
     public void J12_ASpellIsCastOnAnEnemyInACampaignBattle()
     {
@@ -158,14 +159,20 @@ public class JobsMapTests : IDisposable
         _game.Play("AdventureWorldMap/Nodes/2", "frames 300", "BattleStartPopup(Clone)/startButton", "frames 300");
         var scene = BattleScene.current;
         Assert.True(scene.processingPlayerInput && scene.currentPlayer == scene.userPlayer);
-        var shown = _game.Play("BattleScene/UI/rageButton");
+        _game.Play("BattleScene/UI/rageButton", "frames 60", "BattleScene/UI/rageButton", "frames 60");
+        var shown = _game.Play("BattleScene/UI/rageButton", "frames 60");
         Assert.Contains("SpellsCastNewSlot(Clone)#2 [button]", shown);
+        Assert.True(JobsCityTests.Shows(shown, "Tutorial.Spells.4Knights"));
+        _game.Play("TutorialMessageWait(Clone)", "frames 60");
 
         var skeletons = scene.cpuPlayer.aliveArmy.First();
         int runes = scene.userPlayer.runes, count = skeletons.count;
-        _game.Play("SpellsCastNewPopup(Clone)/Slots/SpellsCastNewSlot(Clone)#2", "BattleScene/Right/Skeleton", "frames 200");
+        shown = _game.Play("SpellsCastNewPopup(Clone)/Slots/SpellsCastNewSlot(Clone)#2", "frames 60");
+        Assert.True(JobsCityTests.Shows(shown, "Tutorial.Spells.6Knights"));
+        _game.Play("BattleScene/Right/Skeleton", "frames 200");
         Assert.Equal(runes - 3, scene.userPlayer.runes);
         Assert.True(skeletons.count < count);
+        Assert.True(Player.current.variables.Bool("tutorial_spells"));
         Assert.Empty(EngineHost.errors);
     }
 

@@ -48,9 +48,14 @@ namespace BravelandOnline
 			_players[_enemyIndex] = DuelsEnemy.Read(message.Value("enemy"), true);
 			if (army != null)
 			{
-				var units = new JArray(army.Count);
-				for (int i = 0; i < army.Count; i++)
-					units.Add(new JObject(2) { { "id", army[i].String() }, { "count", 1 } });
+				// A campaign battle the clan helps in brings its units with their counts; a raid boss stands alone.
+				var units = message.Object("campaignParams").Array("units");
+				if (units == null)
+				{
+					units = new JArray(army.Count);
+					for (int i = 0; i < army.Count; i++)
+						units.Add(new JObject(2) { { "id", army[i].String() }, { "count", 1 } });
+				}
 				_players[2] = DuelsEnemy.Read(new JObject(1) { { "army", units } }, false);
 			}
 
