@@ -1,5 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Net.Http;
+using System.Text.Json.Nodes;
 using BravelandOnline;
 using BravelandOnline.Core;
 using UnityEngine;
@@ -30,6 +33,21 @@ public class GameSession : IDisposable
 	public void Dispose()
 	{
 		session.Dispose();
+	}
+
+	// An action of the server's api as another player's game on another device asks it, under that game's session (none
+	// for its login); the result.
+	public JsonNode Ask(string sessionToken, string action, params string[] form)
+	{
+		var fields = new Dictionary<string, string> { ["session"] = sessionToken ?? "" };
+		for (int i = 0; i < form.Length; i += 2)
+			fields[form[i]] = form[i + 1];
+		using (var http = new HttpClient())
+		{
+			var reply = JsonNode.Parse(http.PostAsync(session.server.Url + "api/" + action, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result);
+			Assert.Null(reply["error"]);
+			return reply["result"];
+		}
 	}
 
 	// From the loader to the city.

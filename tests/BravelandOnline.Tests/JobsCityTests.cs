@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
 using BravelandOnline;
 using BravelandOnline.Core;
 using LitJson;
@@ -33,11 +32,9 @@ public class JobsCityTests : IDisposable
 	}
 
 	// A friend plays: another device signed in at the server as the network's user of that id.
-	static void FriendPlays(string id, string name)
+	void FriendPlays(string id, string name)
 	{
-		var form = new Dictionary<string, string> { { "network", RegisterType.Facebook.ToString() }, { "id", id }, { "name", name } };
-		using (var device = new HttpClient())
-			device.PostAsync(GameConfig.server.GetApiServers()[0] + "social.login", new FormUrlEncodedContent(form)).Result.EnsureSuccessStatusCode();
+		_game.Ask(null, "social.login", "network", RegisterType.Facebook.ToString(), "id", id, "name", name);
 	}
 
 	// From the lobby into the city with the social network's user.
@@ -63,11 +60,9 @@ public class JobsCityTests : IDisposable
 	}
 
 	// Another device logs in to the e-mail account, taking its session.
-	static void LogInElsewhere(string email, string password)
+	void LogInElsewhere(string email, string password)
 	{
-		var form = new Dictionary<string, string> { { "email", email }, { "password", password } };
-		using (var device = new HttpClient())
-			device.PostAsync(GameConfig.server.GetApiServers()[0] + "email.login", new FormUrlEncodedContent(form)).Result.EnsureSuccessStatusCode();
+		_game.Ask(null, "email.login", "email", email, "password", password);
 	}
 
 	// The game closes with its save kept, as a new start of the program finds it.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using System.Net.Http;
 using System.Net.WebSockets;
 using System.Text;
 using System.Threading;
@@ -47,31 +46,17 @@ public class JobsClanTests : IDisposable
 	// Another player, through the server's own api: a guest registered by e-mail who joins the player's clan; its session.
 	string JoinClan(string name)
 	{
-		var session = (string)Ask(null, "login")["session"];
-		Ask(session, "email.register", "name", name, "email", name + "@example.com", "password", "secret1");
-		Ask(session, "clan.join", "id", Player.current.cache.clans.id.ToString());
+		var session = (string)_game.Ask(null, "login")["session"];
+		_game.Ask(session, "email.register", "name", name, "email", name + "@example.com", "password", "secret1");
+		_game.Ask(session, "clan.join", "id", Player.current.cache.clans.id.ToString());
 		return session;
-	}
-
-	// An action of the server's api as the other player's game would ask it; the result.
-	JsonNode Ask(string session, string action, params string[] form)
-	{
-		var fields = new Dictionary<string, string> { ["session"] = session ?? "" };
-		for (int i = 0; i < form.Length; i += 2)
-			fields[form[i]] = form[i + 1];
-		using (var http = new HttpClient())
-		{
-			var reply = JsonNode.Parse(http.PostAsync(_game.session.server.Url + "api/" + action, new FormUrlEncodedContent(fields)).Result.Content.ReadAsStringAsync().Result);
-			Assert.Null(reply["error"]);
-			return reply["result"];
-		}
 	}
 
 	[Fact]
 	public void J24_AMemberReadsTheClanChatFromTheCityAndPostsToIt()
 	{
 		EnterClan();
-		Ask(JoinClan("Gawain"), "clan.post", "text", "Hail, Camelot");
+		_game.Ask(JoinClan("Gawain"), "clan.post", "text", "Hail, Camelot");
 		var chat = "ClansPopupChat(Clone)/";
 		var shown = _game.Play(120, "main/clansButton");
 		Assert.Contains(":</color> Hail, Camelot\"", shown);
@@ -123,7 +108,7 @@ public class JobsClanTests : IDisposable
 	{
 		EnterClan();
 		var gawain = JoinClan("Gawain");
-		Ask(gawain, "clan.request.resource", "resourceId", "wood");
+		_game.Ask(gawain, "clan.request.resource", "resourceId", "wood");
 		Player.current.AddItemResource(new ItemResource("wood", 5));
 		var request = "ClansPopupChat(Clone)/Messages/List/ClansPopupChatMessageResources(Clone)";
 		var shown = _game.Play(120, "main/clansButton", request + "/Give");
@@ -134,7 +119,7 @@ public class JobsClanTests : IDisposable
 		var wood = "ClansAskResourcesPopup(Clone)/Content/Row(Clone)#2/ClansAskResourcesItem(Clone)#2/Button";
 		_game.Play(120, "AlertPopup(Clone)/okButton", "ClansPopupChat(Clone)/Resources", wood, "AlertPopup(Clone)/okButton");
 		var id = Player.current.cache.clans.lastIdMessages;
-		Ask(gawain, "exchange.reserve", "operation", "{\"type\":1,\"timestamp\":1,\"serverId\":" + id + ",\"resourceId\":\"wood\",\"resourceAmount\":1}");
+		_game.Ask(gawain, "exchange.reserve", "operation", "{\"type\":1,\"timestamp\":1,\"serverId\":" + id + ",\"resourceId\":\"wood\",\"resourceAmount\":1}");
 		shown = _game.Play(120, "frames 1200", request + "/Give");
 		Assert.Contains("_messageLabel \"" + string.Format(Localization.GetMessage("ClansPopupChatMessageResources.Got"), Localization.GetMessage("ItemResources.wood.Title")), shown.Replace("\\n", " "));
 		Assert.Equal(5, Player.current.GetItemResource("wood"));
@@ -145,9 +130,9 @@ public class JobsClanTests : IDisposable
 	public void J23_APlayerFindsAnothersClanInTheClansTopAndJoinsIt()
 	{
 		Register();
-		var arthur = (string)Ask(null, "login")["session"];
-		Ask(arthur, "email.register", "name", "Arthur", "email", "arthur@example.com", "password", "secret1");
-		Ask(arthur, "clan.create", "name", "Logres");
+		var arthur = (string)_game.Ask(null, "login")["session"];
+		_game.Ask(arthur, "email.register", "name", "Arthur", "email", "arthur@example.com", "password", "secret1");
+		_game.Ask(arthur, "clan.create", "name", "Logres");
 		var shown = _game.Play(120, "scene main", "main/clansButton");
 		Assert.Contains("Sizes \"1/30\"", shown);
 		shown = _game.Play(120, "ClansPopupClans(Clone)/Top");
@@ -176,7 +161,7 @@ public class JobsClanTests : IDisposable
 		shown = _game.Play(120, "AlertPopup(Clone)/okButton", "ClansPopupInfo(Clone)/Close", clan + "Settings0", "type " + clan + "InfoClan Knights of the Round Table",
 			clan + "Name", "PromptPopup(Clone)/_yesButton");
 		Assert.Contains("_messageLabel \"" + Localization.GetMessage("ClansPopupClan.ClanInfoChanged") + "\"", shown);
-		var info = Ask(gawain, "clan.get", "id", "0");
+		var info = _game.Ask(gawain, "clan.get", "id", "0");
 		Assert.Equal("Knights of the Round Table", (string)info["info"]);
 		Assert.Equal(100, (int)info["minRating"]);
 
@@ -191,7 +176,7 @@ public class JobsClanTests : IDisposable
 	{
 		EnterClan();
 		var gawain = JoinClan("Gawain");
-		Ask(gawain, "clan.request.resource", "resourceId", "wood");
+		_game.Ask(gawain, "clan.request.resource", "resourceId", "wood");
 		Player.current.AddItemResource(new ItemResource("wood", 10));
 		var chat = "ClansPopupChat(Clone)/";
 		_game.Play(120, "main/clansButton");
@@ -204,7 +189,7 @@ public class JobsClanTests : IDisposable
 
 		// Gawain gives a peasant through the server as its game would; the asker takes it.
 		var peasants = Player.current.GetAvaliableUnit("Peasant").amount;
-		Ask(gawain, "exchange.reserve", "operation", "{\"type\":12,\"timestamp\":1,\"serverId\":" + Player.current.cache.clans.lastIdMessages + ",\"creature\":\"Peasant\",\"amount\":1}");
+		_game.Ask(gawain, "exchange.reserve", "operation", "{\"type\":12,\"timestamp\":1,\"serverId\":" + Player.current.cache.clans.lastIdMessages + ",\"creature\":\"Peasant\",\"amount\":1}");
 		_game.Play(120, "AlertPopup(Clone)/okButton", "frames 1200", chat + "Messages/List/ClansPopupChatMessageCreature(Clone)/Give");
 		Assert.Equal(peasants + 1, Player.current.GetAvaliableUnit("Peasant").amount);
 		Assert.Empty(EngineHost.errors);
@@ -219,7 +204,7 @@ public class JobsClanTests : IDisposable
 		Player.current.tasks.AddStars(3);
 		Player.current.Save(false);
 		_game.Run("frames 10");
-		Assert.Equal(3, (int)Ask(gawain, "clan.get", "id", "0")["stars"]);
+		Assert.Equal(3, (int)_game.Ask(gawain, "clan.get", "id", "0")["stars"]);
 		_game.session.server.NextClanEvent();
 
 		var gold = Player.current.gold;

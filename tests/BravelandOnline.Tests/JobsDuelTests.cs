@@ -29,18 +29,6 @@ public class JobsDuelTests : IDisposable
 		return request;
 	}
 
-	// A call of another player's client, under its own session (none for its login).
-	static RemoteRequest Call(string session, string action, params string[] fields)
-	{
-		var form = new WWWForm();
-		for (int i = 0; i < fields.Length; i += 2)
-			form.AddField(fields[i], fields[i + 1]);
-		var hosts = GameConfig.server.GetApiServers();
-		var request = session == null ? new RemoteRequest(hosts, action, form) : new RemoteRequestSecure(session, hosts, action, form, false);
-		Player.current.hostBehaviour.StartCoroutine(request);
-		return Done(request);
-	}
-
 	// Frames, with time for the server's answers, until the screen shows what the player waits for.
 	string Until(string shown)
 	{
@@ -71,9 +59,9 @@ public class JobsDuelTests : IDisposable
 		EnterAt(6);
 		UnityEngine.Random.InitState(3);
 		// Another player of the ladder who has brought an army to a duel before: its defence.
-		var other = Call(null, "login").result.String("session");
-		Call(other, "email.register", "name", "Mordred", "email", "mordred@example.com", "password", "secret2");
-		Call(other, "duel.match", "mode", "0", "player", "{\"version\":27,\"faction\":\"Knights\",\"army\":[{\"id\":\"Peasant\",\"count\":2}]}");
+		var other = (string)_game.Ask(null, "login")["session"];
+		_game.Ask(other, "email.register", "name", "Mordred", "email", "mordred@example.com", "password", "secret2");
+		_game.Ask(other, "duel.match", "mode", "0", "player", "{\"version\":27,\"faction\":\"Knights\",\"army\":[{\"id\":\"Peasant\",\"count\":2}]}");
 
 		_game.Play(120, "main/duelsButton");
 		Until("Rank \"1000\"");
@@ -105,20 +93,20 @@ public class JobsDuelTests : IDisposable
 	}
 
 	// Another player, registered by e-mail: its session.
-	static string Registered(string name)
+	string Registered(string name)
 	{
-		var session = Call(null, "login").result.String("session");
-		Call(session, "email.register", "name", name, "email", name + "@example.com", "password", "secret2");
+		var session = (string)_game.Ask(null, "login")["session"];
+		_game.Ask(session, "email.register", "name", name, "email", name + "@example.com", "password", "secret2");
 		return session;
 	}
 
 	// Another player's game matched on the server's socket through the game's own connection: its session's message.
-	static JValue Peer(string session, out WebSocketConnection peer, params string[] match)
+	JValue Peer(string session, out WebSocketConnection peer, params string[] match)
 	{
-		var reply = Call(session, "duel.match", match.Concat(new[] { "player", "{\"version\":27,\"faction\":\"Knights\",\"army\":[{\"id\":\"Peasant\",\"count\":2}]}" }).ToArray()).result;
-		peer = new WebSocketConnection(reply.String("endpoint"));
+		var reply = _game.Ask(session, "duel.match", match.Concat(new[] { "player", "{\"version\":27,\"faction\":\"Knights\",\"army\":[{\"id\":\"Peasant\",\"count\":2}]}" }).ToArray());
+		peer = new WebSocketConnection((string)reply["endpoint"]);
 		peer.Connect();
-		peer.Send(new JObject { { "c", "register" }, { "token", reply.String("registration") } }, 0);
+		peer.Send(new JObject { { "c", "register" }, { "token", (string)reply["registration"] } }, 0);
 		WebSocketEvent e = default(WebSocketEvent);
 		var clock = Stopwatch.StartNew();
 		while (!(peer.GetEvent(out e) && e.type == WebSocketEventType.Message && e.jsonValue.String("c") == "session") && clock.Elapsed < TimeSpan.FromSeconds(20))
@@ -135,7 +123,7 @@ public class JobsDuelTests : IDisposable
 		EnterAt(8);
 		var clan = Done(Remote.current.CreateClan("Camelot")).result.Int("id");
 		var gawain = Registered("Gawain");
-		Call(gawain, "clan.join", "id", clan.ToString());
+		_game.Ask(gawain, "clan.join", "id", clan.ToString());
 		return gawain;
 	}
 
@@ -217,11 +205,11 @@ public class JobsDuelTests : IDisposable
 	public void J17_TheLadderLeavesOutNamelessGuestsAndAnotherPlayersProfileShowsItsXpAndItsArmy()
 	{
 		EnterAt(6);
-		Call(null, "login");
-		var other = Call(null, "login").result.String("session");
-		Call(other, "email.register", "name", "Mordred", "email", "mordred@example.com", "password", "secret2");
-		Call(other, "save", "save", "{\"level\":8}", "extra", "{\"level\":8,\"xp\":1900}");
-		Call(other, "duel.match", "mode", "0", "player", "{\"version\":27,\"faction\":\"Knights\",\"army\":[{\"id\":\"Peasant\",\"count\":2}]}");
+		_game.Ask(null, "login");
+		var other = (string)_game.Ask(null, "login")["session"];
+		_game.Ask(other, "email.register", "name", "Mordred", "email", "mordred@example.com", "password", "secret2");
+		_game.Ask(other, "save", "save", "{\"level\":8}", "extra", "{\"level\":8,\"xp\":1900}");
+		_game.Ask(other, "duel.match", "mode", "0", "player", "{\"version\":27,\"faction\":\"Knights\",\"army\":[{\"id\":\"Peasant\",\"count\":2}]}");
 
 		var shown = _game.Play(120, "main/duelsButton", "Duels2Popup(Clone)/Top");
 		Assert.Contains("Names \"<color=#1B8200>1. Lancelot</color>\\n2. Mordred\\n\"", shown);
@@ -325,20 +313,17 @@ public class JobsDuelTests : IDisposable
 	[Fact]
 	public void J22_AMemberHelpsAnotherInACampaignBattleThatTheHostWinsOnItsMap()
 	{
-		EnterAt(8);
+		var gawain = ClanWithGawain();
 		Player.current.variables["tutorial_spells"] = true; // the campaign's spell tutorial, done already
-		var clan = Done(Remote.current.CreateClan("Camelot")).result.Int("id");
-		var gawain = Registered("Gawain");
-		Call(gawain, "clan.join", "id", clan.ToString());
 		var shown = _game.Play(120, "scene main", "main/adventuresButton", "frames 200", "AdventureWorldMap/Nodes/2", "frames 200");
 		Assert.Contains("clanBattleButton [button]", shown);
 		_game.Play(120, "BattleStartPopup(Clone)/clanBattleButton");
 		WaitOnTheSocket();
-		var help = Call(gawain, "clan.messages").result.Array("messages")[0];
-		Assert.True(help.Bool("isStoryBattle"));
+		var help = _game.Ask(gawain, "clan.messages")["messages"][0];
+		Assert.True((bool)help["isStoryBattle"]);
 
 		WebSocketConnection peer;
-		Peer(gawain, out peer, "raidboss", "1", "clanDuelId", help.Int("id").ToString(), "campaignParams", "{}");
+		Peer(gawain, out peer, "raidboss", "1", "clanDuelId", help["id"].ToString(), "campaignParams", "{}");
 		FightToTheEnd(peer);
 		Assert.IsType<HelpCampaignBattleConfiguration>(BattleScene.current.configuration);
 		BattleSlotConfiguration skeletons; // the campaign battle's 8 skeletons
