@@ -50,6 +50,14 @@ public class GameSession : IDisposable
 		}
 	}
 
+	// Another player, a guest of another device registered by e-mail: its session.
+	public string Registered(string name)
+	{
+		var sessionToken = (string)Ask(null, "login")["session"];
+		Ask(sessionToken, "email.register", "name", name, "email", name + "@example.com", "password", "secret1");
+		return sessionToken;
+	}
+
 	// From the loader to the city.
 	public void Enter()
 	{

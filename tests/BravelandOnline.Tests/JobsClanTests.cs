@@ -46,8 +46,7 @@ public class JobsClanTests : IDisposable
 	// Another player, through the server's own api: a guest registered by e-mail who joins the player's clan; its session.
 	string JoinClan(string name)
 	{
-		var session = (string)_game.Ask(null, "login")["session"];
-		_game.Ask(session, "email.register", "name", name, "email", name + "@example.com", "password", "secret1");
+		var session = _game.Registered(name);
 		_game.Ask(session, "clan.join", "id", Player.current.cache.clans.id.ToString());
 		return session;
 	}
@@ -130,8 +129,7 @@ public class JobsClanTests : IDisposable
 	public void J23_APlayerFindsAnothersClanInTheClansTopAndJoinsIt()
 	{
 		Register();
-		var arthur = (string)_game.Ask(null, "login")["session"];
-		_game.Ask(arthur, "email.register", "name", "Arthur", "email", "arthur@example.com", "password", "secret1");
+		var arthur = _game.Registered("Arthur");
 		_game.Ask(arthur, "clan.create", "name", "Logres");
 		var shown = _game.Play(120, "scene main", "main/clansButton");
 		Assert.Contains("Sizes \"1/30\"", shown);

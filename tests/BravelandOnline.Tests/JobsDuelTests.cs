@@ -59,8 +59,7 @@ public class JobsDuelTests : IDisposable
 		EnterAt(6);
 		UnityEngine.Random.InitState(3);
 		// Another player of the ladder who has brought an army to a duel before: its defence.
-		var other = (string)_game.Ask(null, "login")["session"];
-		_game.Ask(other, "email.register", "name", "Mordred", "email", "mordred@example.com", "password", "secret2");
+		var other = _game.Registered("Mordred");
 		_game.Ask(other, "duel.match", "mode", "0", "player", "{\"version\":27,\"faction\":\"Knights\",\"army\":[{\"id\":\"Peasant\",\"count\":2}]}");
 
 		_game.Play(120, "main/duelsButton");
@@ -92,14 +91,6 @@ public class JobsDuelTests : IDisposable
 		Assert.Empty(EngineHost.errors);
 	}
 
-	// Another player, registered by e-mail: its session.
-	string Registered(string name)
-	{
-		var session = (string)_game.Ask(null, "login")["session"];
-		_game.Ask(session, "email.register", "name", name, "email", name + "@example.com", "password", "secret2");
-		return session;
-	}
-
 	// Another player's game matched on the server's socket through the game's own connection: its session's message.
 	JValue Peer(string session, out WebSocketConnection peer, params string[] match)
 	{
@@ -122,7 +113,7 @@ public class JobsDuelTests : IDisposable
 	{
 		EnterAt(8);
 		var clan = Done(Remote.current.CreateClan("Camelot")).result.Int("id");
-		var gawain = Registered("Gawain");
+		var gawain = _game.Registered("Gawain");
 		_game.Ask(gawain, "clan.join", "id", clan.ToString());
 		return gawain;
 	}
@@ -206,8 +197,7 @@ public class JobsDuelTests : IDisposable
 	{
 		EnterAt(6);
 		_game.Ask(null, "login");
-		var other = (string)_game.Ask(null, "login")["session"];
-		_game.Ask(other, "email.register", "name", "Mordred", "email", "mordred@example.com", "password", "secret2");
+		var other = _game.Registered("Mordred");
 		_game.Ask(other, "save", "save", "{\"level\":8}", "extra", "{\"level\":8,\"xp\":1900}");
 		_game.Ask(other, "duel.match", "mode", "0", "player", "{\"version\":27,\"faction\":\"Knights\",\"army\":[{\"id\":\"Peasant\",\"count\":2}]}");
 
@@ -230,7 +220,7 @@ public class JobsDuelTests : IDisposable
 		Assert.True(Player.current.onlineArenaBattle);
 		WaitOnTheSocket();
 		WebSocketConnection peer;
-		Peer(Registered("Mordred"), out peer, "mode", "0", "eventId", Player.current.onlineArenaId.ToString());
+		Peer(_game.Registered("Mordred"), out peer, "mode", "0", "eventId", Player.current.onlineArenaId.ToString());
 		FightToTheEnd(peer);
 		var shown = Until("Title \"" + Localization.GetMessage("BattleEnd.Victory") + "\"");
 		Assert.Contains("Prestige\n    Text \"100\"", shown);
