@@ -443,6 +443,7 @@ namespace GameServer
             message.Data["currentAmount"] = current + amount;
             message.Data["maxDonated"] = current + amount == total;
             account.Donated += amount * ConfigInt("donationPoints");
+            operation["goldReward"] = amount * ConfigInt("donationGold");
         }
 
         void Collect(Account account, JsonObject operation, string amountKey)

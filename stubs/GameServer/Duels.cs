@@ -11,6 +11,8 @@
 // online arena; a clan challenge's message keeps who won, a raid's whether the two won (battleWin). A raid's message
 // tells its author (startingPlayer), its ally once one joins (connectingPlayer, battleStart till the end), whether it
 // is a campaign battle the author asks help in (isStoryBattle) and its complexity. An author can't take up its own.
+// A client that leaves the battle closes its socket with the surrender code and sends no "end": the other wins, as an
+// "end" would record it, and duel.end, with which both then report the battle, answers the arena's prestigeDelta too.
 // {c:"cancel"} while waiting is answered with {c:"cancel"}; a closed socket closes the other one. A challenge or raid
 // whose author leaves before anyone took it up is withdrawn from the chat.
 using System;
@@ -36,6 +38,7 @@ namespace GameServer
         public WebSocket Socket;
         public Ticket Ticket;
         public Seat Peer;
+        public bool Over;
         public readonly SemaphoreSlim Sending = new SemaphoreSlim(1);
     }
 
@@ -43,10 +46,14 @@ namespace GameServer
     {
         // Matching modes as the game's DuelsMatchingMode numbers them.
         const int OnlineOnly = 0;
+        // The close code of a client that leaves the battle (PvpBattleConfiguration.SurrenderCode).
+        const int SurrenderCode = 4001;
 
         readonly Dictionary<string, Ticket> _tickets = new Dictionary<string, Ticket>();
         readonly Dictionary<string, Seat> _waiting = new Dictionary<string, Seat>();
         readonly List<Seat> _seats = new List<Seat>();
+        // The prestige a battle ended by a surrender brought each of its two players, till their duel.end asks for it.
+        readonly Dictionary<Account, int> _prestigeDeltas = new Dictionary<Account, int>();
 
         void AddDuelHandlers()
         {
@@ -57,6 +64,9 @@ namespace GameServer
                 if (enemy == null || enemy == r.Account)
                     throw new Failure("invalid_duel");
                 var win = r.Bool("win");
+                var seat = _seats.FirstOrDefault(s => s.Ticket != null && s.Ticket.Account == r.Account && s.Peer != null);
+                if (r.Bool("isOnline") && !win && seat != null)
+                    Surrender(seat);
                 var delta = r.Bool("ignoreRating") ? 0 : win ? ConfigInt("ratingWin") : -Math.Min(ConfigInt("ratingLoss"), r.Account.Rating);
                 r.Account.Rating += delta;
                 if (!r.Bool("isOnline"))
@@ -65,7 +75,11 @@ namespace GameServer
                     enemy.Rating += enemyDelta;
                     enemy.Defenses.Add(new JsonObject { ["name"] = r.Account.Name, ["win"] = !win, ["delta"] = enemyDelta });
                 }
-                return new JsonObject { ["delta"] = delta };
+                var result = new JsonObject { ["delta"] = delta };
+                int prestigeDelta;
+                if (_prestigeDeltas.Remove(r.Account, out prestigeDelta))
+                    result["prestigeDelta"] = prestigeDelta;
+                return result;
             };
             _handlers["duel.status"] = r =>
             {
@@ -277,6 +291,8 @@ namespace GameServer
             Seat peer;
             lock (_lock)
             {
+                if (socket.CloseStatus == (WebSocketCloseStatus)SurrenderCode)
+                    Surrender(seat);
                 Leave(seat);
                 peer = seat.Peer;
             }
@@ -294,6 +310,7 @@ namespace GameServer
                 outgoing.Add(new KeyValuePair<Seat, JsonObject>(seat.Peer, message));
                 if (command == "end")
                 {
+                    seat.Over = true;
                     var won = (bool?)message["win"] == true;
                     var challenge = MessageOf(seat.Ticket);
                     if (challenge != null && challenge.Type == DuelMessage)
@@ -337,6 +354,24 @@ namespace GameServer
                 Leave(seat);
             else if (seat.Ticket == null)
                 outgoing.Add(new KeyValuePair<Seat, JsonObject>(seat, new JsonObject { ["c"] = "error" }));
+        }
+
+        // A player who leaves the battle (the surrender code on closing the socket, or its duel.end losing while the
+        // socket is still open) loses it, and the one who stayed wins: recorded once, as an "end" records it. Neither
+        // client sends an "end" then: both report the battle with duel.end, which answers the prestige counted here.
+        void Surrender(Seat seat)
+        {
+            if (seat.Peer == null || seat.Over || seat.Peer.Over)
+                return;
+            seat.Over = seat.Peer.Over = true;
+            var challenge = MessageOf(seat.Ticket);
+            if (challenge != null && challenge.Type == DuelMessage)
+                challenge.Data["win"] = challenge.Author != seat.Ticket.Account.Id;
+            if (seat.Ticket.Key.StartsWith("arena:"))
+            {
+                _prestigeDeltas[seat.Ticket.Account] = Prestige(seat.Ticket, false);
+                _prestigeDeltas[seat.Peer.Ticket.Account] = Prestige(seat.Peer.Ticket, true);
+            }
         }
 
         JsonObject Session(Seat seat, Seat other, int index, int seed)

@@ -110,9 +110,13 @@ public class JobsClanTests : IDisposable
 		_game.Ask(gawain, "clan.request.resource", "resourceId", "wood");
 		Player.current.AddItemResource(new ItemResource("wood", 5));
 		var request = "ClansPopupChat(Clone)/Messages/List/ClansPopupChatMessageResources(Clone)";
+		var gold = Player.current.gold;
 		var shown = _game.Play(120, "main/clansButton", request + "/Give");
 		Assert.Contains("Collected <color=#FC6621>1</color>/10", shown);
 		Assert.Equal(4, Player.current.GetItemResource("wood"));
+		// The server's reward for the gift (its config's donationGold).
+		Assert.Contains("_messageLabel \"" + string.Format(Localization.GetMessage("ClansPopupChatMessageResources.RewardForResource"), Localization.GetMessage("ItemResources.wood.Title"), 20) + "\"", shown);
+		Assert.Equal(gold + 20, Player.current.gold);
 
 		// Lancelot's own request stands first; Gawain gives to it through the server as its game would.
 		var wood = "ClansAskResourcesPopup(Clone)/Content/Row(Clone)#2/ClansAskResourcesItem(Clone)#2/Button";

@@ -157,14 +157,29 @@ public class JobsDuelTests : IDisposable
 		return n > 0 && move.EndsWith("/" + target.name) ? move + "#" + (n + 1) : move;
 	}
 
-	// The user's moves (the peer's game defending on each of its turns) till the battle's end popup.
-	void FightToTheEnd(WebSocketConnection peer)
+	void UntilTheBattleBegins()
 	{
 		for (int i = 0; i < 100 && !(BattleScene.current && BattleScene.current.currentRound > 0); i++)
 		{
 			_game.Run("frames 20");
 			Thread.Sleep(50);
 		}
+	}
+
+	// The peer's game retreats once the battle has begun, as its exit button does: it closes the socket with the
+	// surrender code. The player is told; the peer's stacks then fall on their turns.
+	void PeerRetreats(WebSocketConnection peer)
+	{
+		UntilTheBattleBegins();
+		peer.Disconnect(PvpBattleConfiguration.SurrenderCode, "Surrender");
+		Assert.Contains("_messageLabel \"" + Localization.GetMessage("PvpRemoteBattlePlayer.EnemySurrendered") + "\"", Until("AlertPopup(Clone)"));
+		_game.Play(30, "AlertPopup(Clone)/okButton");
+	}
+
+	// The user's moves (the peer's game defending on each of its turns) till the battle's end popup.
+	void FightToTheEnd(WebSocketConnection peer)
+	{
+		UntilTheBattleBegins();
 		var scene = BattleScene.current;
 		for (int i = 0; i < 300 && !Object.FindObjectOfType<BattleEndPopup>(); i++)
 		{
@@ -212,7 +227,7 @@ public class JobsDuelTests : IDisposable
 	}
 
 	[Fact]
-	public void J19_AnArenaBattleWonRaisesThePrestigeThatUnlocksTheStagesReward()
+	public void J19_AnArenaBattleWonByTheEnemysRetreatRaisesThePrestigeThatUnlocksTheStagesReward()
 	{
 		var count = Localization.GetMessage("OnlineArenaPopup.SquadTwo");
 		Assert.Contains("<color=#009000>" + char.ToUpperInvariant(count[0]) + count.Substring(1) + " 1-2 ", OpenTheArena());
@@ -221,6 +236,7 @@ public class JobsDuelTests : IDisposable
 		WaitOnTheSocket();
 		WebSocketConnection peer;
 		Peer(_game.Registered("Mordred"), out peer, "mode", "0", "eventId", Player.current.onlineArenaId.ToString());
+		PeerRetreats(peer);
 		FightToTheEnd(peer);
 		var shown = Until("Title \"" + Localization.GetMessage("BattleEnd.Victory") + "\"");
 		Assert.Contains("Prestige\n    Text \"100\"", shown);
@@ -239,7 +255,7 @@ public class JobsDuelTests : IDisposable
 	}
 
 	[Fact]
-	public void J20_ACancelledChallengeLeavesTheChatItsAuthorCantTakeItUpAndAMemberFightsItToTheEndTheChatTells()
+	public void J20_ACancelledChallengeLeavesTheChatItsAuthorCantTakeItUpAndAMemberWhoRetreatsLosesItAsTheChatTells()
 	{
 		var gawain = ClanWithGawain();
 		var chat = "ClansPopupChat(Clone)/";
@@ -260,6 +276,7 @@ public class JobsDuelTests : IDisposable
 
 		WebSocketConnection peer;
 		Peer(gawain, out peer, "friendly", "1", "clanDuelId", challenge.ToString());
+		PeerRetreats(peer);
 		FightToTheEnd(peer);
 		Until("Title \"" + Localization.GetMessage("BattleEnd.Victory") + "\"");
 		peer.Dispose();
