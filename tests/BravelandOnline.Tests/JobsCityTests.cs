@@ -234,7 +234,7 @@ public class JobsCityTests : IDisposable
 	{
 		ToLobby();
 		_game.Play("lobby/loginButton", "SelectRegTypePopup(Clone)/Center/Provider(Clone)", "AuthenticateEmailPopup(Clone)/_registerButton");
-		var popup = "_registerUserProfilePopupPrototype(Clone)/";
+		var popup = "RegisterEmailPopup(Clone)/";
 		var shown = _game.Play("type " + popup + "_nameInput Arthur", "type " + popup + "_emailInput arthur@example.com",
 			"type " + popup + "_passwordInput secret1", "type " + popup + "_passwordConfirmationInput secret2", popup + "_registerButton");
 		Assert.True(Shows(shown, "RegisterEmailPopup.PasswordsNotMatch"));
@@ -264,7 +264,7 @@ public class JobsCityTests : IDisposable
 		Assert.NotEqual(id, Player.current.cache.userId);
 		_game.Play("lobby/loginButton", "SelectRegTypePopup(Clone)/Center/Provider(Clone)",
 			"type " + popup + "_emailInput morgana@example.com", popup + "_forgotButton");
-		var shown = _game.Play("_recoverEmailPasswordPopupPrototype(Clone)/_recoverButton", "frames 10");
+		var shown = _game.Play("RecoverEmailPasswordPopup(Clone)/_recoverButton", "frames 10");
 		Assert.True(Shows(shown, "RecoverEmailPasswordPopup.PasswordRecoverEmail"));
 		_game.Play("AlertPopup(Clone)/okButton", "frames 10");
 		shown = _game.Play("type " + popup + "_passwordInput wrong", popup + "_loginButton", "frames 10");
