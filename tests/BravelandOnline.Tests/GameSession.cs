@@ -24,6 +24,7 @@ public class GameSession : IDisposable
 		// The game's state of the tests before, which a new process would not have.
 		GameConfig.Restart();
 		DuelsTopPopup.ClearCache();
+		typeof(SaveManager).GetProperty("lastFailedSave").SetValue(SaveManager.current, default(DateTime));
 		var logout = Player.current.Logout(RemoveMode.SaveCacheDelete);
 		while (logout.MoveNext())
 			EngineHost.Frame();

@@ -172,7 +172,8 @@ public class JobsDuelTests : IDisposable
 	{
 		UntilTheBattleBegins();
 		peer.Disconnect(PvpBattleConfiguration.SurrenderCode, "Surrender");
-		Assert.Contains("_messageLabel \"" + Localization.GetMessage("PvpRemoteBattlePlayer.EnemySurrendered") + "\"", Until("AlertPopup(Clone)"));
+		var told = "_messageLabel \"" + Localization.GetMessage("PvpRemoteBattlePlayer.EnemySurrendered") + "\"";
+		Assert.Contains(told, Until(told));
 		_game.Play(30, "AlertPopup(Clone)/okButton");
 	}
 
