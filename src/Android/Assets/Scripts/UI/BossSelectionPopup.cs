@@ -78,7 +78,7 @@ public class BossSelectionPopup : Popup {
 			title.color = disabled;
 			bonus.color = disabled;
 			bonus.text = string.Format(Localization.GetMessage("DungeonLimitedBattleStartPopup.GoldPercent")
-				, Convert.ToInt32(o.Float("goldFactor", minGoldFactor) * 100));
+				, Convert.ToInt32(minGoldFactor * 100));
 			return;
 		}
 		if (o.Int ("hostMinLevel", minLevel) > Player.current.level) {
