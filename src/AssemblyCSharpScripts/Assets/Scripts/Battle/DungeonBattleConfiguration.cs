@@ -95,7 +95,10 @@ namespace BravelandOnline
 			if (savedEnemy == null || savedEnemy.Count == 0)
 			{
 				CreateDungeonArmy(data, true, out _slotsEnemy);
-				ev.SaveEnemyArmy(_slotsEnemy);
+				if (ev)
+				{
+					ev.SaveEnemyArmy(_slotsEnemy);
+				}
 			}
 			else
 			{
@@ -454,7 +457,7 @@ namespace BravelandOnline
 			int totalCount = slots.Count;
 			for (int i = 0; i < slots.Count; i++)
 			{
-				if (slots[i].creature.creature.isShooter)
+				if (slots[i].creature != null && slots[i].creature.creature.isShooter)
 				{
 					shooterCount++;
 				}
