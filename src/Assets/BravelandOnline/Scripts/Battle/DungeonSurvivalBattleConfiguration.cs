@@ -72,8 +72,9 @@ namespace BravelandOnline
 			}
 
 			for (; totalSlots > 0; --totalSlots) {
-				newSlots.Add (ChangeSlot (_addSlots [countAddRemove]));
-				_addSlots.RemoveAt (countAddRemove);
+				int index = Math.Min (countAddRemove, _addSlots.Count - 1);
+				newSlots.Add (ChangeSlot (_addSlots [index]));
+				_addSlots.RemoveAt (index);
 			}
 
 			_slotsEnemy = newSlots;
