@@ -159,7 +159,7 @@ namespace BravelandOnline
             _errorText.opacity = 0;
             _loginButton.keepPressed = true;
             _loginButton.ShouldReceiveInput = false;
-            Remote.current.AuthenticateEmail(_emailInput.text, _passwordInput.text, null)
+            Remote.current.AuthenticateEmail(email, _passwordInput.text, null)
                   .OnCompleted(OnIdentifyEmailCompleted);
         }
 
