@@ -457,11 +457,11 @@ public class AILogicState : BattleStateBase
 			
 			if(IsAlly(creature))
 			{
-				allyPower += creature.count + creature.creature.metadata.leadership;
+				allyPower += creature.count * creature.creature.metadata.leadership;
 			}
 			if(IsEnemy(creature))
 			{
-				enemyPower += creature.count  + creature.creature.metadata.leadership;
+				enemyPower += creature.count * creature.creature.metadata.leadership;
 			}
 		}
 		
