@@ -111,7 +111,7 @@ public class CityScreen : MetagameScreen {
 
         Loader loader = Loader.FinishLoading();
 
-        if(!Player.current.isLoaded)
+        while(!Player.current.isLoaded)
             yield return null;
 
         //make copy if it's removed or used in other scene
