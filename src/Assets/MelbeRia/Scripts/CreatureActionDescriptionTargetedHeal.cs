@@ -9,7 +9,7 @@ public class CreatureActionDescriptionTargetedHeal : CreatureActionDescription {
 	public string cells;
 
 	public override string ProcessDescription(string description, CreatureMetadata creature, CreatureStack stack) {
-		if (effect == null) return null;
+		if (effect == null) return description;
 
 		if (!string.IsNullOrEmpty(value)) {
 			description = description.Replace(
