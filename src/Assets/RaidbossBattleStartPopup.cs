@@ -106,6 +106,7 @@ namespace BravelandOnline
                         {
                             Close();
                             AlertPopup.Create(Localization.GetMessage("RaidbossBattleStartPopup.CantStartBattle"));
+                            yield break;
                         }
 
                     BattlePreConfigure(data);
@@ -152,6 +153,7 @@ namespace BravelandOnline
             {
                 Close();
                 AlertPopup.Create(Localization.GetMessage("RaidbossBattleStartPopup.CantStartBattle"));
+                yield break;
             }
 
             _goldFactor = goldFactor;
