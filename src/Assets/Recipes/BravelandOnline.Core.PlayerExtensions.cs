@@ -190,11 +190,11 @@ namespace BravelandOnline.Core
     {
       JObject restrictions = player.cache.vars.Object(s_Restrictions);
       PlayerWorldMapDifficulty difficulty;
-      difficulty.startNode = restrictions.String("nodeDifficultyStart");
-      difficulty.startFactor = restrictions.Float("nodeDifficultyStartFactor", 1);
-      difficulty.finishNode = restrictions.String("nodeDifficultyFinish");
-      difficulty.finishFactor = restrictions.Float("nodeDifficultyFinishFactor", 1);
-      difficulty.beforeFactor = restrictions.Float("nodeDifficultyBeforeFactor", 1);
+      difficulty.startNode = restrictions != null ? restrictions.String("nodeDifficultyStart") : null;
+      difficulty.startFactor = restrictions != null ? restrictions.Float("nodeDifficultyStartFactor", 1) : 1;
+      difficulty.finishNode = restrictions != null ? restrictions.String("nodeDifficultyFinish") : null;
+      difficulty.finishFactor = restrictions != null ? restrictions.Float("nodeDifficultyFinishFactor", 1) : 1;
+      difficulty.beforeFactor = restrictions != null ? restrictions.Float("nodeDifficultyBeforeFactor", 1) : 1;
       return difficulty;
     }
   }
