@@ -59,7 +59,7 @@ public class TargetMoveAnimation : AnimationBase
 				_cookieClip.Retain();
 			}
 
-			if (c.lastClipAnimation.isFinished)
+			if (_cookieClip == null || _cookieClip.isFinished)
 				break;
 
 			if (c.clipController.clip == null)
@@ -145,9 +145,10 @@ public class TargetMoveAnimation : AnimationBase
 	{
 		while (true) {
 			var sprite = c.sprite;
-			_cookie = sprite.GetCookie ().Retain ();
+			var cookie = sprite.GetCookie ();
+			_cookie = cookie != null ? cookie.Retain () : null;
 
-			if (_cookie.isFinished) {
+			if (_cookie == null || _cookie.isFinished) {
 				break;
 			}
 
@@ -212,8 +213,10 @@ public class TargetMoveAnimation : AnimationBase
 
 			break;
 		}
-		_cookie.Release ();
-		_cookie = null;
+		if (_cookie != null) {
+			_cookie.Release ();
+			_cookie = null;
+		}
 		_coroutine = null;
 	}
 
