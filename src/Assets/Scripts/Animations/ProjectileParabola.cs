@@ -69,7 +69,7 @@ public class ProjectileParabolaAnimation : AnimationBase
             h *= lengthForHeight / length;
         }
 
-        var mid = 0.5f * (origin + destination) + new Vector2(0, height);
+        var mid = 0.5f * (origin + destination) + new Vector2(0, h);
         float time = length / projectileSpeed;
 
         ProjectileBase proj;
