@@ -58,7 +58,7 @@ public class ProjectileParabolaAnimation2 : AnimationBase
             h *= lengthForHeight / length;
         }
 
-        var mid = 0.5f * (startPosition + endPosition) + new Vector3(0, height);
+        var mid = 0.5f * (startPosition + endPosition) + new Vector3(0, h);
         float time = length / projectileSpeed;
 
         ProjectileBase proj;
