@@ -185,7 +185,7 @@ namespace BravelandOnline.Core {
             }
 
             int userRegisterType = this.registerType;
-            int userRegisterTypeNew = 0;
+            int userRegisterTypeNew = this.registerType;
 
             if (json.TryGetValue("registration", out jValue)) {
                 userRegisterTypeNew = jValue.Int();
