@@ -55,7 +55,7 @@ public class ActionMeleeBurst : ActionMelee
 
     public override DamageInput GetDamageInput(FieldTile target)
     {
-        if (hitsTilBurst == 0 || _hits < hitsTilBurst)
+        if (hitsTilBurst == 0 || _hits + 1 < hitsTilBurst)
         {
             return damage.CreateDamageInput(Fix64.One);
         }
@@ -64,7 +64,7 @@ public class ActionMeleeBurst : ActionMelee
 
     public override Fix64 GetAverageDamage(CreatureStack enemy)
     {
-        if (hitsTilBurst == 0 || _hits < hitsTilBurst)
+        if (hitsTilBurst == 0 || _hits + 1 < hitsTilBurst)
         {
             return base.GetAverageDamage(enemy);
         }
