@@ -155,6 +155,8 @@ namespace BravelandOnline
                     (a, b) => b.level - a.level);
 
                 var replacement = FindReplacement(creatures, creature);
+                if (replacement == null)
+                    break;
                 Replace(creature, replacement, ref count, leadership);
             }
         }
