@@ -63,7 +63,7 @@ public class CreatureMoveAnimation : AnimationBase
             if (_cookieClip != null)
                 _cookieClip.Retain();
 
-            if (c.lastClipAnimation.isFinished)
+            if (_cookieClip == null || _cookieClip.isFinished)
                 break;
 
             var clip = c.clipController.clip;
@@ -114,6 +114,8 @@ public class CreatureMoveAnimation : AnimationBase
             p.x = end.x; p.y = end.y;
             tr.position = p;
             c.SetZ(f.GetZForY(p.y));
+
+            break;
         }
 
         _coroutine = null;
