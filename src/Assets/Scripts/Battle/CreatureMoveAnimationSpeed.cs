@@ -30,7 +30,8 @@ public class CreatureMoveAnimationSpeed : AnimationBase
     public override void Play()
     {
         Stop();
-        StartCoroutine(MoveCoroutine(owner.creature as CreatureClip));
+        _coroutine = MoveCoroutine(owner.creature as CreatureClip);
+        StartCoroutine(_coroutine);
     }
 
     public override void Stop()
@@ -68,11 +69,14 @@ public class CreatureMoveAnimationSpeed : AnimationBase
         while (true) {
             _currentEvent = null;
 
+            var previousClip = _cookieClip;
             _cookieClip = c.lastClipAnimation;
             if (_cookieClip != null)
                 _cookieClip.Retain();
+            if (previousClip != null)
+                previousClip.Release();
 
-            if (c.lastClipAnimation.isFinished)
+            if (_cookieClip == null || _cookieClip.isFinished)
                 break;
 
             var clip = c.clipController.clip;
