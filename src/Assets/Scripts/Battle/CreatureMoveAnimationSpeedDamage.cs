@@ -33,7 +33,8 @@ public class CreatureMoveAnimationSpeedDamage : AnimationBase
     public override void Play()
     {
         Stop();
-        StartCoroutine(MoveCoroutine(owner.creature as CreatureClip));
+        _coroutine = MoveCoroutine(owner.creature as CreatureClip);
+        StartCoroutine(_coroutine);
     }
 
     public override void Stop()
@@ -71,11 +72,13 @@ public class CreatureMoveAnimationSpeedDamage : AnimationBase
         while (true) {
             _currentEvent = null;
 
+            if (_cookieClip != null)
+                _cookieClip.Release();
             _cookieClip = c.lastClipAnimation;
             if (_cookieClip != null)
                 _cookieClip.Retain();
 
-            if (c.lastClipAnimation.isFinished)
+            if (_cookieClip == null || _cookieClip.isFinished)
                 break;
 
             var clip = c.clipController.clip;
