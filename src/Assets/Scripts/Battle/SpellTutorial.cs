@@ -172,7 +172,7 @@ namespace BravelandOnline
                     var availableSpell = player.spellProvider.GetAvailableSpell(slots[i].spell.name);
                     if (availableSpell != null && availableSpell.name == spell.name)
                     {
-                        pos = slots[i].transform.localPosition;
+                        pos = slots[i].transform.position;
                         return true;
                     }
                 }
