@@ -40,11 +40,14 @@ public class SpellSpawnInfernalApplicator : SpellApplicatorBase, IAnimation {
                     if (map.map[neighbourTile.tileX, neighbourTile.tileY].marked) {
                         continue;
                     }
+                    map.map[neighbourTile.tileX, neighbourTile.tileY].marked = true;
 
                     if (neighbourTile.IsFreeForCreature(creature)) {
                         t = neighbourTile;
+                        map.queue.Clear();
                         break;
                     }
+                    map.queue.Enqueue(neighbourTile.index);
                 }
             }
             BattleScene.current.ReleaseUtilityMap(map);
