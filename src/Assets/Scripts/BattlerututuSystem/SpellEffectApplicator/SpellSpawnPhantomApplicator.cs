@@ -58,6 +58,9 @@ public class SpellSpawnPhantomApplicator : SpellApplicatorBase, IAnimation {
         this.creature = c;
         int count = GetCount();
         t = _tile ?? GetTarget(t);
+        if (t == null) {
+            return;
+        }
         _stack = BattleScene.current.InstantiateCreature(c, action.player, t, count, creatureReady, false);
         _stack.isPhantom = true;
         var creature = _stack.creature;
