@@ -36,7 +36,7 @@ public class SpellSplashDamageApplicator : SpellApplicatorBase {
                 continue;
             }
 
-            if (BattleScene.current.IsAlly(spell.owner, spell.player, targetStack, targetStack.player)) {
+            if (!friendlyFire && BattleScene.current.IsAlly(spell.owner, spell.player, targetStack, targetStack.player)) {
                 continue;
             }
 
