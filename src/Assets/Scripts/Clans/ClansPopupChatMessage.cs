@@ -62,7 +62,7 @@ public class ClansPopupChatMessage : ClansPopupChatMessageBase
                 if (arrBody.Length == 4 && (arrBody[1] == "Demote" || arrBody[1] == "Promote"))
                 {
                     int numberRole;
-                    if (Int32.TryParse(arrBody[3], out numberRole) && numberRole >= 1 && numberRole <= 5) 
+                    if (Int32.TryParse(arrBody[3], out numberRole) && numberRole >= 1 && numberRole <= ClansColorRole.Length) 
                     {
                         body = string.Format("{0} {1} {2} {3} {4}", arrBody[2],
                             Localization.GetMessage("ClansPopupChat." + arrBody[1]), arrBody[0],
