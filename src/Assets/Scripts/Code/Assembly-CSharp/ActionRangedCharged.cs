@@ -38,6 +38,11 @@ public class ActionRangedCharged : ActionRanged
 	{
 		ActionDamage actionDamage = (!this._charged) ? this.damage : this.chargedDamage;
 		ActionEffect[] array = (!this._charged) ? this.effects : this.chargedEffects;
+		if (this._charged)
+		{
+			actionDamage.minValue *= this.chargedApplyCount;
+			actionDamage.maxValue *= this.chargedApplyCount;
+		}
 		if (actionDamage.maxValue > 0 && this.targetTile != null && this.targetTile.creature != null)
 		{
 			Fix64 one = Fix64.One;
