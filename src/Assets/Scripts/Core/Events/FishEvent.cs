@@ -51,6 +51,7 @@ namespace BravelandOnline
 
             if (_cancel)
             {
+                _cancel = false;
                 stopExecution = true;
                 node.map.StepBack();
                 yield break;
