@@ -51,7 +51,7 @@ namespace BravelandOnline
             {
                 yield return WorldMap.WaitForNodeTap;
                 var node = this.node.map.tappedNode;
-                if (node == null || this.nodes == null || this.nodes.Length == 0)
+                if (this.nodes == null || this.nodes.Length == 0)
                 {
                     this.selectedIndex = -1;
                     break;
