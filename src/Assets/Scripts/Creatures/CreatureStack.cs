@@ -787,6 +787,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor {
 			if (_lastRoundDamaged + 1 < curRound)
 			{
 				consequentDamagesTaken = 1;
+				_lastRoundDamaged = curRound;
 			}
 			else
 			{
@@ -899,6 +900,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor {
 			if (_lastRoundDamaged + 1 < curRound)
 			{
 				consequentDamagesTaken = 1;
+				_lastRoundDamaged = curRound;
 			}
 			else
 			{
@@ -1017,7 +1019,7 @@ public class CreatureStack : FieldObject, IBattleSceneActor {
         tile.creature = null;
 
         IAnimation deadAnimation = creature.SetDead (true);
-		if (deadAnimation != null) {
+		if (deadAnimation != null && animationSequence != null) {
 			animationSequence.Monitor (deadAnimation);
 			animationSequence.Finished (deadAnimation, (animSeg, anim) => DoDeath (animationSequence, killer, killerPlayer, killerAction, preventAfterDeath, afterDeathHandlers));
 		} else
