@@ -26,6 +26,9 @@ public class ParticleAnimationFinishTimer : AnimationBase
     public float timerFinishEvent = -1;
     
     private bool isStop = false;
+    private bool isPlaying = false;
+    private bool hasTimerStart = false;
+    private float timerStart;
 
     /// <summary>
     /// Always null.
@@ -35,6 +38,9 @@ public class ParticleAnimationFinishTimer : AnimationBase
     }
     
     public void Update() {
+        if (!isPlaying)
+            return;
+
         if (timerFinishEvent!=-1 && timerFinishEvent>0)
             timerFinishEvent-=Time.deltaTime;
 
@@ -112,6 +118,15 @@ public class ParticleAnimationFinishTimer : AnimationBase
     /// </summary>
     public override void Play()
     {
+        if (!hasTimerStart)
+        {
+            timerStart = timerFinishEvent;
+            hasTimerStart = true;
+        }
+        timerFinishEvent = timerStart;
+        isStop = false;
+        isPlaying = true;
+
         if (target != null && moveToTarget)
         {
             Transform t = transform;
