@@ -58,7 +58,7 @@ public class InfernalPointsSet : MonoBehaviour
             }
 
             var point = locations[i];
-            var tile = field.GetTileAtPosition(fieldTransform.localToWorldMatrix * new Vector4(point.x, point.y, 0f, 0f));
+            var tile = field.GetTileAtPosition(fieldTransform.localToWorldMatrix * new Vector4(point.x, point.y, 0f, 1f));
 
             if (!tile || !tile.IsFreeForCreature(creature))
             {
