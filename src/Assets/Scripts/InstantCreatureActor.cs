@@ -83,7 +83,7 @@ public class InstantCreatureActor : IBattleSceneActor
 
         stack.actionPointsSpent = 0;
         stack.hasFinishedTurn = false;
-        _isWaiting = true;
+        stack.isWaiting = false;
     }
 
     void IBattleSceneActor.FinishTurn()
