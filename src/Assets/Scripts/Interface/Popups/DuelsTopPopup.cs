@@ -123,8 +123,8 @@ namespace BravelandOnline
 					return;
 				}
 				armyHelpButton.IsEnabled = true;
-				armyButton.keepPressed = ratingButton.ShouldReceiveInput = prestigeButton.ShouldReceiveInput = true;
-				ratingButton.keepPressed = prestigeButton.keepPressed = armyButton.ShouldReceiveInput = false;
+				armyButton.keepPressed = ratingButton.ShouldReceiveInput = prestigeButton.ShouldReceiveInput = starsButton.ShouldReceiveInput = true;
+				ratingButton.keepPressed = prestigeButton.keepPressed = starsButton.keepPressed = armyButton.ShouldReceiveInput = false;
 				_numPage = 0;
 
 				StartCoroutine(_configureCoroutine = ConfigureCoroutine("army"));
@@ -137,8 +137,8 @@ namespace BravelandOnline
 					return;
 				}
 				armyHelpButton.IsEnabled = false;
-				prestigeButton.keepPressed = ratingButton.ShouldReceiveInput = armyButton.ShouldReceiveInput = true;
-				ratingButton.keepPressed = armyButton.keepPressed = prestigeButton.ShouldReceiveInput = false;
+				prestigeButton.keepPressed = ratingButton.ShouldReceiveInput = armyButton.ShouldReceiveInput = starsButton.ShouldReceiveInput = true;
+				ratingButton.keepPressed = armyButton.keepPressed = starsButton.keepPressed = prestigeButton.ShouldReceiveInput = false;
 				_numPage = 0;
 
 				StartCoroutine(_configureCoroutine = ConfigureCoroutine("prestige"));
@@ -151,8 +151,8 @@ namespace BravelandOnline
 					return;
 				}
 				armyHelpButton.IsEnabled = false;
-				starsButton.keepPressed = ratingButton.ShouldReceiveInput = armyButton.ShouldReceiveInput = true;
-				ratingButton.keepPressed = armyButton.keepPressed = starsButton.ShouldReceiveInput = false;
+				starsButton.keepPressed = ratingButton.ShouldReceiveInput = armyButton.ShouldReceiveInput = prestigeButton.ShouldReceiveInput = true;
+				ratingButton.keepPressed = armyButton.keepPressed = prestigeButton.keepPressed = starsButton.ShouldReceiveInput = false;
 				_numPage = 0;
 
 				StartCoroutine(_configureCoroutine = ConfigureCoroutine("stars"));
@@ -720,8 +720,8 @@ namespace BravelandOnline
 			}
 
 			armyHelpButton.IsEnabled = false;
-			ratingButton.keepPressed = armyButton.ShouldReceiveInput = prestigeButton.ShouldReceiveInput = true;
-			prestigeButton.keepPressed = armyButton.keepPressed = ratingButton.ShouldReceiveInput = false;
+			ratingButton.keepPressed = armyButton.ShouldReceiveInput = prestigeButton.ShouldReceiveInput = starsButton.ShouldReceiveInput = true;
+			prestigeButton.keepPressed = armyButton.keepPressed = starsButton.keepPressed = ratingButton.ShouldReceiveInput = false;
 			_numPage = 0;
 
 			leftSwitch.Tap = OnLeftSwitchTap;
