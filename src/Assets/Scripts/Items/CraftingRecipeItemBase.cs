@@ -186,7 +186,7 @@ public class CraftingRecipeItemTriggered : CraftingRecipeItemBase
     }
 
     public override void SetDescription (PPTextMesh description) {
-		if (Player.current.level >= minLevel) {
+		if (trigger && Player.current.level >= minLevel) {
 			description.transform.gameObject.SetActive (true);
 			var sc = Utilities.ChanceToString (probability);
 			if (trigger.isAccumulated) {
@@ -228,12 +228,12 @@ public class CraftingRecipeItemTriggered : CraftingRecipeItemBase
     }
 
 	public override string GetConversionResult () {
-        var cost = trigger.title;
+        var cost = trigger ? trigger.title : string.Empty;
         return cost;
     }
 
     public override void ApplyConversion () {
-        if (Player.current.SpendItem (item, 1)) {
+        if (trigger && Player.current.SpendItem (item, 1)) {
             Player.current.AddItem(trigger.item);
             Player.current.LogAction("item.conversion", new LitJson.JObject(2) { { "from", item.className }, { "to", trigger.item.className } });
         }
