@@ -20,14 +20,14 @@ public class ActionBuffAndDamage : ActionBuff
 		{
 			return;
 		}
-		if (!allowMultipleApply || _order == 0 || (effectFirst && _order > 0))
+		if (!allowMultipleApply || (!effectFirst && _order == 0) || (effectFirst && _order > 0))
 		{
 			if (damage.maxValue > 0)
 			{
 				creature.TakeActionDamage(owner, this, damage, Fix64.One, animationSequence);
 			}
 		}
-		if (!allowMultipleApply || _order > 0 || (effectFirst && _order == 0))
+		if (!allowMultipleApply || (!effectFirst && _order > 0) || (effectFirst && _order == 0))
 		{
 			battleScene.AddEffect(effect, player, creature, owner.count, animationSequence);
 			effect2.Apply(player, creature, owner.count, animationSequence);
