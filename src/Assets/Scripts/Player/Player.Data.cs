@@ -236,8 +236,10 @@ namespace BravelandOnline.Core
 				if (!item)
 					continue;
 				var data = new ItemData(item, it.Int("count"), it.Int("level"));
-				foreach (JObject e in it.Array("enchants"))
-					data.SetEnchant(e.String("slot"), e.Long("timestamp"), e.Float("time"));
+				var enchants = it.Array("enchants");
+				if (enchants != null)
+					foreach (JObject e in enchants)
+						data.SetEnchant(e.String("slot"), e.Long("timestamp"), e.Float("time"));
 				_items.Add(data);
 				if (it.Bool("equipped"))
 					_equipped[Array.IndexOf(Tables.ItemSlots, item.slot)] = data;
