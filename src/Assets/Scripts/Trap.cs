@@ -68,7 +68,7 @@ public class Trap : Activatable
 			{
 				do
 				{
-					if (ani.currentEvent == animationEvent)
+					if (!activated && ani.currentEvent == animationEvent)
 					{
 						activated = true;
 						Apply(animationSequence, activator);
