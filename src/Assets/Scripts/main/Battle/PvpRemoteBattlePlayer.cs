@@ -69,8 +69,13 @@ namespace BravelandOnline
 				while (_received.Count == 0 && !_player.config.isDisconnected)
 					yield return null;
 
-				while (_received.Count > 0)
+				while (_received.Count > 0 || !_player.config.isDisconnected)
 				{
+					if (_received.Count == 0)
+					{
+						yield return null;
+						continue;
+					}
 					var message = _received.Dequeue();
 					if (message.String("c") == "ac")
 					{
