@@ -55,7 +55,7 @@ public class ActionTargetingBuffPossesedControl : ActionTargetingBuff
 		if (targetCrea == null || checkInfo == 0)
 			return false;
 
-		if (targetCrea.creature.metadata.level > maxLevel) {
+		if (maxLevel > 0 && targetCrea.creature.metadata.level > maxLevel) {
 			AlertPopup.Create (string.Format (Localization.GetMessage ("ActionTargetingBuffPossesedControl.ActionOnlyFor"), maxLevel));
 
 			return true;
@@ -82,7 +82,7 @@ public class ActionTargetingBuffPossesedControl : ActionTargetingBuff
 		if (targetCrea == null || checkInfo == 0)
 			return false;
 
-		if (targetCrea.creature.metadata.level > maxLevel) {
+		if (maxLevel > 0 && targetCrea.creature.metadata.level > maxLevel) {
 			accent = FieldTileAccent.CantTarget;
 
 			return true;
