@@ -144,7 +144,7 @@ namespace BravelandOnline
                     }
                 }
 
-                if (levelIncrementRounds > 0 && _timesFired > 0 && _timesFired % levelIncrementRounds == 0)
+                if (strikes == 0 && levelIncrementRounds > 0 && _timesFired > 0 && _timesFired % levelIncrementRounds == 0)
                 {
                     level += levelIncrement;
                 }
