@@ -77,7 +77,7 @@ public class SpellRageFuriosityEffect : CreatureStackEffectBuilder
             }
             
             if(action == SingletonBehaviour<BattleScene>.current.retaliation){
-                value = value + (int)(long)Fix64.Round((Fix64)value * (Fix64.One - Utilities.ToFix64(builder.factor)));
+                value = value + (int)(long)Fix64.Round((Fix64)value * Utilities.ToFix64(builder.factor));
             }
         }
     }
