@@ -59,7 +59,10 @@ namespace BravelandOnline {
                         return ActionFilterTargetReason.None;
                     }
                 } else {
-                    return creatureReason;
+                    if (this.needAllWorkedApplicators) {
+                        return creatureReason;
+                    }
+                    reason = creatureReason;
                 }
             }
             return reason;
