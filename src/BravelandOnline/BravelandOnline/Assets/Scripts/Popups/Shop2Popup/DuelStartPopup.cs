@@ -104,6 +104,12 @@ namespace BravelandOnline
 			Player.current.onUnitsPickedChanged.AddListener(OnUnitsPickedChanged);
 		}
 
+		protected override void OnDestroy()
+		{
+			Player.current.onUnitsPickedChanged.RemoveListener(OnUnitsPickedChanged);
+			base.OnDestroy();
+		}
+
 		protected virtual void OnUnitsPickedChanged(Player player)
 		{
 			presetPage.text = (Player.current.currentPreset + 1).ToString(); 
