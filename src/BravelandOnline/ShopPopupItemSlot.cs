@@ -63,7 +63,7 @@ namespace BravelandOnline
                 return;
             }
 
-            if (item.amount > 0)
+            if (item.amount != 0)
             {
                 RefreshNormal();
             }
@@ -142,7 +142,7 @@ namespace BravelandOnline
                 amountLabels.opacity = 0f;
             }
 
-            doneSprite.opacity = amount > 0 ? 0f : 1f;
+            doneSprite.opacity = amount != 0 ? 0f : 1f;
 
             _cost = item.GetCost();
             if (_cost > 0)
