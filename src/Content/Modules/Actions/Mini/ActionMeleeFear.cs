@@ -77,7 +77,7 @@ public class ActionMeleeFear: ActionMelee
 			return; // Must be 2 or lower
 
 		var random = SingletonBehaviour<BattleScene>.current.random;
-		if (random.value < fearProbability)
+		if (random.value >= fearProbability)
 			return;
 
 		if (!ApplyFear(target.creature, owner))
