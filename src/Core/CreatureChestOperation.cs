@@ -188,7 +188,7 @@ namespace BravelandOnline.Core
 				{
 					result.RemoveAt(slot);
 					
-					var existingUnit = GlobalSingleton<Player>.current.GetAvaliableUnit(_creature.name);
+					var existingUnit = GlobalSingleton<Player>.current.GetAvaliableUnit(_creature.className);
 					result.Add(
 						new ChestResultUnitSimple(
 							_creature,
