@@ -37,8 +37,12 @@ namespace BravelandOnline.Core {
         
         public override bool Apply() {
             CraftingRecipeItemBase recipe = FindRecipeByName(_item);
-            if(!Player.current.Spend(_cost, "Enchant", "Apply") ||
-                (_resourceCost != null && !CraftingRecipe.ConsumeResourcesCost(recipe, _resourceCost))) {
+            if(!Player.current.Spend(_cost, "Enchant", "Apply")) {
+                AlertPopup.Create(RalteNex.Localization.GetMessage("CraftItemsPopupItem.NotEnoughResources"));
+                return false;
+            }
+            if(_resourceCost != null && !CraftingRecipe.ConsumeResourcesCost(recipe, _resourceCost)) {
+                Player.current.ReturnCost(_cost);
                 AlertPopup.Create(RalteNex.Localization.GetMessage("CraftItemsPopupItem.NotEnoughResources"));
                 return false;
             }
