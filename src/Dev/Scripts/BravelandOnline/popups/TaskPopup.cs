@@ -97,6 +97,7 @@ public class TaskPopup : Popup
             if (index >= 0 && index < taskContainers.Length)
             {
                 Utilities.AttachTo(_slotTask[i].transform, taskContainers[index], Vector3.zero);
+                _slotTask[i].opacityController.opacity = 1f;
                 times[index].opacity = progress == null ? 1f : 0f;
                 find |= progress == null;
             }
