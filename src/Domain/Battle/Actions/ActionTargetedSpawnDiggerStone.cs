@@ -23,16 +23,20 @@ public class ActionTargetedSpawnDiggerStone : ActionTargetedSpawn
 			map.map[tile.tileX, tile.tileY].marked = true;
 			map.queue.Enqueue(tile.index);
 			FieldTile[,] tiles = BattleScene.current.field.tiles;
-			while (map.queue.Count > 0)
+			while (map.queue.Count > 0 && !tile.IsFreeForCreature(m))
 			{
 				RalteNex.IntVector2 i = map.queue.Dequeue();
 				FieldTile tile2 = tiles[i.x, i.y];
 				foreach (FieldTile tile3 in tile2)
-					if (!map.map[tile3.tileX, tile3.tileY].marked &&
-						tile3.IsFreeForCreature(m))
+					if (!map.map[tile3.tileX, tile3.tileY].marked)
 					{
-						tile = tile3;
-						break;
+						map.map[tile3.tileX, tile3.tileY].marked = true;
+						if (tile3.IsFreeForCreature(m))
+						{
+							tile = tile3;
+							break;
+						}
+						map.queue.Enqueue(tile3.index);
 					}
 			}
 
