@@ -411,7 +411,7 @@ public class CreatureMetadata : MonoBehaviour
             int playerLeadership = Player.current.GetLeadership(creature.metadata.profession);
             int playerLeadershipOkay = playerUnitData != null ? playerLeadership / creature.metadata.leadership * creature.metadata.leadership : 0;
 
-            if (possibleLeadership >= playerLeadershipOkay)
+            if (playerUnitData != null && possibleLeadership >= playerLeadershipOkay)
             {
                 float power = (possibleLeadership - playerLeadership) / 200f;
                 power = Mathf.Min(power, 3);
