@@ -48,7 +48,7 @@ public class TimidFeature : CreatureFeature {
             }
 
             // Scared
-            if (SingletonBehaviour<BattleScene>.current.random.value < data.fearProbability) {
+            if (SingletonBehaviour<BattleScene>.current.random.value >= data.fearProbability) {
                 return;
             }
             if (!ActionMeleeFear.ApplyFear(target, source)) {
