@@ -1100,7 +1100,7 @@ public class ClansPopupClan : Popup
         }
 
         var upcomingEventObj = obj.Object("upcomingEvent");
-        _clan.upcomingClanEvent = ChestClanEventBase.Create(upcomingEventObj.String("type") ?? string.Empty, _clan, true);
+        _clan.upcomingClanEvent = ChestClanEventBase.Create(upcomingEventObj != null ? upcomingEventObj.String("type") : string.Empty, _clan, true);
         if (!_clan.upcomingClanEvent.ReadJson(upcomingEventObj) && _clan.upcomingClanEvent.chestType != ChestClanType.None)
         {
             _clan.upcomingClanEvent = ChestClanEventBase.Create(string.Empty, _clan, true);
