@@ -117,7 +117,7 @@ namespace BravelandOnline
 		
 			int playerRating = 0;
 			int playerIndex = 0;
-			for (int i = 0; i < config.ladder.Length; ++i)
+			for (int i = 0; config.ladder != null && i < config.ladder.Length; ++i)
 			{
 				DuelsLadderEntry entry = config.ladder[i];
 				if (entry.isSelf)
