@@ -612,7 +612,7 @@ namespace BravelandOnline.Core {
                         }
                         var typeId = request.result.String("type");
                         if (!String.IsNullOrEmpty(typeId) && typeId != offerInfo.type &&
-                            !_offerTypes.TryGetValue(offerInfo.type, out builder)) {
+                            !_offerTypes.TryGetValue(typeId, out builder)) {
                             continue;
                         }
                         string product = request.result.String("product");
