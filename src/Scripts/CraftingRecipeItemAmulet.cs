@@ -82,9 +82,10 @@ namespace BravelandOnline {
 			{
 				if(baseCost.currency != default(GameCurrency))
 				{
+					var data = Player.current.variables.Object(this.name);
 					return new GameCost(
 						currency: baseCost.currency,
-						value: baseCost.value + costIncrement * Player.current.variables.Object(this.name).Int("count")
+						value: baseCost.value + costIncrement * (data != null ? data.Int("count") : 0)
 					);
 				}
 
