@@ -39,6 +39,11 @@ public abstract class ActionChestBase : LegacyCreatureAction, IAnimation
 				IntVector2 cur = map.queue.Dequeue();
 				FieldTile curTile = tiles[cur.x, cur.y];
 
+				if (tile != targetTile)
+				{
+					continue;
+				}
+
 				foreach (FieldTile neiTile in curTile)
 				{
 					if (map.map[neiTile.tileX, neiTile.tileY].marked)
@@ -52,6 +57,9 @@ public abstract class ActionChestBase : LegacyCreatureAction, IAnimation
 
 						break;
 					}
+
+					map.map[neiTile.tileX, neiTile.tileY].marked = true;
+					map.queue.Enqueue(neiTile.index);
 				}
 			}
 
