@@ -631,33 +631,42 @@ namespace BravelandOnline
                     }
                 }
 
+                var groupValid = rules.Count > 0;
                 foreach (var rule in rules)
                 {
                     if (!_rulesPreset.ContainsKey(rule.Key)) continue;
 
                     if (rule.Key == "faction")
                     {
-                        if (factionRule[rule.Value.String("faction")] >= rule.Value.Int("count"))
-                            return true;
+                        if (factionRule[rule.Value.String("faction")] < rule.Value.Int("count"))
+                            groupValid = false;
                     }
                     if (rule.Key == "profession")
                     {
-                        if (professionRule[rule.Value.String("profession")] >= rule.Value.Int("count"))
-                            return true;
+                        if (professionRule[rule.Value.String("profession")] < rule.Value.Int("count"))
+                            groupValid = false;
                     }
                     if (rule.Key == "gender")
                     {
-                        if (genderRule[rule.Value.String("gender")] >= rule.Value.Int("count"))
-                            return true;
+                        if (genderRule[rule.Value.String("gender")] < rule.Value.Int("count"))
+                            groupValid = false;
                     }
                     if (rule.Key == "level")
                     {
-                        if (levelRule >= rule.Value.Int("count"))
-                            return true;
+                        if (levelRule < rule.Value.Int("count"))
+                            groupValid = false;
                     }
                 }
+                if (groupValid)
+                    return true;
             }
             return false;
+        }
+
+        protected override void OnDestroy()
+        {
+            Player.current.onUnitsPickedChanged.RemoveListener(OnUnitsPickedChanged);
+            base.OnDestroy();
         }
 
         protected virtual void OnUnitsPickedChanged(Player player)
