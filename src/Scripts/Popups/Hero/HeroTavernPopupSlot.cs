@@ -36,15 +36,17 @@ namespace BravelandOnline
 			this.image.Play(true);
 			var yPos = scalerTransform.localPosition.y;
 			var zPos = scalerTransform.localPosition.z;
-			if (skin.className == "KnightsCommon") { scalerTransform.localPosition = new Vector3(-2, yPos, zPos); }
-			if (skin.className == "NorthernCommon") { scalerTransform.localPosition = new Vector3(-1, yPos, zPos); }
-			if (skin.className == "AcademyPyromancer") { scalerTransform.localPosition = new Vector3(2, yPos, zPos); }
-			if (skin.className == "RoguesGentleman") { scalerTransform.localPosition = new Vector3(2, yPos, zPos); }
-			if (skin.className == "DemonsCommon") { scalerTransform.localPosition = new Vector3(0, 3, zPos); }
-			if (skin.className == "DemonsWhite") { scalerTransform.localPosition = new Vector3(6, 5, zPos); }
-			if (skin.className == "DwarfKing") { scalerTransform.localPosition = new Vector3(0, 7, zPos); }
-			if (skin.className == "DwarfWorker") { scalerTransform.localPosition = new Vector3(0, 7, zPos); }
-			if (skin.className == "DwarfCommon") { scalerTransform.localPosition = new Vector3(0, 5, zPos); }
+			if (skin != null) {
+				if (skin.className == "KnightsCommon") { scalerTransform.localPosition = new Vector3(-2, yPos, zPos); }
+				if (skin.className == "NorthernCommon") { scalerTransform.localPosition = new Vector3(-1, yPos, zPos); }
+				if (skin.className == "AcademyPyromancer") { scalerTransform.localPosition = new Vector3(2, yPos, zPos); }
+				if (skin.className == "RoguesGentleman") { scalerTransform.localPosition = new Vector3(2, yPos, zPos); }
+				if (skin.className == "DemonsCommon") { scalerTransform.localPosition = new Vector3(0, 3, zPos); }
+				if (skin.className == "DemonsWhite") { scalerTransform.localPosition = new Vector3(6, 5, zPos); }
+				if (skin.className == "DwarfKing") { scalerTransform.localPosition = new Vector3(0, 7, zPos); }
+				if (skin.className == "DwarfWorker") { scalerTransform.localPosition = new Vector3(0, 7, zPos); }
+				if (skin.className == "DwarfCommon") { scalerTransform.localPosition = new Vector3(0, 5, zPos); }
+			}
 
 			if (pl.currentFaction != null && pl.currentFaction.faction == faction)
 			{
