@@ -116,6 +116,8 @@ public class AnimationChain : AnimationBase
 			_isPlaying = false;
 		}
 
+		_animations.Clear();
+
 		if (_animationSequence != null)
 		{
 			_animationSequence.Release();
@@ -192,6 +194,7 @@ public class AnimationChain : AnimationBase
 			{
 				_isFinished = true;
 				_isPlaying = false;
+				_animations.Clear();
 				
 				if (destroyOnFinish)
 				{
