@@ -121,6 +121,11 @@ public class AnimationSequence : PooledObject<AnimationSequence, object>
 			Array.Clear(_extra, 0, _extra.Length);
 		}
 
+		if (_finishEvents != null)
+		{
+			_finishEvents.Clear();
+		}
+
 		parent = null;
 	}
 
