@@ -597,6 +597,10 @@ public class CreatureStackConfigureAnimation : AnimationBase
 	void SetTargetInternal(FieldTile tile)
 	{
 		loadedAnimation.SetTarget(tile);
+		if (!tile)
+		{
+			return;
+		}
 		Transform t = loadedAnimation.transform;
 		Vector3 position = tile.creature ? tile.creature.creature.transform.position : tile.transform.position;
 		if (!tile.creature)
@@ -813,7 +817,8 @@ public class CreatureMoveAnimationSpeedUp : AnimationBase
 	public override void Play()
 	{
 		Stop();
-		StartCoroutine(MoveCoroutine(owner.creature as CreatureClip));
+		_coroutine = MoveCoroutine(owner.creature as CreatureClip);
+		StartCoroutine(_coroutine);
 	}
 
 	public override void Stop()
@@ -861,7 +866,7 @@ public class CreatureMoveAnimationSpeedUp : AnimationBase
 			}
 
 
-			if (c.lastClipAnimation.isFinished)
+			if (_cookieClip == null || _cookieClip.isFinished)
 				break;
 
 			if (c.clipController.clip == null || c.clipController.clip.clip == null || c.clipController.clip.clip.Sequences.Count == 0)
