@@ -186,6 +186,7 @@ namespace BravelandOnline
             for (int i = 0; i < 50; ++i)
             {
                 int indexRemove = -1;
+                minStats = float.MaxValue;
                 for (int j = 0; j < _newPlayerSquad.Count; ++j)
                 {
                     if (_newPlayerSquad[j].creature != null)
