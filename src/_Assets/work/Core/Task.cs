@@ -129,7 +129,7 @@ namespace BravelandOnline.Core
                     if(i >= _progress.Length)
                         break;
                     JObject item = array[i].Object();
-                    var factory = TasksBase.Find(item.String("name"));
+                    var factory = item != null ? TasksBase.Find(item.String("name")) : null;
                     if(factory == null)
                     {
                         _progress[i] = null;
@@ -190,7 +190,8 @@ namespace BravelandOnline.Core
                 _progress[index] = old;
                 return false;
             }
-            old.Deactivate(Player.current);
+            if(old != null)
+                old.Deactivate(Player.current);
             _progress[index].Initialize(Player.current);
             isAvailableUpdate = false;
             _timeSinceUpdate = Mathf.Min(75600f, _timeSinceUpdate);
