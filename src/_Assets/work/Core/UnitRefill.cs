@@ -398,7 +398,7 @@ namespace BravelandOnline.Core
 
         public void ReadJson(JObject data)
         {
-            _updateOnUtc = data.DateTimeUtc("updateOn");
+            _updateOnUtc = data != null ? data.DateTimeUtc("updateOn") : DateTime.MinValue;
             if (_updateOnUtc == DateTime.MinValue)
                 _updateOnUtc = DateTime.UtcNow.AddDays(1).Date + RefreshTime;
             if (data == null)
