@@ -101,7 +101,7 @@ public class ActionTargetingRanged : ActionTargetingBase
 			return ActionTargetCheckInfo.ActionHalf;
 
 		// for spells with rangeAccurate
-		if (info == ActionTargetCheckInfo.Action && rangeAccurate > 0)
+		if (info == ActionTargetCheckInfo.Action && rangeAccurate > 0 && owner != null)
 		{
 			var distance = SingletonBehaviour<BattleScene>.current.GetDistance(target.tileX, target.tileY, owner.tile.tileX, owner.tile.tileY, null);
 			if (distance > rangeAccurate)
