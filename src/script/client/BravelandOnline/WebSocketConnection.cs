@@ -170,6 +170,8 @@ namespace BravelandOnline
 		{
 			var buffer = new byte[16 * 1024];
 			var text = new StringBuilder();
+			var decoder = Encoding.UTF8.GetDecoder();
+			var chars = new char[Encoding.UTF8.GetMaxCharCount(buffer.Length)];
 			try
 			{
 				while (true)
@@ -187,7 +189,8 @@ namespace BravelandOnline
 							await _socket.CloseOutputAsync(_socket.CloseStatus ?? WebSocketCloseStatus.NormalClosure, _socket.CloseStatusDescription, CancellationToken.None);
 						return;
 					}
-					text.Append(Encoding.UTF8.GetString(buffer, 0, received.Count));
+					var count = decoder.GetChars(buffer, 0, received.Count, chars, 0, received.EndOfMessage);
+					text.Append(chars, 0, count);
 					if (!received.EndOfMessage)
 						continue;
 					var message = text.ToString();
