@@ -45,7 +45,7 @@ namespace BravelandOnline
                 _errorText.opacity = 0;
                 _recoverButton.keepPressed = true;
                 _recoverButton.ShouldReceiveInput = false;
-                Remote.current.ResetEmailPassword(_emailInput.text).OnCompleted(OnRecoverEmailPasswordCompleted);
+                Remote.current.ResetEmailPassword(email).OnCompleted(OnRecoverEmailPasswordCompleted);
             };
         }
 

@@ -129,7 +129,7 @@ namespace BravelandOnline
                 }
                 else
                 {
-                    Remote.current.RegisterEmail(_nameInput.text, _emailInput.text, _passwordInput.text).OnCompleted(OnRegisterEmailCompleted);
+                    Remote.current.RegisterEmail(_nameInput.text, email, _passwordInput.text).OnCompleted(OnRegisterEmailCompleted);
                 }
             };
         }
@@ -137,7 +137,7 @@ namespace BravelandOnline
         //=========================================================================
         IEnumerator CheckMail()
         {
-            using (var r = Remote.current.CheckEmail(_emailInput.text, _nameInput.text, _passwordInput.text))
+            using (var r = Remote.current.CheckEmail(_emailInput.text.Trim(), _nameInput.text, _passwordInput.text))
             {
                 while (r.status == RemoteRequestStatus.Working)
                     yield return null;
