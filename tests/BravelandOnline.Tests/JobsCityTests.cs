@@ -302,8 +302,10 @@ public class JobsCityTests : IDisposable
 	{
 		var id = ToInvalidCredentials("Galahad");
 		var popup = "AuthenticateEmailPopup(Clone)/";
-		_game.Play("InvalidCredentialsPopup(Clone)/_changePlayerButton", "type " + popup + "_emailInput Galahad@example.com",
-			"type " + popup + "_passwordInput secret1", popup + "_loginButton", "frames 30");
+		_game.Play("InvalidCredentialsPopup(Clone)/_changePlayerButton");
+		// The address as a phone's keyboard leaves it, a space after it.
+		_game.session.Type(popup + "_emailInput", "Galahad@example.com ");
+		_game.Play("type " + popup + "_passwordInput secret1", popup + "_loginButton", "frames 30");
 		Assert.Equal("main", SceneManager.GetActiveScene().name);
 		Assert.Equal(id, Player.current.cache.userId);
 		Assert.Empty(EngineHost.errors);
