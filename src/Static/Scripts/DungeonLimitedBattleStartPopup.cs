@@ -181,12 +181,11 @@ namespace BravelandOnline
                 return true;
 
             //remove slot
-            float minStats = float.MaxValue;
             //шаг алгоритма удаления армий
             for (int i = 0; i < 50; ++i)
             {
                 int indexRemove = -1;
-                minStats = float.MaxValue;
+                float minStats = float.MaxValue;
                 for (int j = 0; j < _newPlayerSquad.Count; ++j)
                 {
                     if (_newPlayerSquad[j].creature != null)
