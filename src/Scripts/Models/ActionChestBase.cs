@@ -34,15 +34,10 @@ public abstract class ActionChestBase : LegacyCreatureAction, IAnimation
 
 			FieldTile[,] tiles = SingletonBehaviour<BattleScene>.current.field.tiles;
 
-			while (map.queue.Count > 0)
+			while (map.queue.Count > 0 && tile == targetTile)
 			{
 				IntVector2 cur = map.queue.Dequeue();
 				FieldTile curTile = tiles[cur.x, cur.y];
-
-				if (tile != targetTile)
-				{
-					continue;
-				}
 
 				foreach (FieldTile neiTile in curTile)
 				{
