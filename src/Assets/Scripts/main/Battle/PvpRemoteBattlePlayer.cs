@@ -66,9 +66,6 @@ namespace BravelandOnline
 
 			public override IEnumerator Logic(bool newCreature)
 			{
-				while (_received.Count == 0 && !_player.config.isDisconnected)
-					yield return null;
-
 				while (_received.Count > 0 || !_player.config.isDisconnected)
 				{
 					if (_received.Count == 0)
