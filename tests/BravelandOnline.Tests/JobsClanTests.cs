@@ -217,6 +217,9 @@ public class JobsClanTests : IDisposable
 		Assert.Contains("Shop2ChestResultPopup(Clone)", shown);
 		Assert.Equal(gold + 500, Player.current.gold);
 		Assert.True(Player.current.chestClan.isCollected);
+		// A chest collected already is not opened again, and its price stays with the player.
+		Assert.False(new ClanChestOperation(ExchangeOperation.GetTimestamp(), ChestType.Clan, new GameCost(GameCurrency.Gold, 100), 0).Apply());
+		Assert.Equal(gold + 500, Player.current.gold);
 		Assert.Empty(EngineHost.errors);
 	}
 }

@@ -60,9 +60,9 @@ namespace BravelandOnline.Core
         // Perform operation
         public override bool Apply()
         {
-            if (!Player.current.Spend(_cost, "Chest", $"Chest{_chestType.ToString()}"))
-                return false;
             if (Player.current.chestClan.isCollected)
+                return false;
+            if (!Player.current.Spend(_cost, "Chest", $"Chest{_chestType.ToString()}"))
                 return false;
             Player.current.chestClan.CollectChest(_serverId);
             _resourceBalance = new JObject(2);
