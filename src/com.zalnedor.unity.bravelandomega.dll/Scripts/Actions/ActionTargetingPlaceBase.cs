@@ -94,6 +94,8 @@ public abstract class ActionTargetingPlaceBase : ActionTargetingBase
 					targets.Add(t);
 			}
 		}
+
+		SingletonBehaviour<BattleScene>.current.ReleaseUtilityMap(utilMap);
 	}
 
 	public override int GetDistanceToAct(FieldTile tile, out FieldTile from)
