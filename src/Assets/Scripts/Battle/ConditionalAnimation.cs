@@ -38,8 +38,8 @@ public abstract class ConditionalAnimation : AnimationBase
 
         // all needed data was set
         if (_flags == 0x3) {
-            _flags = 0x4;
             if (condition) {
+                _flags = 0x4;
                 loadedAnimation.SetOwner(owner);
                 loadedAnimation.SetTarget(target);
             }
@@ -59,8 +59,8 @@ public abstract class ConditionalAnimation : AnimationBase
 
         // all needed data was set
         if (_flags == 0x3) {
-            _flags = 0x4;
             if (condition) {
+                _flags = 0x4;
                 loadedAnimation.SetOwner(owner);
                 loadedAnimation.SetTarget(target);
             }
